@@ -1,0 +1,14 @@
+using Microsoft.AspNetCore.Authorization;
+using GalviZa.Manager.BusinessLogic.Entities.Configuration;
+
+namespace GalviZa.Manager.Api.Policy;
+
+public static class StatusPolicyBuilderExtensions
+{
+    public static AuthorizationPolicyBuilder RequirePermission(this AuthorizationPolicyBuilder builder, Permission[] permissions)
+    {
+        builder.AddRequirements(new PermissionRequirement(permissions));
+
+        return builder;
+    }
+}

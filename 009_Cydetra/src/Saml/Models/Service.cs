@@ -1,0 +1,27 @@
+using System;
+
+namespace Cydetra.Saml.Models;
+
+/// <summary>
+/// Endpoint of a provider. Index and IsDefault default to 0 and false when not given.
+/// </summary>
+public class Service
+{
+    public Service() {}
+
+    public Service(string binding, string location, int index = 0, bool isDefault = false)
+    {
+        Binding = binding;
+        Location = location;
+        Index = index;
+        IsDefault = isDefault;
+    }
+
+    public string Binding { get; set; }
+
+    public string Location { get; set; }
+
+    public int Index { get; set; }
+
+    public bool IsDefault { get; set; }
+}

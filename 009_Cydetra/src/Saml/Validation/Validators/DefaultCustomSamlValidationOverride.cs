@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Http;
+
+namespace Cydetra.Saml.Validation.Validators
+{
+    public sealed class DefaultCustomSamlValidationOverride : BaseCustomSamlValidationOverride
+    {
+    }
+}

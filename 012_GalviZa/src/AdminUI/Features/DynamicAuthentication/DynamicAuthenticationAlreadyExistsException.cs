@@ -1,0 +1,20 @@
+using System;
+
+namespace AdminUI.Features.DynamicAuthentication
+{
+    /// <summary>
+    /// Follows the same pattern as the other provider exceptions: a message, optionally with an
+    /// inner exception.
+    /// </summary>
+    [Serializable]
+    public class DynamicAuthenticationAlreadyExistsException : Exception
+    {
+        public DynamicAuthenticationAlreadyExistsException(string message) : base(message)
+        {
+        }
+
+        public DynamicAuthenticationAlreadyExistsException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace IdentityServer4.Saml.EntityFramework.Entities
+{
+    /// <summary>
+    /// SAML2 ACS service
+    /// </summary>
+    public class AssertionConsumerService : Service
+    {
+    }
+}

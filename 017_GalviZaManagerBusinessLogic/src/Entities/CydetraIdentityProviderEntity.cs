@@ -1,0 +1,36 @@
+using GalviZa.Manager.BusinessLogic.Features.DynamicAuthentication.Cydetra;
+using GalviZa.Manager.BusinessLogic.Logic.Extensions;
+using Microsoft.AspNetCore.Authentication;
+using System;
+
+namespace GalviZa.Manager.BusinessLogic.Entities;
+
+public class CydetraIdentityProviderEntity
+{
+    public CydetraIdentityProviderEntity()
+    {
+    }
+
+    /// <summary>
+    /// Stores the handler type by assembly-qualified name without version and the options as
+    /// serialized text, so the entity can be persisted.
+    /// </summary>
+    public CydetraIdentityProviderEntity(string scheme, string displayName, Type handlerType,
+        AuthenticationSchemeOptions options)
+    {
+        Name = scheme;
+        DisplayName = displayName;
+        HandlerType = handlerType.AssemblyNameWithoutVersion();
+        Options = CydetraDynamicAuthSerializationSettings.SerializeObject(options);
+    }
+
+    public string Name { get; set; }
+    public string DisplayName { get; set; }
+    public string HandlerType { get; set; }
+    public string Options { get; set; }
+
+    /// <summary>
+    /// Resolved on every access, and gives null when the type cannot be loaded.
+    /// </summary>
+    public Type HandlerTypeObj => Type.GetType(HandlerType);
+}

@@ -1,0 +1,23 @@
+using GalviZa.Manager.BusinessLogic.Entities.Services;
+using Microsoft.AspNetCore.Identity;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace GalviZa.Manager.BusinessLogic.Interfaces.Services
+{
+    public interface IIdentityResourceService
+    {
+        Task<IdentityResult> Create(IdentityResource resource);
+        /// <summary>
+        /// Delete and GetById take a string id; GetByIdentityResourceName looks up by name.
+        /// </summary>
+        Task<IdentityResult> Delete(string id);
+        Task<IdentityResource> GetById(string id);
+        Task<IdentityResource> GetByIdentityResourceName(string identityResourceName);
+        /// <summary>
+        /// name defaults to null, so Get() can be called without it.
+        /// </summary>
+        Task<IList<IdentityResource>> Get(string name = null);
+        Task<IdentityResult> Update(IdentityResource resource);
+    }
+}

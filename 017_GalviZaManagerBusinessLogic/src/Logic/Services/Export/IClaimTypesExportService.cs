@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using GalviZa.Manager.BusinessLogic.Entities.Export;
+using System.Threading.Tasks;
+
+namespace GalviZa.Manager.BusinessLogic.Logic.Services.Export
+{
+    public interface IClaimTypesExportService
+    {
+        /// <summary>
+        /// Exports only the named claim types; GetAllClaimTypes returns every one.
+        /// </summary>
+        Task<IEnumerable<ImportExportClaimType>> GetSelectedClaimTypes(IEnumerable<string> claimTypes);
+
+        Task<IEnumerable<ImportExportClaimType>> GetAllClaimTypes();
+    }
+}

@@ -1,0 +1,130 @@
+using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
+using GalviZa.Manager.Hosting;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+
+namespace GalviZa.Manager.Migrations.ExtendedConfiguration.PostgreSql
+{
+    [DbContext(typeof(DuendePostgreSqlExtendedConfigurationDbContext))]
+    [Migration("20190401105052_ClientType")]
+    partial class ClientType
+    {
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+            modelBuilder
+                .HasAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.SerialColumn)
+                .HasAnnotation("ProductVersion", "2.1.4-rtm-31024")
+                .HasAnnotation("Relational:MaxIdentifierLength", 63);
+
+            modelBuilder.Entity("GalviZa.Manager.BusinessLogic.Entities.IdentityServer.ConfigurationEntry", b =>
+                {
+                    b.Property<string>("Key")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Value");
+
+                    b.HasKey("Key");
+
+                    b.ToTable("ConfigurationEntries");
+                });
+
+            modelBuilder.Entity("GalviZa.Manager.BusinessLogic.Entities.IdentityServer.ExtendedApiResource", b =>
+                {
+                    b.Property<string>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ApiResourceName")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("NormalizedName")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<bool>("Reserved");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ApiResourceName")
+                        .IsUnique()
+                        .HasName("ApiNameIndex");
+
+                    b.HasIndex("NormalizedName")
+                        .IsUnique()
+                        .HasName("ApiResourceNameIndex");
+
+                    b.ToTable("ExtendedApiResources");
+                });
+
+            modelBuilder.Entity("GalviZa.Manager.BusinessLogic.Entities.IdentityServer.ExtendedClient", b =>
+                {
+                    b.Property<string>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ClientId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<int?>("ClientType");
+
+                    b.Property<string>("Description");
+
+                    b.Property<string>("NormalizedClientId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("NormalizedClientName")
+                        .HasMaxLength(200);
+
+                    b.Property<bool>("Reserved");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ClientId")
+                        .IsUnique()
+                        .HasName("IdIndex");
+
+                    b.HasIndex("NormalizedClientId")
+                        .IsUnique()
+                        .HasName("ClientIdIndex");
+
+                    b.HasIndex("NormalizedClientName")
+                        .IsUnique()
+                        .HasName("ClientNameIndex");
+
+                    b.ToTable("ExtendedClients");
+                });
+
+            modelBuilder.Entity("GalviZa.Manager.BusinessLogic.Entities.IdentityServer.ExtendedIdentityResource", b =>
+                {
+                    b.Property<string>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("IdentityResourceName")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("NormalizedName")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<bool>("Reserved");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("IdentityResourceName")
+                        .IsUnique()
+                        .HasName("IdentityNameIndex");
+
+                    b.HasIndex("NormalizedName")
+                        .IsUnique()
+                        .HasName("IdentityResourceNameIndex");
+
+                    b.ToTable("ExtendedIdentityResources");
+                });
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
+
+/// <summary>
+/// Compares the expected schema against the database and reports the outcome.
+/// </summary>
+public interface ISchemaChecker
+{
+    ISchemaValidationResult ValidateSchema(IDatabaseConnectionDetails dbDetails);
+}

@@ -1,0 +1,26 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+
+namespace IdentityServer4.Saml
+{
+    internal class RsaEncryptedXml : EncryptedXml
+    {
+        private readonly RSA privateKey;
+
+        public RsaEncryptedXml(XmlDocument document, RSA privateKey)
+            : base(document)
+        {
+            this.privateKey = privateKey;
+        }
+
+        /// <summary>
+        /// Always decrypts with the key given at construction, with no key lookup. OAEP is used
+        /// only for XmlEncRSAOAEPUrl; any other algorithm gets PKCS#1 v1.5.
+        /// </summary>
+        public override byte[] DecryptEncryptedKey(EncryptedKey encryptedKey)
+        {
+            return DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod.KeyAlgorithm == XmlEncRSAOAEPUrl);
+        }
+    }
+}
