@@ -5,7 +5,7 @@ using GalviZa.Manager.Api.Hosting;
 using GalviZa.Manager.Api.MigrationRunner.SchemaCheck;
 using GalviZa.Shared;
 using Microsoft.EntityFrameworkCore;
-using Cydetra.Audit.EF;
+using CYDETRA.Audit.EF;
 using Cydetra.Saml.EntityFramework;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework;
 using Cydetra.WsFederation.EntityFramework;

@@ -8,7 +8,7 @@ using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.DbContexts;
 using GalviZa.Shared;
 using Microsoft.EntityFrameworkCore;
-using Cydetra.Audit.EF;
+using CYDETRA.Audit.EF;
 using Cydetra.Saml.EntityFramework;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework;
 using Cydetra.WsFederation.EntityFramework;

@@ -1,4 +1,4 @@
-using Cydetra.Audit;
+using CYDETRA.Audit;
 
 namespace GalviZa.Manager.UI
 {
