@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using CYDETRA.Audit;
 using Microsoft.EntityFrameworkCore;
 
@@ -20,17 +21,17 @@ public class AuditDatabaseQuery : IAuditQuery
         entries = context.AuditEntries.AsNoTracking().Where(x => x.When >= start && x.When <= end);
     }
 
-    public IAuditQuery AndSource(Matches matches, string source) => And(matches, source, value => x => x.Source == value);
+    public IAuditQuery AndSource(Matches matches, string source) => And(matches, x => x.Source == source);
 
-    public IAuditQuery AndSubject(Matches matches, string subject) => And(matches, subject, value => x => x.SubjectIdentifier == value);
+    public IAuditQuery AndSubject(Matches matches, string subject) => And(matches, x => x.SubjectIdentifier == subject);
 
-    public IAuditQuery AndSubjectType(Matches matches, string subjectType) => And(matches, subjectType, value => x => x.SubjectType == value);
+    public IAuditQuery AndSubjectType(Matches matches, string subjectType) => And(matches, x => x.SubjectType == subjectType);
 
-    public IAuditQuery AndAction(Matches matches, string action) => And(matches, action, value => x => x.Action == value);
+    public IAuditQuery AndAction(Matches matches, string action) => And(matches, x => x.Action == action);
 
-    public IAuditQuery AndResource(Matches matches, string resource) => And(matches, resource, value => x => x.ResourceIdentifier == value);
+    public IAuditQuery AndResource(Matches matches, string resource) => And(matches, x => x.ResourceIdentifier == resource);
 
-    public IAuditQuery AndResourceType(Matches matches, string resourceType) => And(matches, resourceType, value => x => x.ResourceType == value);
+    public IAuditQuery AndResourceType(Matches matches, string resourceType) => And(matches, x => x.ResourceType == resourceType);
 
     public IAuditQuery AndSucceeded(bool succeeded)
     {
@@ -61,11 +62,11 @@ public class AuditDatabaseQuery : IAuditQuery
         return new AuditQueryResult(pagination.Page, pages, total, rows);
     }
 
-    private IAuditQuery And(Matches matches, string value, Func<string, System.Linq.Expressions.Expression<Func<AuditEntry, bool>>> exactly)
+    private IAuditQuery And(Matches matches, Expression<Func<AuditEntry, bool>> exactly)
     {
         entries = matches switch
         {
-            Matches.Exactly => entries.Where(exactly(value)),
+            Matches.Exactly => entries.Where(exactly),
             _ => throw new ArgumentOutOfRangeException(nameof(matches))
         };
         return this;
