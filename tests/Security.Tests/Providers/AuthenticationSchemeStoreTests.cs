@@ -35,7 +35,7 @@ public class AuthenticationSchemeStoreTests : IDisposable
     public async Task An_oidc_scheme_is_stored_and_read_back()
     {
         var store = provider.GetRequiredService<IAuthenticationSchemeStore>();
-        var options = new OpenIdConnectOptions { Authority = "https://localhost:5001", ClientId = "console", ClientSecret = "secret" };
+        var options = new OpenIdConnectOptions { Authority = "https://localhost:5001", ClientId = "console", ClientSecret = "secret", CallbackPath = "/signin-corp" };
         options.Scope.Add("email");
 
         await store.AddScheme(new DynamicAuthenticationScheme("oidc-1", "Corporate", typeof(OpenIdConnectHandler), options));
@@ -45,6 +45,7 @@ public class AuthenticationSchemeStoreTests : IDisposable
         Assert.Equal("Corporate", scheme.DisplayName);
         var read = Assert.IsType<OpenIdConnectOptions>(scheme.Options);
         Assert.Equal(("https://localhost:5001", "console", "secret"), (read.Authority, read.ClientId, read.ClientSecret));
+        Assert.Equal("/signin-corp", read.CallbackPath.Value);
         Assert.Contains("email", read.Scope);
     }
 
