@@ -29,5 +29,19 @@ public enum GalviZaClaimValueType
     /// <summary>
     /// string value must be one of the allowed values defined in GalviZaEnumClaimTypeValue domain 
     /// </summary>
-    Enum
+    Enum,
+
+    /// <summary>
+    /// A JSON object
+    /// </summary>
+    JsonObject,
+
+    // The same values under the names that the bootstrap and the mappers use.
+    Date = DateTime,
+    Dictionary = Enum,
+    string_type = String,
+    numeric_type = Int,
+    boolean_type = Boolean,
+    enum_type = Enum,
+    json_object_type = JsonObject
 }
