@@ -16,5 +16,5 @@ public class SSORole : ISSORole
 
     public bool NonEditable { get; set; }
 
-    public ICollection<ISSOClaim> Claims { get; } = new List<ISSOClaim>();
+    public ICollection<ISSOClaim> Claims { get; set; } = new List<ISSOClaim>();
 }
