@@ -1,3 +1,5 @@
+using Cydetra.Enforcer.AspNetCore;
+using Cydetra.Enforcer.PDP;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.UI.Duende.Builder;
 using GalviZa.Manager.UI.Duende.MCP;
@@ -57,6 +59,10 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection
 
             services.ConfigureCommonServices(adminUIConfiguration);
             services.ConfigurePlatformServices(adminUIConfiguration);
+            // The Enforcer path (FeatureFlagOptions.EnableEnforcerAuthorization) decides with this policy
+            services.AddPolicyEnforcementPoint()
+                .AddPolicyFile(Path.Combine(AppContext.BaseDirectory, "Authorization", "enforcer-policy.json"))
+                .AddClaimsAttributeValueProvider(null);
             services.ConfigureMigrationServices(adminUIConfiguration);
 
             services.AddMcpForDuende();

@@ -1,0 +1,81 @@
+using System.Net;
+using System.Security.Claims;
+using Cydetra.Enforcer.AspNetCore;
+using Cydetra.Enforcer.Definitions;
+using Cydetra.Enforcer.PDP;
+using Cydetra.Enforcer.PEP;
+using Cydetra.Enforcer.PIP;
+using Cydetra.Enforcer.PolicyModels;
+using GalviZa.Manager.Authorization.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Security.Tests.Enforcer;
+
+public class EnforcerTests
+{
+    private static readonly string PolicyFile = Path.Combine(AppContext.BaseDirectory, "Enforcer", "enforcer-policy.json");
+
+    private static ClaimsPrincipal UserWithRole(string role) => new(new ClaimsIdentity(new[] { new Claim("role", role) }, "test"));
+
+    [Theory]
+    [InlineData("AdminUI Administrator", PolicyOutcome.Permit)]
+    [InlineData("AdminUI Reader", PolicyOutcome.Deny)]
+    public async Task The_pep_decides_a_console_request_from_the_policy_and_the_users_role(string role, PolicyOutcome expected)
+    {
+        var services = new ServiceCollection();
+        services.AddPolicyEnforcementPoint().AddPolicyFile(PolicyFile).AddClaimsAttributeValueProvider(null);
+        using var provider = services.BuildServiceProvider();
+        provider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { User = UserWithRole(role) };
+        using var scope = provider.CreateScope();
+        var pep = scope.ServiceProvider.GetRequiredService<IPolicyEnforcementPoint>();
+
+        // as EnforcerAuthorizationHandler.CanDelete asks
+        IAttributeValueProvider subjectAttributes = new AdminUiAuthorizationContext("client", "delete") { ResourceSubject = "client-1" };
+        var outcome = await pep.Evaluate(subjectAttributes);
+
+        Assert.Equal(expected, outcome.Outcome);
+    }
+
+    [Theory]
+    [InlineData("AdminUI Administrator", HttpStatusCode.OK, "deleted client-1")]
+    [InlineData("AdminUI Reader", HttpStatusCode.Forbidden, "[{\"Reason\":\"The AdminUI Administrator role is needed\"}]")]
+    public async Task An_action_guarded_by_EnforcerAuthorization_runs_only_when_permitted(string role, HttpStatusCode status, string body)
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseTestServer();
+        builder.Services.AddControllers().AddApplicationPart(typeof(EnforcerTests).Assembly);
+        builder.Services.AddPolicyEnforcementPoint().AddPolicyFile(PolicyFile).AddClaimsAttributeValueProvider(null)
+            .AddDefaultAdviceHandling().AddParameterizedJsonApiDenyHandler<AccessDenied>(null);
+        await using var app = builder.Build();
+        app.Use((context, next) => { context.User = UserWithRole(context.Request.Headers["X-Role"]); return next(context); });
+        app.MapControllers();
+        await app.StartAsync();
+
+        var request = new HttpRequestMessage(HttpMethod.Delete, "/clients/client-1");
+        request.Headers.Add("X-Role", role);
+        var response = await app.GetTestClient().SendAsync(request);
+
+        Assert.Equal(status, response.StatusCode);
+        Assert.Equal(body, await response.Content.ReadAsStringAsync());
+    }
+
+    [EnforcerAdvice("access-denied")]
+    public class AccessDenied
+    {
+        [PolicyAttributeValue(AttributeCategories.Resource, "reason", MustBePresent = true)]
+        public string Reason { get; set; }
+    }
+}
+
+public class GuardedClientsController : Controller
+{
+    [HttpDelete("/clients/{id}")]
+    [EnforcerAuthorization(ResourceType = "client", Action = "delete")]
+    public IActionResult Delete(string id) => Content("deleted " + id);
+}
