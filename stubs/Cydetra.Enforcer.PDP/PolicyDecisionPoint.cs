@@ -35,7 +35,8 @@ namespace Cydetra.Enforcer.PDP
         public PolicyDecisionPoint(string policyFile)
         {
             this.policyFile = policyFile ?? throw new ArgumentNullException(nameof(policyFile));
-            policy = new Lazy<PolicyDocument>(Compile);
+            // A failed compilation is not kept, so a mended file is read at the next request
+            policy = new Lazy<PolicyDocument>(Compile, LazyThreadSafetyMode.PublicationOnly);
         }
 
         public Task PreLoadPolicies()

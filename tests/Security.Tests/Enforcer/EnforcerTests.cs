@@ -4,6 +4,7 @@ using Cydetra.Enforcer.AspNetCore;
 using Cydetra.Enforcer.Definitions;
 using Cydetra.Enforcer.PDP;
 using Cydetra.Enforcer.PEP;
+using Cydetra.Enforcer.PEP.OutcomeActionHandlers;
 using Cydetra.Enforcer.PIP;
 using Cydetra.Enforcer.PolicyModels;
 using GalviZa.Manager.Authorization.Models;
@@ -40,6 +41,27 @@ public class EnforcerTests
         var outcome = await pep.Evaluate(subjectAttributes);
 
         Assert.Equal(expected, outcome.Outcome);
+    }
+
+    [Fact]
+    public async Task A_permit_is_a_deny_unless_a_handler_carries_out_its_obligation()
+    {
+        var policyFile = Path.GetTempFileName();
+        File.WriteAllText(policyFile, """
+            { "rules": [ { "id": "mask the subject", "effect": "Permit", "obligations": [ { "name": "urn:cydetra:names:enforcer:1.1:action:mask",
+              "arguments": [ { "category": "urn:oasis:names:tc:xacml:1.0:subject-category:access-subject", "name": "ResourceSubject", "values": [ "" ] } ] } ] } ] }
+            """);
+        var services = new ServiceCollection();
+        services.AddPolicyEnforcementPoint().AddPolicyFile(policyFile);
+        using var scope = services.BuildServiceProvider().CreateScope();
+        var pep = scope.ServiceProvider.GetRequiredService<IPolicyEnforcementPoint>();
+        var request = new AdminUiAuthorizationContext("user", "view") { ResourceSubject = "alice" };
+        var masking = new MaskingOutcomeActionHandler();
+
+        Assert.Equal(PolicyOutcome.Permit, (await pep.Evaluate(request, new[] { masking }, CancellationToken.None)).Outcome);
+        Assert.Equal(PolicyOutcome.Deny, (await pep.Evaluate(request)).Outcome);
+        masking.ApplyMask(request);
+        Assert.Null(request.ResourceSubject);
     }
 
     [Theory]

@@ -116,6 +116,9 @@ public static class AdminUiBuildExtensions
         // authenticated user, and before endpoints so it runs ahead of the MCP route.
         app.UseMcpAuthorization();
 
+        // A policy that cannot be compiled answers the endpoints below with 599
+        GalviZa.Manager.Authorization.EnforcerMiddleware.UseEnforcerExceptionMiddleware(app);
+
         app.UseEndpoints(options =>
                          {
                              options.MapMcp(configuration.McpOptions.RoutePath).RequireAuthorization();
