@@ -6,6 +6,7 @@ using Cydetra.IdentityModel.Metadata;
 using Cydetra.IdentityModel.Tokens;
 using Cydetra.Saml.Configuration;
 using Cydetra.Saml.Models;
+using X509SigningCredentials = Cydetra.IdentityModel.Tokens.X509SigningCredentials;
 
 namespace Cydetra.Saml.Generators;
 

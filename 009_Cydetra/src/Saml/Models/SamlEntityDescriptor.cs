@@ -14,4 +14,6 @@ public class SamlEntityDescriptor : EntityDescriptor
     public DateTime? ValidUntil { get; set; }
 
     public string CacheDuration { get; set; }
+
+    public string Version { get; set; }
 }

@@ -82,7 +82,7 @@ namespace Cydetra.Saml.Validation.Validators
             // namespace is found; signatures nested deeper are ignored here.
             XmlElement? messageXmlElement = artifactMessageXml.CreateFromString().DocumentElement;
             // ReSharper disable once PossibleNullReferenceException
-            var signatureNode = messageXmlElement?["Signature", SignedXml.XmlDsigNamespaceUri];
+            var signatureNode = messageXmlElement?["Signature", SignedXml.XmlDsigNamespaceUrl];
 
             var signatureRequired = IsSignatureRequired(message);
 

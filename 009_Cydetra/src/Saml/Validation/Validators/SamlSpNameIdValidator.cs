@@ -16,6 +16,13 @@ namespace Cydetra.Saml.Validation.Validators
         private readonly ISamlNameIdService nameIdService;
         private readonly SamlSpOptions samlOptions;
 
+        public SamlSpNameIdValidator(ISamlNameIdService nameIdService, SamlSpOptions samlOptions, IValidator validator)
+            : base(nameIdService, samlOptions.RequireAuthenticatedUserForLogoutRequests, validator)
+        {
+            this.nameIdService = nameIdService;
+            this.samlOptions = samlOptions;
+        }
+
         protected override Task<Saml2NameIdentifier> GetUserNameId(ValidatedSamlMessage message)
         {
             // The sign-out scheme and claim type from the options decide which authentication

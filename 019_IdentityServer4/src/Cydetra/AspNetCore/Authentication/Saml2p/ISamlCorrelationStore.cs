@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Http;
+using Cydetra.IdentityModel.Metadata;
 using System.Threading.Tasks;
 
 namespace Cydetra.AspNetCore.Authentication.Saml2p
@@ -8,10 +9,10 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
         /// <summary>
         /// Add and Remove act on the response, while Get reads from a request.
         /// </summary>
-        Task Add(HttpResponse response, string value);
+        Task Add(HttpResponse response, SamlRequestCorrelationMessage requestCorrelationMessage, CookieBuilder cookieBuilder, EntityId idpEntityId);
 
-        Task<string> Get(HttpRequest request);
+        Task<SamlRequestCorrelationMessage> Get(string inResponseTo, HttpRequest request, CookieBuilder cookieBuilder, EntityId idpEntityId);
 
-        Task Remove(HttpResponse response);
+        Task Remove(string inResponseTo, HttpResponse response, CookieBuilder cookieBuilder, EntityId idpEntityId);
     }
 }

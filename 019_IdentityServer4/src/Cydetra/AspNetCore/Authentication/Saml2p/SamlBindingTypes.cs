@@ -6,6 +6,8 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
         /// HttpPost is zero, so it is the default value of this enum.
         /// </summary>
         HttpPost,
-        HttpRedirect
+        HttpRedirect,
+        Soap,
+        HttpArtifact
     }
 }

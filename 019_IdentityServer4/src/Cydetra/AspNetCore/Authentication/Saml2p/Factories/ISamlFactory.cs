@@ -1,4 +1,4 @@
-using IdentityServer4.Saml.Configuration;
+using Cydetra.Saml.Configuration;
 
 namespace Cydetra.AspNetCore.Authentication.Saml2p.Factories
 {

@@ -1,0 +1,8 @@
+namespace Cydetra.Saml.Configuration;
+
+/// <summary>
+/// Content security policy settings for the HTML form pages that post SAML messages.
+/// </summary>
+public class SamlCspOptions
+{
+}

@@ -1,0 +1,5 @@
+namespace Cydetra.Saml.Generators;
+
+public interface ISamlSingleLogoutRequestGenerator : ISamlRequestGenerator
+{
+}

@@ -1,0 +1,8 @@
+using Cydetra.Saml.Models;
+
+namespace Cydetra.Saml.Parsers;
+
+public interface ISamlMetadataSerializer
+{
+    Task<string> Serialize(SamlEntityDescriptor entityDescriptor);
+}

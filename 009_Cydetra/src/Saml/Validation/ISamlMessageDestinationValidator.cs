@@ -1,0 +1,6 @@
+namespace Cydetra.Saml.Validation;
+
+public interface ISamlMessageDestinationValidator
+{
+    Task<SamlValidationResult> Validate(ValidatedSamlMessage message);
+}

@@ -1,0 +1,6 @@
+namespace Cydetra.Saml.Validation;
+
+public interface ISamlMessageValidationContextFactory
+{
+    Task<ISamlMessageValidationContext> CreateResponseValidationContext(UnvalidatedSamlMessage message);
+}

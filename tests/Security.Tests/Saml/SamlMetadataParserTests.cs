@@ -1,0 +1,51 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Cydetra.AspNetCore.Authentication.Saml2p;
+using Cydetra.Saml.Parsers;
+using Cydetra.Saml.Services;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Security.Tests.Saml;
+
+public class SamlMetadataParserTests
+{
+    private static readonly X509Certificate2 Certificate = CreateCertificate();
+
+    private static readonly string Metadata = $"""
+        <md:EntityDescriptor xmlns:md="urn:oasis:names:tc:SAML:2.0:metadata" xmlns:ds="http://www.w3.org/2000/09/xmldsig#" entityID="https://idp.localhost/saml">
+          <md:IDPSSODescriptor protocolSupportEnumeration="urn:oasis:names:tc:SAML:2.0:protocol">
+            <md:KeyDescriptor use="signing"><ds:KeyInfo><ds:X509Data><ds:X509Certificate>{Convert.ToBase64String(Certificate.RawData)}</ds:X509Certificate></ds:X509Data></ds:KeyInfo></md:KeyDescriptor>
+            <md:SingleSignOnService Binding="urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect" Location="https://idp.localhost/saml/sso/redirect" />
+            <md:SingleSignOnService Binding="urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST" Location="https://idp.localhost/saml/sso" />
+          </md:IDPSSODescriptor>
+        </md:EntityDescriptor>
+        """;
+
+    private static SamlMetadataParser CreateParser() =>
+        new(new SamlMetadataSignatureValidator(new SamlSignatureValidationService(NullLogger<ISamlSignatureValidationService>.Instance), NullLogger<SamlMetadataSignatureValidator>.Instance));
+
+    [Fact]
+    public async Task Reads_entity_id_sso_endpoint_and_signing_certificate()
+    {
+        var options = await CreateParser().Parse(Metadata, requireValidMetadataSignature: false);
+
+        Assert.Equal("https://idp.localhost/saml", options.EntityId);
+        Assert.Equal("https://idp.localhost/saml/sso", options.SingleSignOnEndpoint.Endpoint.OriginalString);
+        Assert.Equal(SamlBindingTypes.HttpPost, options.SingleSignOnEndpoint.BindingType);
+        Assert.Equal(Certificate.Thumbprint, Assert.Single(options.SigningCertificates).Thumbprint);
+    }
+
+    [Fact]
+    public async Task Unsigned_metadata_is_refused_when_a_valid_signature_is_required()
+    {
+        await Assert.ThrowsAsync<CryptographicException>(() => CreateParser().Parse(Metadata, requireValidMetadataSignature: true));
+    }
+
+    private static X509Certificate2 CreateCertificate()
+    {
+        using var rsa = RSA.Create(2048);
+        var request = new CertificateRequest("CN=idp.localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+    }
+}
