@@ -1,6 +1,6 @@
 using Cydetra.Saml.Models;
 
-namespace Cydetra.Saml.Parsers;
+namespace Cydetra.Saml;
 
 public interface ISamlMetadataSerializer
 {

@@ -1,0 +1,15 @@
+using Cydetra.Saml.Models;
+
+namespace Cydetra.Saml.Stores;
+
+public class InMemoryServiceProviderStore : IServiceProviderStore
+{
+    private readonly IEnumerable<ServiceProvider> serviceProviders;
+
+    public InMemoryServiceProviderStore(IEnumerable<ServiceProvider> serviceProviders)
+    {
+        this.serviceProviders = serviceProviders ?? throw new ArgumentNullException(nameof(serviceProviders));
+    }
+
+    public Task<IEnumerable<string>> GetAllEntityIds() => Task.FromResult<IEnumerable<string>>(serviceProviders.Select(x => x.EntityId).ToList());
+}
