@@ -1,7 +1,7 @@
 using System.Collections.Specialized;
 using Microsoft.AspNetCore.Http;
 
-namespace Cydetra.AspNetCore.Authentication.Saml2p;
+namespace Cydetra.Saml.Services;
 
 /// <summary>
 /// Turns the query or form of a request into the parameter collection the validators read.

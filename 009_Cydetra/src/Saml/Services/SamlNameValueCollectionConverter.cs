@@ -1,7 +1,7 @@
 using System.Collections.Specialized;
 using Microsoft.AspNetCore.Http;
 
-namespace Cydetra.AspNetCore.Authentication.Saml2p;
+namespace Cydetra.Saml.Services;
 
 /// <summary>
 /// Copies every value of the query or form; a key with several values keeps all of them.
