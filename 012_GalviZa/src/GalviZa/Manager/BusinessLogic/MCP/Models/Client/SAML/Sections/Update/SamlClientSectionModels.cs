@@ -5,45 +5,6 @@ using GalviZa.Manager.BusinessLogic.MCP.Dtos;
 namespace GalviZa.Manager.BusinessLogic.MCP.Models.Client.SAML.Sections.Update
 {
     /// <summary>
-    /// Update model for SAML claim mappings; null lists change nothing.
-    /// </summary>
-    public class UpdateClaimMappingsMcpDto
-    {
-        [Description("Claim Mappings to add by local claim type")]
-        public List<ClaimMappingMcpDto> AddClaimMappings { get; set; }
-
-        /// <summary>
-        /// Removal is keyed by local claim type.
-        /// </summary>
-        [Description("Claim Mappings to remove by local claim type")]
-        public List<ClaimMappingMcpDto> RemoveClaimMappings { get; set; }
-    }
-}
-
-namespace GalviZa.Manager.BusinessLogic.MCP.Models.Client.SAML.Sections.Update
-{
-    /// <summary>
-    /// Update model for SAML advanced settings; null members are left unchanged.
-    /// </summary>
-    public class UpdateSamlAdvanceMcpDto
-    {
-        [Description("Use to change if IdP initiated SSO is allowed for this client")]
-        public bool? AllowIdPInitiatedSSO { get; set; }
-        
-        /// <summary>
-        /// Free text; 'POST' and 'redirect' are listed but not enforced.
-        /// </summary>
-        [Description("Use to change the artifact delivery binding type. This is how the artifact is delivered via the front channel. Options are: 'POST' or 'redirect'")]
-        public string ArtifactDeliveryBindingType { get; set; }
-
-        [Description("Use to change the NameID format sent in the SAML assertions. Controls how the users at identity providers are mapped to users at service providers during single sign-on")]
-        public string? NameIdentifierFormat { get; set; }
-    }
-}
-
-namespace GalviZa.Manager.BusinessLogic.MCP.Models.Client.SAML.Sections.Update
-{
-    /// <summary>
     /// Update model for SAML endpoints. Lists replace the whole set rather than adding or removing
     /// entries.
     /// </summary>
