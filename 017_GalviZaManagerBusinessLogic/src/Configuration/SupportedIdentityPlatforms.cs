@@ -4,6 +4,6 @@ namespace GalviZa.Manager.BusinessLogic.Configuration;
 /// </summary>
 public enum SupportedIdentityPlatforms
 {
-    DuendeIdS,
+    Duende,
     OpenIddict
 }

@@ -9,7 +9,7 @@ public static class SupportedIdentityPlatformExtensions
 	/// </summary>
 	public static string GetDocsLink(this SupportedIdentityPlatforms platform) => platform switch
 	{
-		SupportedIdentityPlatforms.IDSv4 => "https://docs.product-one.example/adminui",
+		SupportedIdentityPlatforms.Duende => "https://docs.product-one.example/adminui",
 		SupportedIdentityPlatforms.OpenIddict => "https://docs.product-two.example/adminui",
 		_ => "https://docs.product-two.example/adminui"
 	};
@@ -19,7 +19,7 @@ public static class SupportedIdentityPlatformExtensions
 	/// </summary>
 	public static string GetSupportEmail(this SupportedIdentityPlatforms platform) => platform switch
 	{
-		SupportedIdentityPlatforms.IDSv4 => "support@product-one.example",
+		SupportedIdentityPlatforms.Duende => "support@product-one.example",
 		SupportedIdentityPlatforms.OpenIddict => "support@product-two.example",
 		_ => "support@product-one.example"
 	};

@@ -52,7 +52,7 @@ namespace GalviZa.Manager.BusinessLogic.Features.DynamicAuthentication.Cydetra
 			// Whitespace-only schemes also raise ArgumentNullException here.
 			if(string.IsNullOrWhiteSpace(dynamicAuthModel.Scheme)) throw new ArgumentNullException(nameof(dynamicAuthModel), "Scheme cannot be null or whitespace.");
 
-			if (dynamicAuthModel.Type == DynamicAuthenticationType.Oidc)
+			if (dynamicAuthModel.Type == DynamicAuthenticationType.OIDC)
 			{
 				// Options that are null or of another type are replaced by a fresh instance, so
 				// none of their values are kept.
