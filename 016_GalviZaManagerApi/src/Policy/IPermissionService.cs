@@ -6,7 +6,7 @@ namespace GalviZa.Manager.Api.Policy
     using GalviZa.Manager.BusinessLogic.Entities.Configuration;
     using BusinessLogic.Entities.Services;
 
-    public interface IPermissionService
+    public partial interface IPermissionService
     {
         /// <summary>
         /// Checks whether the given claims grant the requested permissions.

@@ -7,7 +7,7 @@ namespace GalviZa.Manager.Api.Policy;
 /// <summary>
 /// Supplies the permission set of the current user to callers.
 /// </summary>
-public interface IPermissionService
+public partial interface IPermissionService
 {
     /// <summary>
     /// Returns the permissions for the logged in user
