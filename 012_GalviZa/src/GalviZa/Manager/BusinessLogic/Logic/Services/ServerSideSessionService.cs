@@ -114,11 +114,11 @@ public class ServerSideSessionService : IServerSideSessionService
         // effect without a restart.
         var webhookConfig = await webhookConfigurationService.GetWebhookConfiguration();
 
-        // The indexer must find a DeleteSessionForUser entry; a configuration without one fails
+        // The indexer must find a ServerSideSessionDelete entry; a configuration without one fails
         // here before any deletion path runs.
-        if (webhookConfig.Webhooks[WebhookNames.DeleteSessionForUser].Enabled)
+        if (webhookConfig.Webhooks[WebhookNames.ServerSideSessionDelete].Enabled)
         {
-            var wh = webhookConfig.Webhooks[WebhookNames.DeleteSessionForUser];
+            var wh = webhookConfig.Webhooks[WebhookNames.ServerSideSessionDelete];
 
             var dto = new SingleUserWebhookDataDto()
             {
