@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Cydetra.DynamicAuthenticationProviders.Saml.Serializers;
 using Cydetra.DynamicAuthenticationProviders.Serializers;
 
 namespace Cydetra.DynamicAuthenticationProviders.Configuration;
@@ -12,6 +13,12 @@ public class DynamicAuthenticationSchemeOptions
 	{
 		NullValueHandling = NullValueHandling.Ignore,
 		ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-		Converters = { new OpenIdConnectOptionsConverter() }
+		Converters =
+		{
+			new OpenIdConnectOptionsConverter(),
+			new X509Certificate2Converter(),
+			new SamlEndpointConverter(),
+			new Saml2pAuthenticationOptionsConverter()
+		}
 	};
 }

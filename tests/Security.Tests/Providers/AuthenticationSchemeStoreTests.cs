@@ -1,3 +1,6 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.DynamicAuthenticationProviders.Stores;
 using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.Data.Sqlite;
@@ -47,6 +50,35 @@ public class AuthenticationSchemeStoreTests : IDisposable
         Assert.Equal(("https://localhost:5001", "console", "secret"), (read.Authority, read.ClientId, read.ClientSecret));
         Assert.Equal("/signin-corp", read.CallbackPath.Value);
         Assert.Contains("email", read.Scope);
+    }
+
+    [Fact]
+    public async Task A_saml_scheme_is_stored_and_read_back()
+    {
+        var store = provider.GetRequiredService<IAuthenticationSchemeStore>();
+        using var rsa = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=sp", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        var options = new Saml2pAuthenticationOptions
+        {
+            ServiceProviderOptions = new SpOptions { EntityId = "https://localhost/sp", SigningCertificate = certificate },
+            IdentityProviderOptions = new IdpOptions
+            {
+                EntityId = "https://localhost/idp",
+                SingleSignOnEndpoint = new SamlEndpoint("https://localhost/idp/sso", SamlBindingTypes.HttpRedirect),
+                SigningCertificates = [X509CertificateLoader.LoadCertificate(certificate.RawData)]
+            }
+        };
+
+        await store.AddScheme(new DynamicAuthenticationScheme("saml-1", "Partner", typeof(Saml2pAuthenticationHandler), options));
+        var read = Assert.IsType<Saml2pAuthenticationOptions>((await store.GetScheme("saml-1")).Options);
+
+        Assert.Equal("https://localhost/sp", read.ServiceProviderOptions.EntityId);
+        Assert.True(read.ServiceProviderOptions.SigningCertificate.HasPrivateKey);
+        Assert.Equal("https://localhost/idp", read.IdentityProviderOptions.EntityId);
+        Assert.Equal("https://localhost/idp/sso", read.IdentityProviderOptions.SingleSignOnEndpoint.Endpoint.OriginalString);
+        Assert.Equal(SamlBindingTypes.HttpRedirect, read.IdentityProviderOptions.SingleSignOnEndpoint.BindingType);
+        Assert.Equal(certificate.Thumbprint, Assert.Single(read.IdentityProviderOptions.SigningCertificates).Thumbprint);
     }
 
     [Fact]
