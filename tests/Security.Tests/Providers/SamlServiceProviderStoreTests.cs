@@ -1,7 +1,8 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.DbContexts;
-using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
+using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Mappers;
+using Cydetra.Saml.Models;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Xunit;
@@ -22,26 +23,27 @@ public class SamlServiceProviderStoreTests
         using (var context = new SamlConfigurationDbContext(options))
         {
             context.Database.EnsureCreated();
+            // as the import and clone jobs do: the model goes in through the mapper
             context.ServiceProviders.Add(new ServiceProvider
             {
                 EntityId = "https://localhost/sp",
-                AssertionConsumerServices = [new() { Binding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST", Location = "https://localhost/sp/acs", IsDefault = true }],
-                SigningCertificates = [new() { Certificate = certificate.RawData }],
-                ClaimsMapping = [new() { OriginalClaimType = "email", NewClaimType = "mail" }]
-            });
+                AssertionConsumerServices = [new("urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST", "https://localhost/sp/acs", 0, true)],
+                SigningCertificates = [certificate],
+                ClaimsMapping = new Dictionary<string, string> { ["email"] = "mail" }
+            }.ToEntity());
             await context.SaveChangesAsync();
         }
 
         using (var context = new SamlConfigurationDbContext(options))
         {
-            var read = await context.ServiceProviders
+            var read = (await context.ServiceProviders
                 .Include(x => x.AssertionConsumerServices).Include(x => x.ArtifactResolutionServices)
                 .Include(x => x.ClaimsMapping).Include(x => x.SigningCertificates).Include(x => x.SingleLogoutServices)
-                .SingleAsync(x => x.EntityId == "https://localhost/sp");
+                .SingleAsync(x => x.EntityId == "https://localhost/sp")).ToModel();
 
             Assert.Equal("https://localhost/sp/acs", Assert.Single(read.AssertionConsumerServices).Location);
-            Assert.Equal(certificate.Thumbprint, X509CertificateLoader.LoadCertificate(Assert.Single(read.SigningCertificates).Certificate).Thumbprint);
-            Assert.Equal("mail", Assert.Single(read.ClaimsMapping).NewClaimType);
+            Assert.Equal(certificate.Thumbprint, Assert.Single(read.SigningCertificates).Thumbprint);
+            Assert.Equal("mail", read.ClaimsMapping["email"]);
             Assert.Null(read.EncryptionCertificate);
         }
     }

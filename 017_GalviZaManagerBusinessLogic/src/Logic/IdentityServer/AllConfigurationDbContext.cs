@@ -3,8 +3,8 @@ using Duende.IdentityServer.EntityFramework.Extensions;
 using Duende.IdentityServer.EntityFramework.Options;
 using IdentityServer4.Saml.EntityFramework.Entities;
 using IdentityServer4.Saml.EntityFramework.Extensions;
-using IdentityServer4.WsFederation.EntityFramework.Entities;
-using IdentityServer4.WsFederation.EntityFramework.Extensions;
+using Cydetra.WsFederation.EntityFramework.Entities;
+using Cydetra.WsFederation.EntityFramework.Extensions;
 using Microsoft.EntityFrameworkCore;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServer

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using IdentityServer4.WsFederation.EntityFramework.Entities;
+using Cydetra.WsFederation.EntityFramework.Entities;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServer
 {

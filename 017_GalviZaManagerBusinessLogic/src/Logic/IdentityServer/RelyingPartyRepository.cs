@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using IdentityServer4.WsFederation.EntityFramework.Entities;
+using Cydetra.WsFederation.EntityFramework.Entities;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 

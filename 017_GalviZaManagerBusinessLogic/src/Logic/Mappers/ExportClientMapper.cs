@@ -7,7 +7,7 @@ using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using IdentityServer4.Saml.EntityFramework.Entities;
-using IdentityServer4.WsFederation.EntityFramework.Entities;
+using Cydetra.WsFederation.EntityFramework.Entities;
 using AccessTokenType = Duende.IdentityServer.Models.AccessTokenType;
 using TokenExpiration = Duende.IdentityServer.Models.TokenExpiration;
 using TokenUsage = Duende.IdentityServer.Models.TokenUsage;

@@ -9,7 +9,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.DuendeIdentityServerMapper
     using Manager.BusinessLogic.Entities.Export;
     using Manager.BusinessLogic.Entities.Services;
     using IdentityServer4.Saml.EntityFramework.Entities;
-    using IdentityServer4.WsFederation.EntityFramework.Entities;
+    using Cydetra.WsFederation.EntityFramework.Entities;
 
 
     /// <summary>
