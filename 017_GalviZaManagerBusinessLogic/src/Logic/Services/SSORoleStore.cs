@@ -2,7 +2,6 @@ using GalviZa.Identity;
 using GalviZa.Manager.BusinessLogic.Entities.Exceptions;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
-using GalviZa.Manager.BusinessLogic.Logic.Exceptions;
 using GalviZa.Manager.BusinessLogic.Logic.Extensions;
 using GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
 using GalviZa.Manager.BusinessLogic.Mappers;

@@ -442,7 +442,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
             {
                 // The query handler is created by the factory and is not bound to uow, so uow only
                 // controls disposal.
-                IUserQueryWithRoles queryHandler = this.userQueryFactory.GetUserWithRolesAndClaimsCreate();
+                IUserQuery queryHandler = this.userQueryFactory.GetUserWithRolesAndClaimsCreate();
                 (IEnumerable<GalviZaUser> users, int totalUsers) = await queryHandler.GetUsers(this.normaliser.NormalizeName(filters.ToMatch), filters.UserState, filters.Pagination as Pagination, filters.AdvancedFilters);
 
                 // Each role mapping reads role.Role, so the query must load the role navigation.

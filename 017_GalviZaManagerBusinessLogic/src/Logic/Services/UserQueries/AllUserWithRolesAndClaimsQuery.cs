@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Cydetra.CustomIdentity.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
+using Identity = global::GalviZa.Identity;
 
 /// <summary>
 /// Always loads claims with claim types and roles with their role, whatever

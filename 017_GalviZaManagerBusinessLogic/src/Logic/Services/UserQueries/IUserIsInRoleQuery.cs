@@ -9,6 +9,6 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
         /// <summary>
         /// Unlike IUserRoleQuery, this also returns a separate list of user ids.
         /// </summary>
-        Task<(IEnumerable<GalviZaUser> users, IEnumerable<string> userIds, int totalRows)> GetUsers(string roleId, string searchTerm, UserState state, Pagination pagination);
+        Task<(IEnumerable<GalviZaUser> Users, IEnumerable<string> UserIsInRoleIds, int Count)> GetUsers(string roleId, string searchTerm, UserState state, Pagination pagination);
     }
 }

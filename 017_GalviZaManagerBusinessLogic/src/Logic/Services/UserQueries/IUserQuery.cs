@@ -9,5 +9,5 @@ public interface IUserQuery
     /// <summary>
     /// The tuple pairs one page of users with totalRows for paging.
     /// </summary>
-    Task<(IEnumerable<GalviZaUser> users, int totalRows)> GetUsers(string query, UserState state, Pagination pagination, AdvancedFilters advancedFilters);
+    Task<(IEnumerable<GalviZaUser> Users, int Count)> GetUsers(string query, UserState state, Pagination pagination, AdvancedFilters advancedFilters);
 }

@@ -9,5 +9,5 @@ public interface IUserRoleQuery
     /// <summary>
     /// Same parameters as IUserIsInRoleQuery, but without the separate user id list.
     /// </summary>
-    Task<(IEnumerable<GalviZaUser> users, int totalRows)> GetUsers(string roleId, string query, UserState state, Pagination pagination);
+    Task<(IEnumerable<GalviZaUser> Users, int Count)> GetUsers(string roleId, string query, UserState state, Pagination pagination);
 }

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Cydetra.CustomIdentity.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
+using Identity = global::GalviZa.Identity;
 
 public class StandardQueryTermUserQuery : UserQuery, IUserQuery
 {

@@ -5,6 +5,7 @@ using Cydetra.CustomIdentity.Models;
 using System.Collections.Generic;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
+using Identity = global::GalviZa.Identity;
 
 /// <summary>
 /// Lists only users who belong to roleId, optionally narrowed by a search term and account state.

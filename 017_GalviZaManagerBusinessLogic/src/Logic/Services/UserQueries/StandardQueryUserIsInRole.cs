@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore;
 using Cydetra.CustomIdentity.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
+using Identity = global::GalviZa.Identity;
 
 /// <summary>
 /// Lists all users that match the search and state, whatever their role, and separately returns the

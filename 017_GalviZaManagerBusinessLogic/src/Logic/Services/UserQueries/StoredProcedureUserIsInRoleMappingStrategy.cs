@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces.User;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
 {

@@ -29,7 +29,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
                 new Dictionary<UserState,
                     Func<IUserManager, string, string, Pagination, UserState, Task<(IEnumerable<LightweightUserIsInRole>, int)>>>
                 {
-                    [UserState.Active] = FindActiveMatchingUsers
+                    [new UserState(active: true)] = FindActiveMatchingUsers
                 };
 
         private static Task<(IEnumerable<LightweightUserIsInRole>, int)> FindActiveMatchingUsers(
@@ -43,7 +43,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
             this.unitOfWorkFactory = unitOfWorkFactory ?? throw new ArgumentNullException(nameof(unitOfWorkFactory));
         }
 
-        public async Task<(IEnumerable<GalviZaUser> users, IEnumerable<string> roleUsers, int total)> GetUsers(string roleId, string searchTerm, 
+        public async Task<(IEnumerable<GalviZaUser> Users, IEnumerable<string> UserIsInRoleIds, int Count)> GetUsers(string roleId, string searchTerm, 
             UserState state, Pagination pagination)
         {
             // An empty role id is rejected as well as null.
