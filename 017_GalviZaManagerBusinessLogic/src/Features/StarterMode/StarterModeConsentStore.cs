@@ -19,6 +19,11 @@ public class StarterModeConsentStore : IStarterModeConsentStore
     private readonly ISSOUserStore userStore;
     private readonly TimeProvider timeProvider;
 
+    /// <summary>
+    /// Consent is kept in the configuration database, so it can be created and deleted.
+    /// </summary>
+    public bool IsReadOnly => false;
+
 
     public StarterModeConsentStore(
         IAdminUIConfigurationRepository configurationRepository,

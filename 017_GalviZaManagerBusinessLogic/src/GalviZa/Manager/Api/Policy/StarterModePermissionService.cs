@@ -39,4 +39,12 @@ public class StarterModePermissionService : IPermissionService
 
         return await this.component.GetUserPermissions();
     }
+
+    public bool HasPermission(IEnumerable<System.Security.Claims.Claim> claims, Permission[] permissions) =>
+        this.component.HasPermission(claims, permissions);
+
+    public IEnumerable<Permission> MapClaimsToPermissions(IEnumerable<System.Security.Claims.Claim> claims) =>
+        this.component.MapClaimsToPermissions(claims);
+
+    public Task<IEnumerable<ClaimDto>> GetPolicyClaimsAsClaims() => this.component.GetPolicyClaimsAsClaims();
 }
