@@ -1,5 +1,4 @@
 using GalviZa.Identity;
-using GalviZa.Manager.BusinessLogic.Resources;
 
 namespace GalviZa.Manager.BusinessLogic;
 

@@ -4,7 +4,9 @@ using GalviZa.Manager.BusinessLogic.Dtos.SAML;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.Models.SAML;
+using SamlServiceDTO = GalviZa.Manager.Models.SAML.SamlServiceDTO;
 using System.Security.Cryptography.X509Certificates;
+using Store = Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
 
 namespace GalviZa.Manager.BusinessLogic.Mappers
 {
@@ -184,6 +186,34 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
         public CertificateDescriptionDTO Map(X509Certificate2 input)
         {
             return MapCertificate(input);
+        }
+
+        /// <summary>
+        /// The DTO only describes certificates, so the result has none; its name and identifier are
+        /// unset.
+        /// </summary>
+        public ISamlServiceProvider Map(SamlServiceProviderDTO input)
+        {
+            static List<T> Services<T>(List<SamlServiceDTO> services) where T : Store.Service, new() =>
+                (services ?? new List<SamlServiceDTO>()).Select(s => new T { Binding = s.Binding, Location = s.Location, Index = s.Index, IsDefault = s.IsDefault }).ToList();
+
+            return new SamlServiceProvider(new Entities.Services.ServiceProviderWithName(new Store.ServiceProvider
+            {
+                SigningCertificates = new List<Store.SigningCertificate>(),
+                SingleLogoutServices = Services<Store.SingleLogoutService>(input.SingleLogoutServices),
+                AssertionConsumerServices = Services<Store.AssertionConsumerService>(input.AssertionConsumerServices),
+                ArtifactResolutionServices = Services<Store.ArtifactResolutionService>(input.ArtifactResolutionServices),
+                ClaimsMapping = (input.ClaimMappings ?? new ClaimMappingsCollection()).Select(m => new Store.SamlClaimMap { OriginalClaimType = m.Key, NewClaimType = m.Value }).ToList(),
+                SignAssertions = input.SignAssertions,
+                EncryptAssertions = input.EncryptAssertions,
+                RequireSamlMessageDestination = input.RequireSamlMessageDestination,
+                AllowIdpInitiatedSso = input.AllowIdpInitiatedSso,
+                RequireAuthenticationRequestsSigned = input.RequireAuthenticationRequestsSigned,
+                NameIdentifierFormat = input.NameIdentifierFormat,
+                ArtifactDeliveryBindingType = input.ArtifactDeliveryBindingType,
+                RequireSignedArtifactResponses = input.RequireSignedArtifactResponses,
+                RequireSignedArtifactResolveRequests = input.RequireSignedArtifactResolveRequests
+            }, null, null));
         }
     }
 }

@@ -1,5 +1,4 @@
 using Cydetra.Saml.Configuration;
-using Cydetra.Saml.Configuration.Sso;
 using System.Security.Cryptography.X509Certificates;
 using GalviZa.Manager.BusinessLogic.Dtos.SAML;
 

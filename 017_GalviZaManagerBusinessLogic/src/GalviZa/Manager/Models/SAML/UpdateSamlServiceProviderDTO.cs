@@ -1,5 +1,4 @@
 using Cydetra.Saml.Configuration;
-using Cydetra.Saml.Configuration.Sso;
 using System.Security;
 using GalviZa.Manager.BusinessLogic.Dtos.SAML;
 
