@@ -4,7 +4,6 @@ using GalviZa.Manager.BusinessLogic.Constants;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.Saml.DuendeIdentityServer.DynamicProviders;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
-using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities.Enumerations;
 using System;
 using IdentityProviderModel = Duende.IdentityServer.Models.IdentityProvider;
 

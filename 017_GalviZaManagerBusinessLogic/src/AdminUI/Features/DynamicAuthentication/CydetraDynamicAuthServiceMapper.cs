@@ -8,7 +8,6 @@ using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.DynamicAuthenticationProviders.Saml.Serializers.Entities;
 using Cydetra.DynamicAuthenticationProviders.Serializers.Entities;
-using Cydetra.Saml.Events;
 using System.Text.Json;
 
 namespace AdminUI.Features.DynamicAuthentication

@@ -32,6 +32,12 @@ public class DuendeDynamicAuthenticationService : IDynamicAuthenticationService
 	}
 
 	/// <summary>
+	/// The providers are kept in the identity server's own configuration store, which the console
+	/// always has, so dynamic authentication is always available (as the Duende store reports).
+	/// </summary>
+	public Task<bool> IsValid() => Task.FromResult(true);
+
+	/// <summary>
 	/// Results are marked as sorted, so callers should not re-sort them; the order comes from the
 	/// repository.
 	/// </summary>
