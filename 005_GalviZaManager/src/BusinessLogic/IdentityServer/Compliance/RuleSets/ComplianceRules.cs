@@ -1,3 +1,4 @@
+using GalviZa.Manager.BusinessLogic.Compliance.Extensions;
 using GalviZa.Manager.BusinessLogic.Compliance.Models;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.IdentityServer.Compliance.Models;
@@ -93,7 +94,7 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule AllowedGrantTypes { get; } = new()
     {
         RuleId = "AllowedGrantTypes",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "OAuth 2.1 clients must not use the implicit, hybrid, or resource owner password grant types.",
         LearnMoreUrl = OAuth21SectionUrl("name-grant-types"),
         MeetsRequirement = context =>
@@ -110,7 +111,7 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RequirePkce { get; } = new()
     {
         RuleId = "RequirePkce",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "Clients using the authorization code grant must require PKCE.",
         LearnMoreUrl = OAuth21SectionUrl("name-authorization-request"),
         IsApplicable = context => UsesAuthorizationCodeGrant(context.Client),
@@ -123,7 +124,7 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule AllowPlainTextPkce { get; } = new()
     {
         RuleId = "AllowPlainTextPkce",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "OAuth 2.1 prohibits the PKCE plain code challenge method for authorization code clients.",
         LearnMoreUrl = OAuth21SectionUrl("name-pkce-plain-code-challenge-m"),
         IsApplicable = context => UsesAuthorizationCodeGrant(context.Client),
@@ -136,10 +137,10 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RequireClientSecret { get; } = new()
     {
         RuleId = "RequireClientSecret",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "Confidential clients must authenticate with the authorization server at the token endpoint.",
         LearnMoreUrl = OAuth21SectionUrl("name-client-authentication-2"),
-        IsApplicable = context => ClientTypeGrouping.Confidential.Intersects(context.ClientTypeGrouping),
+        IsApplicable = context => ClientTypeGrouping.OidcConfidential.Intersects(context.ClientTypeGrouping),
         MeetsRequirement = context => context.Client.RequireClientSecret
     };
 
@@ -149,10 +150,10 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RefreshTokenUsage { get; } = new()
     {
         RuleId = "RefreshTokenUsage",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "Public clients using refresh tokens must use refresh-token rotation or sender-constrained refresh tokens.",
         LearnMoreUrl = OAuth21SectionUrl("name-refresh-token-recommendatio"),
-        IsApplicable = context => ClientTypeGrouping.Public.Intersects(context.ClientTypeGrouping)
+        IsApplicable = context => ClientTypeGrouping.OidcPublic.Intersects(context.ClientTypeGrouping)
                                   && context.Client.AllowOfflineAccess,
         MeetsRequirement = context => context.Client.RefreshTokenUsage == TokenUsage.OneTimeOnly
     };
@@ -163,7 +164,7 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RedirectUris { get; } = new()
     {
         RuleId = "RedirectUris",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "Authorization code clients must register at least one complete redirect URI.",
         LearnMoreUrl = OAuth21SectionUrl("name-registration-requirements"),
         IsApplicable = context => UsesAuthorizationCodeGrant(context.Client),
@@ -177,11 +178,11 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RequirePushedAuthorization { get; } = new()
     {
         RuleId = "RequirePushedAuthorization",
-        ResultLevel = ComplianceResultLevel.Warning,
+        ResultLevel = ComplianceResultLevel.Recommendation,
         Reason = "Pushed Authorization Requests (PAR) improve security by keeping authorization parameters off the front channel.",
         LearnMoreUrl = "https://datatracker.ietf.org/doc/html/rfc9126#section-2",
         IsApplicable = context => (UsesAuthorizationCodeGrant(context.Client) || UsesDeviceGrant(context.Client))
-            && ClientTypeGrouping.Confidential.Intersects(context.ClientTypeGrouping),
+            && ClientTypeGrouping.OidcConfidential.Intersects(context.ClientTypeGrouping),
         MeetsRequirement = context => context.Client.RequirePushedAuthorization
     };
 
@@ -191,10 +192,10 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule ClientSecrets { get; } = new()
     {
         RuleId = "ClientSecrets",
-        ResultLevel = ComplianceResultLevel.Warning,
+        ResultLevel = ComplianceResultLevel.Recommendation,
         Reason = "Shared secrets should not be used in favor of asymmetric cryptographic keys (e.g. mTLS or private key JWT).",
         LearnMoreUrl = OAuth21SectionUrl("name-other-authentication-method"),
-        IsApplicable = context => ClientTypeGrouping.Confidential.Intersects(context.ClientTypeGrouping),
+        IsApplicable = context => ClientTypeGrouping.OidcConfidential.Intersects(context.ClientTypeGrouping),
         MeetsRequirement = context => context.Client.ClientSecrets == null
                                       || !context.Client.ClientSecrets.Any(s =>
                                           string.Equals(s.Type, "SharedSecret", StringComparison.OrdinalIgnoreCase) || string.IsNullOrEmpty(s.Type))
@@ -206,10 +207,10 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule RequireDPoP { get; } = new()
     {
         RuleId = "RequireDPoP",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "FAPI 2.0 requires DPoP sender-constrained tokens.",
         LearnMoreUrl = Fapi20SectionUrl("5.3.3.1"),
-        IsApplicable = context => ClientTypeGrouping.Public.Intersects(context.ClientTypeGrouping),
+        IsApplicable = context => ClientTypeGrouping.OidcPublic.Intersects(context.ClientTypeGrouping),
         MeetsRequirement = context => context.Client.RequireDPoP
     };
 
@@ -260,7 +261,7 @@ public static class ComplianceRules
     public static IdentityServerComplianceRule Fapi20RequirePushedAuthorization { get; } = RequirePushedAuthorization with
     {
         RuleId = "RequirePushedAuthorization",
-        ResultLevel = ComplianceResultLevel.Error,
+        ResultLevel = ComplianceResultLevel.NonCompliant,
         Reason = "FAPI 2.0 authorization code clients must use Pushed Authorization Requests (PAR).",
         LearnMoreUrl = Fapi20SectionUrl("5.3.3.2"),
         IsApplicable = context => UsesAuthorizationCodeGrant(context.Client)

@@ -29,7 +29,7 @@ public class IdentityServerCustomRuleSetProvider : ComplianceRuleSetProvider<Due
         // Example: fail rule demonstration
         results.Add(new ComplianceRuleResult()
         {
-            Result = ComplianceResultLevel.Fail,
+            Result = ComplianceResultLevel.NonCompliant,
             RuleName = "Fail",
             Reason = "This rule is designed to always fail."
         });
