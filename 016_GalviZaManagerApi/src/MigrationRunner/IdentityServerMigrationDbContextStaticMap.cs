@@ -1,9 +1,7 @@
 using System;
 using FenriFen.Manager.Api.Hosting;
-using Duende.IdentityServer.EntityFramework;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Hosting;
-using IdentityServer4.EntityFramework;
 using Cydetra.Saml.EntityFramework;
 using Cydetra.WsFederation.EntityFramework;
 

@@ -2,7 +2,6 @@ using System.Data.Common;
 using System.Reflection;
 using System.Text;
 using Duende.IdentityServer.EntityFramework.DbContexts;
-using Duende.IdentityServer.EntityFramework.Storage;
 using GalviZa.Manager.Api.MigrationRunner.SchemaCheck;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.DbContexts;

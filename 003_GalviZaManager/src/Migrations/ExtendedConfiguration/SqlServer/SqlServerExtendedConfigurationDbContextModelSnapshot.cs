@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using Open.IdentityServer.Storage.Entities;
 
 namespace GalviZa.Manager.Migrations.ExtendedConfiguration.SqlServer
 {

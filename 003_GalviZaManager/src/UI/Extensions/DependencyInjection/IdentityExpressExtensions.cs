@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.DbContexts;
-using Open.IdentityServer.EntityFramework.Options;
-using Open.IdentityServer.Stores.Serialization;
+using Duende.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.Options;
+using Duende.IdentityServer.Stores.Serialization;
 using Cydetra.Enforcer.AspNetCore;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.DbContexts;
 using GalviZa.Manager.Api.Policy;
@@ -317,7 +317,7 @@ public static class IdentityExpressExtensions
         {
             services.AddScoped<IDynamicAuthenticationInternalController, DynamicAuthenticationInternalController>();
             services.AddScoped<IDynamicAuthenticationService, DynamicAuthenticationService>();
-            services.AddScoped<IDynamicAuthServiceMapper<Open.IdentityServer.EntityFramework.Entities.IdentityServerIdentityProvider>, DuendeDynamicAuthServiceMapper>();
+            services.AddScoped<IDynamicAuthServiceMapper<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider>, DuendeDynamicAuthServiceMapper>();
             services.AddScoped<IDynamicAuthStore, DuendeDynamicAuthStore>();
             services.AddScoped<IDynamicAuthUrlValidator, DynamicAuthUrlValidator>();
         }

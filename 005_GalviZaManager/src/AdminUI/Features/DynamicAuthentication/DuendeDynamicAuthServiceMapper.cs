@@ -3,9 +3,9 @@ using GalviZa.Manager.BusinessLogic.Models.Duende;
 
 namespace AdminUI.Features.DynamicAuthentication
 {
-    public class DuendeDynamicAuthServiceMapper : DuendeSamlDynamicAuthServiceMapper, IDynamicAuthServiceMapper<Open.IdentityServer.EntityFramework.Entities.IdentityServerIdentityProvider>
+    public class DuendeDynamicAuthServiceMapper : DuendeSamlDynamicAuthServiceMapper, IDynamicAuthServiceMapper<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider>
     {
-        public Open.IdentityServer.EntityFramework.Entities.IdentityServerIdentityProvider ToIdentityProviderEntity(DynamicAuthenticationModel dynamicAuthModel, Open.IdentityServer.EntityFramework.Entities.IdentityServerIdentityProvider? existingIdPEntity = null)
+        public global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider ToIdentityProviderEntity(DynamicAuthenticationModel dynamicAuthModel, global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider? existingIdPEntity = null)
         {
             IdentityProvider? existingIdP = null;
             if (existingIdPEntity != null)
@@ -94,7 +94,7 @@ namespace AdminUI.Features.DynamicAuthentication
             return identityProvider;
         }
 
-        public DynamicAuthenticationModel ToDynamicAuthModel(Open.IdentityServer.EntityFramework.Entities.IdentityServerIdentityProvider identityProviderEntity)
+        public DynamicAuthenticationModel ToDynamicAuthModel(global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider identityProviderEntity)
         {
             var identityProvider = IdentityProviderMappers.ToModel(identityProviderEntity);
 

@@ -1,6 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Shared.Models;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
+using IdentityServerIdentityProvider = Duende.IdentityServer.EntityFramework.Entities.IdentityProvider;
 
 namespace AdminUI.Features.DynamicAuthentication
 {

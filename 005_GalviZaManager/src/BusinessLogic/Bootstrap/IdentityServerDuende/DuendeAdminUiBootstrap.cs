@@ -13,7 +13,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 
 namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende;
 

@@ -35,7 +35,7 @@ public class DuendeOpenIdConnectBootstrap : IOpenIdConnectBootstrap
     {
         // The display name, description, flags and claims are copied from the library's standard
         // OpenId definition, so the seeded row matches the built-in scope.
-        var openIdResource = new Open.IdentityServer.Models.IdentityResources.OpenId();
+        var openIdResource = new global::Duende.IdentityServer.Models.IdentityResources.OpenId();
         // A new Id is generated on every call. Only the name checks below stop a second row from
         // being added.
         var openId = new DuendeIdentityResource
@@ -56,7 +56,7 @@ public class DuendeOpenIdConnectBootstrap : IOpenIdConnectBootstrap
         // model instead, before mapping.
         openIdEntity.NonEditable = true;
 
-        var profileResource = new Open.IdentityServer.Models.IdentityResources.Profile();
+        var profileResource = new global::Duende.IdentityServer.Models.IdentityResources.Profile();
         var profile = new DuendeIdentityResource
         {
             Id = Guid.NewGuid().ToString(),

@@ -1,6 +1,6 @@
 using System.Linq;
 using GalviZa.Manager.Models;
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 
@@ -11,7 +11,7 @@ public class DuendeApiResource : ApiResource
 {
     public DuendeApiResource()
     {
-        var ir = new Open.IdentityServer.Models.ApiResource();
+        var ir = new global::Duende.IdentityServer.Models.ApiResource();
         Name = ir.Name;
         DisplayName = ir.DisplayName;
         Enabled = ir.Enabled;

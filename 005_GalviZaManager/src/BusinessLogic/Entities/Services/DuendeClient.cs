@@ -1,7 +1,7 @@
 using System.Linq;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using GalviZa.Manager.Models;
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 
@@ -32,7 +32,7 @@ public sealed class DuendeClient : Client
     protected override void InitializeDefaults()
     {
         // A throwaway library instance, used only to read its default values.
-        var c = new global::Open.IdentityServer.Models.Client();
+        var c = new global::Duende.IdentityServer.Models.Client();
            
         Enabled = c.Enabled;
         ClientId = c.ClientId;

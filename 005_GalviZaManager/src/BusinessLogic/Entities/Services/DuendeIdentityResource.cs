@@ -9,7 +9,7 @@ public class DuendeIdentityResource : IdentityResource
     {
         // Defaults come from the EF entity rather than the model. A null UserClaims or Properties
         // stays null.
-        var ir = new Open.IdentityServer.EntityFramework.Entities.IdentityResource() ;
+        var ir = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource() ;
 
         Enabled = ir.Enabled;
         Name = ir.Name ;

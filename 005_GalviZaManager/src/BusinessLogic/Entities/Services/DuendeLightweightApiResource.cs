@@ -1,4 +1,4 @@
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 
@@ -7,7 +7,7 @@ public class DuendeLightweightApiResource: LightweightApiResource
     
     public DuendeLightweightApiResource()
     {
-        var ir = new global::Open.IdentityServer.Models.ApiResource() ;
+        var ir = new global::Duende.IdentityServer.Models.ApiResource() ;
         // Id starts empty and IsApiResource starts false until a caller sets them.
         Id = string.Empty;
         Name = ir.Name ;

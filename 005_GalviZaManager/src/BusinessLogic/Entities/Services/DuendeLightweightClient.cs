@@ -1,4 +1,4 @@
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 
@@ -6,7 +6,7 @@ public class DuendeLightweightClient: LightweightClient
 {
     public DuendeLightweightClient()
     {
-        var c = new global::Open.IdentityServer.Models.Client();
+        var c = new global::Duende.IdentityServer.Models.Client();
         
         // Id starts empty. DisplayName takes the library's ClientName default.
         Id = string.Empty; 

@@ -1,5 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 

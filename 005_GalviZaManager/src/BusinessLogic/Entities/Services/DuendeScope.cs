@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Open.IdentityServer.Models;
+using Duende.IdentityServer.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services;
 
@@ -7,7 +7,7 @@ public class DuendeScope : Scope
 {
     public DuendeScope()
     {
-        var scope = new global::Open.IdentityServer.Models.ApiScope() ;
+        var scope = new global::Duende.IdentityServer.Models.ApiScope() ;
 
         Name = scope.Name;
         DisplayName = scope.DisplayName;

@@ -1,12 +1,13 @@
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.DbContexts;
-using Open.IdentityServer.EntityFramework.Entities;
-using Open.IdentityServer.EntityFramework.Extensions;
-using Open.IdentityServer.EntityFramework.Options;
+using Duende.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Extensions;
+using Duende.IdentityServer.EntityFramework.Options;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Extensions;
 using Cydetra.WsFederation.EntityFramework.Entities;
 using Cydetra.WsFederation.EntityFramework.Extensions;
+using IdentityServerIdentityProvider = Duende.IdentityServer.EntityFramework.Entities.IdentityProvider;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 

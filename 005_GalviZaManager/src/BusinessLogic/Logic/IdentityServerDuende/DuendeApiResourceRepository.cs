@@ -12,7 +12,7 @@ using GalviZa.Manager.BusinessLogic.Shared.Interfaces.Identity;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using ApiResource = GalviZa.Manager.BusinessLogic.Entities.Services.ApiResource;
@@ -373,7 +373,7 @@ public class DuendeApiResourceRepository(
     /// only when the resources it covers are already tracked, or are tracked later, by this same
     /// context.
     /// </summary>
-    private async Task IncludeChildData(IQueryable<Open.IdentityServer.EntityFramework.Entities.ApiResource> query)
+    private async Task IncludeChildData(IQueryable<global::Duende.IdentityServer.EntityFramework.Entities.ApiResource> query)
     {
         await query
             .Include(x => x.Scopes)

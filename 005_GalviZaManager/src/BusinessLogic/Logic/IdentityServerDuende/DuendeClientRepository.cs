@@ -8,7 +8,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Shared;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -392,7 +392,7 @@ public class DuendeClientRepository : IClientRepository
     /// Clients loaded afterwards from this same context come back with the children already
     /// attached, so this must run before the clients are materialised and mapped.
     /// </summary>
-    private static async Task AddChildRelationships(IQueryable<Open.IdentityServer.EntityFramework.Entities.Client> clientsQuery)
+    private static async Task AddChildRelationships(IQueryable<global::Duende.IdentityServer.EntityFramework.Entities.Client> clientsQuery)
     {
         await clientsQuery.Include(x => x.AllowedGrantTypes).SelectMany(c => c.AllowedGrantTypes).LoadAsync();
         await clientsQuery.Include(x => x.RedirectUris).SelectMany(c => c.RedirectUris).LoadAsync();

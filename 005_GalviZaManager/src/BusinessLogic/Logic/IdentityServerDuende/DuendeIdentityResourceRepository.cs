@@ -7,7 +7,7 @@ using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 using IdentityResource = GalviZa.Manager.BusinessLogic.Entities.Services.IdentityResource;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
@@ -188,12 +188,12 @@ public class DuendeIdentityResourceRepository : IIdentityResourceRepository
 		existingEntity.ShowInDiscoveryDocument = entity.ShowInDiscoveryDocument;
 		// Both collections are replaced wholesale with new lists. A null input list sets the
 		// collection to null.
-		existingEntity.Properties = entity.Properties?.Select(x => new Open.IdentityServer.EntityFramework.Entities.IdentityResourceProperty()
+		existingEntity.Properties = entity.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty()
 		{
 			Key = x.Key,
 			Value = x.Value
 		}).ToList();
-		existingEntity.UserClaims = entity.UserClaims?.Select(x => new Open.IdentityServer.EntityFramework.Entities.IdentityResourceClaim()
+		existingEntity.UserClaims = entity.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim()
 		{
 			Type = x
 		}).ToList();

@@ -4,8 +4,8 @@ using GalviZa.Manager.BusinessLogic.Logic.Shared;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Open.IdentityServer.EntityFramework.DbContexts;
-using Open.IdentityServer.EntityFramework.Options;
+using Duende.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.Options;
 using System;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende

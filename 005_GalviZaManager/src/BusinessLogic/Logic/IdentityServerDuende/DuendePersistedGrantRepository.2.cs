@@ -4,7 +4,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.Interfaces;
+using Duende.IdentityServer.EntityFramework.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

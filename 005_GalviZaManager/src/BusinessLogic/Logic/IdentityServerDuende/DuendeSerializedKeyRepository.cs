@@ -3,7 +3,7 @@ using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.DbContexts;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -2,7 +2,7 @@ using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Features.IdentityServerManagement;
 using GalviZa.Manager.BusinessLogic.Logic.Shared;
 using Microsoft.Extensions.Configuration;
-using Open.IdentityServer.EntityFramework.Options;
+using Duende.IdentityServer.EntityFramework.Options;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 

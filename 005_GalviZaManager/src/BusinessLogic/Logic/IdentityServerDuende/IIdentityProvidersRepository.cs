@@ -1,7 +1,8 @@
 using GalviZa.Manager.BusinessLogic.Shared.Models;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using IdentityServerIdentityProvider = Duende.IdentityServer.EntityFramework.Entities.IdentityProvider;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 

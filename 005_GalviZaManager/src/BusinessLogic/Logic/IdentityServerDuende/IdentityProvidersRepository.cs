@@ -6,7 +6,8 @@ using AdminUI.Features.DynamicAuthentication;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
+using IdentityServerIdentityProvider = Duende.IdentityServer.EntityFramework.Entities.IdentityProvider;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
 {

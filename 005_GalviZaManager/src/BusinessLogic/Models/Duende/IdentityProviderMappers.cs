@@ -1,6 +1,7 @@
 using System.Text.Json;
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
+using IdentityServerIdentityProvider = Duende.IdentityServer.EntityFramework.Entities.IdentityProvider;
 
 namespace GalviZa.Manager.BusinessLogic.Models.Duende
 {

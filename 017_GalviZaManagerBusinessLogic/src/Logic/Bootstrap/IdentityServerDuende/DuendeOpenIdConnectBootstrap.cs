@@ -13,7 +13,6 @@ using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using GalviZa.Manager.BusinessLogic.Mappers;
 using Cydetra.CustomIdentity.Interfaces;
-using Claim = Duende.IdentityServer.EntityFramework.Entities.Claim;
 using IdentityResource = Duende.IdentityServer.Models.IdentityResource;
 using ApiResource = Duende.IdentityServer.Models.ApiResource;
 using ApiScope = Duende.IdentityServer.Models.ApiScope;

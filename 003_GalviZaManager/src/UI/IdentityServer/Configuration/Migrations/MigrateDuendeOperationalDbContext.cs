@@ -2,7 +2,7 @@ using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.UI.Configurations.Migrations;
 using Microsoft.EntityFrameworkCore;
-using Open.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.DbContexts;
 
 namespace GalviZa.Manager.UI.IdentityServer.Configuration.Migrations
 {

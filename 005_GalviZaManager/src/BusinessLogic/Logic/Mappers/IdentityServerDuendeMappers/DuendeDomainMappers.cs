@@ -1,17 +1,17 @@
 using System.Security.Claims;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using Open.IdentityServer.EntityFramework.Entities;
+using Duende.IdentityServer.EntityFramework.Entities;
 using ApiResource = GalviZa.Manager.BusinessLogic.Entities.Services.ApiResource;
 using Client = GalviZa.Manager.BusinessLogic.Entities.Client;
-using ClientSecret = Open.IdentityServer.EntityFramework.Entities.ClientSecret;
+using ClientSecret = Duende.IdentityServer.EntityFramework.Entities.ClientSecret;
 using PersistedGrant = GalviZa.Manager.BusinessLogic.Entities.Services.PersistedGrant;
 using Secret = GalviZa.Manager.BusinessLogic.Entities.Services.Secret;
-using DuendeApiResourceEntity = Open.IdentityServer.EntityFramework.Entities.ApiResource;
-using DuendeClientEntity = Open.IdentityServer.EntityFramework.Entities.Client;
-using DuendeLifecycleEntity = Open.IdentityServer.EntityFramework.Entities.IdentityServerKeyMaterial;
-using DuendePersistedGrantEntity = Open.IdentityServer.EntityFramework.Entities.PersistedGrant;
-using DuendeScopeEntity = Open.IdentityServer.EntityFramework.Entities.ApiScope;
+using DuendeApiResourceEntity = Duende.IdentityServer.EntityFramework.Entities.ApiResource;
+using DuendeClientEntity = Duende.IdentityServer.EntityFramework.Entities.Client;
+using DuendeLifecycleEntity = Duende.IdentityServer.EntityFramework.Entities.Key;
+using DuendePersistedGrantEntity = Duende.IdentityServer.EntityFramework.Entities.PersistedGrant;
+using DuendeScopeEntity = Duende.IdentityServer.EntityFramework.Entities.ApiScope;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 
@@ -26,9 +26,9 @@ public static class DuendeDomainMappers
     /// to the UTC time of mapping, not taken from the source. Claim and property lists that are
     /// null stay null.
     /// </summary>
-    public static Open.IdentityServer.EntityFramework.Entities.IdentityResource ToDuendeEntity(this GalviZa.Manager.BusinessLogic.Entities.Services.IdentityResource resource)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource ToDuendeEntity(this GalviZa.Manager.BusinessLogic.Entities.Services.IdentityResource resource)
     {
-        var entity = new Open.IdentityServer.EntityFramework.Entities.IdentityResource
+        var entity = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource
         {
             Enabled = resource.Enabled,
             Name = resource.Name,

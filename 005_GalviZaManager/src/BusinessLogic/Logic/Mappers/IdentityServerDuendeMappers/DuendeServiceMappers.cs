@@ -27,7 +27,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Combines the stored identity resource with its extended record. The extended record
         /// supplies Id and NormalizedName, and every other value comes from the stored entity.
         /// </summary>
-        public static IdentityResource ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.IdentityResource resource, ExtendedIdentityResource extendedResource)
+        public static IdentityResource ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource resource, ExtendedIdentityResource extendedResource)
         {
 
 
@@ -61,7 +61,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Copies only the key's metadata: id, version, creation time, algorithm and the two flags.
         /// The key data is not carried into the service model.
         /// </summary>
-        public static SerializedKey ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.IdentityServerKeyMaterial key)
+        public static SerializedKey ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.Key key)
         {
 
             if (key == null)
@@ -86,7 +86,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Builds a client from the stored entity plus its extended record. ClientType, Id, the
         /// normalized id and name, and Description come from the extended record.
         /// </summary>
-        public static Client ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.Client client, ExtendedClient extendedClient)
+        public static Client ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.Client client, ExtendedClient extendedClient)
         {
 
             // Both inputs are required. A null for either throws instead of returning null, unlike
@@ -168,7 +168,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Unlike the other entity overloads, a missing resource or extended record returns null,
         /// so callers must check the result.
         /// </summary>
-        public static ApiResource? ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.ApiResource resource, ExtendedApiResource extendedResource)
+        public static ApiResource? ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.ApiResource resource, ExtendedApiResource extendedResource)
         {
 
             if (resource == null || extendedResource == null)
@@ -208,7 +208,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Maps the full API scope with claims and properties. The two ToDuendeScope overloads
         /// below give a lighter view without them.
         /// </summary>
-        public static Scope ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.ApiScope apiScope)
+        public static Scope ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.ApiScope apiScope)
         {
             if (apiScope == null)
             {
@@ -231,7 +231,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
 
 
 
-        public static LightweightScope ToDuendeScope(this Open.IdentityServer.EntityFramework.Entities.ApiScope apiScope)
+        public static LightweightScope ToDuendeScope(this global::Duende.IdentityServer.EntityFramework.Entities.ApiScope apiScope)
         {
             if (apiScope == null)
             {
@@ -254,7 +254,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Same lightweight scope, plus the API resources and clients that refer to it. A null list
         /// becomes an empty one, so the result never holds null collections.
         /// </summary>
-        public static LightweightScope ToDuendeScope(this Open.IdentityServer.EntityFramework.Entities.ApiScope apiScope,
+        public static LightweightScope ToDuendeScope(this global::Duende.IdentityServer.EntityFramework.Entities.ApiScope apiScope,
             List<DuendeLightweightApiResource> resources, List<DuendeLightweightClient> clients)
         {
             if (apiScope == null)
@@ -353,7 +353,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// <summary>
         /// Copies every field, including the grant Data, into the service model.
         /// </summary>
-        public static PersistedGrant ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.PersistedGrant persistedGrant)
+        public static PersistedGrant ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.PersistedGrant persistedGrant)
         {
 
             if (persistedGrant == null)
@@ -409,7 +409,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
         /// Copies only the session's identifying fields and times. There is no null check, so a
         /// null session throws.
         /// </summary>
-        public static ServerSideSession ToDuendeService(this Open.IdentityServer.EntityFramework.Entities.IdentityServerServerSideSessions session)
+        public static ServerSideSession ToDuendeService(this global::Duende.IdentityServer.EntityFramework.Entities.ServerSideSession session)
         {
             return new ServerSideSession
             {
