@@ -21,10 +21,6 @@ namespace Duende.IdentityServer
         public static class SecretTypes
         {
             public const string SharedSecret = "SharedSecret";
-            public const string X509CertificateThumbprint = "X509Thumbprint";
-            public const string X509CertificateName = "X509Name";
-            public const string X509CertificateBase64 = "X509CertificateBase64";
-            public const string JsonWebKey = "JWK";
         }
 
         public static class StandardScopes
@@ -32,8 +28,6 @@ namespace Duende.IdentityServer
             public const string OpenId = "openid";
             public const string Profile = "profile";
             public const string Email = "email";
-            public const string Address = "address";
-            public const string Phone = "phone";
         }
     }
 }
@@ -61,7 +55,6 @@ namespace Duende.IdentityServer.Models
         public const string Hybrid = "hybrid";
         public const string AuthorizationCode = "authorization_code";
         public const string ClientCredentials = "client_credentials";
-        public const string ResourceOwnerPassword = "password";
         public const string DeviceFlow = "urn:ietf:params:oauth:grant-type:device_code";
 #if !IS4
         public const string Ciba = "urn:openid:params:grant-type:ciba";
@@ -75,7 +68,6 @@ namespace Duende.IdentityServer.Models
         public static ICollection<string> Code => new[] { GrantType.AuthorizationCode };
         public static ICollection<string> Hybrid => new[] { GrantType.Hybrid };
         public static ICollection<string> ClientCredentials => new[] { GrantType.ClientCredentials };
-        public static ICollection<string> ResourceOwnerPassword => new[] { GrantType.ResourceOwnerPassword };
         public static ICollection<string> DeviceFlow => new[] { GrantType.DeviceFlow };
 #if !IS4
         public static ICollection<string> CIBA => new[] { GrantType.Ciba };
@@ -84,21 +76,10 @@ namespace Duende.IdentityServer.Models
 
     public class Secret
     {
-        public Secret()
-        {
-            Type = IdentityServerConstants.SecretTypes.SharedSecret;
-        }
-
-        public Secret(string value, DateTime? expiration = null) : this()
-        {
-            Value = value;
-            Expiration = expiration;
-        }
-
         public string Description { get; set; }
         public string Value { get; set; }
         public DateTime? Expiration { get; set; }
-        public string Type { get; set; }
+        public string Type { get; set; } = IdentityServerConstants.SecretTypes.SharedSecret;
     }
 
     public class ClientClaim
@@ -115,7 +96,6 @@ namespace Duende.IdentityServer.Models
 
         public string Type { get; set; }
         public string Value { get; set; }
-        public string ValueType { get; set; } = System.Security.Claims.ClaimValueTypes.String;
     }
 
     public class Client
@@ -226,14 +206,6 @@ namespace Duende.IdentityServer.Models
                 Emphasize = true;
             }
         }
-
-        public class Email : IdentityResource
-        {
-            public Email() : base(IdentityServerConstants.StandardScopes.Email, "Your email address", new[] { "email", "email_verified" })
-            {
-                Emphasize = true;
-            }
-        }
     }
 
     public class ApiResource
@@ -245,16 +217,6 @@ namespace Duende.IdentityServer.Models
         public bool ShowInDiscoveryDocument { get; set; } = true;
         public ICollection<string> UserClaims { get; set; } = new HashSet<string>();
         public IDictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
-
-        public ApiResource()
-        {
-        }
-
-        public ApiResource(string name, string displayName = null)
-        {
-            Name = name;
-            DisplayName = displayName;
-        }
 
 #if !IS4
         public bool RequireResourceIndicator { get; set; }
@@ -273,16 +235,6 @@ namespace Duende.IdentityServer.Models
         public bool ShowInDiscoveryDocument { get; set; } = true;
         public ICollection<string> UserClaims { get; set; } = new HashSet<string>();
         public IDictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
-
-        public ApiScope()
-        {
-        }
-
-        public ApiScope(string name, string displayName = null)
-        {
-            Name = name;
-            DisplayName = displayName;
-        }
 
         public bool Required { get; set; }
         public bool Emphasize { get; set; }

@@ -306,7 +306,6 @@ namespace Duende.IdentityServer.EntityFramework.Entities
         public string Id { get; set; }
         public int Version { get; set; }
         public DateTime Created { get; set; }
-        public string Use { get; set; }
         public string Algorithm { get; set; }
         public bool IsX509Certificate { get; set; }
         public bool DataProtected { get; set; }
@@ -316,7 +315,6 @@ namespace Duende.IdentityServer.EntityFramework.Entities
     public class ServerSideSession
     {
         public long Id { get; set; }
-        public string Key { get; set; }
         public string Scheme { get; set; }
         public string SubjectId { get; set; }
         public string SessionId { get; set; }
@@ -324,7 +322,6 @@ namespace Duende.IdentityServer.EntityFramework.Entities
         public DateTime Created { get; set; }
         public DateTime Renewed { get; set; }
         public DateTime? Expires { get; set; }
-        public string Data { get; set; }
     }
 
     public class IdentityProvider

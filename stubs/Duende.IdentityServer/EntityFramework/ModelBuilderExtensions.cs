@@ -271,23 +271,18 @@ namespace Duende.IdentityServer.EntityFramework.Extensions
             {
                 key.ToTable("Keys", schema);
                 key.HasKey(x => x.Id);
-                key.Property(x => x.Use);
                 key.Property(x => x.Algorithm).HasMaxLength(100).IsRequired();
                 key.Property(x => x.Data).IsRequired();
-                key.HasIndex(x => x.Use);
             });
 
             modelBuilder.Entity<ServerSideSession>(session =>
             {
                 session.ToTable("ServerSideSessions", schema);
                 session.HasKey(x => x.Id);
-                session.Property(x => x.Key).HasMaxLength(100).IsRequired();
                 session.Property(x => x.Scheme).HasMaxLength(100).IsRequired();
                 session.Property(x => x.SubjectId).HasMaxLength(100).IsRequired();
                 session.Property(x => x.SessionId).HasMaxLength(100);
                 session.Property(x => x.DisplayName).HasMaxLength(100);
-                session.Property(x => x.Data).IsRequired();
-                session.HasIndex(x => x.Key).IsUnique();
                 session.HasIndex(x => x.SubjectId);
                 session.HasIndex(x => x.SessionId);
                 session.HasIndex(x => x.DisplayName);
