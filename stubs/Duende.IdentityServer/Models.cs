@@ -9,7 +9,7 @@ namespace IdentityServer4
 namespace Duende.IdentityServer
 #endif
 {
-    public static class IdentityServerConstants
+    public static partial class IdentityServerConstants
     {
         public static class ProtocolTypes
         {

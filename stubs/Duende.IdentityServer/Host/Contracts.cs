@@ -1,16 +1,25 @@
-// Stand-in for the identity server host's services, stores and their data types that the SAML plug-ins call (Duende IdentityServer); the host that loads a plug-in hands in their implementations.
-#if !IS4
+// Stand-in for the identity server host's services, stores and their data types that the SAML plug-ins call (Duende IdentityServer, and IdentityServer4 4.x where built with IS4); the host that loads a plug-in hands in their implementations.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Security.Claims;
 using System.Threading.Tasks;
+#if IS4
+using IdentityServer4.Events;
+using IdentityServer4.Models;
+using IdentityServer4.Validation;
+#else
 using Duende.IdentityServer.Events;
 using Duende.IdentityServer.Models;
 using Duende.IdentityServer.Validation;
+#endif
 using Microsoft.IdentityModel.Tokens;
 
+#if IS4
+namespace IdentityServer4.Models
+#else
 namespace Duende.IdentityServer.Models
+#endif
 {
     /// <summary>A message kept in a message store, with the time it was made.</summary>
     public class Message<TModel>
@@ -99,6 +108,9 @@ namespace Duende.IdentityServer.Models
 
     public class AuthorizationRequest
     {
+#if IS4
+        public string ClientId { get; set; }
+#endif
         public Client Client { get; set; }
         public string RedirectUri { get; set; }
     }
@@ -117,7 +129,11 @@ namespace Duende.IdentityServer.Models
     }
 }
 
+#if IS4
+namespace IdentityServer4.Validation
+#else
 namespace Duende.IdentityServer.Validation
+#endif
 {
     public class ValidationResult
     {
@@ -131,6 +147,10 @@ namespace Duende.IdentityServer.Validation
         public Client Client { get; set; }
         public ClaimsPrincipal Subject { get; set; }
         public string SessionId { get; set; }
+#if IS4
+        public NameValueCollection Raw { get; set; }
+        public Configuration.IdentityServerOptions Options { get; set; }
+#endif
     }
 
     public class ValidatedEndSessionRequest : ValidatedRequest
@@ -149,7 +169,11 @@ namespace Duende.IdentityServer.Validation
     }
 }
 
+#if IS4
+namespace IdentityServer4.Events
+#else
 namespace Duende.IdentityServer.Events
+#endif
 {
     public abstract class Event
     {
@@ -186,7 +210,11 @@ namespace Duende.IdentityServer.Events
     }
 }
 
+#if IS4
+namespace IdentityServer4.Services
+#else
 namespace Duende.IdentityServer.Services
+#endif
 {
     public interface IEventService
     {
@@ -244,7 +272,11 @@ namespace Duende.IdentityServer.Services
     }
 }
 
+#if IS4
+namespace IdentityServer4.Stores
+#else
 namespace Duende.IdentityServer.Stores
+#endif
 {
     public interface IClientStore
     {
@@ -272,12 +304,14 @@ namespace Duende.IdentityServer.Stores
         Task<Message<TModel>> ReadAsync(string value);
     }
 
+#if !IS4
     public interface IIdentityProviderStore
     {
         Task<IEnumerable<IdentityProviderName>> GetAllSchemeNamesAsync();
 
         Task<IdentityProvider> GetBySchemeAsync(string scheme);
     }
+#endif
 }
 
 namespace Microsoft.Extensions.DependencyInjection
@@ -288,4 +322,3 @@ namespace Microsoft.Extensions.DependencyInjection
         IServiceCollection Services { get; }
     }
 }
-#endif

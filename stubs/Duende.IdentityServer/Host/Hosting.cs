@@ -1,27 +1,48 @@
-// Stand-in for the identity server host's options, dynamic provider hooks and end-session result that the SAML plug-ins call (Duende IdentityServer).
-#if !IS4
+// Stand-in for the identity server host's options, dynamic provider hooks and end-session result that the SAML plug-ins call (Duende IdentityServer; its options also for IdentityServer4 4.x where built with IS4).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+#if IS4
+using IdentityServer4.Configuration;
+using IdentityServer4.Models;
+using IdentityServer4.Stores;
+using IdentityServer4.Validation;
+#else
 using Duende.IdentityServer.Configuration;
 using Duende.IdentityServer.Models;
 using Duende.IdentityServer.Stores;
 using Duende.IdentityServer.Validation;
+#endif
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
+#if IS4
+namespace IdentityServer4.Configuration
+#else
 namespace Duende.IdentityServer.Configuration
+#endif
 {
     public class IdentityServerOptions
     {
         public UserInteractionOptions UserInteraction { get; set; } = new UserInteractionOptions();
+#if IS4
+        public AuthenticationOptions Authentication { get; set; } = new AuthenticationOptions();
+#else
         public DynamicProviderOptions DynamicProviders { get; set; } = new DynamicProviderOptions();
+#endif
     }
 
+#if IS4
+    public class AuthenticationOptions
+    {
+        public bool RequireAuthenticatedUserForSignOutMessage { get; set; }
+    }
+
+#endif
     /// <summary>Where the host's sign-in, sign-out and error pages are, and the names of their query parameters.</summary>
     public class UserInteractionOptions
     {
@@ -32,6 +53,8 @@ namespace Duende.IdentityServer.Configuration
         public string ErrorUrl { get; set; } = "/home/error";
         public string ErrorIdParameter { get; set; } = "errorId";
     }
+
+#if !IS4
 
     /// <summary>The kinds of provider that can be added at run time, by their stored type name.</summary>
     public class DynamicProviderOptions
@@ -52,7 +75,9 @@ namespace Duende.IdentityServer.Configuration
 
         private record DynamicProviderType(Type HandlerType, Type OptionsType, Type IdentityProviderType);
     }
+#endif
 }
+#if !IS4
 
 namespace Duende.IdentityServer.Hosting.DynamicProviders
 {
