@@ -11,7 +11,7 @@ public class DuendeApiResource : ApiResource
 {
     public DuendeApiResource() : base()
     {
-        var ir = new Duende.IdentityServer.Models.ApiResource();
+        var ir = new global::Duende.IdentityServer.Models.ApiResource();
         this.Name = ir.Name;
         this.DisplayName = ir.DisplayName;
         this.Enabled = ir.Enabled;

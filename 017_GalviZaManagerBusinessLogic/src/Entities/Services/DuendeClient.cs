@@ -48,7 +48,7 @@ public sealed class DuendeClient
 
 		// A fresh Duende client serves only as the source of default values; it is created once
 		// and never stored.
-		var obj = new Duende.IdentityServer.Models.Client();
+		var obj = new global::Duende.IdentityServer.Models.Client();
 
 		this.Enabled = obj.Enabled;
 		this.ClientId = obj.ClientId;

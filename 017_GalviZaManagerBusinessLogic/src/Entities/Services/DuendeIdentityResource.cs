@@ -17,7 +17,7 @@ public class DuendeIdentityResource : IdentityResource
     {
 		// This default resource comes from the Entity Framework entity rather than the model type.
 		// Its UserClaims and Properties are guarded with ?., so either may end up null here.
-		var obj = new Duende.IdentityServer.EntityFramework.Entities.IdentityResource();
+		var obj = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource();
 
         this.Enabled = obj.Enabled;
         this.Name = obj.Name;

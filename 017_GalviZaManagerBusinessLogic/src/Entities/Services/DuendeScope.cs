@@ -16,7 +16,7 @@ public class DuendeScope : Scope
   {
     // The default values come from Duende's ApiScope model. A null UserClaims or Properties is
     // replaced with an empty collection, so neither is ever null after construction.
-    var obj = new Duende.IdentityServer.Models.ApiScope();
+    var obj = new global::Duende.IdentityServer.Models.ApiScope();
 
     Name = obj.Name;
     DisplayName = obj.DisplayName;

@@ -36,7 +36,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
         {
             // The values are copied from Duende's built-in OpenId resource so the seeded record
             // matches the library defaults. Each call draws a new GUID Id.
-            var openidModel = new Duende.IdentityServer.Models.IdentityResources.OpenId();
+            var openidModel = new global::Duende.IdentityServer.Models.IdentityResources.OpenId();
             var openId = new IdentityResource
             {
                 Id = System.Guid.NewGuid().ToString(),
@@ -57,7 +57,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             // model before mapping.
             openIdEntity.NonEditable = true;
 
-            var profileModel = new Duende.IdentityServer.Models.IdentityResources.Profile();
+            var profileModel = new global::Duende.IdentityServer.Models.IdentityResources.Profile();
             var profile = new IdentityResource
             {
                 Id = System.Guid.NewGuid().ToString(),

@@ -33,7 +33,7 @@ public class DuendeAllConfigurationDbContext : DuendeExtendedConfigurationDbCont
     public DbSet<ApiResource> ApiResources { get; set; }
     public DbSet<ApiScope> ApiScopes { get; set; }
     
-    public DbSet<Duende.IdentityServer.EntityFramework.Entities.IdentityProvider> IdentityProviders { get; set; }
+    public DbSet<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider> IdentityProviders { get; set; }
     public DbSet<ServiceProvider> ServiceProviders { get; set; }
     public DbSet<RelyingParty> RelyingParties { get; set; }
     public DbSet<CydetraIdentityProviderEntity> Schemes { get; set; }

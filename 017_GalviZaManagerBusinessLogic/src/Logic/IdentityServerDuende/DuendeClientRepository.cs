@@ -311,14 +311,14 @@ public class DuendeClientRepository : IClientRepository
 
         // Each child collection is replaced with freshly built entities instead of being merged
         // with the existing rows.
-        existingClient.AllowedGrantTypes = entity.AllowedGrantTypes.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList();
-        existingClient.RedirectUris = entity.RedirectUris.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList();
-        existingClient.PostLogoutRedirectUris = entity.PostLogoutRedirectUris.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList();
-        existingClient.AllowedScopes = entity.AllowedScopes.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList();
-        existingClient.AllowedCorsOrigins = entity.AllowedCorsOrigins.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList();
-        existingClient.IdentityProviderRestrictions = entity.IdentityProviderRestrictions.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList();
-        existingClient.Claims = entity.Claims.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList();
-        existingClient.Properties = entity.Properties.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList();
+        existingClient.AllowedGrantTypes = entity.AllowedGrantTypes.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList();
+        existingClient.RedirectUris = entity.RedirectUris.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList();
+        existingClient.PostLogoutRedirectUris = entity.PostLogoutRedirectUris.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList();
+        existingClient.AllowedScopes = entity.AllowedScopes.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList();
+        existingClient.AllowedCorsOrigins = entity.AllowedCorsOrigins.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList();
+        existingClient.IdentityProviderRestrictions = entity.IdentityProviderRestrictions.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList();
+        existingClient.Claims = entity.Claims.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList();
+        existingClient.Properties = entity.Properties.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList();
         // Stored as a single comma-separated string, e.g. ["RS256","ES256"] becomes "RS256,ES256".
         existingClient.AllowedIdentityTokenSigningAlgorithms = string.Join(',', entity.AllowedIdentityTokenSigningAlgorithms);
         // Secrets are stored exactly as passed in, with no hashing step like the one in Add.

@@ -182,8 +182,8 @@ public class DuendeIdentityResourceRepository : IIdentityResourceRepository
 	    existingEntity.ShowInDiscoveryDocument = entity.ShowInDiscoveryDocument;
 	    // Properties and user claims are replaced as a whole. A null list on the input sets null
 	    // instead of keeping the existing items.
-	    existingEntity.Properties = entity.Properties?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty{ Key = x.Key, Value = x.Value }).ToList();
-	    existingEntity.UserClaims = entity.UserClaims?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim { Type = x }).ToList();
+	    existingEntity.Properties = entity.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty{ Key = x.Key, Value = x.Value }).ToList();
+	    existingEntity.UserClaims = entity.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim { Type = x }).ToList();
 	    // Read from the injected TimeProvider, so the stored time follows whatever clock is
 	    // registered.
 	    existingEntity.Updated = this.timeProvider.GetUtcNow().UtcDateTime;

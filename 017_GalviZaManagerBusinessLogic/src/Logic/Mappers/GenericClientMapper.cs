@@ -27,7 +27,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers
                 ClientUri = input.ClientUri,
                 LogoUri = input.LogoUri,
                 Description = input.Description,
-                ProtocolType = Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.OpenIdConnect,
+                ProtocolType = global::Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.OpenIdConnect,
                 RequireConsent = input.RequireConsent,
             };
             // Null lists become empty sets, and repeated entries collapse to one.
@@ -80,11 +80,11 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers
 
                 // Only the protocol changes; grant types, scopes and URIs are left as set above.
                 case GenericClientType.Saml:
-                    cl.ProtocolType = Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.Saml2p;
+                    cl.ProtocolType = global::Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.Saml2p;
                     break;
 
                 case GenericClientType.WsFed:
-                    cl.ProtocolType = Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.WsFederation;
+                    cl.ProtocolType = global::Duende.IdentityServer.IdentityServerConstants.ProtocolTypes.WsFederation;
                     cl.RedirectUris = new HashSet<string>(input.RedirectUris ?? new List<string>());
                     break;
                 

@@ -51,7 +51,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServerDuende
         /// </summary>
         public async Task Initialize()
         {
-            var openIdDuende  = new Duende.IdentityServer.Models.IdentityResources.OpenId();
+            var openIdDuende  = new global::Duende.IdentityServer.Models.IdentityResources.OpenId();
             // Copies the library's standard openid definition field by field into the tool's own
             // resource type, under a fresh GUID for the Id.
             var openId    = new DuendeIdentityResource
@@ -72,7 +72,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServerDuende
             // resource itself before conversion.
             openIdEntityDuende.NonEditable = true;
 
-            var profileDuende = new Duende.IdentityServer.Models.IdentityResources.Profile();
+            var profileDuende = new global::Duende.IdentityServer.Models.IdentityResources.Profile();
             var profile    = new DuendeIdentityResource
             {
                 Id = Guid.NewGuid().ToString(),

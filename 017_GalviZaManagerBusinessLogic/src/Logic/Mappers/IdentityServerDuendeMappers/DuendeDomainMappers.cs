@@ -11,12 +11,12 @@ public static class DuendeDomainMappers
     /// Builds a new database entity with no Id, so saving it inserts a row rather than updating an
     /// existing one.
     /// </summary>
-    public static Duende.IdentityServer.EntityFramework.Entities.IdentityResource? ToDuendeEntity(this Entities.Services.IdentityResource resource)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource? ToDuendeEntity(this Entities.Services.IdentityResource resource)
     {
         // Only Emphasize and ShowInDiscoveryDocument get defaults when unset (false and true); the
         // other flags copy straight across. A null resource still throws on the first member read,
         // because the null-conditional reads come later in the initializer.
-        var dupeResource = new Duende.IdentityServer.EntityFramework.Entities.IdentityResource
+        var dupeResource = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource
         {
             Enabled = resource.Enabled,
             Name = resource.Name,
@@ -25,8 +25,8 @@ public static class DuendeDomainMappers
             Required = resource.Required,
             Emphasize = resource?.Emphasize ?? false,
             ShowInDiscoveryDocument = resource?.ShowInDiscoveryDocument ?? true,
-            UserClaims = resource?.UserClaims?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim { Type = x }).ToList(),
-            Properties = resource?.Properties?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty { Key = x.Key, Value = x.Value }).ToList(),
+            UserClaims = resource?.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim { Type = x }).ToList(),
+            Properties = resource?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty { Key = x.Key, Value = x.Value }).ToList(),
             Created = DateTime.UtcNow,
             NonEditable = resource.NonEditable
         };
@@ -34,47 +34,47 @@ public static class DuendeDomainMappers
         return dupeResource;
     }
 
-    public static Duende.IdentityServer.EntityFramework.Entities.ApiResource? ToDuendeEntity(this Entities.Services.ApiResource resource)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.ApiResource? ToDuendeEntity(this Entities.Services.ApiResource resource)
     {
         if (resource == null) return null;
         // The cast yields null unless the runtime type is DuendeApiResource, and every member read
         // below then throws; callers must pass that subtype.
         var newResource = resource as DuendeApiResource;
 
-        var dupeResource = new Duende.IdentityServer.EntityFramework.Entities.ApiResource
+        var dupeResource = new global::Duende.IdentityServer.EntityFramework.Entities.ApiResource
         {
             Name = newResource.Name,
             DisplayName = newResource.DisplayName,
             Description = newResource.Description,
             RequireResourceIndicator = newResource.RequireResourceIndicator,
             Enabled = newResource.Enabled,
-            Scopes = newResource.Scopes?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ApiResourceScope { Scope = x }).ToList(),
+            Scopes = newResource.Scopes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceScope { Scope = x }).ToList(),
             Secrets = newResource.ApiSecrets?.Select(x => x.ToDuendeApiSecret()).ToList(),
-            UserClaims = newResource.UserClaims?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ApiResourceClaim { Type = x }).ToList(),
+            UserClaims = newResource.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceClaim { Type = x }).ToList(),
             NonEditable = newResource.NonEditable,
 
             AllowedAccessTokenSigningAlgorithms = newResource.AllowedAccessTokenSigningAlgorithms != null
                 ? string.Join(",", newResource.AllowedAccessTokenSigningAlgorithms)
                 : null,
-            Properties = newResource?.Properties?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ApiResourceProperty { Key = x.Key, Value = x.Value }).ToList()
+            Properties = newResource?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceProperty { Key = x.Key, Value = x.Value }).ToList()
         };
 
         return dupeResource;
     }
 
-    public static Duende.IdentityServer.EntityFramework.Entities.Client? ToDuendeEntity(this Entities.Services.Client client)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.Client? ToDuendeEntity(this Entities.Services.Client client)
     {
         if (client == null) return null;
         // Only a DuendeClient maps; any other Client subtype makes the cast null and the
         // initializer throws on the first member read.
         var newClient = client as DuendeClient;
 
-        var dupeClient = new Duende.IdentityServer.EntityFramework.Entities.Client
+        var dupeClient = new global::Duende.IdentityServer.EntityFramework.Entities.Client
         {
             ClientId = newClient.ClientId,
             ClientName = newClient.ClientName,
             Enabled = newClient.Enabled,
-            AllowedGrantTypes = newClient.AllowedGrantTypes?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList(),
+            AllowedGrantTypes = newClient.AllowedGrantTypes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList(),
             AbsoluteRefreshTokenLifetime = newClient.AbsoluteRefreshTokenLifetime,
             AccessTokenLifetime = newClient.AccessTokenLifetime,
             AccessTokenType = (int)newClient.AccessTokenType,
@@ -83,24 +83,24 @@ public static class DuendeDomainMappers
             AllowPlainTextPkce = newClient.AllowPlainTextPkce,
             EnableLocalLogin = newClient.EnableLocalLogin,
             IdentityTokenLifetime = newClient.IdentityTokenLifetime,
-            AllowedScopes = newClient.AllowedScopes?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList(),
+            AllowedScopes = newClient.AllowedScopes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList(),
             ClientSecrets = newClient.ClientSecrets?.Select(x => x.ToDuendeClientSecret()).ToList(),
             AlwaysSendClientClaims = newClient.AlwaysSendClientClaims,
             AllowRememberConsent = newClient.AllowRememberConsent,
-            AllowedCorsOrigins = newClient.AllowedCorsOrigins?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList(),
+            AllowedCorsOrigins = newClient.AllowedCorsOrigins?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList(),
             AlwaysIncludeUserClaimsInIdToken = newClient.AlwaysIncludeUserClaimsInIdToken,
             AuthorizationCodeLifetime = newClient.AuthorizationCodeLifetime,
-            Claims = newClient.Claims?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList(),
+            Claims = newClient.Claims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList(),
             ClientClaimsPrefix = newClient.ClientClaimsPrefix,
             ClientUri = newClient.ClientUri,
             FrontChannelLogoutSessionRequired = newClient.FrontChannelLogoutSessionRequired,
             FrontChannelLogoutUri = newClient.FrontChannelLogoutUri,
-            IdentityProviderRestrictions = newClient.IdentityProviderRestrictions?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList(),
+            IdentityProviderRestrictions = newClient.IdentityProviderRestrictions?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList(),
             IncludeJwtId = newClient.IncludeJwtId,
             LogoUri = newClient.LogoUri,
-            PostLogoutRedirectUris = newClient.PostLogoutRedirectUris?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList(),
+            PostLogoutRedirectUris = newClient.PostLogoutRedirectUris?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList(),
             ProtocolType = newClient.ProtocolType,
-            RedirectUris = newClient.RedirectUris?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList(),
+            RedirectUris = newClient.RedirectUris?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList(),
             RefreshTokenExpiration = (int)newClient.RefreshTokenExpiration,
             RefreshTokenUsage = (int)newClient.RefreshTokenUsage,
             RequireClientSecret = newClient.RequireClientSecret,
@@ -113,7 +113,7 @@ public static class DuendeDomainMappers
             ConsentLifetime = newClient.ConsentLifetime,
             PairWiseSubjectSalt = newClient.PairWiseSubjectSalt,
             BackChannelLogoutSessionRequired = newClient.BackChannelLogoutSessionRequired,
-            Properties = newClient.Properties?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList(),
+            Properties = newClient.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList(),
             UserSsoLifetime = newClient.UserSsoLifetime,
             Updated = newClient.Updated,
             LastAccessed = newClient.LastAccessed,
@@ -140,9 +140,9 @@ public static class DuendeDomainMappers
     /// Copies the grant field by field with no defaults; Data stays in whatever serialized form the
     /// source holds.
     /// </summary>
-    public static Duende.IdentityServer.EntityFramework.Entities.PersistedGrant ToDuendeEntity(this Entities.Services.PersistedGrant grant)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.PersistedGrant ToDuendeEntity(this Entities.Services.PersistedGrant grant)
     {
-        return new Duende.IdentityServer.EntityFramework.Entities.PersistedGrant
+        return new global::Duende.IdentityServer.EntityFramework.Entities.PersistedGrant
         {
             Key = grant.Key,
             Type = grant.Type,
@@ -161,9 +161,9 @@ public static class DuendeDomainMappers
     /// Unlike identity resources, Created is not set here, so it keeps the entity's own default. A
     /// null scope throws on the first member read.
     /// </summary>
-    public static Duende.IdentityServer.EntityFramework.Entities.ApiScope? ToDuendeEntity(this Entities.Services.Scope scope)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.ApiScope? ToDuendeEntity(this Entities.Services.Scope scope)
     {
-        var dupeScope = new Duende.IdentityServer.EntityFramework.Entities.ApiScope
+        var dupeScope = new global::Duende.IdentityServer.EntityFramework.Entities.ApiScope
         {
             Description = scope.Description,
             DisplayName = scope.DisplayName,
@@ -171,8 +171,8 @@ public static class DuendeDomainMappers
             Name = scope.Name,
             Required = scope.Required,
             ShowInDiscoveryDocument = scope.ShowInDiscoveryDocument,
-            UserClaims = scope.UserClaims?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim { Type = x }).ToList(),
-            Properties = scope?.Properties?.Select(x => new Duende.IdentityServer.EntityFramework.Entities.ApiScopeProperty { Key = x.Key, Value= x.Value }).ToList(),
+            UserClaims = scope.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim { Type = x }).ToList(),
+            Properties = scope?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeProperty { Key = x.Key, Value= x.Value }).ToList(),
         };
 
         return dupeScope;
@@ -182,9 +182,9 @@ public static class DuendeDomainMappers
     /// Copies key material unchanged; DataProtected reports whether Data is already protected, and
     /// this mapper neither protects nor unprotects it.
     /// </summary>
-    public static Duende.IdentityServer.EntityFramework.Entities.Key ToDuendeEntity(this Entities.Services.SerializedKey key)
+    public static global::Duende.IdentityServer.EntityFramework.Entities.Key ToDuendeEntity(this Entities.Services.SerializedKey key)
     {
-        return new Duende.IdentityServer.EntityFramework.Entities.Key
+        return new global::Duende.IdentityServer.EntityFramework.Entities.Key
         {
             Id = key.Id,
             Version = key.Version,

@@ -44,7 +44,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
 
             // A fresh store entity is built only to read its default flags, so new identity
             // resources pick up the store's defaults instead of hard-coded values.
-            var entity = new Duende.IdentityServer.EntityFramework.Entities.IdentityResource();
+            var entity = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource();
 
             return new DuendeIdentityResource
             {

@@ -30,9 +30,9 @@ namespace GalviZa.Manager.UI.Hosting.IdentityServerDuende
            IMigrationDbContextOptionsFactory<SamlConfigurationDbContext> samlConfigurationMigrationDbContextOptionsFactory,
            IMigrationDbContextOptionsFactory<WsFederationConfigurationDbContext> wsFedConfigurationmigrationDbContextOptionsFactory,
            IMigrationDbContextOptionsFactory<DataProtectionKeyDbContext> dataProtectionKeyMigrationDbContextOptionsFactory,
-           IMigrationDbContextOptionsFactory<Duende.IdentityServer.EntityFramework.DbContexts.ConfigurationDbContext> duendeConfigurationMigrationDbContextOptionsFactory,
+           IMigrationDbContextOptionsFactory<global::Duende.IdentityServer.EntityFramework.DbContexts.ConfigurationDbContext> duendeConfigurationMigrationDbContextOptionsFactory,
            IMigrationDbContextOptionsFactory<DuendeExtendedConfigurationDbContext> duendeExtendedConfigurationMigrationDbContextOptionsFactory,
-           IMigrationDbContextOptionsFactory<Duende.IdentityServer.EntityFramework.DbContexts.PersistedGrantDbContext> duendeOperationalMigrationDbContextOptionsFactory)
+           IMigrationDbContextOptionsFactory<global::Duende.IdentityServer.EntityFramework.DbContexts.PersistedGrantDbContext> duendeOperationalMigrationDbContextOptionsFactory)
             : base(auditMigrationDbContextOptionsFactory,
                   ideMigrationDbContextOptionsFactory,
                   samlArtifactMigrationDbContextOptionsFactory,
@@ -50,8 +50,8 @@ namespace GalviZa.Manager.UI.Hosting.IdentityServerDuende
         /// <summary>
         /// Get-only, so each factory is fixed once the constructor has run.
         /// </summary>
-        public IMigrationDbContextOptionsFactory<Duende.IdentityServer.EntityFramework.DbContexts.ConfigurationDbContext> DuendeConfigurationMigrationDbContextOptionsFactory { get; }
+        public IMigrationDbContextOptionsFactory<global::Duende.IdentityServer.EntityFramework.DbContexts.ConfigurationDbContext> DuendeConfigurationMigrationDbContextOptionsFactory { get; }
         public IMigrationDbContextOptionsFactory<DuendeExtendedConfigurationDbContext> DuendeExtendedConfigurationMigrationDbContextOptionsFactory { get; }
-        public IMigrationDbContextOptionsFactory<Duende.IdentityServer.EntityFramework.DbContexts.PersistedGrantDbContext> DuendeOperationalMigrationDbContextOptionsFactory { get; }
+        public IMigrationDbContextOptionsFactory<global::Duende.IdentityServer.EntityFramework.DbContexts.PersistedGrantDbContext> DuendeOperationalMigrationDbContextOptionsFactory { get; }
     }
 }
