@@ -70,7 +70,7 @@ namespace Duende.IdentityServer.Configuration
         }
 
         /// <summary>The stored type name that a provider class was added under, or null.</summary>
-        public string FindProviderType(Type identityProviderType) =>
+        internal string FindProviderType(Type identityProviderType) =>
             providers.FirstOrDefault(x => x.Value.IdentityProviderType == identityProviderType).Key;
 
         private record DynamicProviderType(Type HandlerType, Type OptionsType, Type IdentityProviderType);
