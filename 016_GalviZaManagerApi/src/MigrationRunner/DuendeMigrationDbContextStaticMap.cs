@@ -1,4 +1,4 @@
-using FenriFen.Manager.Api.Hosting;
+using GalviZa.Manager.Api.Hosting;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using Duende.IdentityServer.EntityFramework.Storage;
 using GalviZa.Manager.Api.Hosting;

@@ -1,5 +1,5 @@
 using System;
-using FenriFen.Manager.Api.Hosting;
+using GalviZa.Manager.Api.Hosting;
 using Duende.IdentityServer.EntityFramework;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Hosting;

@@ -54,7 +54,7 @@ public static class AuthenticationExtensions
             // The default scopes are cleared so only the configured list plus the two console
             // scopes are requested.
             options.Scope.Clear();
-            foreach (var scope in Constants.AdminUIConfig.scopes)
+            foreach (var scope in UI.Constants.AdminUiConstants.AdminUIConfig.scopes)
             {
                 options.Scope.Add(scope);
             }

@@ -1,4 +1,4 @@
-using FenriFen.Manager.Hosting;
+using GalviZa.Manager.UI.Configurations.Migrations;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.Hosting;
 using GalviZa.Manager.UI.Hosting;

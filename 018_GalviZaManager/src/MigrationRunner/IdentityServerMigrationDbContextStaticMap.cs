@@ -58,7 +58,7 @@ namespace GalviZa.Manager.MigrationRunner
                     break;
                 case MigrationType.AuditDb:
                     Collection.Contexts.Add(new MigrationContext(
-                        new FenriFen.Manager.Hosting.SqliteAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
+                        new GalviZa.Manager.UI.Configurations.Migrations.SqliteAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
                     break;
                 // SAML needs two contexts, configuration and artifact, so one schema type adds two
                 // entries here, in that order.
@@ -119,7 +119,7 @@ namespace GalviZa.Manager.MigrationRunner
                     break;
                 case MigrationType.AuditDb:
                     Collection.Contexts.Add(new MigrationContext(
-                        new FenriFen.Manager.Hosting.SqlServerAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
+                        new GalviZa.Manager.UI.Configurations.Migrations.SqlServerAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
                     break;
                 // Two entries for SAML, configuration first and artifact second, the same order as
                 // in the other providers.
@@ -179,7 +179,7 @@ namespace GalviZa.Manager.MigrationRunner
                     break;
                 case MigrationType.AuditDb:
                     Collection.Contexts.Add(new MigrationContext(
-                        new FenriFen.Manager.Hosting.MySqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
+                        new GalviZa.Manager.UI.Configurations.Migrations.MySqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
                     break;
                 // For SAML, the configuration context goes in before the artifact context, the
                 // same as for the other providers.
@@ -237,7 +237,7 @@ namespace GalviZa.Manager.MigrationRunner
                     break;
                 case MigrationType.AuditDb:
                     Collection.Contexts.Add(new MigrationContext(
-                        new FenriFen.Manager.Hosting.PostgreSqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
+                        new GalviZa.Manager.UI.Configurations.Migrations.PostgreSqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory), false));
                     break;
                 // Configuration before artifact, as for the other providers.
                 case MigrationType.SamlDb:

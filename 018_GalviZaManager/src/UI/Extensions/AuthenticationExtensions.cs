@@ -24,7 +24,7 @@ namespace GalviZa.Manager.UI.Extensions
                 options.Authority    = configuration.GetValue<string>("AuthorityUrl");
                 // Falls back to "admin_ui" when AdminUIClientId is missing or empty.
                 options.ClientId     = !string.IsNullOrEmpty(configuration.GetValue<string>("AdminUIClientId")) ? configuration.GetValue<string>("AdminUIClientId") : "admin_ui";
-                options.ResponseType = Constants.AdminUIConfig.ResponseType;
+                options.ResponseType = Constants.AdminUiConstants.AdminUIConfig.ResponseType;
                 options.GetClaimsFromUserInfoEndpoint = true;
                 options.SaveTokens                    = true;
 
@@ -34,14 +34,14 @@ namespace GalviZa.Manager.UI.Extensions
                 options.ResponseMode = "query";
 
                 options.RequireHttpsMetadata = options.Authority.StartsWith("https", System.StringComparison.InvariantCultureIgnoreCase);
-                options.ClientSecret         = configuration[Constants.Configuration.AdminUIClientSecretKey];
+                options.ClientSecret         = configuration[Constants.AdminUiConstants.Configuration.AdminUIClientSecretKey];
 
                 // Lax lets these cookies return on the top-level redirect back from the authority.
                 options.NonceCookie.SameSite            = SameSiteMode.Lax;
                 options.CorrelationCookie.SameSite      = SameSiteMode.Lax;
 
                 options.Scope.Clear();
-                foreach (var item in Constants.AdminUIConfig.scopes)
+                foreach (var item in Constants.AdminUiConstants.AdminUIConfig.scopes)
                 {
                     options.Scope.Add(item);
                 }
