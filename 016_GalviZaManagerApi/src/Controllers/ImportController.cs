@@ -18,6 +18,8 @@ namespace GalviZa.Manager.Api.Controllers;
 /// Import endpoints. Each outcome these methods handle records one audit event before the response
 /// is returned. Exceptions not caught here propagate without an audit record.
 /// </summary>
+// Another generation: its routes are served by GalviZa.Manager.UI.IdentityServer.Controllers.ImportController through ImportInternalController.
+[NonController]
 public class ImportController : Controller
 {
     private readonly IImportService importService;

@@ -6,6 +6,8 @@ using System;
 
 namespace GalviZa.Manager.Api.Controllers
 {
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.LicenseInfoController.
+    [NonController]
     public class LicenseInfoController : Controller
     {
         private readonly ILicenseValidationService licenseValidationService;

@@ -13,6 +13,8 @@ namespace GalviZa.Manager.Api.Controllers;
 ///     APIs to manage the Permission System
 /// </summary>
 [Route("[controller]")]
+// Another generation: its routes are served by GalviZa.Manager.UI.Controllers.PermissionController.
+[NonController]
 public class PermissionController : Controller
 {
         private readonly IHttpContextAccessor httpContextAccessor;

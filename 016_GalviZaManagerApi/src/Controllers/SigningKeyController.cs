@@ -20,6 +20,8 @@ namespace GalviZa.Manager.Api.Controllers
     /// each outcome.
     /// </summary>
     [Route("[controller]")]
+    // Another generation: its routes are served by GalviZa.Manager.Controllers.SigningKeyController.
+    [NonController]
     public class SigningKeyController : ControllerBase
     {
         private readonly IRecordAuditEventsService audit;

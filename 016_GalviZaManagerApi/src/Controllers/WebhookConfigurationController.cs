@@ -14,6 +14,8 @@ using Microsoft.Extensions.Logging;
 namespace GalviZa.Manager.Api.Controllers
 {
     [Route("[controller]")]
+    // Another generation: its routes are served by GalviZa.Manager.Controllers.WebhookConfigurationController.
+    [NonController]
     public class WebhookConfigurationController : Controller
     {
         private readonly IWebhookConfigurationService webhookConfigurationService;

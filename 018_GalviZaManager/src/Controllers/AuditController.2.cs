@@ -62,6 +62,8 @@ namespace GalviZa.Manager.Controllers
     /// Every endpoint checks permission first, then validates the date range, and records the
     /// outcome: unauthorized, failed or successful.
     /// </summary>
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.AuditController (DuendeAuditController) through AuditInternalController.
+    [NonController]
     public class AuditController : ControllerBase
     {
         private readonly IQueryAuditedEventsService queryAuditedEventsService;

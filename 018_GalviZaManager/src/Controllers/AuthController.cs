@@ -17,6 +17,8 @@ using IdentityModel.Client;
 
 namespace GalviZa.Manager.Controllers
 {
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.AuthController.
+    [NonController]
     public class AuthController : Controller
     {
         private readonly IEndSessionEndpointStore endSessionEndpointStore;

@@ -17,7 +17,9 @@ namespace GalviZa.Manager.Controllers
     /// Exposes CRUD operations for interacting directly with <see cref="ClaimType"/>s from an implied <see cref="IClaimStore{TClaim}"/> through the API.
     /// </summary>
     [Route("[controller]")]
-    public class ClaimTypesController : IdentityStoreController
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.ClaimTypesController, which hands its work to this class as IClaimTypesInternalController.
+    [NonController]
+    public class ClaimTypesController : IdentityStoreController, UI.Controllers.Internal.IClaimTypesInternalController
     {
         private readonly IClaimTypeService service;
         private readonly IRecordAuditEventsService audit;

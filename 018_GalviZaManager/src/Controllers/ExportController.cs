@@ -14,6 +14,8 @@ namespace GalviZa.Manager.Controllers
     /// <summary>
     /// Provides export endpoints to support exporting client configuration data from Admin UI.
     /// </summary>
+    // Another generation: its routes are served by GalviZa.Manager.UI.IdentityServer.Controllers.ExportController through ExportInternalController.
+    [NonController]
     public class ExportController : ControllerBase
     {
         private readonly IExportService exportService;

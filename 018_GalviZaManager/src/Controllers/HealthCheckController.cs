@@ -13,6 +13,8 @@ namespace GalviZa.Manager.Controllers
     /// Implements the <see cref="Microsoft.AspNetCore.Mvc.Controller" />
     /// </summary>
     /// <seealso cref="Microsoft.AspNetCore.Mvc.Controller" />
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.HealthCheckController.
+    [NonController]
     public class HealthCheckController : Controller
     {
         /// <summary>

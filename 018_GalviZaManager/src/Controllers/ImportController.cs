@@ -20,6 +20,8 @@ namespace GalviZa.Manager.Controllers;
 /// <summary>
 /// API Controller for performing import operations
 /// </summary>
+// Another generation: its routes are served by GalviZa.Manager.UI.IdentityServer.Controllers.ImportController through ImportInternalController.
+[NonController]
 public class ImportController : Controller
 {
     private readonly IImportService importService;

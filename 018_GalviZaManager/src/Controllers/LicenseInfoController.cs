@@ -11,6 +11,8 @@ namespace GalviZa.Manager.Controllers;
 /// <summary>
 /// Controller to manage the displaying of license info
 /// </summary>
+// Another generation: its routes are served by GalviZa.Manager.UI.Controllers.LicenseInfoController.
+[NonController]
 public class LicenseInfoController : Controller
 {
     private readonly ILicenseValidationService licenseValidationService;

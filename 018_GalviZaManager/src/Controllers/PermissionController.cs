@@ -10,6 +10,8 @@ using Microsoft.AspNetCore.Mvc;
 namespace GalviZa.Manager.Controllers
 {
     [Route("[controller]")]
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.PermissionController.
+    [NonController]
     public class PermissionController : Controller
     {
         private readonly IPermissionService permissionService;

@@ -16,6 +16,8 @@ namespace GalviZa.Manager.Controllers
     /// checks permission against a fresh DuendeClient, so the decision can't depend on the specific
     /// client, and it audits success, failure and unauthorised outcomes.
     /// </summary>
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.SamlServiceProviderController.
+    [NonController]
     public class SamlServiceProviderController : ControllerBase
     {
         private readonly IAuditSamlServiceProviderConfiguration auditing;

@@ -12,6 +12,8 @@ namespace GalviZa.Manager.Controllers
     /// Reports to the console which optional features and reset hooks are active.
     /// </summary>
     [Route("[controller]")]
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.UIConfigurationController.
+    [NonController]
     public class UIConfigurationController : Controller
     {
         private readonly IWebhookStore webhookStore;

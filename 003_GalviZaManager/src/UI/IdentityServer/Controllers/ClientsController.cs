@@ -1,6 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
+using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.IdentityServer.Controllers;

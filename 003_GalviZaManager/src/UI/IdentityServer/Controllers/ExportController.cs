@@ -1,4 +1,4 @@
-using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
+using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.IdentityServer.Controllers;

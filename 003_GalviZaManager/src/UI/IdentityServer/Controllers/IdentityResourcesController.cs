@@ -1,5 +1,5 @@
 using GalviZa.Manager.Models;
-using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
+using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.IdentityServer.Controllers;

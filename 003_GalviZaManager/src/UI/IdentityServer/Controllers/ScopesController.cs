@@ -1,5 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
+using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.IdentityServer.Controllers;
@@ -8,6 +8,8 @@ namespace GalviZa.Manager.UI.IdentityServer.Controllers;
 /// Routed under /Scopes.
 /// </summary>
 [Route("[controller]")]
+// Another generation: its routes are served by GalviZa.Manager.UI.Duende.Controllers.ScopesController.
+[NonController]
 public class ScopesController : ControllerBase
 {
     private readonly IScopesInternalController internalController;

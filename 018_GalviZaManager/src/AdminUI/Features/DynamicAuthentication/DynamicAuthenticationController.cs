@@ -19,6 +19,8 @@ namespace AdminUI.Features.DynamicAuthentication;
 /// </summary>
 [Route("[controller]")]
 [DynamicAuthEnabled]
+// Another generation: its routes are served by GalviZa.Manager.UI.Controllers.DynamicAuthenticationController through DynamicAuthenticationInternalController.
+[NonController]
 public class DynamicAuthenticationController : Controller
 {
     private readonly IDynamicAuthenticationService service;

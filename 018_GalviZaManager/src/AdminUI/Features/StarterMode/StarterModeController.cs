@@ -12,6 +12,8 @@ using System.Threading.Tasks;
 namespace AdminUI.Features.StarterMode
 {
     [Route("[controller]")]
+    // Another generation: its routes are served by GalviZa.Manager.UI.Controllers.StarterModeController.
+    [NonController]
     public class StarterModeController(
         IStarterModeConsentStore starterModeStore,
         ILicenseValidationService licenseValidationService,

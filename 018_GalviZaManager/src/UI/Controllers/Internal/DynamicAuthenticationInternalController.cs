@@ -14,6 +14,8 @@ using CYDETRA.Audit;
 
 namespace GalviZa.Manager.UI.Controllers.Internal
 {
+	// Reached through IDynamicAuthenticationInternalController only: its route attributes stay unrouted.
+	[NonController]
 	public class DynamicAuthenticationInternalController : ControllerBase, IDynamicAuthenticationInternalController
 	{
 		private readonly IDynamicAuthenticationService service;
