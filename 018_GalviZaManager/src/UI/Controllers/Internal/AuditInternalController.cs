@@ -19,6 +19,8 @@ namespace GalviZa.Manager.UI.Controllers.Internal;
 /// Every refusal, bad request and successful search is itself written to the audit trail before the
 /// response is returned.
 /// </summary>
+// Reached through its interface only, not routed (the UI controller serves the routes).
+[NonController]
 public class AuditInternalController : ControllerBase, IAuditInternalController
 {
     protected readonly IQueryAuditedEventsService queryAuditedEventsService;

@@ -38,6 +38,8 @@ namespace GalviZa.Manager.UI.Controllers.Internal;
 /// action. Each Internal method checks permissions before it changes or returns anything, and
 /// records one audit event per outcome.
 /// </summary>
+// Reached through its interface only, not routed (the UI controller serves the routes).
+[NonController]
 public class RolesInternalController : IdentityStoreController, IRolesInternalController
 {
     private readonly IRoleService service;

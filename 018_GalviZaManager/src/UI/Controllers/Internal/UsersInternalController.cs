@@ -28,6 +28,8 @@ using RoleWithClaims = GalviZa.Manager.BusinessLogic.Entities.Identity.RoleWithC
 
 namespace GalviZa.Manager.UI.Controllers.Internal;
 
+// Reached through its interface only, not routed (the UI controller serves the routes).
+[NonController]
 public class UsersInternalController : IdentityStoreController, IUsersInternalController
 {
     private readonly IUserService userService;

@@ -22,6 +22,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal;
 /// the authorization handler. Create, update and delete are checked against the provider as it is
 /// stored, not the request body.
 /// </summary>
+// Reached through its interface only, not routed (the UI controller serves the routes).
+[NonController]
 public class DynamicAuthenticationInternalController(
     IDynamicAuthenticationService dynamicAuthService,
     ILogger<DynamicAuthenticationInternalController> logger,

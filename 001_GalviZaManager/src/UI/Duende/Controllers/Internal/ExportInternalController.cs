@@ -14,6 +14,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
     /// Serves the internal export endpoints. Each call checks view permission first, then records
     /// exactly one audit event for success, failure or denial.
     /// </summary>
+    // Reached through its interface only, not routed (the UI controller serves the routes).
+    [NonController]
     public class ExportInternalController : ControllerBase, IExportInternalController
     {
         private readonly IExportService exportService;

@@ -15,6 +15,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal;
 /// Each action checks permission, validates input, calls the service, and records exactly one audit
 /// event before returning.
 /// </summary>
+// Reached through its interface only, not routed (the UI controller serves the routes).
+[NonController]
 public class IdentityResourcesInternalController(
     IIdentityResourceService service, IRecordAuditEventsService audit, IAuditDescriptionService descriptionService, IAuthorizationHandler authorizationHandler) : ControllerBase, IIdentityResourcesInternalController
 {

@@ -22,6 +22,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
     /// CompleteImport writes it. Both need update permission, and each outcome records one audit
     /// event.
     /// </summary>
+    // Reached through its interface only, not routed (the UI controller serves the routes).
+    [NonController]
     public class ImportInternalController : ControllerBase, IImportInternalController
     {
         private readonly IImportService importService;

@@ -16,6 +16,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
     /// Admin handlers for access scopes. Each action checks view permission and writes an audit
     /// record for both a denial and a success.
     /// </summary>
+    // Reached through its interface only, not routed (the UI controller serves the routes).
+    [NonController]
     public class ScopesInternalController : ControllerBase, IScopesInternalController
     {
         private readonly IScopesService service;

@@ -14,6 +14,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
     /// Admin handlers that query and delete server-side user sessions, with authorization and an
     /// audit record on every path.
     /// </summary>
+    // Reached through its interface only, not routed (GalviZa.Manager.Controllers.ServerSideSessionController serves the routes).
+    [NonController]
     public class ServerSideSessionInternalController : ControllerBase, IServerSideSessionInternalController
     {
         private readonly IAuthorizationHandler authorizationHandler;

@@ -11,6 +11,8 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
     /// <summary>
     /// Admin handlers that read and update the WS-Federation relying party attached to a client.
     /// </summary>
+    // Reached through its interface only, not routed (GalviZa.Manager.Controllers.WsFedRelyingPartyController serves the routes).
+    [NonController]
     public class WsFedRelyingPartyInternalController : ControllerBase, IWsFedRelyingPartyInternalController
     {
         private readonly IRelyingPartyService relyingPartyService;
