@@ -1,4 +1,3 @@
-using GalviZa.Manager.Api.Hosting;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using Duende.IdentityServer.EntityFramework.Storage;
 using GalviZa.Manager.Api.Hosting;

@@ -1,5 +1,4 @@
 using System;
-using GalviZa.Manager.Api.Hosting;
 using Duende.IdentityServer.EntityFramework;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Hosting;
