@@ -1,4 +1,3 @@
-using FenriFen.Manager.Api.Hosting;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using GalviZa.Manager.Api.Hosting;
 using GalviZa.Manager.Api.MigrationRunner.SchemaCheck;

@@ -1,5 +1,4 @@
 using System;
-using FenriFen.Manager.Api.Hosting;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Hosting;
 using Cydetra.Saml.EntityFramework;
