@@ -12,7 +12,7 @@ namespace GalviZa.Manager.BusinessLogic.Interfaces
         /// <summary>
         /// Returns the total match count along with one page of results.
         /// </summary>
-        Task<(int totalCount, IEnumerable<Entities.CydetraIdentityProviderEntity> result)> Get(Pagination pagination, string scheme, string filters = null);
+        Task<(int Total, IEnumerable<Entities.CydetraIdentityProviderEntity> IdentityProviders)> Get(Pagination pagination, string scheme, string filters = null);
         Task Add(Entities.CydetraIdentityProviderEntity entity);
         Task Update(Entities.CydetraIdentityProviderEntity entity);
         Task Delete(string scheme);

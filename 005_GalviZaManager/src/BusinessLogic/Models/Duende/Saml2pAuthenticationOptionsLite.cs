@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Duende.IdentityServer.Stores.Serialization;
-using GalviZa.Manager.BusinessLogic.Serializers;
+using Cydetra.Saml.DuendeIdentityServer.DynamicProviders.Serializers;
 using Microsoft.AspNetCore.Http;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.DynamicAuthenticationProviders.Serializers.Entities;

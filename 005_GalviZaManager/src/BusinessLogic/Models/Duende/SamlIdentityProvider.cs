@@ -1,7 +1,7 @@
 using System;
 using System.Text.Json;
 using Duende.IdentityServer.Models;
-using GalviZa.Manager.BusinessLogic.Serializers;
+using Cydetra.Saml.DuendeIdentityServer.DynamicProviders.Serializers;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 
 namespace GalviZa.Manager.BusinessLogic.Models.Duende;
