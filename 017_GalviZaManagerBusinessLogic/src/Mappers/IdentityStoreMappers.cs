@@ -223,6 +223,22 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
         /// Maps only the identity and name fields; claims, flags and lockout stay at their
         /// defaults.
         /// </summary>
+        /// <summary>
+        /// A user of a role's member search with its role flag.
+        /// </summary>
+        public static LightweightUserIsInRole ToLightweightUser(this Cydetra.CustomIdentity.Models.UserWithRoleStatus user)
+        {
+            return new LightweightUserIsInRole
+            {
+                Id = user.User.Id,
+                Email = user.User.Email,
+                FirstName = user.User.FirstName,
+                LastName = user.User.LastName,
+                UserName = user.User.UserName,
+                IsInRole = user.IsInRole
+            };
+        }
+
         public static GalviZaUser ToGalviZaUser(this LightweightUserIsInRole user)
         {
             return new GalviZaUser()
