@@ -1,4 +1,5 @@
 using GalviZa.Manager.Api.Policy;
+using GalviZa.Manager.BusinessLogic.Repository;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
 using Microsoft.AspNetCore.Http;
