@@ -137,7 +137,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Extensions
         /// Adds a secondary claim-type sort key. Unlike the user and role overloads, an unknown
         /// value throws here.
         /// </summary>
-        public static IOrderedEnumerable<GalviZaClaimType> ApplyOrdering(this IOrderedEnumerable<GalviZaClaimType> queryable, ClaimTypeOrderBy orderBy)
+        public static IOrderedEnumerable<ISSOClaimType> ApplyOrdering(this IOrderedEnumerable<ISSOClaimType> queryable, ClaimTypeOrderBy orderBy)
         {
             switch (orderBy)
             {
@@ -146,17 +146,17 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Extensions
                 case ClaimTypeOrderBy.NameDescending:
                     return queryable.ThenByDescending(x => x.Name);
                 case ClaimTypeOrderBy.RequiredAcending:
-                    return queryable.ThenBy(x => x.Required);
+                    return queryable.ThenBy(x => x.IsRequired);
                 case ClaimTypeOrderBy.RequiredDescending:
-                    return queryable.ThenByDescending(x => x.Required);
+                    return queryable.ThenByDescending(x => x.IsRequired);
                 case ClaimTypeOrderBy.ValueTypeAscending:
                     return queryable.ThenBy(x => x.ValueType.ToString());
                 case ClaimTypeOrderBy.ValueTypeDescending:
                     return queryable.ThenByDescending(x => x.ValueType.ToString());
                 case ClaimTypeOrderBy.UserEditableAscending:
-                    return queryable.ThenBy(x => x.UserEditable);
+                    return queryable.ThenBy(x => x.IsUserEditable);
                 case ClaimTypeOrderBy.UserEditableDescending:
-                    return queryable.ThenByDescending(x => x.UserEditable);
+                    return queryable.ThenByDescending(x => x.IsUserEditable);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(orderBy), orderBy, $"Unrecognized orderby value recieve of {orderBy}.");
             }

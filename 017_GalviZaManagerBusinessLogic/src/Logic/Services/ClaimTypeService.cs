@@ -140,10 +140,10 @@ public class ClaimTypeService : IClaimTypeService
                 throw new ValidationException(message: "Invalid Ordering Received");
             }
 
-            IOrderedEnumerable<ISSOClaimType> tmpQuery = list.ApplyOrdering(ordering: ordering.First());
+            IOrderedEnumerable<ISSOClaimType> tmpQuery = list.ApplyOrdering(orderBy: ordering.First());
             foreach (ClaimTypeOrderBy claimTypeOrderBy in ordering.Skip(count: 1))
             {
-                tmpQuery = tmpQuery.ApplyOrdering(ordering: claimTypeOrderBy);
+                tmpQuery = tmpQuery.ApplyOrdering(orderBy: claimTypeOrderBy);
             }
 
             list = tmpQuery.ToList();

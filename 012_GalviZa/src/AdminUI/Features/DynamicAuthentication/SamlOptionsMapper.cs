@@ -12,7 +12,7 @@ namespace AdminUI.Features.DynamicAuthentication
         /// same instance is updated in place and returned, so settings the model does not carry are
         /// kept.
         /// </summary>
-        public static Saml2pAuthenticationOptions FromModelToEntity(SamlOptions modelOptions, Saml2pAuthenticationOptions existingOptions = null)
+        public static Saml2pAuthenticationOptions FromModelToEntity(this SamlOptions modelOptions, Saml2pAuthenticationOptions existingOptions = null)
         {
             var options = new Saml2pAuthenticationOptions();
             if (existingOptions != null)
@@ -83,7 +83,7 @@ namespace AdminUI.Features.DynamicAuthentication
         /// AllowedIdpInitiatedRelayStates to be non-null, because both are read without null
         /// checks.
         /// </summary>
-        public static SamlOptions FromEntityToModel(Saml2pAuthenticationOptions entityOptions)
+        public static SamlOptions FromEntityToModel(this Saml2pAuthenticationOptions entityOptions)
         {
             var samlOptions = new SamlOptions()
             {

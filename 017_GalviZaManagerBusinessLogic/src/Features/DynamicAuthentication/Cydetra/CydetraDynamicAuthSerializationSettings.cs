@@ -41,7 +41,7 @@ public static class CydetraDynamicAuthSerializationSettings
 		return Newtonsoft.Json.JsonConvert.SerializeObject(obj, NewtonsoftSettings);
 	}
 
-	public static TObject DeserializeObject<TObject>(string json)
+	public static TObject DeserializeObject<TObject>(this string json)
 	{
 		// Only null short-circuits here; any other text goes to Newtonsoft.
 		if (json == null) return default;
