@@ -16,5 +16,5 @@ public interface ISSORole
     /// </summary>
     bool NonEditable { get; set; }
 
-    ICollection<ISSOClaim> Claims { get; }
+    ICollection<ISSOClaim> Claims { get; set; }
 }

@@ -24,4 +24,5 @@ public class AuditableResourceType
     public static readonly string ServerSideSession = "ServerSideSession";
     public static readonly string DynamicAuthentication = "DynamicAuthentication";
     public static readonly string Api = "Api";
+    public static readonly string ComplianceRuleSet = "ComplianceRuleSet";
 }

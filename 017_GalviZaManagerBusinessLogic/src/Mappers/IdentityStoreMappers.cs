@@ -194,6 +194,50 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
             return galviZaUser;
         }
 
+        /// <summary>
+        /// The reverse of ToBaseSSOUser: the store user's Id is the Subject. Roles and the TOTP flag
+        /// are not held by the store user and are left for the caller.
+        /// </summary>
+        public static User ToService(this ISSOUser user)
+        {
+            if (user == null)
+            {
+                return null;
+            }
+
+            var serviceUser = new User
+            {
+                Subject = user.Id,
+                Username = user.UserName,
+                Email = user.Email,
+                FirstName = user.FirstName,
+                LastName = user.LastName,
+                TwoFactorEnabled = user.TwoFactorEnabled,
+                LockoutEnabled = user.LockoutEnabled,
+                LockoutEnd = user.LockoutEnd,
+                IsBlocked = user.IsBlocked,
+                IsDeleted = user.IsDeleted,
+                Claims = user.Claims?.ToService() ?? new List<Claim>()
+            };
+
+            foreach (var login in user.Logins ?? Enumerable.Empty<IdentityUserLogin<string>>())
+            {
+                serviceUser.Logins.Add(new UserLoginInfo(login.LoginProvider, login.ProviderKey, login.ProviderDisplayName));
+            }
+
+            return serviceUser;
+        }
+
+        public static ClaimDto ToDto(this ISSOClaim claim)
+        {
+            return new ClaimDto(claim.ClaimType, claim.ClaimValue);
+        }
+
+        public static UserLoginInfo ToService(this ISSOUserLoginInfo login)
+        {
+            return new UserLoginInfo(login.LoginProvider, login.ProviderKey, login.ProviderDisplayName);
+        }
+
         public static ISSOClaim ToSSOClaim(this Claim claim)
         {
             return new SSOClaim(claim.Type, claim.Value);

@@ -2,6 +2,7 @@ using GalviZa.Identity;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers;
+using GalviZa.Manager.BusinessLogic.Mappers;
 using Cydetra.CustomIdentity.Interfaces;
 using System.Linq;
 

@@ -33,6 +33,11 @@ public static class CydetraDynamicAuthSerializationSettings
 				}
 			};
 
+	/// <summary>
+	/// The same settings, for callers that serialize through JsonConvert themselves.
+	/// </summary>
+	public static Newtonsoft.Json.JsonSerializerSettings Settings => NewtonsoftSettings;
+
 	public static string SerializeObject<TObject>(TObject obj)
 	{
 		// A null object gives an empty string, not the JSON literal null.

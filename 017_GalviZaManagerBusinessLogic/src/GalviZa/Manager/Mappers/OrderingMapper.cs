@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
-using GalviZa.Manager.BusinessLogic.Entities.Exceptions;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using Cydetra.CustomIdentity.Models;
+using ValidationException = GalviZa.Manager.BusinessLogic.Entities.Exceptions.ValidationException;
 
 namespace GalviZa.Manager.Mappers
 {

@@ -36,8 +36,8 @@ public class MergeUserService : IMergeUserService
         
         foreach (var claimMergeAction in mergeUserDto.ClaimMergeActions)
         {
-            // MergeAction.None leaves this claim type unchanged on the destination.
-            if(claimMergeAction.Action == MergeAction.None) continue;
+            // MergeAction.Ignore leaves this claim type unchanged on the destination.
+            if(claimMergeAction.Action == MergeAction.Ignore) continue;
                 
             // The claim type "role" is handled through the user's roles rather than through its
             // claim list.

@@ -38,7 +38,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
             return userManager.GetUsersIsInRoleByStoredProc(roleId, searchTerm, userState, pagination);
         }
 
-        public StoredProcedureUserIsInRoleQuery(IIdentityUnitOfWorkFactory unitOfWorkFactory) : base(unitOfWorkFactory)
+        public StoredProcedureUserIsInRoleQuery(IIdentityUnitOfWorkFactory unitOfWorkFactory)
         {
             this.unitOfWorkFactory = unitOfWorkFactory ?? throw new ArgumentNullException(nameof(unitOfWorkFactory));
         }
