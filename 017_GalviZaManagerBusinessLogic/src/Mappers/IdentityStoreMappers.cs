@@ -228,6 +228,16 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
             return serviceUser;
         }
 
+        /// <summary>
+        /// A user of the search with roles and claims, with its roles attached.
+        /// </summary>
+        public static User ToService(this Cydetra.CustomIdentity.Interfaces.Models.UserWithRoleCollection user)
+        {
+            var serviceUser = user.User.ToService();
+            serviceUser.Roles = user.Roles?.Select(role => role.ToService()).ToList() ?? new List<GalviZa.Manager.BusinessLogic.Entities.Services.Role>();
+            return serviceUser;
+        }
+
         public static ClaimDto ToDto(this ISSOClaim claim)
         {
             return new ClaimDto(claim.ClaimType, claim.ClaimValue);
