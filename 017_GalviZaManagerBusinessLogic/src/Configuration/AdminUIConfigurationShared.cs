@@ -1,5 +1,7 @@
 using System.Globalization;
 using GalviZa.Manager.BusinessLogic.Configuration.Migrations;
+using GalviZa.Manager.BusinessLogic.Configuration.Options;
+using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 
 namespace GalviZa.Manager.BusinessLogic.Configuration;
 
@@ -123,6 +125,18 @@ internal abstract class AdminUIConfigurationShared : IAdminUIConfiguration
     public AccessPolicyOption[] CustomAccessPolicies { get; init; }
 
     public WebhookOptions WebhookOptions { get; init; }
+
+    // The older single settings, read from where WebhookOptions keeps them.
+    public string WebhookClientId => WebhookOptions?.ClientId;
+    public string WebhookClientSecret => WebhookOptions?.ClientSecret;
+    public string ClientId => WebhookClientId;
+    public string ClientSecret => WebhookClientSecret;
+    public string PasswordResetEndpoint => WebhookUrl(WebhookNames.PasswordReset);
+    public string RegistrationConfirmationEndpoint => WebhookUrl(WebhookNames.UserRegistration);
+    public string ResetMFAEndpoint => WebhookUrl(WebhookNames.MfaReset);
+
+    private string WebhookUrl(WebhookNames name) =>
+        WebhookOptions?.Webhooks != null && WebhookOptions.Webhooks.TryGetValue(name, out var webhook) ? webhook?.Url : null;
 
     public bool ConsentToStarterMode { get; init; }
 

@@ -14,5 +14,13 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Extensions
             // "   ".
             return !string.IsNullOrWhiteSpace(value) ? value : defaultValue;
         }
+
+        /// <summary>
+        /// The typed form: strings follow the rule above, other types fall back only when the key is absent.
+        /// </summary>
+        public static T TryGetValue<T>(this IConfiguration configuration, string key, T defaultValue) =>
+            defaultValue is string text
+                ? (T)(object)configuration.TryGetValue(key, text)
+                : configuration.GetValue(key, defaultValue);
     }
 }

@@ -10,6 +10,7 @@ using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Utils;
 using AdminUI.Features.DynamicAuthentication;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServer;
 

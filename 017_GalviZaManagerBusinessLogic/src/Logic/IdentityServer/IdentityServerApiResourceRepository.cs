@@ -15,6 +15,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ApiResource = GalviZa.Manager.BusinessLogic.Entities.Services.ApiResource;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
 /// <summary>
 /// Repository for protected APIs and their scopes. Each API is stored as an IdentityServer

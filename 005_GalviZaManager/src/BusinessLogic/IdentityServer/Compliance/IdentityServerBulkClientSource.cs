@@ -38,7 +38,7 @@ public class IdentityServerBulkClientSource : IBulkClientSource<DuendeClient>
     /// Flattens one stored client into the shape the bulk compliance check consumes, carrying along
     /// its rule set selection.
     /// </summary>
-    private static BulkClientEntry<DuendeClient> ToBulkClientEntry(Entities.Client client)
+    private static BulkClientEntry<DuendeClient> ToBulkClientEntry(Entities.Services.Client client)
     {
         // A client that is already a DuendeClient is used as is. Any other client goes through the
         // DTO mapping so every entry carries the same client type.
@@ -59,7 +59,7 @@ public class IdentityServerBulkClientSource : IBulkClientSource<DuendeClient>
     /// If Properties is null, the `?.` skips the lookup and id or version stays null. A missing key
     /// also leaves it null. RuleSetRef.CreateIfComplete receives both values either way.
     /// </summary>
-    private static RuleSetRef? GetClientRuleSetSelection(Entities.Client client)
+    private static RuleSetRef? GetClientRuleSetSelection(Entities.Services.Client client)
     {
         string? id = null;
         string? version = null;

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Constants = GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
 namespace AdminUI.Features.DynamicAuthentication;
 

@@ -16,7 +16,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
     using Microsoft.EntityFrameworkCore;
     using Services.Clients;
 
-    using Client = GalviZa.Manager.BusinessLogic.Entities.Client;
+    using Client = GalviZa.Manager.BusinessLogic.Entities.Services.Client;
 
     public class DuendeClientRepository : IClientRepository
     {

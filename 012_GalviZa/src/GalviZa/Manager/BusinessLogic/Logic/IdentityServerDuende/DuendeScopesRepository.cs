@@ -132,7 +132,7 @@ public class DuendeScopesRepository : IScopesRepository
             select new { Client = c, ExtendedClient = ec };
 
         var resultList = await query.ToListAsync();
-        var clients = new List<GalviZa.Manager.BusinessLogic.Entities.Client>();
+        var clients = new List<GalviZa.Manager.BusinessLogic.Entities.Services.Client>();
 
         foreach (var item in resultList)
         {
@@ -186,7 +186,7 @@ public class DuendeScopesRepository : IScopesRepository
         var totalCount = await query.CountAsync();
         var paginatedResult = pagination.ApplyPagination(query);
         var resultList = await paginatedResult.ToListAsync();
-        var clients = new List<GalviZa.Manager.BusinessLogic.Entities.Client>();
+        var clients = new List<GalviZa.Manager.BusinessLogic.Entities.Services.Client>();
 
         foreach (var item in resultList)
         {

@@ -297,7 +297,7 @@ public static class DuendeDtoMappers
         };
     }
 
-    public static DuendeLightweightClient ToDuendeLightweightClient(this Entities.Client client)
+    public static DuendeLightweightClient ToDuendeLightweightClient(this Entities.Services.Client client)
     {
         return new DuendeLightweightClient
         {

@@ -7,7 +7,7 @@ namespace GalviZa.Manager.BusinessLogic.MCP.Services;
 /// </summary>
 public interface ISamlMcpValidator
 {
-    Task UpdateSaml(Entities.Client client, UpdateSamlMcpDto samlSection, List<string> warnings);
+    Task UpdateSaml(Entities.Services.Client client, UpdateSamlMcpDto samlSection, List<string> warnings);
     /// <summary>
     /// Returns a string or null for the given binding option.
     /// </summary>

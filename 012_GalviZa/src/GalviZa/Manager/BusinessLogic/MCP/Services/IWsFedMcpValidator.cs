@@ -7,5 +7,5 @@ namespace GalviZa.Manager.BusinessLogic.MCP.Services;
 /// </summary>
 public interface IWsFedMcpValidator
 {
-    Task UpdateRelyingParty(Entities.Client client, UpdateRelyingPartyMcpDto relyingPartySection);
+    Task UpdateRelyingParty(Entities.Services.Client client, UpdateRelyingPartyMcpDto relyingPartySection);
 }

@@ -10,7 +10,7 @@ using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
 using GalviZa.Manager.Models.SAML;
 using System.Security.Cryptography.X509Certificates;
 using GalviZa.Manager.BusinessLogic.Constants;
-using EClient = GalviZa.Manager.BusinessLogic.Entities.Client;
+using EClient = GalviZa.Manager.BusinessLogic.Entities.Services.Client;
 
 namespace GalviZa.Manager.BusinessLogic.MCP.Services;
 

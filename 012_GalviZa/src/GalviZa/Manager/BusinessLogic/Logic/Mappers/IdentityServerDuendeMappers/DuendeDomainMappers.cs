@@ -60,7 +60,7 @@ public static class DuendeDomainMappers
         return duende;
     }
     
-    public static Client? ToDuendeEntity(this Entities.Client client)
+    public static Client? ToDuendeEntity(this Entities.Services.Client client)
     {
         if (client == null)
         {

@@ -74,7 +74,7 @@ public static class DuendeServiceMappers
     /// Builds the client from two sources. Normalized names, Description and ClientType come from
     /// the extended record, and everything else comes from the Duende entity.
     /// </summary>
-    public static Entities.Client ToDuendeService(this D.Client client, ExtendedClient extendedClient)
+    public static Entities.Services.Client ToDuendeService(this D.Client client, ExtendedClient extendedClient)
     {
         if (client == null || extendedClient == null)
         {
@@ -295,7 +295,7 @@ public static class DuendeServiceMappers
     /// The signature is non-nullable, but a null client yields null through the null-forgiving
     /// operator.
     /// </summary>
-    public static DuendeLightweightClient ToDuendeScope(this Entities.Client client)
+    public static DuendeLightweightClient ToDuendeScope(this Entities.Services.Client client)
     {
         if (client == null)
         {
@@ -315,7 +315,7 @@ public static class DuendeServiceMappers
     /// A null sequence gives an empty list. Null clients in the sequence become null entries in the
     /// list.
     /// </summary>
-    public static List<DuendeLightweightClient> ToDuendeScope(this IEnumerable<Entities.Client>? clients)
+    public static List<DuendeLightweightClient> ToDuendeScope(this IEnumerable<Entities.Services.Client>? clients)
     {
         if (clients == null)
         {

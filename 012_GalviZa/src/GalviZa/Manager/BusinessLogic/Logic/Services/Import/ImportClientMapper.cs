@@ -19,7 +19,7 @@ public class ImportClientMapper : IImportClientMapper
     /// ToDictionary throw, and a null key or value in Claims makes the Claim constructor throw.
     /// Either one stops the whole client.
     /// </summary>
-    public GalviZa.Manager.BusinessLogic.Entities.Client MapExportClient(ImportExportClient exportClient, ILookupNormalizer normalizer)
+    public GalviZa.Manager.BusinessLogic.Entities.Services.Client MapExportClient(ImportExportClient exportClient, ILookupNormalizer normalizer)
     {
         // ClientType is passed to the constructor and is also assigned below. Keep both in step if
         // either changes.
