@@ -1,4 +1,5 @@
 using GalviZa.Manager.Models;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 namespace GalviZa.Manager.BusinessLogic.Entities.Services
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GrantTypes = Duende.IdentityServer.Models.GrantTypes;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Mappers
 {

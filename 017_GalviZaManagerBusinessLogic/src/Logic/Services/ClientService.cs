@@ -16,13 +16,13 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services;
 /// </summary>
 public class ClientService : ClientServiceTemplate
 {
-    public ClientService(Interfaces.IdentityServer.IUnitOfWorkFactory factory, IValidator<Entities.Services.Client> clientValidator, IMapper<Entities.Services.NewGenericWizardClient, Entities.Services.Client> genericClientMapper, ILookupNormalizer normalizer, Licensing.ILicenseValidationService licensingService)
+    public ClientService(Interfaces.IdentityServer.IUnitOfWorkFactory factory, IValidator<Entities.Services.Client> clientValidator, IMapper<GalviZa.Manager.BusinessLogic.Models.Clients.NewGenericWizardClient, Entities.Services.Client> genericClientMapper, ILookupNormalizer normalizer, Licensing.ILicenseValidationService licensingService)
         : base(factory, clientValidator, genericClientMapper, normalizer, licensingService)
     {
 
     }
 
-    protected override Task<IdentityResult> SpecializedCreate(Interfaces.IdentityServer.IUnitOfWork uow, Entities.Services.NewGenericWizardClient client)
+    protected override Task<IdentityResult> SpecializedCreate(Interfaces.IdentityServer.IUnitOfWork uow, GalviZa.Manager.BusinessLogic.Models.Clients.NewGenericWizardClient client)
     {
         // Reports success without touching uow, so creation proceeds with no extra records.
         return Task.FromResult(IdentityResult.Success);

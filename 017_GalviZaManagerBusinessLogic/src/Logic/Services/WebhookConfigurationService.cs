@@ -6,6 +6,7 @@ using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using Microsoft.AspNetCore.Identity;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services;
 

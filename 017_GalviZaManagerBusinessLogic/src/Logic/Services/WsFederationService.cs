@@ -8,6 +8,7 @@ using Cydetra.WsFederation.EntityFramework.Mappers;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities;
 using Cydetra.WsFederation.EntityFramework.Entities;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services
 {

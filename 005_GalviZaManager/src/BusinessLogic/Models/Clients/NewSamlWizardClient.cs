@@ -24,6 +24,6 @@ public class NewSamlWizardClient : NewGenericWizardClient
     {
         // The client type is fixed here, but it stays settable, so later binding can still
         // overwrite it.
-        ClientType = GenericClientType.SAML;
+        ClientType = GenericClientType.Saml;
     }
 }

@@ -7,6 +7,7 @@ using Constants;
 using Entities;
 using Entities.Services;
 using Interfaces.Mappers;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerMappers
 {
