@@ -135,10 +135,10 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                 ClientId = "admin_ui",
                 ClientName = "Admin UI",
                 Description = "GalviZa Admin UI",
-                AllowedGrantTypes = Duende.IdentityServer.Models.GrantTypes.Code,
+                AllowedGrantTypes = global::Duende.IdentityServer.Models.GrantTypes.Code,
                 AllowedScopes = new List<string>
                 {
-                    Duende.IdentityServer.IdentityServerConstants.StandardScopes.OpenId,
+                    global::Duende.IdentityServer.IdentityServerConstants.StandardScopes.OpenId,
                     adminApiScope.Name,
                     adminUiResource.Name
                 },
@@ -174,7 +174,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             // BootstrapAdminUIClient.
             if (adminUIConfiguration.ReferenceTokenOptions.UseReferenceTokens)
             {
-                adminUiClient.AccessTokenType = Duende.IdentityServer.Models.AccessTokenType.Reference;
+                adminUiClient.AccessTokenType = global::Duende.IdentityServer.Models.AccessTokenType.Reference;
                 adminApiResource.ApiSecrets.Add(new Secret { Type = IdentityServerConstants.SecretTypes.SharedSecret, Value = adminUIConfiguration.ReferenceTokenOptions.Secret });
             }
 
@@ -223,7 +223,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                     // gets only the missing claim.
                     if (userClaims.UserClaims.All(uc => uc.Type != JwtClaimTypes.Role))
                     {
-                        userClaims.UserClaims.Add(new Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim
+                        userClaims.UserClaims.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim
                         {
                             Type = JwtClaimTypes.Role
                         });
@@ -234,7 +234,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                 {
                     if (userClaims.UserClaims.All(uc => uc.Type != JwtClaimTypes.Name))
                     {
-                        userClaims.UserClaims.Add(new Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim
+                        userClaims.UserClaims.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim
                         {
                             Type = JwtClaimTypes.Name
                         });
@@ -421,7 +421,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                     // This must match the string produced by nameof(SharedSecret) in
                     // IsUnknownClientSecret, or every run would add the secret again.
                     const string type = "SharedSecret";
-                    existingClient.ClientSecrets.Add(new Duende.IdentityServer.EntityFramework.Entities.ClientSecret
+                    existingClient.ClientSecrets.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ClientSecret
                     {
                         Value = Mappers.DomainMappers.HashSecret(this.adminUIConfiguration.AdminUIClientSecret, type),
                         Type = type
@@ -448,7 +448,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                 // removed. A changed UIUrl therefore adds a new URI and keeps the old one.
                 foreach (var item in adminUiClient.RedirectUris.Where(x => existingClient.RedirectUris.All(y => x != y.RedirectUri)).ToList())
                 {
-                    existingClient.RedirectUris.Add(new Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri
+                    existingClient.RedirectUris.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri
                     {
                         RedirectUri = item
                     });
@@ -456,7 +456,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
 
                 foreach (var item in adminUiClient.PostLogoutRedirectUris.Where(x => existingClient.PostLogoutRedirectUris.All(y => x != y.PostLogoutRedirectUri)).ToList())
                 {
-                    existingClient.PostLogoutRedirectUris.Add(new Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri
+                    existingClient.PostLogoutRedirectUris.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri
                     {
                         PostLogoutRedirectUri = item
                     });
@@ -464,7 +464,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
 
                 foreach (var item in adminUiClient.AllowedCorsOrigins.Where(x => existingClient.AllowedCorsOrigins.All(y => x != y.Origin)).ToList())
                 {
-                    existingClient.AllowedCorsOrigins.Add(new Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin
+                    existingClient.AllowedCorsOrigins.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin
                     {
                         Origin = item
                     });
@@ -502,7 +502,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             }
         }
 
-        public static bool IsOutdatedClientConfiguration(Duende.IdentityServer.EntityFramework.Entities.Client existingClient)
+        public static bool IsOutdatedClientConfiguration(global::Duende.IdentityServer.EntityFramework.Entities.Client existingClient)
         {
             // The client counts as outdated if any one of these is true: no authorization_code
             // grant, PKCE not required, offline access not allowed, or no client secret required.
@@ -512,7 +512,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
                 !existingClient.RequireClientSecret;
         }
 
-        public static bool IsUnknownClientSecret(Duende.IdentityServer.EntityFramework.Entities.Client existingClient, string adminUIClientSecret)
+        public static bool IsUnknownClientSecret(global::Duende.IdentityServer.EntityFramework.Entities.Client existingClient, string adminUIClientSecret)
         {
             // Stored secrets hold hashes, so the configured secret is hashed with the same type
             // string before comparing. An empty secret list always reports the secret as unknown.

@@ -16,5 +16,17 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
             
             public const string QuotaReached = nameof(QuotaReached);
         }
+
+        public static class DatabaseErrors
+        {
+            /// <summary>
+            /// The database lacks the SAML service provider tables.
+            /// </summary>
+            public static readonly IdentityError SamlCompatibility = new()
+            {
+                Code = nameof(SamlCompatibility),
+                Description = "The database does not support SAML service providers"
+            };
+        }
     }
 }

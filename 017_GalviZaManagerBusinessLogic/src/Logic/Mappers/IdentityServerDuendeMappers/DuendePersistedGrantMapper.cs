@@ -1,7 +1,7 @@
 namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers
 {
     using System;
-    using Duende.IdentityServer.Stores.Serialization;
+    using global::Duende.IdentityServer.Stores.Serialization;
     using Entities.Services;
 
     /// <summary>

@@ -9,12 +9,12 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
 /// </summary>
 public static class DuendeTokenEnumMappers
 {
-    public static TokenExpiration ToInternalEnum(this Duende.IdentityServer.Models.TokenExpiration value)
+    public static TokenExpiration ToInternalEnum(this global::Duende.IdentityServer.Models.TokenExpiration value)
     {
         return value switch
         {
-            Duende.IdentityServer.Models.TokenExpiration.Sliding => TokenExpiration.Sliding,
-            Duende.IdentityServer.Models.TokenExpiration.Absolute => TokenExpiration.Absolute,
+            global::Duende.IdentityServer.Models.TokenExpiration.Sliding => TokenExpiration.Sliding,
+            global::Duende.IdentityServer.Models.TokenExpiration.Absolute => TokenExpiration.Absolute,
             _ => throw new IndexOutOfRangeException()
         };
     }
@@ -22,22 +22,22 @@ public static class DuendeTokenEnumMappers
     /// <summary>
     /// Refresh-token usage: whether a refresh token may be reused or is consumed once.
     /// </summary>
-    public static TokenUsage ToInternalEnum(this Duende.IdentityServer.Models.TokenUsage value)
+    public static TokenUsage ToInternalEnum(this global::Duende.IdentityServer.Models.TokenUsage value)
     {
         return value switch
         {
-            Duende.IdentityServer.Models.TokenUsage.ReUse => TokenUsage.ReUse,
-            Duende.IdentityServer.Models.TokenUsage.OneTimeOnly => TokenUsage.OneTimeOnly,
+            global::Duende.IdentityServer.Models.TokenUsage.ReUse => TokenUsage.ReUse,
+            global::Duende.IdentityServer.Models.TokenUsage.OneTimeOnly => TokenUsage.OneTimeOnly,
             _ => throw new IndexOutOfRangeException()
         };
     }
     
-    public static AccessTokenType ToInternalEnum(this Duende.IdentityServer.Models.AccessTokenType value)
+    public static AccessTokenType ToInternalEnum(this global::Duende.IdentityServer.Models.AccessTokenType value)
     {
         return value switch
         {
-            Duende.IdentityServer.Models.AccessTokenType.Jwt => AccessTokenType.Jwt,
-            Duende.IdentityServer.Models.AccessTokenType.Reference => AccessTokenType.Reference,
+            global::Duende.IdentityServer.Models.AccessTokenType.Jwt => AccessTokenType.Jwt,
+            global::Duende.IdentityServer.Models.AccessTokenType.Reference => AccessTokenType.Reference,
             _ => throw new IndexOutOfRangeException()
         };
     }

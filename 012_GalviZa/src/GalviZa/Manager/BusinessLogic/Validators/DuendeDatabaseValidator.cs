@@ -18,7 +18,7 @@ public class DuendeDatabaseValidator : BaseDatabaseValidator
     /// </summary>
     /// <param name="contextOptions">The configuration context options.</param>
     /// <param name="storeOptionsFactory">The store options factory.</param>
-    public DuendeDatabaseValidator(DbContextOptions<DuendeExtendedConfigurationDbContext> contextOptions, IStoreOptionsFactory<Duende.IdentityServer.EntityFramework.Options.OperationalStoreOptions, Duende.IdentityServer.EntityFramework.Options.ConfigurationStoreOptions> storeOptionsFactory)
+    public DuendeDatabaseValidator(DbContextOptions<DuendeExtendedConfigurationDbContext> contextOptions, IStoreOptionsFactory<global::Duende.IdentityServer.EntityFramework.Options.OperationalStoreOptions, global::Duende.IdentityServer.EntityFramework.Options.ConfigurationStoreOptions> storeOptionsFactory)
     {
         // Both arguments are checked before the wrapped context is built from the configuration
         // store options.

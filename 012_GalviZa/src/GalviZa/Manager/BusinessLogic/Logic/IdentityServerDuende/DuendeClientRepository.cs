@@ -1,7 +1,7 @@
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
 {
     using System.Linq.Expressions;
-    using Duende.IdentityServer.EntityFramework.Entities;
+    using global::Duende.IdentityServer.EntityFramework.Entities;
     using Entities;
     using Interfaces.IdentityServer;
     using Logic.Mappers;
@@ -390,7 +390,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
         /// already tracks or tracks later, which is why callers may run this before or after
         /// reading the clients.
         /// </summary>
-        private static async Task AddChildRelationships(IQueryable<Duende.IdentityServer.EntityFramework.Entities.Client> clientsQuery)
+        private static async Task AddChildRelationships(IQueryable<global::Duende.IdentityServer.EntityFramework.Entities.Client> clientsQuery)
         {
             await clientsQuery
                 .Include(x => x.AllowedGrantTypes)

@@ -69,7 +69,7 @@ public class DuendeIdentityServerUnitOfWork : IUnitOfWork, Interfaces.OpenIdProv
 
     public DuendeIdentityServerUnitOfWork(DbContextOptions<DuendeExtendedConfigurationDbContext> extendedConfigurationOptions, 
         DbContextOptions<PersistedGrantDbContext> operationalOptions, 
-        IStoreOptionsFactory<Duende.IdentityServer.EntityFramework.Options.OperationalStoreOptions, Duende.IdentityServer.EntityFramework.Options.ConfigurationStoreOptions> storeOptions,
+        IStoreOptionsFactory<global::Duende.IdentityServer.EntityFramework.Options.OperationalStoreOptions, global::Duende.IdentityServer.EntityFramework.Options.ConfigurationStoreOptions> storeOptions,
         ILogger<DuendeIdentityServerUnitOfWork> logger, ILookupNormalizer normalizer, System.TimeProvider timeProvider)
     {
         // Checked before any context is built so a missing dependency fails here rather than

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Duende.IdentityServer.Extensions;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;

@@ -1,5 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.MCP.Models.Client.Update;
 using GalviZa.Manager.BusinessLogic.MCP.Dtos;
 using GalviZa.Manager.BusinessLogic.Interfaces;
