@@ -13,7 +13,6 @@ using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using GalviZa.Manager.BusinessLogic.Mappers;
 using Cydetra.CustomIdentity.Interfaces;
-using Claim = Duende.IdentityServer.EntityFramework.Entities.Claim;
 using IdentityResource = Duende.IdentityServer.Models.IdentityResource;
 using ApiResource = Duende.IdentityServer.Models.ApiResource;
 using ApiScope = Duende.IdentityServer.Models.ApiScope;
@@ -52,7 +51,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServerDuende
         /// </summary>
         public async Task Initialize()
         {
-            var openIdDuende  = new Duende.IdentityServer.Models.IdentityResources.OpenId();
+            var openIdDuende  = new global::Duende.IdentityServer.Models.IdentityResources.OpenId();
             // Copies the library's standard openid definition field by field into the tool's own
             // resource type, under a fresh GUID for the Id.
             var openId    = new DuendeIdentityResource
@@ -73,7 +72,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServerDuende
             // resource itself before conversion.
             openIdEntityDuende.NonEditable = true;
 
-            var profileDuende = new Duende.IdentityServer.Models.IdentityResources.Profile();
+            var profileDuende = new global::Duende.IdentityServer.Models.IdentityResources.Profile();
             var profile    = new DuendeIdentityResource
             {
                 Id = Guid.NewGuid().ToString(),
