@@ -39,7 +39,7 @@ namespace GalviZa.Manager.BusinessLogic.Repository
         /// <summary>
         /// A null scheme matches everything, since every name starts with the empty string.
         /// </summary>
-        public async Task<(int totalCount, IEnumerable<CydetraIdentityProviderEntity> identityProviders)> Get(Pagination pagination, string scheme, string? filters = null)
+        public async Task<(int totalCount, IEnumerable<CydetraIdentityProviderEntity> result)> Get(Pagination pagination, string scheme, string? filters = null)
         {
             if (pagination == null)
             {

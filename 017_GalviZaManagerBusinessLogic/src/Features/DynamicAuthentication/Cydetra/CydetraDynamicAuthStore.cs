@@ -25,7 +25,7 @@ namespace GalviZa.Manager.BusinessLogic.Features.DynamicAuthentication.Cydetra
 		/// The Select is lazy, so each entity is mapped only when the caller enumerates, and again
 		/// on every enumeration.
 		/// </summary>
-		public async Task<(int total, IEnumerable<AdminUI.Features.DynamicAuthentication.DynamicAuthenticationModel> dynamicAuthenticationModels)> Get(Pagination pagination, 
+		public async Task<(int TotalCount, IEnumerable<AdminUI.Features.DynamicAuthentication.DynamicAuthenticationModel> Results)> Get(Pagination pagination, 
 			string scheme, string filters = null)
 		{
 			var idProviders = await repo.Get(pagination, scheme, filters);

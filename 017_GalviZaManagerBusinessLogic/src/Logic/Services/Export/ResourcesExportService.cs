@@ -24,7 +24,7 @@ public class ResourcesExportService : IResourcesExportService
     /// read in one transaction.
     /// </summary>
     public async Task<(IEnumerable<ImportExportIdentityResource> IdentityResources, 
-        IEnumerable<ImportExportProtectedResource> ProtectedResource)> GetAllResources()
+        IEnumerable<ImportExportProtectedResource> ProtectedResources)> GetAllResources()
     {
         var identityResources = await identityResourceExportService.GetIdentityResources();
         var protectedResource = await protectedResourceExportService.GetProtectedResources();
@@ -37,7 +37,7 @@ public class ResourcesExportService : IResourcesExportService
     /// requested scope, ignoring case.
     /// </summary>
     public async Task<(IEnumerable<ImportExportIdentityResource> IdentityResources, 
-        IEnumerable<ImportExportProtectedResource> ProtectedResource)> GetResources(IEnumerable<string> scopes)
+        IEnumerable<ImportExportProtectedResource> ProtectedResources)> GetResources(IEnumerable<string> scopes)
     {
         if (scopes == null)
         {

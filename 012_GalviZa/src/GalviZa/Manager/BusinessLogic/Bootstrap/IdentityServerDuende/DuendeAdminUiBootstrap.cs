@@ -14,6 +14,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
+using Client = Duende.IdentityServer.EntityFramework.Entities.Client;
 
 namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
 {

@@ -29,7 +29,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
             return idp;
         }
 
-        public async Task<(int totalResults, IEnumerable<CydetraIdentityProviderEntity> page)> Get(Pagination pagination, string scheme, string? filters = null)
+        public async Task<(int, IEnumerable<CydetraIdentityProviderEntity>)> Get(Pagination pagination, string scheme, string? filters = null)
         {
             pagination = pagination ?? throw new ArgumentNullException(nameof(pagination));
 

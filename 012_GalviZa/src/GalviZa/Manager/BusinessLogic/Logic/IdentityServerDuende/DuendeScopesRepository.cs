@@ -39,7 +39,7 @@ public class DuendeScopesRepository : IScopesRepository
         return (await this.context.ApiScopes.ToListAsync()).Select((x) => x.ToDuendeScope());
     }
 
-    public async Task<(int resultCount, IEnumerable<LightweightScope> scopes)> FindScopes(Pagination pagination, string? toMatch = null)
+    public async Task<(int, IEnumerable<LightweightScope>)> FindScopes(Pagination pagination, string? toMatch = null)
     {
         if (toMatch == null)
         {
@@ -142,7 +142,7 @@ public class DuendeScopesRepository : IScopesRepository
         return clients.ToDuendeScope();
     }
 
-    public async Task<(int totalCount, List<DuendeLightweightApiResource> paginatedResources)> GetResourcesForScopePaginated(string scopeName, Pagination pagination)
+    public async Task<(int, List<DuendeLightweightApiResource>)> GetResourcesForScopePaginated(string scopeName, Pagination pagination)
     {
         ArgumentException.ThrowIfNullOrEmpty(scopeName);
 
@@ -170,7 +170,7 @@ public class DuendeScopesRepository : IScopesRepository
         return (totalCount, apiResources.ToDuendeScope());
     }
 
-    public async Task<(int totalCount, List<DuendeLightweightClient> paginatedClients)> GetClientsForScopePaginated(string scopeName, Pagination pagination)
+    public async Task<(int, List<DuendeLightweightClient>)> GetClientsForScopePaginated(string scopeName, Pagination pagination)
     {
         ArgumentException.ThrowIfNullOrEmpty(scopeName);
 

@@ -26,7 +26,7 @@ public class IdentityProvidersRepository : IIdentityProvidersRepository
         return idp;
     }
 
-    public async Task<(int totalResults, IEnumerable<IdentityProvider> page)> Get(Pagination pagination, string scheme, string filters = null)
+    public async Task<(int Total, IEnumerable<IdentityProvider> Results)> Get(Pagination pagination, string scheme, string filters = null)
     {
         ArgumentNullException.ThrowIfNull(pagination);
 
