@@ -1,5 +1,4 @@
 using System.Globalization;
-using GalviZa.Host;
 using GalviZa.Manager.BusinessLogic.Exceptions;
 using GalviZa.Manager.BusinessLogic.Logic.Extensions;
 using Microsoft.Extensions.Configuration;

@@ -3,7 +3,7 @@ using GalviZa.Manager.BusinessLogic.Compliance.Models;
 using GalviZa.Manager.BusinessLogic.Compliance.Services;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
-using GalviZa.Manager.BusinessLogic.IdentityServer.Logic.Mappers;
+using GalviZa.Manager.BusinessLogic.Logic.Mappers;
 
 namespace GalviZa.Manager.BusinessLogic.IdentityServer.Compliance;
 

@@ -1,6 +1,3 @@
-using GalviZa.Manager.BusinessLogic.Models.Clients.ModelResults;
-using GalviZa.Manager.BusinessLogic.Models.Clients.Statistics;
-using GalviZa.Manager.BusinessLogic.Models.Common;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.Clients;
 

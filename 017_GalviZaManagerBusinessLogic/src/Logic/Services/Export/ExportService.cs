@@ -7,9 +7,7 @@ using Duende.IdentityServer.Extensions;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Extensions;
-using GalviZa.Manager.BusinessLogic.Interfaces.Logic.Export;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
-using GalviZa.Manager.BusinessLogic.Logic.Services.Export.Client;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using Microsoft.AspNetCore.Http;
 

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
+using GalviZa.Manager.BusinessLogic.Repository;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using Microsoft.EntityFrameworkCore.Storage;
 

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
+using GalviZa.Manager.BusinessLogic.Repository;
 using System;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import

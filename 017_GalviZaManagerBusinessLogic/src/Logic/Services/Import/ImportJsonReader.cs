@@ -1,7 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Entities.Import;
-using GalviZa.Manager.BusinessLogic.Features.Clients.Updaters;
-using GalviZa.Manager.BusinessLogic.Interfaces.Clients;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Export;
 using System;
 using System.Text.Json;

@@ -1,8 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-using GalviZa.Manager.BusinessLogic.Entities.Repositories;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Shared;
-using GalviZa.Manager.BusinessLogic.Logic.WsFederation;
 using Microsoft.EntityFrameworkCore;
 using Cydetra.WsFederation.EntityFramework.Entities;
 

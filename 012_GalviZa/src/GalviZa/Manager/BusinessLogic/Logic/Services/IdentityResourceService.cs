@@ -4,7 +4,6 @@ using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
-using GalviZa.Manager.BusinessLogic.Models.Resources;
 using Microsoft.AspNetCore.Identity;
 using System;
 using System.Collections.Generic;

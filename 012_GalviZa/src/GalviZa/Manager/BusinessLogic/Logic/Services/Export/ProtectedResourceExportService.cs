@@ -1,6 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces.Exceptions;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 
