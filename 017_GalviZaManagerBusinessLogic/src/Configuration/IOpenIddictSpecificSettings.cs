@@ -1,5 +1,7 @@
 using System.Globalization;
 
+using GalviZa.Manager.BusinessLogic.Configuration.Options;
+
 namespace GalviZa.Manager.BusinessLogic.Configuration
 {
     /// <summary>
