@@ -9,6 +9,11 @@ namespace GalviZa.Manager.Api.Policy;
 public interface IAccessPolicyStore : IProvideClaimsToPermissionsPolicy
 {
     Task<AccessPolicyDefinition> UpdateAccessPolicy(AccessPolicyDefinition updatedPolicyClaims);
+
+    /// <summary>
+    /// True when the policy cannot be changed through this store.
+    /// </summary>
+    bool IsReadOnly { get; }
 }
 
 /// <summary>
