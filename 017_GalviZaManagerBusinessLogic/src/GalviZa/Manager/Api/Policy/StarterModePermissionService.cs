@@ -39,4 +39,13 @@ public class StarterModePermissionService : IPermissionService
 
         return await this.component.GetUserPermissions();
     }
+
+    // The rest of the permission service is the wrapped service's.
+    public bool HasPermission(IEnumerable<System.Security.Claims.Claim> claims, Permission[] permissions) =>
+        this.component.HasPermission(claims, permissions);
+
+    public IEnumerable<Permission> MapClaimsToPermissions(IEnumerable<System.Security.Claims.Claim> claims) =>
+        this.component.MapClaimsToPermissions(claims);
+
+    public Task<IEnumerable<ClaimDto>> GetPolicyClaimsAsClaims() => this.component.GetPolicyClaimsAsClaims();
 }
