@@ -1,16 +1,8 @@
-using GalviZa.EntityFramework.Models;
-using GalviZa.Identity.Configuration;
-using GalviZa.Manager.BusinessLogic.Dtos.Configuration;
-using GalviZa.Manager.BusinessLogic.Dtos.ControlPanel;
 using GalviZa.Manager.BusinessLogic.Dtos.Identity;
-using GalviZa.Manager.BusinessLogic.Dtos.Resources;
-using GalviZa.Manager.BusinessLogic.Dtos.Users;
 using GalviZa.Manager.BusinessLogic.Dtos.Webhook;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 using GalviZa.Manager.BusinessLogic.Entities.Identity;
-using GalviZa.Manager.BusinessLogic.Entities.Resources;
-using GalviZa.Manager.BusinessLogic.Entities.Security;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.MCP.Dtos;
 using GalviZa.Manager.Models;
