@@ -1,3 +1,5 @@
+using Cydetra.Saml.Models;
+
 namespace Cydetra.Saml.Stores;
 
 /// <summary>
@@ -6,4 +8,7 @@ namespace Cydetra.Saml.Stores;
 public interface IServiceProviderStore
 {
     Task<IEnumerable<string>> GetAllEntityIds();
+
+    /// <summary>The service provider with this entity id; null when there is none.</summary>
+    Task<ServiceProvider> FindServiceProviderByEntityId(string entityId);
 }

@@ -12,4 +12,6 @@ public class InMemoryServiceProviderStore : IServiceProviderStore
     }
 
     public Task<IEnumerable<string>> GetAllEntityIds() => Task.FromResult<IEnumerable<string>>(serviceProviders.Select(x => x.EntityId).ToList());
+
+    public Task<ServiceProvider> FindServiceProviderByEntityId(string entityId) => Task.FromResult(serviceProviders.FirstOrDefault(x => x.EntityId == entityId));
 }
