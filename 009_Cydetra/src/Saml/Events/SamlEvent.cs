@@ -39,15 +39,26 @@ public class SamlTokenIssuedSuccessEvent : SamlEvent
 /// <summary>
 /// Raised when no assertion could be issued.
 /// </summary>
-public class SamlTokenIssuedFailureEvent : SamlTokenIssuedSuccessEvent
+public class SamlTokenIssuedFailureEvent : SamlEvent
 {
     public SamlTokenIssuedFailureEvent(string clientId, string clientName, string endpoint, string subjectId, string error, string errorDescription)
-        : base(clientId, clientName, endpoint, subjectId)
+        : base("SAML Token Issued Failure")
     {
-        Name = "SAML Token Issued Failure";
+        ClientId = clientId;
+        ClientName = clientName;
+        Endpoint = endpoint;
+        SubjectId = subjectId;
         Error = error;
         ErrorDescription = errorDescription;
     }
+
+    public string ClientId { get; set; }
+
+    public string ClientName { get; set; }
+
+    public string Endpoint { get; set; }
+
+    public string SubjectId { get; set; }
 
     public string Error { get; set; }
 
