@@ -3,6 +3,8 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using IdentityServer4.Saml.EntityFramework.Entities;
 using IdentityServer4.Saml.Models;
+using Service = IdentityServer4.Saml.Models.Service;
+using ServiceProvider = IdentityServer4.Saml.Models.ServiceProvider;
 
 namespace IdentityServer4.Saml.EntityFramework.Mappers
 {

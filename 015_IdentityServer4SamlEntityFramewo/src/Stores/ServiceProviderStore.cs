@@ -6,6 +6,7 @@ using IdentityServer4.Saml.EntityFramework.Entities;
 using IdentityServer4.Saml.EntityFramework.Interfaces;
 using IdentityServer4.Saml.EntityFramework.Mappers;
 using IdentityServer4.Saml.Models;
+using ServiceProvider = IdentityServer4.Saml.Models.ServiceProvider;
 using IdentityServer4.Saml.Stores.Interfaces;
 using Microsoft.EntityFrameworkCore;
 
@@ -24,7 +25,7 @@ namespace IdentityServer4.Saml.EntityFramework.Stores
             this.context = context ?? throw new ArgumentNullException(nameof(context));
         }
 
-        public async Task<ServiceProvider> FindServiceProviderByEntityId(string entityId)
+        public async Task<ServiceProvider> FindServiceProviderByEntityIdAsync(string entityId)
         {
             if (string.IsNullOrWhiteSpace(entityId))
             {

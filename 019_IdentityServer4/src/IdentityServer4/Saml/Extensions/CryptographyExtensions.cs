@@ -44,7 +44,7 @@ namespace IdentityServer4.Saml.Extensions
         /// Returns null when the URI is unknown both to CryptoConfig and to the four RSA entries
         /// below.
         /// </summary>
-        public static SignatureDescription SignatureDescriptionParser(string signatureAlgorithm)
+        public static SignatureDescription SignatureDescriptionParser(this string signatureAlgorithm)
         {
             var signatureDescription = CryptoConfig.CreateFromName(signatureAlgorithm);
             if (signatureDescription == null)

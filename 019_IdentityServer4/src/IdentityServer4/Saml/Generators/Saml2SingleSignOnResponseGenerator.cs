@@ -5,6 +5,7 @@ using IdentityServer4.Saml.Services.Interfaces;
 using IdentityServer4.Saml.Validation.Models;
 using IdentityModel;
 using IdentityServer4.Extensions;
+using IdentityServer4.Saml.Extensions;
 using IdentityServer4.Models;
 using IdentityServer4.Stores;
 using IdentityServer4.Validation;

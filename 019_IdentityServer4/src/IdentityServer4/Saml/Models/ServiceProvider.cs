@@ -7,7 +7,8 @@ namespace IdentityServer4.Saml.Models
     {
         public string EntityId { get; set; }
         public bool SignAssertions { get; set; } = true;
-        public bool RequireSamlRequestDestination { get; set; } = true;
+        public bool RequireSamlMessageDestination { get; set; } = true;
+        public bool? RequireAuthenticationRequestsSigned { get; set; }
         public List<X509Certificate2> SigningCertificates { get; set; } = new List<X509Certificate2>();
         public List<Service> SingleLogoutServices { get; set; } = new List<Service>();
         public List<Service> AssertionConsumerServices { get; set; } = new List<Service>();

@@ -34,7 +34,7 @@ namespace IdentityServer4.Saml.Parsers
             idpOptions.EntityId = GetEntityId(metadataDocument);
             idpOptions.SingleSignOnEndpoint = GetServiceEndpoint(descriptors, "SingleSignOnService");
             idpOptions.SingleLogoutEndpoint = GetServiceEndpoint(descriptors, "SingleLogoutService");
-            idpOptions.SigningCertificate = GetX509Certificate(descriptors);
+            idpOptions.SigningCertificates = new List<X509Certificate2> { GetX509Certificate(descriptors) };
 
             ValidateParsedMetadata(idpOptions);
 
@@ -149,7 +149,7 @@ namespace IdentityServer4.Saml.Parsers
                 exceptions.Add(new SamlXmlParsingException("Unable to parse a value for SingleLogoutEndpoint from the metadata document"));
             }
 
-            if (options.SigningCertificate == null)
+            if (options.SigningCertificates?.FirstOrDefault() == null)
             {
                 exceptions.Add(new SamlXmlParsingException("Unable to parse a value for SigningCertificate from the metadata document"));
             }

@@ -149,7 +149,7 @@ namespace IdentityServer4.Saml.Validation.Validators
             }
             
             // The destination is checked when required or when the request supplies one
-            if (serviceProvider.RequireSamlRequestDestination || request.Destination != null)
+            if (serviceProvider.RequireSamlMessageDestination || request.Destination != null)
             {
                 if (request.Destination == null)
                 {
