@@ -6,10 +6,11 @@ namespace IdentityServer4.Saml.Extensions
     public static class RuntimeExtensions
     {
         /// <summary>
-        /// Prefix match on the runtime description, ignoring case. Any other description returns
-        /// false.
+        /// .NET Core and .NET 5 and later (descriptions starting ".NET" but not ".NET Framework"),
+        /// ignoring case. Any other description returns false.
         /// </summary>
         public static bool IsDotNetCore() =>
-            RuntimeInformation.FrameworkDescription.StartsWith(".NET Core", StringComparison.OrdinalIgnoreCase);
+            RuntimeInformation.FrameworkDescription.StartsWith(".NET", StringComparison.OrdinalIgnoreCase)
+            && !RuntimeInformation.FrameworkDescription.StartsWith(".NET Framework", StringComparison.OrdinalIgnoreCase);
     }
 }
