@@ -26,7 +26,7 @@ namespace IdentityServer4.Saml.Endpoints
     /// <summary>
     /// The SLO endpoint (.../saml/slo):
     /// - a service provider's LogoutRequest is validated and kept; the user goes to the identity
-    ///   server's logout page with a logout message whose post-logout redirect is .../slo/complete;
+    ///   server's logout page with a logout message and the kept request's id;
     /// - .../slo/callback?logoutId=... is the logout page's frame: it signs the user out of the
     ///   session's other service providers (hidden frames);
     /// - .../slo/complete?requestId=... answers the service provider that asked with a LogoutResponse.
@@ -90,21 +90,21 @@ namespace IdentityServer4.Saml.Endpoints
 
             var request = result.ValidatedMessage;
             var requestId = await persistedGrantService.StoreRequest(request);
-            var completionUrl = (context.GetIdentityServerBasePath().EnsureTrailingSlash() + options.SamlEndpoint.EnsureTrailingSlash() + "slo/complete")
-                .AddQueryString(options.UserInteraction.RequestIdParameter, requestId);
-
             var logoutId = await logoutMessageStore.WriteAsync(new Message<LogoutMessage>(new LogoutMessage
             {
                 ClientId = request.EntityId,
                 SubjectId = user?.FindFirst("sub")?.Value,
                 SessionId = request.SessionId,
-                ClientIds = user.IsAuthenticated() ? await userSession.GetClientListAsync() : Enumerable.Empty<string>(),
-                PostLogoutRedirectUri = completionUrl
+                ClientIds = user.IsAuthenticated() ? await userSession.GetClientListAsync() : Enumerable.Empty<string>()
             }, DateTime.UtcNow));
 
+            // The logout page signs the user out (with the SAML frame for the other service
+            // providers, ISamlInteractionService.GetSamlSignOutFrameUrl), then goes on to the
+            // completion URL that ISamlInteractionService.GetLogoutCompletionUrl gives for requestId.
             logger.LogDebug("SAML logout requested by {entityId}", request.EntityId);
             return new SamlRedirectResult(identityServerOptions.UserInteraction.LogoutUrl
-                .AddQueryString(identityServerOptions.UserInteraction.LogoutIdParameter, logoutId));
+                .AddQueryString(identityServerOptions.UserInteraction.LogoutIdParameter, logoutId)
+                .AddQueryString(options.UserInteraction.RequestIdParameter, requestId));
         }
 
         private async Task<IEndpointResult> SignOutFrames(string logoutId)
@@ -128,7 +128,7 @@ namespace IdentityServer4.Saml.Endpoints
             html.Append("</body></html>");
             var hash = "sha256-" + Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(FrameStyle)));
             var frameSources = string.Join(" ", requests.Select(x => x.Origin).Where(x => x != null).Distinct());
-            return new SamlHtmlResult(html.ToString(), response => response.AddSloCspHeaders(identityServerOptions.Csp, hash, frameSources, nonce));
+            return new SamlHtmlResult(html.ToString(), response => response.AddSloCspHeaders(new CspOptions(), hash, frameSources, nonce));
         }
 
         private async Task<IEndpointResult> Complete(HttpContext context, string requestId)
