@@ -28,7 +28,4 @@ public class SamlIdpOptions : SamlOptions
 
     /// <summary>Whether LogoutResponses from service providers must be signed.</summary>
     public bool RequireSignedLogoutResponses { get; set; }
-
-    /// <summary>Claim type mapping used for service providers that have none of their own.</summary>
-    public IDictionary<string, string> DefaultClaimMapping { get; set; }
 }

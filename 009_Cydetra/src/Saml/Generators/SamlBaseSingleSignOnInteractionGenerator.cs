@@ -9,16 +9,12 @@ using Cydetra.Saml.Validation;
 namespace Cydetra.Saml.Generators;
 
 /// <summary>
-/// What the SSO endpoint must do before it answers: send the user to login, or show an error.
-/// An empty response means the assertion can be issued.
+/// What the SSO endpoint must do before it answers: send the user to login, or nothing, and the
+/// assertion can be issued.
 /// </summary>
 public class SamlInteractionResponse
 {
     public bool IsLogin { get; set; }
-
-    public string Error { get; set; }
-
-    public bool IsError => !string.IsNullOrWhiteSpace(Error);
 }
 
 /// <summary>
