@@ -46,6 +46,7 @@ public class IdentityServer4SamlTests
             {
                 EntityId = SpEntityId,
                 SigningCertificates = { spCertificate },
+                ClaimsMapping = new Dictionary<string, string> { ["email"] = "urn:oid:0.9.2342.19200300.100.1.3" },
                 AssertionConsumerServices = { new SamlService { Binding = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-POST", Location = "https://sp.localhost/saml/acs", IsDefault = true } }
             }
         });
@@ -70,6 +71,7 @@ public class IdentityServer4SamlTests
         XNamespace saml = "urn:oasis:names:tc:SAML:2.0:assertion", samlp = "urn:oasis:names:tc:SAML:2.0:protocol";
         Assert.Equal("urn:oasis:names:tc:SAML:2.0:status:Success", (string)response.Element(samlp + "Status").Element(samlp + "StatusCode").Attribute("Value"));
         Assert.Equal("alice", response.Descendants(saml + "NameID").Single().Value);
+        Assert.Equal("alice@localhost", response.Descendants(saml + "Attribute").Single(x => (string)x.Attribute("Name") == "urn:oid:0.9.2342.19200300.100.1.3").Value);
         Assert.Contains(host.Sessions, x => x == SpEntityId);
     }
 

@@ -29,13 +29,8 @@ namespace IdentityServer4.Saml.Configuration
         /// <summary>Name ID format used when the request asks for none.</summary>
         public string DefaultNameIdentifierFormat { get; set; } = "urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified";
 
-        /// <summary>Claim type mapping used for service providers that have none of their own.</summary>
-        public IDictionary<string, string> DefaultClaimMapping { get; set; } = new Dictionary<string, string>
-        {
-            { "name", "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name" },
-            { "email", "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress" },
-            { "role", "http://schemas.microsoft.com/ws/2008/06/identity/claims/role" }
-        };
+        /// <summary>Claim type to attribute name mapping for service providers that have none of their own; claims it does not name are left out.</summary>
+        public IDictionary<string, string> DefaultClaimMapping { get; set; } = new Dictionary<string, string>();
 
         /// <summary>Signature algorithms used for what the identity provider signs.</summary>
         public string SignatureAlgorithm { get; set; } = SigningOptions.DefaultSignatureAlgorithm;
