@@ -2,7 +2,6 @@ using System;
 using System.Data.Common;
 using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using GalviZa.Manager.Db;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql.EntityFrameworkCore.PostgreSQL;
@@ -24,7 +23,7 @@ public static class ConfigureDbContext
         // below throws at registration time, before a context is ever built.
         switch (dbProvider)
         {
-            case nameof(DatabaseProvider.SqlServer):
+            case nameof(DatabaseType.SqlServer):
                 return (sp, builder) =>
                 {
                     var assemblyProvider = sp.GetService<IAssemblyNameProvider>();
@@ -33,7 +32,7 @@ public static class ConfigureDbContext
                         getConnection(c),
                         options => { options.MigrationsAssembly(assemblyProvider.GetStartupAssemblyName()); });
                 };
-            case nameof(DatabaseProvider.Sqlite):
+            case nameof(DatabaseType.Sqlite):
                 return (sp, builder) =>
                 {
                     var assemblyProvider = sp.GetService<IAssemblyNameProvider>();
@@ -42,10 +41,20 @@ public static class ConfigureDbContext
                         getConnection(c),
                         options => { options.MigrationsAssembly(assemblyProvider.GetStartupAssemblyName()); });
                 };
+            case nameof(DatabaseType.MySql):
+                return (sp, builder) =>
+                {
+                    var assemblyProvider = sp.GetService<IAssemblyNameProvider>();
+                    var c = sp.GetService<IBaseDatabaseConnectionFactory>();
+                    builder.UseMySql(
+                        getConnection(c),
+                        new MySqlServerVersion(new Version(5, 6, 49)),
+                        options => { options.MigrationsAssembly(assemblyProvider.GetStartupAssemblyName()); });
+                };
             // This spelling is accepted alongside the enum name and configures PostgreSQL the same
             // way, so configuration values already using it keep working.
             case "PostreSql":
-            case nameof(DatabaseProvider.PostgreSql):
+            case nameof(DatabaseType.PostgreSql):
                 return (sp, builder) =>
                 {
                     var assemblyProvider = sp.GetService<IAssemblyNameProvider>();

@@ -5,7 +5,7 @@ namespace GalviZa.Manager.Migrations.ExtendedConfiguration.MySql
     using Microsoft.EntityFrameworkCore.Metadata;
     using Microsoft.EntityFrameworkCore.Migrations;
     using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-    using GalviZa.Manager.Hosting;
+    using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 
     /// <summary>
     /// Creates the key/value settings table; this class is bound to the extended configuration

@@ -5,7 +5,7 @@ namespace GalviZa.Manager.Migrations.ExtendedConfiguration.MySql
     using Microsoft.EntityFrameworkCore.Metadata;
     using Microsoft.EntityFrameworkCore.Migrations;
     using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-    using GalviZa.Manager.Hosting;
+    using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 
     /// <summary>
     /// Data-only migration: it changes no schema and copies each Reserved flag onto the NonEditable

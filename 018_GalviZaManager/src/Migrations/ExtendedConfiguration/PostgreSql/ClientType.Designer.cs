@@ -1,5 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-using GalviZa.Manager.Hosting;
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;

@@ -59,6 +59,12 @@ public class MigrationDbContextOptionsFactory<TContext> : IMigrationDbContextOpt
                     options.MigrationsAssembly(MigrationAssembly);
                 });
                 break;
+            case "MySql":
+                optionsBuilder.UseMySql(getConnection(databaseConnectionFactory), new MySqlServerVersion(new Version(5, 6, 49)), options =>
+                {
+                    options.MigrationsAssembly(MigrationAssembly);
+                });
+                break;
             case "PostreSql":
             case "PostgreSql":
                 optionsBuilder.UseNpgsql(getConnection(databaseConnectionFactory), options =>

@@ -3,6 +3,7 @@ using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.UI.Configurations.Migrations;
 using Microsoft.EntityFrameworkCore;
 using Duende.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.Options;
 
 namespace GalviZa.Manager.UI.IdentityServer.Configuration.Migrations
 {
@@ -17,7 +18,7 @@ namespace GalviZa.Manager.UI.IdentityServer.Configuration.Migrations
         /// instead of throwing.
         /// </summary>
         public MigrateDuendeConfigurationDbContext(IMigrationDbContextOptionsFactory<ConfigurationDbContext> migrationDbContextOptionsFactory)
-            : base(migrationDbContextOptionsFactory.Create(factory => (factory as IDuendeDbConnectionFactory)?.CreateIdentityServerConnection(true)))
+            : base(migrationDbContextOptionsFactory.Create(factory => (factory as IDuendeDbConnectionFactory)?.CreateIdentityServerConnection(true)), new ConfigurationStoreOptions())
         {
 
         }

@@ -3,6 +3,7 @@ using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.UI.Configurations.Migrations;
 using Microsoft.EntityFrameworkCore;
 using Duende.IdentityServer.EntityFramework.DbContexts;
+using Duende.IdentityServer.EntityFramework.Options;
 
 namespace GalviZa.Manager.UI.IdentityServer.Configuration.Migrations
 {
@@ -16,7 +17,7 @@ namespace GalviZa.Manager.UI.IdentityServer.Configuration.Migrations
         /// <summary>
         /// The cast with ?. means a factory of another type produces null rather than an exception.
         /// </summary>
-        public MigrateDuendeOperationalDbContext(IMigrationDbContextOptionsFactory<PersistedGrantDbContext> migrationDbContextOptionsFactory) : base(migrationDbContextOptionsFactory.Create(factory => (factory as IDuendeDbConnectionFactory)?.CreateOperationalConnection(true)))
+        public MigrateDuendeOperationalDbContext(IMigrationDbContextOptionsFactory<PersistedGrantDbContext> migrationDbContextOptionsFactory) : base(migrationDbContextOptionsFactory.Create(factory => (factory as IDuendeDbConnectionFactory)?.CreateOperationalConnection(true)), new OperationalStoreOptions())
         {
         }
     }

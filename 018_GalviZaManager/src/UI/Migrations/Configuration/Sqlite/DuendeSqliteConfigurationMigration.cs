@@ -1,4 +1,4 @@
-using GalviZa.Manager.Hosting;
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
