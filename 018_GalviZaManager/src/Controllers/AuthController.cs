@@ -11,7 +11,7 @@ using System.Security.Claims;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.Services;
+using GalviZa.Manager.UI.Services;
 using IdentityModel;
 using IdentityModel.Client;
 

@@ -1,6 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.UI.ConfigurationExtensions;
 using GalviZa.Manager.UI.Hosting;
+using GalviZa.Shared;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using GalviZa.Manager.BusinessLogic.Constants;

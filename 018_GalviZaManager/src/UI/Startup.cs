@@ -1,3 +1,4 @@
+using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using AdminUI.Features.DynamicAuthentication;
 using Duende.IdentityServer.EntityFramework.Entities;
 using Duende.IdentityServer.Extensions;
@@ -73,7 +74,7 @@ public class Startup
                 break;
         }
 
-        services.AddSingleton<IDatabaseConnectionFactory, DatabaseConnectionFromConfigFactory>();
+        services.AddSingleton<IDuendeDbConnectionFactory, DatabaseConnectionFromConfigFactory>();
         services.AddSingleton<IObjectPropertyComparator, ReflectionObjectPropertyComparator>();
         services.AddSingleton<IHttpContextAccessor, HttpContextAccessor>();
 

@@ -1,7 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.Services;
+using GalviZa.Manager.UI.Services;
 using IdentityModel.Client;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;

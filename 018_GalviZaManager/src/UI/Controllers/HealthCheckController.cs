@@ -1,6 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.Services;
+using GalviZa.Manager.UI.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.UI.Middleware;
+using GalviZa.Shared.Middleware;
 using Microsoft.AspNetCore.Builder;
 
 namespace GalviZa.Manager.UI.Extensions

@@ -114,7 +114,7 @@ namespace GalviZa.Manager.UI.Extensions
         /// KeyVault loads a certificate by KeyIdentifier through the loader; Certificate reads
         /// thumbprint or file settings; otherwise keys stay unencrypted with a warning.
         /// </summary>
-        public static IDataProtectionBuilder ConfigureProtection(this IDataProtectionBuilder builder, IConfigurationSection protectionConfigurationSection, ILogger logger, ConfigurationExtensions.ICertificateLoader certificateLoader)
+        public static IDataProtectionBuilder ConfigureProtection(this IDataProtectionBuilder builder, IConfigurationSection protectionConfigurationSection, ILogger logger, GalviZa.Manager.UI.ConfigurationExtensions.ICertificateLoader certificateLoader)
         {
             var protectionType = protectionConfigurationSection.GetValue<string>(ProtectionConfiguration.Type);
             switch (protectionType)

@@ -1,3 +1,4 @@
+using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using System.Data.Common;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using Microsoft.Data.Sqlite;
@@ -11,7 +12,7 @@ namespace GalviZa.Manager.UI.Extensions
     /// Returns a new, unopened connection for one of five databases; the caller owns it and must
     /// dispose it.
     /// </summary>
-    public class DatabaseConnectionFromConfigFactory : IDatabaseConnectionFactory
+    public class DatabaseConnectionFromConfigFactory : IDuendeDbConnectionFactory
     {
         private readonly IAdminUIConfiguration configuration;
 
@@ -65,6 +66,14 @@ namespace GalviZa.Manager.UI.Extensions
         /// With migration set, MigrationDbProvider is used when it has non-whitespace text,
         /// otherwise DbProvider. This is the same choice MigrationDbContextOptionsFactory makes.
         /// </summary>
+        /// <summary>
+        /// The configuration store (SAML, dynamic providers) lives in the IdentityServer database.
+        /// </summary>
+        public DbConnection CreateConfigurationConnection(bool migration = false)
+        {
+            return CreateIdentityServerConnection(migration);
+        }
+
         private string GetProvider(bool migration)
         {
             var dbProvider = migration

@@ -90,7 +90,7 @@ public static class IdentityExpressExtensions
         services.AddDatabaseRelatedServices(configuration);
         services.AddVersionSpecificServices(configuration);
 
-        services.AddSettingsStores<DuendeAccessPolicyStore, StarterModeConsentPersistedStore, WebhookStore>();
+        services.AddSettingsStores();
         // Bootstrapping runs as a hosted service when the host starts, not during registration.
         services.AddHostedService<BootstrapHostService>();
 
@@ -154,7 +154,7 @@ public static class IdentityExpressExtensions
     internal static IServiceCollection AddDatabaseRelatedServices(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
         services.AddSingleton<IAssemblyNameProvider, DuendeAssemblyNameProvider>();
-        services.AddSingleton<IDuendeDbConnectionFactory, DuendeDbConnectionFactory>();
+        services.AddSingleton<IDuendeDbConnectionFactory, GalviZa.Manager.UI.Extensions.DatabaseConnectionFromConfigFactory>();
         // Forwards to the IDuendeDbConnectionFactory singleton, so both interfaces share one
         // instance. If that registration is removed, resolving this throws
         // MissingDependencyException instead of returning null.

@@ -1,3 +1,4 @@
+using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using Cydetra.CustomIdentity.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -23,6 +24,6 @@ public class AdminUIBuilder
     /// Singleton, so one instance lives for the app's lifetime and holds its constructor
     /// dependencies that long. Each call adds a registration, and the last one is resolved.
     /// </summary>
-    public void WithConnectionFactory<TDatabaseConnectionFactory>() where TDatabaseConnectionFactory : IDatabaseConnectionFactory =>
-        _serviceCollection.AddSingleton(typeof(IDatabaseConnectionFactory), typeof(TDatabaseConnectionFactory));
+    public void WithConnectionFactory<TDatabaseConnectionFactory>() where TDatabaseConnectionFactory : IDuendeDbConnectionFactory =>
+        _serviceCollection.AddSingleton(typeof(IDuendeDbConnectionFactory), typeof(TDatabaseConnectionFactory));
 }

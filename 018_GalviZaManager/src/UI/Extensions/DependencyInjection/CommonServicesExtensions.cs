@@ -1,0 +1,236 @@
+using Cydetra.CustomIdentity.Interfaces;
+using CYDETRA.Audit.EF;
+using GalviZa.Identity;
+using GalviZa.Manager.Api.Policy;
+using GalviZa.Manager.Auditing;
+using GalviZa.Manager.Authorization;
+using GalviZa.Manager.BusinessLogic;
+using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
+using GalviZa.Manager.BusinessLogic.Interfaces.Services;
+using GalviZa.Manager.BusinessLogic.Logic.Identity;
+using GalviZa.Manager.BusinessLogic.Logic.Licensing;
+using GalviZa.Manager.BusinessLogic.Logic.Services;
+using GalviZa.Manager.BusinessLogic.Logic.Services.MergeUser;
+using GalviZa.Manager.BusinessLogic.Logic.Services.Reports;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
+using GalviZa.Manager.BusinessLogic.Services.UserService;
+using GalviZa.Manager.Extensions;
+using GalviZa.Manager.UI.Builder;
+using GalviZa.Manager.UI.ConfigurationExtensions;
+using GalviZa.Manager.UI.Controllers.Internal;
+using GalviZa.Manager.UI.Middleware;
+using GalviZa.Manager.UI.Services;
+using GalviZa.Shared.Middleware;
+using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.HttpOverrides;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+
+namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
+
+/// <summary>
+/// Registers what the console needs whatever identity platform it manages: settings, users, roles
+/// and claim types over the identity store, auditing, licensing, permissions and the authorization
+/// handlers, sign-in, data protection and the web basics. ConfigurePlatformServices adds the
+/// platform's own services after these (its starter mode handler decorates the handlers added
+/// here).
+/// </summary>
+public static class CommonServicesExtensions
+{
+    /// <summary>The policy scheme that picks cookie, bearer or MCP sign-in from the request.</summary>
+    private const string AdminUIScheme = "AdminUI";
+
+    internal static IServiceCollection ConfigureCommonServices(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        services.AddSingleton<IFeatureFlagService>(new FeatureFlagService(configuration));
+        services.AddSingleton<IObjectPropertyComparator, ReflectionObjectPropertyComparator>();
+        services.AddHttpContextAccessor();
+        services.AddSingleton<IEndSessionEndpointStore, EndSessionEndpointStore>();
+        services.AddSingleton<OidcSignInMiddleware>();
+        services.AddSingleton<XForwardedPrefixMiddleware>();
+        services.AddScoped<IDiscoveryService, DiscoveryService>();
+        services.AddScoped<IHealthCheckService, HealthCheckService>();
+        services.Configure<ConfigurationOptions>(options =>
+        {
+            options.AuthorityUrl = configuration.AuthorityUrl;
+            options.UiUrl = configuration.UIUrl;
+        });
+        services.Configure<ForwardedHeadersOptions>(options =>
+            options.ForwardedHeaders = ForwardedHeaders.XForwardedHost | ForwardedHeaders.XForwardedProto);
+
+        services.AddIdentityServices(configuration);
+        services.AddLicensing();
+        services.AddAuditing(configuration);
+        services.AddAuthorizationHandlers(configuration);
+        services.AddComplianceServices<DuendeClient>();
+
+        services.AddMemoryCache();
+        services.AddDistributedMemoryCache();
+        services.AddCors();
+        services.AddResponseCompression();
+        services.AddHttpClient();
+        services.AddControllers();
+        services.AddSwaggerGen(options => options.SwaggerDoc("AdminUI", new() { Title = "AdminUI API" }));
+        services.AddSpaStaticFiles(options =>
+            options.RootPath = $"wwwroot{(configuration.UsingAdminUiPackage ? "/admin" : string.Empty)}");
+
+        services.AddAuthentication(configuration);
+        services.AddDataProtection(configuration);
+
+        return services;
+    }
+
+    /// <summary>
+    /// The identity store (GalviZa.Identity on the identity database) and the console's user, role
+    /// and claim type services over it. A custom identity type brings its own store factory
+    /// (AdminUIBuilder.WithIdentityStore), so only the lookup normalizer is added for it.
+    /// </summary>
+    private static IServiceCollection AddIdentityServices(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        if (configuration.IdentityType == IdentityType.Builtin)
+        {
+            services.AddGalviZaAdminUiConfiguration(_ => { });
+            services.AddDbContext<GalviZaDbContext>(ConfigureDbContext.ConfigureDbContextConnection(
+                configuration.DbProvider, factory => factory.CreateIdentityConnection()));
+            services.AddScoped<IIdentityUnitOfWorkFactory, IdentityUnitOfWorkFactory>();
+            services.AddScoped<IUserManagerFactory, GalviZaUserManagerFactory>();
+            services.AddScoped<IRoleManagerFactory, GalviZaRoleManagerFactory>();
+            services.AddScoped<ISSOStoreFactory, SSOStoreFactory>();
+        }
+        else
+        {
+            services.AddScoped<ILookupNormalizer, UpperInvariantLookupNormalizer>();
+        }
+
+        services.AddScoped<IUserService, UserService>();
+        services.AddScoped<IRoleService, RoleService>();
+        services.AddScoped<IClaimTypeService, ClaimTypeService>();
+        services.AddScoped<IMergeUserService, MergeUserService>();
+        services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
+        services.AddScoped<IReportsService, ReportsService>();
+        services.AddScoped<IWebhookConfigurationService, WebhookConfigurationService>();
+
+        services.AddScoped<IUsersInternalController, UsersInternalController>();
+        services.AddScoped<IRolesInternalController, RolesInternalController>();
+        services.AddScoped<IClaimTypesInternalController, GalviZa.Manager.Controllers.ClaimTypesController>();
+        return services;
+    }
+
+    /// <summary>
+    /// The licence validator and service; UseAdminUI refuses to start with any other
+    /// implementation of either.
+    /// </summary>
+    private static IServiceCollection AddLicensing(this IServiceCollection services)
+    {
+        services.AddScoped<IAdminUiLicenseValidator, AdminUiLicenseValidator>();
+        services.AddScoped<ILicenseValidationService, LicenseValidationService>();
+        return services;
+    }
+
+    /// <summary>
+    /// The audit trail on the audit records database: recording, querying and the descriptions
+    /// (texts without a resource file read as their keys).
+    /// </summary>
+    internal static IServiceCollection AddAuditing(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        services.AddDbContext<AuditDatabaseContext>(ConfigureDbContext.ConfigureDbContextConnection(
+            configuration.DbProvider, factory => factory.CreateAuditRecordsConnection()));
+        services.AddLocalization();
+        services.AddSingleton(provider => provider.GetRequiredService<IStringLocalizerFactory>().Create(typeof(AuditTextResources)));
+        services.AddScoped<IAuditDescriptionService, AuditDescriptionService>();
+        services.AddScoped<IRecordAuditEventsService, RecordAuditEventsService>();
+        services.AddScoped<IQueryAuditedEventsService, QueryAuditedEventsService>();
+        services.AddScoped<IAuditInternalController, AuditInternalController>();
+        return services;
+    }
+
+    /// <summary>
+    /// The console's own authorization handler: the Enforcer's policy, or the claims-to-permissions
+    /// policy, behind the check for a signed-in user with the console's scope.
+    /// </summary>
+    private static IServiceCollection AddAuthorizationHandlers(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        services.AddScoped<PermissionService>();
+        services.AddScoped<IMapClaimsToPermissions>(provider => provider.GetRequiredService<PermissionService>());
+        services.AddScoped<IPermissionService>(provider => new StarterModePermissionService(
+            provider.GetRequiredService<PermissionService>(), provider.GetRequiredService<ILicenseValidationService>()));
+
+        if (configuration.FeatureFlagOptions.EnableEnforcerAuthorization)
+        {
+            services.AddScoped<IAuthorizationHandler, EnforcerAuthorizationHandler>();
+        }
+        else
+        {
+            services.AddScoped<IAuthorizationHandler, ClaimAuthorizationHandler>();
+        }
+
+        services.Decorate<IAuthorizationHandler, AuthorizedAndCorrectScopesAuthorizationHandler>();
+        // The framework's authorization ([Authorize], the MCP endpoint); this class's namespace has
+        // its own AddAuthorization (the platform's starter mode decorator), hence the full name.
+        Microsoft.Extensions.DependencyInjection.PolicyServiceCollectionExtensions.AddAuthorization(services);
+        return services;
+    }
+
+    /// <summary>
+    /// Browser sessions sign in through the authority (OpenID Connect, code with PKCE) into a
+    /// cookie; API callers send the authority's access tokens (Bearer). The policy scheme picks one
+    /// per request (HttpContextExtensions.GetSchemeFromAuthHeader).
+    /// </summary>
+    private static IServiceCollection AddAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        services.AddAuthentication(options =>
+            {
+                options.DefaultScheme = AdminUIScheme;
+                options.DefaultAuthenticateScheme = AdminUIScheme;
+                options.DefaultChallengeScheme = "oidc";
+                options.DefaultSignInScheme = CookieAuthenticationDefaults.AuthenticationScheme;
+                options.DefaultSignOutScheme = CookieAuthenticationDefaults.AuthenticationScheme;
+            })
+            .AddPolicyScheme(AdminUIScheme, AdminUIScheme, options =>
+                options.ForwardDefaultSelector = context => context.GetSchemeFromAuthHeader(CookieAuthenticationDefaults.AuthenticationScheme))
+            .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme, options =>
+            {
+                options.Cookie.Name = "AdminUI";
+                options.Cookie.SameSite = SameSiteMode.Lax;
+                options.Cookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
+                // API calls without a session get 401 instead of a redirect to the authority.
+                options.Events.OnRedirectToLogin = context =>
+                {
+                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                    return Task.CompletedTask;
+                };
+            })
+            .AddAdminUIOpenId(configuration)
+            .AddJwtBearer("Bearer", options =>
+            {
+                options.Authority = configuration.AuthorityUrl;
+                options.RequireHttpsMetadata = configuration.AuthorityUrl?.StartsWith("https", StringComparison.OrdinalIgnoreCase) == true;
+                options.MapInboundClaims = false;
+                options.TokenValidationParameters.ValidateAudience = true;
+                options.TokenValidationParameters.ValidAudience = string.IsNullOrEmpty(configuration.AdminUICustomScopeName)
+                    ? "admin_api"
+                    : configuration.AdminUICustomScopeName;
+                options.TokenValidationParameters.NameClaimType = "name";
+                options.TokenValidationParameters.RoleClaimType = "role";
+            });
+        return services;
+    }
+
+    /// <summary>
+    /// Key persistence and protection as configured (DataProtectionOptions); without either, keys
+    /// stay in memory and are not encrypted at rest (both are logged as warnings).
+    /// </summary>
+    private static IServiceCollection AddDataProtection(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        var logger = LoggerFactory.Create(options => options.AddConsole()).CreateLogger("AdminUI.DataProtection");
+        services.AddDataProtection()
+            .SetApplicationName("AdminUI")
+            .ConfigurePersistence(configuration, services, logger)
+            .ConfigureProtection(configuration, logger, new ConfigurationCertificateLoader(configuration));
+        return services;
+    }
+}
