@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 
+using GalviZa.Manager.Authorization;
+
 namespace GalviZa.Manager.Api.Authorization;
 
 /// <summary>

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
 
+using GalviZa.Manager.Authorization;
+
 namespace GalviZa.Manager.Api.Authorization;
 
 /// <summary>

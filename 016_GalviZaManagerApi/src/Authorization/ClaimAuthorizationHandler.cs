@@ -9,6 +9,8 @@ using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 using Microsoft.AspNetCore.Http;
 
+using GalviZa.Manager.Authorization;
+
 namespace GalviZa.Manager.Api.Authorization;
 
 public partial class ClaimAuthorizationHandler : IAuthorizationHandler
@@ -121,6 +123,14 @@ public partial class ClaimAuthorizationHandler : IAuthorizationHandler
       }
 
       return AuthorizationResult.Success;
+   }
+
+   public Task<IAuthorizationResult> CanView(IAuthorizationResource resource)
+   {
+      var hasPermission = permissionService.HasPermission(httpContextAccessor.HttpContext.User.Claims,
+         MapToViewPermissionsNeeded(resource).ToArray());
+
+      return Task.FromResult(hasPermission ? AuthorizationResult.Success : AuthorizationResult.Failed("User does not have the correct permissions"));
    }
 
    public Task<IAuthorizationResult> CanCreate(IAuthorizationResource resource)

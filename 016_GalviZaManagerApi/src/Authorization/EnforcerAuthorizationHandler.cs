@@ -6,6 +6,8 @@ using GalviZa.Manager.BusinessLogic.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Cydetra.Enforcer.PEP;
 
+using GalviZa.Manager.Authorization;
+
 namespace GalviZa.Manager.Api.Authorization;
 
 /// <summary>

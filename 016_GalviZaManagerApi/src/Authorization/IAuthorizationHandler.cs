@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 
-namespace GalviZa.Manager.Api.Authorization;
+namespace GalviZa.Manager.Authorization;
 
 /// <summary>
 /// Permission checks per operation on a resource; each returns a result rather than throwing.

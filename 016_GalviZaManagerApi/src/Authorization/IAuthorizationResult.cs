@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace GalviZa.Manager.Api.Authorization;
+namespace GalviZa.Manager.Authorization;
 
 /// <summary>
 /// Outcome of a permission check; failure advice explains why access was denied.

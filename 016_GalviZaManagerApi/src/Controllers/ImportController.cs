@@ -1,6 +1,7 @@
 using System.Reflection;
 using GalviZa.Manager.Api.Auditing;
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Api.Models;
 using GalviZa.Manager.BusinessLogic.Constants;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.BusinessLogic.Dtos;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration;

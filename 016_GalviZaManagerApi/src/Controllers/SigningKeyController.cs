@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Mime;
 using System.Threading.Tasks;
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Extensions;
 using GalviZa.Manager.Api.Models;
 using GalviZa.Manager.BusinessLogic.Constants;

@@ -139,6 +139,15 @@ namespace GalviZa.Manager.Authorization
         }
 
         /// <summary>
+        /// Check to see if the user can view a resource
+        /// </summary>
+        public Task<IAuthorizationResult> CanView(IAuthorizationResource resource)
+        {
+            var isAuthorized = permissionService.HasPermission(httpContextAccessor.HttpContext.User.Claims, MapToViewPermissionsNeeded(resource).ToArray());
+            return Task.FromResult(isAuthorized ? AuthorizationResult.Success : AuthorizationResult.Failed("User does not have the correct permissions"));
+        }
+
+        /// <summary>
         /// Check to see if the user can create a resource
         /// </summary>
         public Task<IAuthorizationResult> CanCreate(IAuthorizationResource resource)

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using AdminUI.Features.Duende.Clients;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.Models;
 

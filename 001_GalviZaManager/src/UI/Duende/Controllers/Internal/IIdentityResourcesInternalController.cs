@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using AdminUI.Features.Duende.IdentityResources;
 using GalviZa.Manager.Models;
 
 namespace GalviZa.Manager.UI.Duende.Controllers.Internal;

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Mvc;
-using AdminUI.Features.Duende.ProtectedResources;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.Models;
 

@@ -1,4 +1,3 @@
-using AdminUI.Features.Duende.Scopes;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.Duende.Controllers.Internal;
