@@ -1,4 +1,6 @@
 using System;
+using GalviZa.Manager.Mappers;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using CYDETRA.Audit;
 using System;

@@ -1,4 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.UI.Services.Auditing;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.Mappers;

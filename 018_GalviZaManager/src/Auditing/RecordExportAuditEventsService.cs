@@ -1,4 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using CYDETRA.Audit;
 using System;

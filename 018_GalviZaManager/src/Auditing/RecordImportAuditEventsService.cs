@@ -1,4 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.BusinessLogic.Mappers;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;

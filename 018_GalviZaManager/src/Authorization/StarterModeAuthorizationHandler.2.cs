@@ -12,7 +12,7 @@ namespace GalviZa.Manager.Authorization;
 /// rules and never calls the wrapped handler; otherwise it defers entirely to it.
 /// </summary>
 public abstract class StarterModeAuthorizationHandler<TClient> : IAuthorizationHandler
-    where TClient : BaseClient
+    where TClient : Client
 {
     private readonly IAuthorizationHandler component;
     private readonly ILicenseValidationService licenseValidationService;

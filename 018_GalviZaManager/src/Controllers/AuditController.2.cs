@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,7 +9,7 @@ using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
-using GalviZa.Manager.BusinessLogic.Logic.Services.AuditQueries;
+using GalviZa.Manager.BusinessLogic.Services.AuditQueries;
 using Microsoft.AspNetCore.Mvc;
 using CYDETRA.Audit;
 

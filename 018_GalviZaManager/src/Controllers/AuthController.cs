@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.UI.Services;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authentication;

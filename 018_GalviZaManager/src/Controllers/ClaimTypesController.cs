@@ -1,6 +1,7 @@
 namespace GalviZa.Manager.Controllers
 {
     using GalviZa.Manager.Api;
+    using GalviZa.Manager.BusinessLogic.Services.Auditing;
     using GalviZa.Manager.Auditing;
     using GalviZa.Manager.Authorization;
     using GalviZa.Manager.BusinessLogic.Constants;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.Authorization;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Export;

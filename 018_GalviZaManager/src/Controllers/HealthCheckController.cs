@@ -1,4 +1,5 @@
 using GalviZa.Manager.Models;
+using GalviZa.Manager.UI.Services;
 using GalviZa.Manager.Services;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using Microsoft.AspNetCore.Mvc;

@@ -1,4 +1,6 @@
 using System;
+using GalviZa.Manager.Api.Mappers;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,4 +1,6 @@
 using GalviZa.Manager.Auditing;
+using GalviZa.Manager.BusinessLogic.Mappers;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.Controllers;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.Authorization;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.Services;

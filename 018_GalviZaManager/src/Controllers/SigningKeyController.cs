@@ -1,4 +1,5 @@
 using GalviZa.Manager.Authorization;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces;
+using GalviZa.Manager.UI.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.Authorization;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.Import;
+using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import.Validators;
 using System;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
+using GalviZa.Manager.BusinessLogic.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.Models.SAML;
 using System;

@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.UI.Services;
 using System.Net.Http;
 using System.Threading.Tasks;
 using IdentityModel.Client;

@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.UI.Services;
 using Microsoft.AspNetCore.Http;
 using GalviZa.Manager.Models;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.UI.Services;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.Services;
 using Microsoft.AspNetCore.Mvc;

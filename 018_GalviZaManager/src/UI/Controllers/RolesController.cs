@@ -3,6 +3,8 @@ using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.Controllers
 {
+    using Models = GalviZa.Manager.Models;
+
     /// <summary>
     /// Thin routing facade: every action forwards its arguments unchanged to the internal
     /// controller, which does all validation, authorisation and response shaping; the attributes

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
-using GalviZa.Manager.BusinessLogic.Interfaces.Policy;
+using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Stores;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;

@@ -2,12 +2,7 @@ using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces.Audit;
-using GalviZa.Manager.BusinessLogic.Interfaces.ClaimTypes;
-using GalviZa.Manager.BusinessLogic.Interfaces.Policy;
-using GalviZa.Manager.BusinessLogic.Interfaces.Roles;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces.Users;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;
 using GalviZa.Manager.BusinessLogic.MCP;
 using GalviZa.Manager.BusinessLogic.MCP.Models;
@@ -19,9 +14,9 @@ using ModelContextProtocol.Protocol;
 using ModelContextProtocol.Server;
 using Cydetra.Enforcer.PEP;
 using Cydetra.Saml.Extensions;
-using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Contexts;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
+using McpToolsPermissions = GalviZa.Manager.BusinessLogic.MCP.Models.McpToolsPermissions;
 
 namespace GalviZa.Manager.UI.MCP;
 
@@ -199,8 +194,7 @@ public static class BaseMcpBuildExtensions
         if (adminuiConfig.FeatureFlagOptions.EnableEnforcerAuthorization)
         {
             authHandler = new EnforcerAuthorizationHandler(
-                context.Services?.GetRequiredService<IPolicyEnforcementPoint>()!, 
-                httpContextAccessor!);
+                context.Services?.GetRequiredService<IPolicyEnforcementPoint>()!);
         }
         else
         {

@@ -1,4 +1,5 @@
 using Duende.IdentityServer.Models;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.Auditing;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Constants;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;

@@ -7,6 +7,8 @@ using UserLoginDto = GalviZa.Manager.Models.UserLoginDto;
 
 namespace GalviZa.Manager.UI.Controllers.Internal;
 
+using Models = GalviZa.Manager.Models;
+
 /// <summary>
 /// Contract for the user administration endpoints; every operation returns an action result so each
 /// implementation chooses the status code and body.

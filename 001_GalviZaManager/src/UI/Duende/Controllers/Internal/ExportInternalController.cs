@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.BusinessLogic.Logic.Services.Export;
 using System.Threading.Tasks;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Entities.Export;

@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.Api.Mappers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

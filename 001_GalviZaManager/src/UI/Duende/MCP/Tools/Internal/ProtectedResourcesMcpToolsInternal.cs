@@ -11,7 +11,6 @@ using GalviZa.Manager.BusinessLogic.Logic.Mappers;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.UI.Duende.Controllers.Internal;
-using GalviZa.Manager.UI.Duende.MCP.Resources;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using ModelContextProtocol;
