@@ -1,7 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces;
-using GalviZa.Manager.BusinessLogic.Interfaces.Authorization;
 using Microsoft.AspNetCore.Http;
 
 namespace GalviZa.Manager.Authorization

@@ -1,4 +1,4 @@
-using GalviZa.Manager.UI.AdminUI.Features.DynamicAuthentication;
+using AdminUI.Features.DynamicAuthentication;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.Controllers.Internal;

@@ -13,8 +13,6 @@ using GalviZa.Manager.BusinessLogic.Mappers;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.Mappers;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.UI.Controllers.Conventions;
-using GalviZa.Manager.UI.Controllers.Internal.Conventions;
 using IdentityModel.AspNetCore.OAuth2Introspection;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Mvc;

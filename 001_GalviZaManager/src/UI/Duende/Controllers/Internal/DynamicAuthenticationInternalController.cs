@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using GalviZa.Manager.Authorization;
-using GalviZa.Manager.Constants;
 using GalviZa.Manager.Models.SAML;
 using Duende.IdentityServer.Models;
 using AdminUI.Features.DynamicAuthentication;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using GalviZa.Manager.UI.AdminUI.Features.DynamicAuthentication;
+using AdminUI.Features.DynamicAuthentication;
 using Microsoft.AspNetCore.Mvc;
 
 namespace GalviZa.Manager.UI.IdentityServer.Controllers.Internal
