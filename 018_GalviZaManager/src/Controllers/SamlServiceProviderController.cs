@@ -60,7 +60,7 @@ namespace GalviZa.Manager.Controllers
             // The lookup runs before the permission check so an unauthorised attempt can still be
             // audited with the provider's name, or an empty name when the client has no SAML
             // provider.
-            var serviceProvider = await configurationService.FindServiceProviderByClientId(clientId);
+            var serviceProvider = await configurationService.FindServiceProviderByClientDbId(clientId);
 
             var authorization = await authorizationHandler.CanView(new DuendeClient());
             if (!authorization.IsAuthorized)

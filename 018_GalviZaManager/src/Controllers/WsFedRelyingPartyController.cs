@@ -68,7 +68,7 @@ namespace GalviZa.Manager.Controllers
                 return Unauthorized(authResult.FailureAdvice);
             }
 
-            var result = await _relyingPartyService.FindByClientId(id);
+            var result = await _relyingPartyService.FindByClientDbId(id);
             // A null result means the client has no relying party. This is audited as a failure
             // and answered with 404.
             if (result == null)
