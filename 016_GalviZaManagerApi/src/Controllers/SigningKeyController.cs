@@ -1,9 +1,11 @@
 using System;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mime;
 using System.Threading.Tasks;
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Extensions;
 using GalviZa.Manager.Api.Models;
 using GalviZa.Manager.BusinessLogic.Constants;
