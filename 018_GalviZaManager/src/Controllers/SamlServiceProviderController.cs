@@ -1,4 +1,6 @@
 using GalviZa.Manager.Auditing;
+using GalviZa.Manager.BusinessLogic.Mappers;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.Controllers;
@@ -58,7 +60,7 @@ namespace GalviZa.Manager.Controllers
             // The lookup runs before the permission check so an unauthorised attempt can still be
             // audited with the provider's name, or an empty name when the client has no SAML
             // provider.
-            var serviceProvider = await configurationService.FindServiceProviderByClientId(clientId);
+            var serviceProvider = await configurationService.FindServiceProviderByClientDbId(clientId);
 
             var authorization = await authorizationHandler.CanView(new DuendeClient());
             if (!authorization.IsAuthorized)

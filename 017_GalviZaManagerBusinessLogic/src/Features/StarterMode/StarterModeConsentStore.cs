@@ -1,4 +1,5 @@
 using GalviZa.Manager.Api.Policy;
+using GalviZa.Manager.BusinessLogic.Repository;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
 using Microsoft.AspNetCore.Http;
@@ -18,6 +19,11 @@ public class StarterModeConsentStore : IStarterModeConsentStore
     private readonly IHttpContextAccessor httpContextAccessor;
     private readonly ISSOUserStore userStore;
     private readonly TimeProvider timeProvider;
+
+    /// <summary>
+    /// Consent is kept in the configuration database, so it can be created and deleted.
+    /// </summary>
+    public bool IsReadOnly => false;
 
 
     public StarterModeConsentStore(

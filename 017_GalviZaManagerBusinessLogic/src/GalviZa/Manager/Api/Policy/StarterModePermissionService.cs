@@ -40,7 +40,6 @@ public class StarterModePermissionService : IPermissionService
         return await this.component.GetUserPermissions();
     }
 
-    // The rest of the permission service is the wrapped service's.
     public bool HasPermission(IEnumerable<System.Security.Claims.Claim> claims, Permission[] permissions) =>
         this.component.HasPermission(claims, permissions);
 
