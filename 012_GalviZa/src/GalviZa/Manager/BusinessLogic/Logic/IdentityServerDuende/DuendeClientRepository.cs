@@ -9,7 +9,6 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
     using Microsoft.AspNetCore.Identity;
     using Microsoft.Extensions.Logging;
 
-    using GalviZa.Identity.Services;
     using Services;
     using Shared;
 
