@@ -163,17 +163,17 @@ internal abstract class AdminUIConfigurationShared : IAdminUIConfiguration
         }
 
         // The check is case-sensitive and ordinal, so "sqlserver" fails where "SqlServer" passes.
-        if (!new[] { nameof(Providers.MySql), nameof(Providers.PostgreSql), nameof(Providers.SqlServer), nameof(Providers.Sqlite) }
+        if (!new[] { nameof(SupportedDbProviders.MySql), nameof(SupportedDbProviders.PostgreSql), nameof(SupportedDbProviders.SqlServer), nameof(SupportedDbProviders.Sqlite) }
             .Contains(DbProvider))
         {
             throw new InvalidConfigurationException(
-                $"Invalid {nameof(DbProvider)}, must be one of the following values: {nameof(Providers.MySql)}, {nameof(Providers.PostgreSql)}, {nameof(Providers.SqlServer)}, {nameof(Providers.Sqlite)}");
+                $"Invalid {nameof(DbProvider)}, must be one of the following values: {nameof(SupportedDbProviders.MySql)}, {nameof(SupportedDbProviders.PostgreSql)}, {nameof(SupportedDbProviders.SqlServer)}, {nameof(SupportedDbProviders.Sqlite)}");
         }
 
         // An empty identity connection string is only rejected for the internal static factory
         // with internal identity; other combinations may leave it empty.
-        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.InternalStatic &&
-            IdentityType == IdentityType.InternalIdentity &&
+        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.Default &&
+            IdentityType == IdentityType.Builtin &&
             string.IsNullOrWhiteSpace(IdentityConnectionString))
         {
             throw new InvalidConfigurationException(

@@ -22,7 +22,7 @@ public class AdminUISharedSettings : IAdminUISharedSettings
     {
         this.configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
 
-        IdentityType = configuration.GetValue("IdentityType", IdentityType.DefaultIdentity);
+        IdentityType = configuration.GetValue("IdentityType", IdentityType.Builtin);
         DatabaseConnectionFactoryType = configuration.GetValue("DatabaseConnectionFactoryType", DatabaseConnectionFactoryType.Default);
         DbProvider = configuration.GetValue("DbProvider", string.Empty);
         IdentityConnectionString = configuration.GetValue("IdentityConnectionString", string.Empty);

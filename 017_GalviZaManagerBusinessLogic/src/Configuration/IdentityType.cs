@@ -5,6 +5,6 @@ namespace GalviZa.Manager.BusinessLogic.Configuration;
 /// </summary>
 public enum IdentityType
 {
-    DefaultIdentity,
-    CustomIdentity
+    Builtin,
+    Custom
 }

@@ -10,5 +10,10 @@ public enum MigrationOptions
     IdentityOnly = 5,
     IdentityServerOnly = 3,
     AdminUI = 6,
-    None = 7
+    None = 7,
+    // The Duende settings' choices (AdminUIConfiguration maps each to its MigrationType).
+    AlreadyExistingSchema = 8,
+    Duende = 9,
+    GalviZa = 10,
+    Both = 11
 }

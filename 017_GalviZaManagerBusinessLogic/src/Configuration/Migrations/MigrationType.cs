@@ -24,5 +24,9 @@ public enum MigrationType
     Saml,
     WsFed,
     DataProtection,
-    CydetraDynamicAuth
+    CydetraDynamicAuth,
+    AlreadyExistingSchema,
+    Duende,
+    GalviZa,
+    GalviZaAndDuende
 }

@@ -75,7 +75,7 @@ internal class AdminUIConfiguration : AdminUIConfigurationShared
     /// </summary>
     public void Validate()
     {
-        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.None
+        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.Default
             && string.IsNullOrWhiteSpace(IdentityServerConnectionString))
         {
             throw new InvalidConfigurationException("IdentityServerConnectionString cannot be null or empty");

@@ -27,8 +27,8 @@ namespace GalviZa.Manager.BusinessLogic.Configuration
             ConfigurationStoreSchemaName = configuration.GetValue<string>("ConfigurationStoreSchemaName", string.Empty);
             // Defaults to dbo when the key is absent.
             StoredProcedureSchemaPrefix = configuration.TryGetValue<string>("StoredProcedureSchemaPrefix", "dbo");
-            // Read from the key AdminUIJwtTypes, not the property name. Defaults to AccessToken.
-            AdminUiTokenTypes = configuration.GetValue<AdminUiSupportedTokens>("AdminUIJwtTypes", AdminUiSupportedTokens.AccessToken);
+            // Read from the key AdminUIJwtTypes, not the property name. Defaults to Bearer (plain access tokens).
+            AdminUiTokenTypes = configuration.GetValue<AdminUiSupportedTokens>("AdminUIJwtTypes", AdminUiSupportedTokens.Bearer);
 
             // Binding into a fresh instance keeps the class defaults for any flag absent from the
             // FeatureFlags section.
