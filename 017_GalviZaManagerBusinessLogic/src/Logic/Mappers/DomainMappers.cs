@@ -56,14 +56,28 @@ public static class DomainMappers
     };
 
     /// <summary>
-    /// A client secret given with an import, as entered (the client store hashes it).
+    /// A client secret given in plain text with an import; the client store hashes it when the
+    /// client is added.
     /// </summary>
-    public static Secret ToImportServiceSecret(CreateSecretDto secret) => secret.ToService();
+    public static Secret ToImportServiceSecret(PlainTextSecret secret) => new()
+    {
+        Type = secret.Type,
+        Value = secret.Value,
+        Description = secret.Description,
+        Expiration = secret.Expiration,
+        Created = secret.Created
+    };
 
     /// <summary>
-    /// A protected resource secret given with an import, as entered.
+    /// A protected resource secret given in plain text with an import, hashed here: the resource
+    /// store keeps resource secrets as given.
     /// </summary>
-    public static Secret ToClientServiceSecret(CreateSecretDto secret) => secret.ToService();
+    public static Secret ToClientServiceSecret(PlainTextSecret secret)
+    {
+        var result = ToImportServiceSecret(secret);
+        result.Value = HashSecret(secret.Value, secret.Type?.Replace(" ", ""));
+        return result;
+    }
 
     public static Secret ToService(this CreateSecretDto secret) => new()
     {

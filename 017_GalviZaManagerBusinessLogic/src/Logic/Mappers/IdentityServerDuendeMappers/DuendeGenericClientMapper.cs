@@ -31,7 +31,7 @@ public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
 
         // Copies the wizard's scope list into a new list; a null list from the wizard becomes an
         // empty scope list rather than a null.
-        identityServerClient.AllowedScopes = new(input.AllowedScopes ?? new List<string>());
+        identityServerClient.AllowedScopes = new List<string>(input.AllowedScopes ?? new List<string>());
         
         // Each application kind sets only the fields it needs; anything not set here keeps
         // whatever DuendeClient's constructor gave it for input.ClientType.
@@ -43,33 +43,33 @@ public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
                 identityServerClient.AllowedGrantTypes = GrantTypes.Implicit.ToList();
                 identityServerClient.AllowAccessTokensViaBrowser = true;
                 identityServerClient.AllowOfflineAccess = false;
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
-                identityServerClient.PostLogoutRedirectUris = new(input.PostLogoutRedirectUris ?? new List<string>());
-                identityServerClient.AllowedCorsOrigins = new(input.AllowedCorsOrigins ?? new List<string>());
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
+                identityServerClient.PostLogoutRedirectUris = new List<string>(input.PostLogoutRedirectUris ?? new List<string>());
+                identityServerClient.AllowedCorsOrigins = new List<string>(input.AllowedCorsOrigins ?? new List<string>());
                 break;
             case GenericClientType.ServerSide:
                 identityServerClient.AllowedGrantTypes = GrantTypes.Hybrid.ToList();
                 // Unlike the address lists, Secrets has no null fallback, so every kind that
                 // copies secrets needs the wizard to supply a list.
-                identityServerClient.ClientSecrets = new(input.Secrets);
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
-                identityServerClient.PostLogoutRedirectUris = new(input.PostLogoutRedirectUris ?? new List<string>());
-                identityServerClient.AllowedCorsOrigins = new(input.AllowedCorsOrigins ?? new List<string>());
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
+                identityServerClient.PostLogoutRedirectUris = new List<string>(input.PostLogoutRedirectUris ?? new List<string>());
+                identityServerClient.AllowedCorsOrigins = new List<string>(input.AllowedCorsOrigins ?? new List<string>());
                 break;
             case GenericClientType.Machine:
                 identityServerClient.AllowedGrantTypes = GrantTypes.ClientCredentials.ToList();
-                identityServerClient.ClientSecrets = new(input.Secrets);
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
                 break;
             case GenericClientType.CIBAMachine:
                 identityServerClient.AllowedGrantTypes = GrantTypes.CIBA.ToList();
-                identityServerClient.ClientSecrets = new(input.Secrets);
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
                 identityServerClient.CibaLifetime = input.CibaLifetime;
                 identityServerClient.PollingInterval = input.PollingInterval;
                 break;
             case GenericClientType.Native:
                 identityServerClient.AllowedGrantTypes = GrantTypes.Hybrid.ToList();
-                identityServerClient.ClientSecrets = new(input.Secrets);
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
                 // Hybrid native clients still require PKCE and a client secret; only the grant
                 // type differs from NativePKCE below.
                 identityServerClient.RequirePkce = true;
@@ -77,8 +77,8 @@ public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
                 break;
             case GenericClientType.NativePKCE:
                 identityServerClient.AllowedGrantTypes = GrantTypes.Code.ToList();
-                identityServerClient.ClientSecrets = new(input.Secrets);
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
                 identityServerClient.RequirePkce = true;
                 identityServerClient.RequireClientSecret = true;
                 break;
@@ -92,7 +92,7 @@ public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
                 break;
             case GenericClientType.WsFed:
                 identityServerClient.ProtocolType = "wsfed";
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
                 break;
             case GenericClientType.BrowserBased:
                 // A browser-based client has no secret, so it depends on PKCE with plain-text PKCE
@@ -105,19 +105,19 @@ public class DuendeGenericClientMapper : IMapper<NewGenericWizardClient, Client>
                 identityServerClient.AccessTokenLifetime = (int)TimeSpan.FromMinutes(30).TotalSeconds;
                 identityServerClient.AllowAccessTokensViaBrowser = false;
                 identityServerClient.AllowOfflineAccess = false;
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
-                identityServerClient.PostLogoutRedirectUris = new(input.PostLogoutRedirectUris ?? new List<string>());
-                identityServerClient.AllowedCorsOrigins = new(input.AllowedCorsOrigins ?? new List<string>());
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
+                identityServerClient.PostLogoutRedirectUris = new List<string>(input.PostLogoutRedirectUris ?? new List<string>());
+                identityServerClient.AllowedCorsOrigins = new List<string>(input.AllowedCorsOrigins ?? new List<string>());
                 identityServerClient.RequirePkce = true;
                 
                 break;
             case GenericClientType.ServerSidePKCE:
                 identityServerClient.AllowedGrantTypes = GrantTypes.Code.ToList();
 
-                identityServerClient.ClientSecrets = new(input.Secrets);
-                identityServerClient.RedirectUris = new(input.RedirectUris ?? new List<string>());
-                identityServerClient.PostLogoutRedirectUris = new(input.PostLogoutRedirectUris ?? new List<string>());
-                identityServerClient.AllowedCorsOrigins = new(input.AllowedCorsOrigins ?? new List<string>());
+                identityServerClient.ClientSecrets = new List<Secret>(input.Secrets);
+                identityServerClient.RedirectUris = new List<string>(input.RedirectUris ?? new List<string>());
+                identityServerClient.PostLogoutRedirectUris = new List<string>(input.PostLogoutRedirectUris ?? new List<string>());
+                identityServerClient.AllowedCorsOrigins = new List<string>(input.AllowedCorsOrigins ?? new List<string>());
                 identityServerClient.RequirePkce = true;
                 break;
             default:

@@ -16,8 +16,8 @@ public static class AutoMapperExtensions
     public static NewGenericWizardClient ToNewGenericClient(this IMapper mapper, CreateClientDto createClientDto)
         => createClientDto.ClientType switch
         {
-            GenericClientType.ClientType_SAML20 => mapper.Map<NewSamlWizardClient>((SamlCreateClientDto) createClientDto),
-            GenericClientType.ClientType_WsFed => mapper.Map<NewWsFedWizardClient>((WsFedCreateClientDto) createClientDto),
+            GenericClientType.Saml => mapper.Map<NewSamlWizardClient>((SamlCreateClientDto) createClientDto),
+            GenericClientType.WsFed => mapper.Map<NewWsFedWizardClient>((WsFedCreateClientDto) createClientDto),
             _ => mapper.Map<NewGenericWizardClient>(createClientDto)
         };
 }

@@ -90,7 +90,7 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
                 {
                     var c = new DuendeClient()
                     {
-                        ClientType = GenericClientType.WebhookClient,
+                        ClientType = GenericClientType.Machine,
                         ClientId = webhookConfig.ClientId,
                         ClientName = webhookConfig.ClientId,
                         ClientSecrets = new List<Secret>()
@@ -264,10 +264,10 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
                 switch (existingClient.ProtocolType)
                 {
                     case "saml2p":
-                        c.ClientType = GenericClientType.SamlClient;
+                        c.ClientType = GenericClientType.Saml;
                         break;
                     case "wsfed":
-                        c.ClientType = GenericClientType.WsFedClient;
+                        c.ClientType = GenericClientType.WsFed;
                         break;
                 }
                 

@@ -13,7 +13,7 @@ public static class DuendeDtoMappers
         // The casts here and at 24 need the runtime type to match ClientType. A CreateClientDto
         // marked SAML2 or WsFederation that is not the matching subtype throws
         // InvalidCastException instead of falling through to the generic mapping.
-        if (dto.ClientType == GenericClientType.SAML2)
+        if (dto.ClientType == GenericClientType.Saml)
         {
             // The result is returned as a NewGenericWizardClient, so the SAML and WS-Federation
             // wizard records must derive from it. Neither of those mappers sets ClientType or
@@ -21,7 +21,7 @@ public static class DuendeDtoMappers
             return ((SamlCreateClientDto)dto).ToNewSamlWizardClient();
         }
 
-        if (dto.ClientType == GenericClientType.WsFederation)
+        if (dto.ClientType == GenericClientType.WsFed)
         {
             return ((WsFedCreateClientDto)dto).ToNewWsFedWizardClient();
         }

@@ -41,7 +41,7 @@ public class ClientServiceFactory : IClientServiceFactory
     {
         [GenericClientType.Saml] =
             (f, cv, gcm, n, ls, dv) => new SamlClientService(f, cv, gcm, n, ls, dv),
-        [GenericClientType.WsFederation] =
+        [GenericClientType.WsFed] =
             (f, cv, gcm, n, ls, _) => new WsFederationService(f, cv, gcm, n, ls)
     };
 

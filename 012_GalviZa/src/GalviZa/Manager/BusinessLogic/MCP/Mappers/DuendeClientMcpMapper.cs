@@ -47,7 +47,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
         // SAML provider data is looked up only when the database reports SAML support. On a
         // database without it, samlConfig stays null and no warning is added, so a SAML client
         // then gets a null SamlSettings section with no explanation in the warnings list.
-        if (clientSource.ClientType == GenericClientType.WebAppSaml && _databaseValidator.IsSamlCapable())
+        if (clientSource.ClientType == GenericClientType.Saml && _databaseValidator.IsSamlCapable())
         {
             // The lookup is keyed by the client's database Id, not its ClientId string. The
             // warning below reports ClientId, because that is the identifier a reader of the
@@ -60,7 +60,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                 warnings.Add($"SAML Service Provider data not found for client ID '{clientSource.ClientId}'.");
             }
         }
-        else if (clientSource.ClientType == GenericClientType.WebAppWsFed)
+        else if (clientSource.ClientType == GenericClientType.WsFed)
         {
             // WS-Federation data is looked up without any capability check, unlike SAML. A
             // WebAppWsFed client therefore always triggers this query.
@@ -84,7 +84,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
         // section.
         return clientSource.ClientType switch
                 {
-                    (GenericClientType.WebAppOpenIdConnectAuthentication) => new ServerSideClientMcpDto
+                    (GenericClientType.ServerSidePKCE) => new ServerSideClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -101,7 +101,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                         OthersSettings = MapOthers(clientSource)
                     },
 
-                    (GenericClientType.WebApp) => new ServerSideClientMcpDto
+                    (GenericClientType.ServerSide) => new ServerSideClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -120,7 +120,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
 
 
 
-                    (GenericClientType.M2M) => new MachineClientMcpDto
+                    (GenericClientType.Machine) => new MachineClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -133,7 +133,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                         OthersSettings = MapBaseOthers(clientSource)
                     },
 
-                    (GenericClientType.Ciba) => new CibaClientMcpDto
+                    (GenericClientType.CIBAMachine) => new CibaClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -165,7 +165,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                         OthersSettings = MapOthers(clientSource)
                     },
 
-                    (GenericClientType.Browser) => new NativeClientMcpDto
+                    (GenericClientType.NativePKCE) => new NativeClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -201,7 +201,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                         OthersSettings = MapOthers(clientSource)
                     },
 
-                    (GenericClientType.Spa) => new BrowserClientMcpDto
+                    (GenericClientType.BrowserBased) => new BrowserClientMcpDto
                                                {
                                                    Id = clientSource.Id, 
                                                    Details = MapDetails(clientSource),
@@ -217,7 +217,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                                                    OthersSettings = MapOthers(clientSource)
                                                },
 
-                    (GenericClientType.Legacy) => new LegacyClientMcpDto
+                    (GenericClientType.LegacyClientSide) => new LegacyClientMcpDto
                     {
                         Id = clientSource.Id,
                         Details = MapDetails(clientSource),
@@ -236,7 +236,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
 
                     
 
-                    (GenericClientType.WebAppSaml) => new SamlClientMcpDto
+                    (GenericClientType.Saml) => new SamlClientMcpDto
                                                       {
                                                           Id = clientSource.Id,
                                                           Details = MapDetails(clientSource),
@@ -246,7 +246,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
                                                           OthersSettings = MapOthers(clientSource)
                                                       },
 
-                    (GenericClientType.WebAppWsFed) => new WsFedClientMcpDto
+                    (GenericClientType.WsFed) => new WsFedClientMcpDto
                                                       {
                                                           Id = clientSource.Id,
                                                           Details = MapDetails(clientSource),
@@ -298,7 +298,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
     {
         var result = new ClientResourcesMcpDto();
 
-        if (source.ClientType is GenericClientType.WebAppWsFed || source.ClientType is GenericClientType.WebAppSaml)
+        if (source.ClientType is GenericClientType.WsFed || source.ClientType is GenericClientType.Saml)
         {
             // The empty assignment is immediately replaced by the copy on the next line, so only
             // the copy takes effect. For these kinds, ProtectedResourcesScopes is left at whatever
@@ -306,7 +306,7 @@ public class DuendeClientMcpMapper : IDuendeClientMcpMapper
             result.IdentityResourcesScopes = [];
             result.IdentityResourcesScopes = [.. source.AllowedScopes];
         }
-        else if (source.ClientType is GenericClientType.M2M)
+        else if (source.ClientType is GenericClientType.Machine)
         {
             // As above, only the copy on the next line takes effect. IdentityResourcesScopes keeps
             // its default from the DTO.

@@ -48,12 +48,12 @@ public class ClientMcpValidator : IClientMcpValidator
     /// </summary>
     private static GenericClientType DetectClientType(Client client, string clientTypeStr) => clientTypeStr.ToLower() switch
     {
-        "serverside" => client.RequirePkce ? GenericClientType.WebWithPkce : GenericClientType.WebOnly,
-        "machine" => GenericClientType.M2M,
-        "native" => client.RequirePkce ? GenericClientType.NativeWithPkce : GenericClientType.NativeOnly,
+        "serverside" => client.RequirePkce ? GenericClientType.ServerSidePKCE : GenericClientType.ServerSide,
+        "machine" => GenericClientType.Machine,
+        "native" => client.RequirePkce ? GenericClientType.NativePKCE : GenericClientType.Native,
         "device" => GenericClientType.Device,
-        "browserbased" => GenericClientType.Spa,
-        "ciba" => GenericClientType.Ciba,
+        "browserbased" => GenericClientType.BrowserBased,
+        "ciba" => GenericClientType.CIBAMachine,
         _ => throw new McpException($"Unknown client type: {clientTypeStr}")
     };
 
@@ -73,7 +73,7 @@ public class ClientMcpValidator : IClientMcpValidator
         // rejected above regardless.
         if (!hasCustomGrant)
         {
-            if (client.ClientType == GenericClientType.M2M || client.ClientType == GenericClientType.Ciba)
+            if (client.ClientType == GenericClientType.Machine || client.ClientType == GenericClientType.CIBAMachine)
             {
                 throw new McpException("The Application URLs section doesn’t apply to machine-to-machine clients because they have no user interaction and therefore don’t require browser redirect URLs.");
             }
@@ -225,7 +225,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Secret section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -233,7 +233,7 @@ public class ClientMcpValidator : IClientMcpValidator
         // For public client types, a custom grant still allows the secret section.
         if(!hasCustomGrant)
         {
-            if (client.ClientType == GenericClientType.Spa || client.ClientType == GenericClientType.NativePublic)
+            if (client.ClientType == GenericClientType.BrowserBased || client.ClientType == GenericClientType.NativePKCE)
             {
                 throw new McpException("The Secret section is not applicable for public clients like Browser-Based clients, because they cannot securely store a client secret.");
             }
@@ -289,7 +289,7 @@ public class ClientMcpValidator : IClientMcpValidator
             {
                 // Only a machine client whose sole grant is client_credentials is blocked. A
                 // machine client with any other grant can take identity resources.
-                if(client.ClientType == GenericClientType.M2M && client.AllowedGrantTypes.Count == 1 && client.AllowedGrantTypes.Contains("client_credentials"))
+                if(client.ClientType == GenericClientType.Machine && client.AllowedGrantTypes.Count == 1 && client.AllowedGrantTypes.Contains("client_credentials"))
                 {
                     throw new McpException("Identity Resources cannot be added to machine-to-machine clients because they do not involve user authentication.");
                 }
@@ -382,7 +382,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Authentication Request section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -438,14 +438,14 @@ public class ClientMcpValidator : IClientMcpValidator
 
         // The client type only moves from the plain variant to the WithPkce variant here. Setting
         // RequirePkce to false leaves ClientType as it is.
-        if (client.RequirePkce && client.ClientType == GenericClientType.WebOnly)
+        if (client.RequirePkce && client.ClientType == GenericClientType.ServerSide)
         {
-            client.ClientType = GenericClientType.WebWithPkce;
+            client.ClientType = GenericClientType.ServerSidePKCE;
         }
 
-        if(client.RequirePkce && client.ClientType == GenericClientType.NativeOnly)
+        if(client.RequirePkce && client.ClientType == GenericClientType.Native)
         {
-            client.ClientType = GenericClientType.NativeWithPkce;
+            client.ClientType = GenericClientType.NativePKCE;
         }
 
         //par
@@ -494,14 +494,14 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Consent section cannot be applied to SAML or WS-Fed clients.");
         }
 
         if(!hasCustomGrant)
         {
-            if(client.ClientType == GenericClientType.M2M || client.ClientType == GenericClientType.Ciba)
+            if(client.ClientType == GenericClientType.Machine || client.ClientType == GenericClientType.CIBAMachine)
             {
                 throw new McpException("The Consent section cannot be applied to machine-to-machine clients because they do not involve user interaction.");
             }
@@ -521,7 +521,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Tokens section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -572,7 +572,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Refresh Tokens section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -610,7 +610,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Single Sign-Out section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -659,7 +659,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The Claims section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -714,7 +714,7 @@ public class ClientMcpValidator : IClientMcpValidator
                 !client.AllowedGrantTypes.Contains("hybrid") &&
                 !client.AllowedGrantTypes.Contains(global::Duende.IdentityServer.Models.GrantType.DeviceFlow) && 
                 client.ClientType != GenericClientType.Saml && 
-                client.ClientType != GenericClientType.Wsfed)
+                client.ClientType != GenericClientType.WsFed)
             {
                 throw new McpException("External Identity Provider settings can only be applied if the client is allowed to use Authorization Code, Implicit, Hybrid, or Device Flow grant types, or if the client is a SAML or WS-Fed client.");
             }
@@ -752,7 +752,7 @@ public class ClientMcpValidator : IClientMcpValidator
             return;
         }
 
-        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.Wsfed)
+        if (client.ClientType == GenericClientType.Saml || client.ClientType == GenericClientType.WsFed)
         {
             throw new McpException("The DPoP section cannot be applied to SAML or WS-Fed clients.");
         }
@@ -795,7 +795,7 @@ public class ClientMcpValidator : IClientMcpValidator
 
         // This section only validates the client type. A WS-Fed client passes, and nothing is
         // changed on it.
-        if (client.ClientType != GenericClientType.Wsfed)
+        if (client.ClientType != GenericClientType.WsFed)
         {
             throw new McpException("Relying Party settings can only be applied to clients of type WS-Fed.");
         }

@@ -34,7 +34,7 @@ public class WsFedMcpValidator : IWsFedMcpValidator
             return; // Skip update
         }
 
-        if (client.ClientType != Entities.Services.GenericClientType.WsFederation)
+        if (client.ClientType != Entities.Services.GenericClientType.WsFed)
         {
             throw new McpException("Relying Party settings can only be applied to clients of type WS-Fed.");
         }
