@@ -5,6 +5,7 @@ using System.Reflection;
 using GalviZa.Manager.BusinessLogic.Entities.Exceptions;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using Cydetra.CustomIdentity.Models;
+using ValidationException = GalviZa.Manager.BusinessLogic.Entities.Exceptions.ValidationException;
 
 namespace GalviZa.Manager.Mappers
 {

@@ -65,7 +65,7 @@ namespace GalviZa.Manager.Models
         public string PairWiseSubjectSalt { get; set; }
         public int? UserSSOLifetime { get; set; }
         public string UserCodeType { get; set; }
-        public int DeviceCodeLifetime { get; set; }
+        public int? DeviceCodeLifetime { get; set; }
         public int? CibaLifetime { get; set; }
         public int? PollingInterval { get; set; }
         public bool? CoordinateLifetimeWithUserSession { get; set; }

@@ -21,7 +21,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
                 // form must carry empty values rather than null.
                 _.CreateMap<ClientDto, DuendeClient>()
                     .ForMember(x => x.Claims, opt => opt.MapFrom(src => src.Claims.Select(x=>new System.Security.Claims.Claim(x.Type, x.Value))))
-                .ForMember(x => x.ClientSecrets, opt => opt.MapFrom(src => src.ClientSecrets.Select(x => ServiceMappers.ToService(x))))
+                .ForMember(x => x.ClientSecrets, opt => opt.MapFrom(src => src.ClientSecrets.Select(x => DomainMappers.ToService(x))))
                 .ForMember(x => x.ClientUri, opt => opt.MapFrom(src => src.ClientUri.Trim()))
                 .ForMember(x => x.LogoUri, opt => opt.MapFrom(src => src.LogoUri.Trim()))
                 .ForMember(x => x.FrontChannelLogoutUri, opt => opt.MapFrom(src => src.FrontChannelLogoutUri.Trim()))
@@ -109,7 +109,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
                 Description = dto.Description,
                 RequireResourceIndicator = dto.RequireResourceIndicator,
                 Enabled = dto.Enabled,
-                ApiSecrets = dto.Secrets.Select(x => ServiceMappers.ToService(x)).ToList(),
+                ApiSecrets = dto.Secrets.Select(x => DomainMappers.ToService(x)).ToList(),
                 Scopes = dto.Scopes.Select(x => x.Name).ToList(),
                 UserClaims = dto.AllowedClaims,
                 Properties = dto.Properties.ToDictionary(x => x.Key, x => x.Value),
@@ -133,7 +133,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMapper
                 DisplayName = dto.DisplayName,
                 Description = dto.Description,
                 UserClaims = dto.AllowedClaims,
-                ApiSecrets = dto.ResourceSecrets.Select(x => ServiceMappers.ToService(x)).ToList()
+                ApiSecrets = dto.ResourceSecrets.Select(x => DomainMappers.ToService(x)).ToList()
             };
         }
 

@@ -212,7 +212,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 
 			// The "existing" snapshot is always built, even when nothing existed before. In that
 			// case Client, RelyingParty and the service provider inside the wrapper are null.
-			ClientWithExtensions existingClientWithExtensions = new ClientWithExtensions { Client = foundClient, ServiceProvider = new(new ServiceProviderWithName(foundServiceProvider, client.ClientName, client.Id)), RelyingParty = foundRelyingParty };
+			ClientWithExtensions existingClientWithExtensions = new ClientWithExtensions { Client = foundClient, ServiceProvider = new SamlServiceProvider(new ServiceProviderWithName(foundServiceProvider, client.ClientName, client.Id)), RelyingParty = foundRelyingParty };
 			ImportResourceReport<ClientWithExtensions> clientReport = new ImportResourceReport<ClientWithExtensions>(client.Id, importClientWithExtensions, existingClientWithExtensions, clientImportAction);
 
 			auditReport.Clients.Add(clientReport);

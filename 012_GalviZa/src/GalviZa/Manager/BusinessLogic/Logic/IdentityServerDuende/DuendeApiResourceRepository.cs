@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ApiResource = GalviZa.Manager.BusinessLogic.Entities.Services.ApiResource;
+using ApiResourceScope = Duende.IdentityServer.EntityFramework.Entities.ApiResourceScope;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 
