@@ -180,7 +180,7 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
         /// </summary>
         public List<ISamlService> Map(List<SamlServiceDTO> input)
         {
-            return input.Select(dto => new SamlService(dto.Binding, dto.Location, dto.Index, dto.IsDefault)).ToList();
+            return input.Select(dto => (ISamlService)new SamlService(dto.Binding, dto.Location, dto.Index, dto.IsDefault)).ToList();
         }
 
         public CertificateDescriptionDTO Map(X509Certificate2 input)
