@@ -1,5 +1,4 @@
 using System;
-using GalviZa.Manager.Api.MigrationRunner.SchemaCheck;
 
 namespace GalviZa.Manager.Api.Mappers;
 

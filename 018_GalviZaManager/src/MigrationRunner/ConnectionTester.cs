@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.DatabaseTools.TestConnection;
 using Microsoft.EntityFrameworkCore;
 
 namespace GalviZa.Manager.MigrationRunner;
@@ -9,6 +10,10 @@ public class ConnectionTester : IConnectionTester
 {
     public void TestConnection(DbContext dbContext)
     {
-        dbContext.Database.CanConnect();
+        // CanConnect answers false rather than throwing; the runner reports a failure it catches.
+        if (!dbContext.Database.CanConnect())
+        {
+            throw new InvalidOperationException("Cannot connect to the database");
+        }
     }
 }

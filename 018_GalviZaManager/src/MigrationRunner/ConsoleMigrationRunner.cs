@@ -1,4 +1,3 @@
-using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using System.Data.Common;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.Hosting;
@@ -126,7 +125,7 @@ public class ConsoleMigrationRunner : ConsoleRunner, IMigrationConsoleRunner
     /// IdentityServer connection. The true argument is passed on every connection. Composite types
     /// have no mapping and throw here.
     /// </summary>
-    private Func<IDuendeDbConnectionFactory, DbConnection> GetConnectionCreator(MigrationType migrationType)
+    private Func<IDatabaseConnectionFactory, DbConnection> GetConnectionCreator(MigrationType migrationType)
     {
         return migrationType switch
         {

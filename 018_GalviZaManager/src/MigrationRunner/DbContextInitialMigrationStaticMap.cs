@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
 using Microsoft.EntityFrameworkCore;
 
 namespace GalviZa.Manager.MigrationRunner;

@@ -1,4 +1,3 @@
-using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using GalviZa.Manager.UI.Extensions;
 using System.Data.Common;
 
@@ -18,14 +17,14 @@ namespace GalviZa.Manager.MigrationRunner
         /// Called with the connection factory each time a connection is needed; every call is
         /// expected to return a new connection the caller disposes.
         /// </summary>
-        public Func<IDuendeDbConnectionFactory, DbConnection> ConnectionCreator { get; }
+        public Func<IDatabaseConnectionFactory, DbConnection> ConnectionCreator { get; }
 
         /// <summary>
         /// If true, will add a row to the '__EFMigrationsHistory' table to tell EF the migration has already been applied
         /// </summary>
         public bool InsertMigrationHistory { get; }
 
-        public MigrationConfiguration(MigrationType migrationType, string dbProvider, Func<IDuendeDbConnectionFactory, DbConnection> connectionCreator, bool insertMigrationHistory)
+        public MigrationConfiguration(MigrationType migrationType, string dbProvider, Func<IDatabaseConnectionFactory, DbConnection> connectionCreator, bool insertMigrationHistory)
         {
             this.MigrationType = migrationType;
             this.DbProvider = dbProvider;

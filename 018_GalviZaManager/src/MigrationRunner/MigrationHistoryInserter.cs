@@ -1,4 +1,3 @@
-using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using GalviZa.Manager.MigrationRunner.SchemaCheck;
 using GalviZa.Manager.UI.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -17,11 +16,11 @@ namespace GalviZa.Manager.MigrationRunner
     public class MigrationHistoryInserter : IMigrationHistoryInserter
     {
         private readonly IDbSchemaService schemaService;
-        private readonly IDuendeDbConnectionFactory databaseConnectionFactory;
+        private readonly IDatabaseConnectionFactory databaseConnectionFactory;
         private readonly DatabaseType dbType;
 
         public MigrationHistoryInserter(IDbSchemaService schemaService,
-            IDuendeDbConnectionFactory databaseConnectionFactory,
+            IDatabaseConnectionFactory databaseConnectionFactory,
             IAdminUIConfiguration adminUIConfiguration)
         {
             this.schemaService = schemaService ?? throw new ArgumentNullException(nameof(schemaService));
@@ -34,7 +33,7 @@ namespace GalviZa.Manager.MigrationRunner
             dbType = DbProviderMapper.MapProviderStringToType(dbDetail);
         }
 
-        public void InsertHistory(DbContext dbContext, MigrationType schemaType, Func<IDuendeDbConnectionFactory, DbConnection> connectionCreator)
+        public void InsertHistory(DbContext dbContext, MigrationType schemaType, Func<IDatabaseConnectionFactory, DbConnection> connectionCreator)
         {
 
             var allMigrations = dbContext.Database.GetMigrations().ToList();
@@ -118,7 +117,7 @@ namespace GalviZa.Manager.MigrationRunner
         /// <summary>
         /// Returns every MigrationId already recorded; it expects the history table to exist.
         /// </summary>
-        public List<string> GetExistingMigrationHistoryKeys(Func<IDuendeDbConnectionFactory, DbConnection> connectionCreator)
+        public List<string> GetExistingMigrationHistoryKeys(Func<IDatabaseConnectionFactory, DbConnection> connectionCreator)
         {
             var returnList = new List<string>();
             var sql = "SELECT * FROM __EFMigrationsHistory";

@@ -1,7 +1,7 @@
 using Cydetra.Enforcer.AspNetCore;
 using Cydetra.Enforcer.PDP;
 using GalviZa.Manager.BusinessLogic.Configuration;
-using GalviZa.Manager.UI.Duende.Builder;
+using GalviZa.Manager.UI.IdentityServer.Builder;
 using GalviZa.Manager.UI.Duende.MCP;
 using Microsoft.Extensions.Configuration;
 

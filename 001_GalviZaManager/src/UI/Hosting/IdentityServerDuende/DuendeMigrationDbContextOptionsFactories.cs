@@ -1,5 +1,6 @@
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using GalviZa.Identity;
+using GalviZa.Manager.BusinessLogic.Features.DynamicAuthentication.Cydetra;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.UI.Configurations.Migrations;
 using GalviZa.Shared.DbContexts;
@@ -30,9 +31,10 @@ namespace GalviZa.Manager.UI.Hosting.IdentityServerDuende
             IMigrationDbContextOptionsFactory<DataProtectionKeyDbContext> dataProtectionKeyMigrationDbContextOptionsFactory,
             IMigrationDbContextOptionsFactory<ConfigurationDbContext> duendeConfigurationMigrationDbContextOptionsFactory,
             IMigrationDbContextOptionsFactory<DuendeExtendedConfigurationDbContext> duendeExtendedConfigurationMigrationDbContextOptionsFactory,
-            IMigrationDbContextOptionsFactory<PersistedGrantDbContext> duendeOperationalMigrationDbContextOptionsFactory)
+            IMigrationDbContextOptionsFactory<PersistedGrantDbContext> duendeOperationalMigrationDbContextOptionsFactory,
+            IMigrationDbContextOptionsFactory<CydetraDynamicAuthDbContext> cydetraDynamicAuthMigrationDbContextOptionsFactory)
             : base(auditMigrationDbContextOptionsFactory, ideMigrationDbContextOptionsFactory, samlArtifactMigrationDbContextOptionsFactory,
-                  samlConfigurationMigrationDbContextOptionsFactory, dataProtectionKeyMigrationDbContextOptionsFactory)
+                  samlConfigurationMigrationDbContextOptionsFactory, dataProtectionKeyMigrationDbContextOptionsFactory, cydetraDynamicAuthMigrationDbContextOptionsFactory)
         {
             // A null factory throws at construction, so a missing registration fails when this
             // class is resolved instead of leaving a null property for migration code.

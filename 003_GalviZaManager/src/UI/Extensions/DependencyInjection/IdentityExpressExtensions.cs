@@ -56,14 +56,15 @@ using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.Hosting.IdentityServerDuende;
 using GalviZa.Manager.UI.IdentityServer.Authorization;
 using GalviZa.Manager.UI.IdentityServer.CLI;
-using GalviZa.Manager.UI.IdentityServer.Configuration;
+using GalviZa.Manager.UI.Duende.Configuration;
 using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner;
+using GalviZa.Manager.UI.Duende.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.SchemaCheck;
-using GalviZa.Manager.UI.IdentityServer.DatabaseTools.TestConnection;
-using GalviZa.Manager.UI.IdentityServer.Hosting;
-using GalviZa.Manager.UI.IdentityServer.Services.Auditing;
+using GalviZa.Manager.UI.Duende.DatabaseTools.TestConnection;
+using GalviZa.Manager.UI.Duende.Hosting;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
 using GalviZa.Manager.UI.Mappers;
 using GalviZa.Manager.UI.Services.Auditing;
 using Microsoft.Extensions.DependencyInjection;
@@ -257,7 +258,7 @@ public static class IdentityExpressExtensions
         services.AddScoped<IBootstrapConfigurationStore, BootstrapConfigurationStore>();
         services.AddScoped<IIdentityBootstrap, IdentityBootstrap>();
         services.AddScoped<IOpenIdConnectBootstrapFactory, DuendeOpenIdConnectBootstrapFactory>();
-        services.AddScoped<IAdminUIBootstrapFactory, DuendeAdminUIBootstrapFactory>();
+        services.AddScoped<IAdminUIBootstrapFactory, GalviZa.Manager.UI.Duende.Hosting.DuendeAdminUIBootstrapFactory>();
         services.AddScoped<IBootstrap, DuendeBootstrap>();
         services.AddScoped<IDatabaseValidator, DuendeDatabaseValidator>();
         return services;
@@ -428,13 +429,13 @@ public static class IdentityExpressExtensions
         // context means registering its MigrationDbContextOptionsFactory here too.
         services.AddScoped<IDuendeMigrationDbContextOptionsFactories, DuendeMigrationDbContextOptionsFactories>();
 
-        services.AddScoped<IDbContextInitialMigrationStaticMap, DuendeDbContextInitialMigrationStaticMap>();
+        services.AddScoped<IDbContextInitialMigrationStaticMap, DbContextInitialMigrationStaticMap>();
 
         services.AddScoped<IAdminUIMigrationRunner, DuendeAdminUIMigrationRunner>();
         services.AddScoped<IMigrationConsoleRunner, DuendeMigrationRunner>();
         services.AddScoped<ICheckSchemaConsoleRunner, DuendeCheckSchemaRunner>();
         services.AddScoped<IConsoleTestConnectionRunner, DuendeConsoleTestConnectionRunner>();
-        services.AddScoped<IMigrationConsoleRunnerLogger, DuendeMigrationConsoleRunnerLogger>();
+        services.AddScoped<IMigrationConsoleRunnerLogger, MigrationConsoleRunnerLogger>();
         services.AddScoped<IProvideMigrationDbContexts, DuendeMigrationDbContextStaticMap>();
     }
 }

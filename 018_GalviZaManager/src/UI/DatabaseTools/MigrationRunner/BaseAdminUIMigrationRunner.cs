@@ -1,6 +1,7 @@
 using GalviZa.Manager.Hosting;
 using GalviZa.Manager.BusinessLogic.Configuration.Migrations;
 using GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
+using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Mappers;
 using Microsoft.Extensions.Logging;
 
@@ -32,7 +33,7 @@ namespace GalviZa.Manager.UI.DatabaseTools.MigrationRunner
             this.migrationManager = migrationManager ?? throw new ArgumentNullException(nameof(migrationManager));
             this.databaseMigrator = databaseMigrator ?? throw new ArgumentNullException(nameof(databaseMigrator));
             this.schemaChecker = schemaChecker ?? throw new ArgumentNullException(nameof(schemaChecker));
-            MigrationsToCheckSchema.Add(MigrationType.GalviZa_Default);
+            MigrationsToCheckSchema.Add(MigrationType.Identity);
         }
         
         public void RunMigration(MigrationConfiguration migration)

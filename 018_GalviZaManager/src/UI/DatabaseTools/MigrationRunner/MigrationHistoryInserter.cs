@@ -1,6 +1,7 @@
 using System.Data.Common;
 using System.Reflection;
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Mappers;
 using GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
 using GalviZa.Manager.UI.Extensions.DependencyInjection;

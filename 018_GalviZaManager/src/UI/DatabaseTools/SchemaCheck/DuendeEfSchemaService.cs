@@ -1,8 +1,6 @@
 using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
 using Microsoft.EntityFrameworkCore;
-using GalviZa.Manager.BusinessLogic.Contracts;
 using GalviZa.Manager.UI.Duende;
-using GalviZa.Manager.UI.Duende.Config;
 using Microsoft.Extensions.Options;
 
 namespace GalviZa.Manager.UI.DatabaseTools.SchemaCheck

@@ -18,7 +18,12 @@ using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Services.UserService;
 using GalviZa.Manager.Extensions;
 using GalviZa.Manager.UI.Builder;
+using GalviZa.Manager.MigrationRunner;
 using GalviZa.Manager.UI.ConfigurationExtensions;
+using GalviZa.Manager.UI.Configurations.Migrations;
+using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
+using GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
+using GalviZa.Manager.UI.DatabaseTools.TestConnection;
 using GalviZa.Manager.UI.Controllers.Internal;
 using GalviZa.Manager.UI.Middleware;
 using GalviZa.Manager.UI.Services;
@@ -80,7 +85,29 @@ public static class CommonServicesExtensions
 
         services.AddAuthentication(configuration);
         services.AddDataProtection(configuration);
+        services.AddMigrationServices();
 
+        return services;
+    }
+
+    /// <summary>
+    /// What -migrate, -schema and -test use whatever the platform (ConfigureMigrationServices adds
+    /// the platform's runners and static maps): migration options per store, the migrator and its
+    /// history, the schema and connection checks and their console output.
+    /// </summary>
+    private static IServiceCollection AddMigrationServices(this IServiceCollection services)
+    {
+        services.AddScoped(typeof(IMigrationDbContextOptionsFactory<>), typeof(MigrationDbContextOptionsFactory<>));
+        services.AddScoped<IDatabaseMigrator, DatabaseMigrator>();
+        services.AddScoped<IMigrationHistoryInserter, MigrationHistoryInserter>();
+        services.AddScoped<IAdminUIMigrationBuilder, AdminUIMigrationBuilder>();
+        services.AddScoped<ISchemaChecker, SchemaChecker>();
+        services.AddScoped<IEfSchemaService, DuendeEfSchemaService>();
+        services.AddScoped<IDbSchemaService, DbSchemaService>();
+        services.AddScoped<ISchemaCheckerConfiguration, SchemaCheckerConfiguration>();
+        services.AddScoped<ISchemaCheckConsoleRunnerLogger, SchemaCheckConsoleLogger>();
+        services.AddScoped<IConnectionTester, ConnectionTester>();
+        services.AddScoped<ITestConnectionConsoleRunnerLogger, TestConnectionConsoleLogger>();
         return services;
     }
 
@@ -112,7 +139,7 @@ public static class CommonServicesExtensions
         services.AddScoped<IMergeUserService, MergeUserService>();
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
-        services.AddScoped<IWebhookConfigurationService, WebhookConfigurationService>();
+        services.AddScoped<GalviZa.Manager.BusinessLogic.Logic.Services.IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Logic.Services.WebhookConfigurationService>();
 
         services.AddScoped<IUsersInternalController, UsersInternalController>();
         services.AddScoped<IRolesInternalController, RolesInternalController>();

@@ -16,7 +16,7 @@ public class DuendeAdminUIMigrationRunner : BaseAdminUIMigrationRunner
     {
         // Both grant migration types are appended to the set checked by the base runner; Add
         // leaves any checks the base already listed in place.
-        MigrationsToCheckSchema.Add(MigrationType.Persisted_Grants);
-        MigrationsToCheckSchema.Add(MigrationType.Grants);
+        MigrationsToCheckSchema.Add(MigrationType.Operational);
+        MigrationsToCheckSchema.Add(MigrationType.Configuration);
     }
 }

@@ -42,16 +42,16 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             switch (schemaType)
             {
-                case MigrationType.DuendeIdentityServer:
+                case MigrationType.Configuration:
                     Collection.Contexts.Add(new DuendeSqliteConfigurationDbContext(migrationDbContextOptionsFactories.DuendeConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeEntity:
+                case MigrationType.ExtendedConfiguration:
                     Collection.Contexts.Add(new DuendeSqliteExtendedConfigurationDbContext(migrationDbContextOptionsFactories.DuendeExtendedConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeOperational:
+                case MigrationType.Operational:
                     Collection.Contexts.Add(new DuendeSqliteOperationalDbContext(migrationDbContextOptionsFactories.DuendeOperationalMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.AspNetIdentity:
+                case MigrationType.Identity:
                     Collection.Contexts.Add(new SqliteIdentityDbContext(migrationDbContextOptionsFactories.IdeMigrationDbContextOptionsFactory));
                     break;
                 case MigrationType.Audit:
@@ -60,19 +60,19 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
                 // SAML is the only store that maps to two contexts, configuration first and
                 // artifact second. Every provider keeps this pair in the same order, so one SAML
                 // request adds two entries.
-                case MigrationType.SamlConfiguration:
+                case MigrationType.Saml:
                     Collection.Contexts.Add(new SqliteSamlConfigurationDbContext(migrationDbContextOptionsFactories.SamlConfigurationMigrationDbContextOptionsFactory));
                     Collection.Contexts.Add(new SqliteSamlArtifactDbContext(migrationDbContextOptionsFactories.SamlArtifactMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.WsFedConfiguration:
+                case MigrationType.WsFed:
                     Collection.Contexts.Add(new SqliteWsFederationConfigurationDbContext(migrationDbContextOptionsFactories.WsFedConfigurationmigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DataProtectionKey:
+                case MigrationType.DataProtection:
                     Collection.Contexts.Add(new SqliteDataProtectionKeyDbContext(migrationDbContextOptionsFactories.DataProtectionKeyMigrationDbContextOptionsFactory));
                     break;
                 // CydetraDynamicAuthentication has a case for SQLite, SQL Server and PostgreSQL, but
                 // not for MySQL.
-                case MigrationType.CydetraDynamicAuthentication:
+                case MigrationType.CydetraDynamicAuth:
                     Collection.Contexts.Add(new SqliteCydetraDynamicAuthDbContext(migrationDbContextOptionsFactories.CydetraDynamicAutMigrationDbContextOptionsFactory));
                     break;
                 // A value without a case throws instead of adding nothing, so a store cannot be
@@ -89,32 +89,32 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             switch (schemaType)
             {
-                case MigrationType.DuendeIdentityServer:
+                case MigrationType.Configuration:
                     Collection.Contexts.Add(new DuendeSqlServerConfigurationDbContext(migrationDbContextOptionsFactories.DuendeConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeEntity:
+                case MigrationType.ExtendedConfiguration:
                     Collection.Contexts.Add(new DuendeSqlServerExtendedConfigurationDbContext(migrationDbContextOptionsFactories.DuendeExtendedConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeOperational:
+                case MigrationType.Operational:
                     Collection.Contexts.Add(new DuendeSqlServerOperationalDbContext(migrationDbContextOptionsFactories.DuendeOperationalMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.AspNetIdentity:
+                case MigrationType.Identity:
                     Collection.Contexts.Add(new SqlServerIdentityDbContext(migrationDbContextOptionsFactories.IdeMigrationDbContextOptionsFactory));
                     break;
                 case MigrationType.Audit:
                     Collection.Contexts.Add(new SqlServerAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.SamlConfiguration:
+                case MigrationType.Saml:
                     Collection.Contexts.Add(new SqlServerSamlConfigurationDbContext(migrationDbContextOptionsFactories.SamlConfigurationMigrationDbContextOptionsFactory));
                     Collection.Contexts.Add(new SqlServerSamlArtifactDbContext(migrationDbContextOptionsFactories.SamlArtifactMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.WsFedConfiguration:
+                case MigrationType.WsFed:
                     Collection.Contexts.Add(new SqlServerWsFederationConfigurationDbContext(migrationDbContextOptionsFactories.WsFedConfigurationmigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DataProtectionKey:
+                case MigrationType.DataProtection:
                     Collection.Contexts.Add(new SqlServerDataProtectionKeyDbContext(migrationDbContextOptionsFactories.DataProtectionKeyMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.CydetraDynamicAuthentication:
+                case MigrationType.CydetraDynamicAuth:
                     Collection.Contexts.Add(new SqlServerCydetraDynamicAuthDbContext(migrationDbContextOptionsFactories.CydetraDynamicAutMigrationDbContextOptionsFactory));
                     break;
                 default:
@@ -130,29 +130,29 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             switch (schemaType)
             {
-                case MigrationType.DuendeIdentityServer:
+                case MigrationType.Configuration:
                     Collection.Contexts.Add(new DuendeMySqlConfigurationDbContext(migrationDbContextOptionsFactories.DuendeConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeEntity:
+                case MigrationType.ExtendedConfiguration:
                     Collection.Contexts.Add(new DuendeMySqlExtendedConfigurationDbContext(migrationDbContextOptionsFactories.DuendeExtendedConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeOperational:
+                case MigrationType.Operational:
                     Collection.Contexts.Add(new DuendeMySqlOperationalDbContext(migrationDbContextOptionsFactories.DuendeOperationalMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.AspNetIdentity:
+                case MigrationType.Identity:
                     Collection.Contexts.Add(new MySqlIdentityDbContext(migrationDbContextOptionsFactories.IdeMigrationDbContextOptionsFactory));
                     break;
                 case MigrationType.Audit:
                     Collection.Contexts.Add(new MySqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.SamlConfiguration:
+                case MigrationType.Saml:
                     Collection.Contexts.Add(new MySqlSamlConfigurationDbContext(migrationDbContextOptionsFactories.SamlConfigurationMigrationDbContextOptionsFactory));
                     Collection.Contexts.Add(new MySqlSamlArtifactDbContext(migrationDbContextOptionsFactories.SamlArtifactMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.WsFedConfiguration:
+                case MigrationType.WsFed:
                     Collection.Contexts.Add(new MySqlWsFederationConfigurationDbContext(migrationDbContextOptionsFactories.WsFedConfigurationmigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DataProtectionKey:
+                case MigrationType.DataProtection:
                     Collection.Contexts.Add(new MySqlDataProtectionKeyDbContext(migrationDbContextOptionsFactories.DataProtectionKeyMigrationDbContextOptionsFactory));
                     break;
                 default:
@@ -167,32 +167,32 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             switch (schemaType)
             {
-                case MigrationType.DuendeIdentityServer:
+                case MigrationType.Configuration:
                     Collection.Contexts.Add(new DuendePostgreSqlConfigurationDbContext(migrationDbContextOptionsFactories.DuendeConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeEntity:
+                case MigrationType.ExtendedConfiguration:
                     Collection.Contexts.Add(new DuendePostgreSqlExtendedConfigurationDbContext(migrationDbContextOptionsFactories.DuendeExtendedConfigurationMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DuendeOperational:
+                case MigrationType.Operational:
                     Collection.Contexts.Add(new DuendePostgreSqlOperationalDbContext(migrationDbContextOptionsFactories.DuendeOperationalMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.AspNetIdentity:
+                case MigrationType.Identity:
                     Collection.Contexts.Add(new PostgreSqlIdentityDbContext(migrationDbContextOptionsFactories.IdeMigrationDbContextOptionsFactory));
                     break;
                 case MigrationType.Audit:
                     Collection.Contexts.Add(new PostgreSqlAuditDbContext(migrationDbContextOptionsFactories.AuditMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.SamlConfiguration:
+                case MigrationType.Saml:
                     Collection.Contexts.Add(new PostgreSqlSamlConfigurationDbContext(migrationDbContextOptionsFactories.SamlConfigurationMigrationDbContextOptionsFactory));
                     Collection.Contexts.Add(new PostgreSqlSamlArtifactDbContext(migrationDbContextOptionsFactories.SamlArtifactMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.WsFedConfiguration:
+                case MigrationType.WsFed:
                     Collection.Contexts.Add(new PostgreSqlWsFederationConfigurationDbContext(migrationDbContextOptionsFactories.WsFedConfigurationmigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.DataProtectionKey:
+                case MigrationType.DataProtection:
                     Collection.Contexts.Add(new PostgreSqlDataProtectionKeyDbContext(migrationDbContextOptionsFactories.DataProtectionKeyMigrationDbContextOptionsFactory));
                     break;
-                case MigrationType.CydetraDynamicAuthentication:
+                case MigrationType.CydetraDynamicAuth:
                     Collection.Contexts.Add(new PostgreSqlCydetraDynamicAuthDbContext(migrationDbContextOptionsFactories.CydetraDynamicAutMigrationDbContextOptionsFactory));
                     break;
                 default:

@@ -4,6 +4,7 @@ using System.Reflection;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Configuration.Database;
 using GalviZa.Manager.BusinessLogic.Configuration.Migrations;
+using MigrationType = GalviZa.Manager.BusinessLogic.Configuration.Migrations.MigrationType;
 using GalviZa.Manager.MigrationRunner;
 using GalviZa.Manager.UI.DatabaseTools;
 using GalviZa.Manager.UI.DatabaseTools.Exceptions;
@@ -89,10 +90,10 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
                 case MigrationType.All:
                     ConfigureAllMigrations(dbProvider);
                     break;
-                case MigrationType.Identity:
+                case MigrationType.IdentityOnly:
                     ConfigureIdentityOnlyMigrations(dbProvider);
                     break;
-                case MigrationType.IdentityServer:
+                case MigrationType.IdentityServerOnly:
                     ConfigureIdentityServerOnlyMigrations(dbProvider);
                     break;
                 case MigrationType.AdminUI:
@@ -114,9 +115,9 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             // Identity first, then IdentityServer configuration and operational, then the admin UI
             // set last.
-            builder.AddMigration(MigrationType.AspNetIdentity, dbProvider, GetConnectionCreator(MigrationType.AspNetIdentity), insertMigrationHistory)
-                .AddMigration(MigrationType.DuendeIdentityServer, dbProvider, GetConnectionCreator(MigrationType.DuendeIdentityServer), insertMigrationHistory)
-                .AddMigration(MigrationType.DuendeOperational, dbProvider, GetConnectionCreator(MigrationType.DuendeOperational), insertMigrationHistory);
+            builder.AddMigration(MigrationType.Identity, dbProvider, GetConnectionCreator(MigrationType.Identity), insertMigrationHistory)
+                .AddMigration(MigrationType.Configuration, dbProvider, GetConnectionCreator(MigrationType.Configuration), insertMigrationHistory)
+                .AddMigration(MigrationType.Operational, dbProvider, GetConnectionCreator(MigrationType.Operational), insertMigrationHistory);
             AddAdminUIMigrationsToBuilder(dbProvider);
         }
 
@@ -125,14 +126,14 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
             // The warning is logged before anything is queued. This path still queues the full
             // admin UI set after the Identity migration.
             logger.LogWarning("This migration will fail if your database does not contain Identity Server schema");
-            builder.AddMigration(MigrationType.AspNetIdentity, dbProvider, GetConnectionCreator(MigrationType.AspNetIdentity), insertMigrationHistory);
+            builder.AddMigration(MigrationType.Identity, dbProvider, GetConnectionCreator(MigrationType.Identity), insertMigrationHistory);
             AddAdminUIMigrationsToBuilder(dbProvider);
         }
 
         private void ConfigureIdentityServerOnlyMigrations(string dbProvider)
         {
-            builder.AddMigration(MigrationType.DuendeIdentityServer, dbProvider, GetConnectionCreator(MigrationType.DuendeIdentityServer), insertMigrationHistory)
-                .AddMigration(MigrationType.DuendeOperational, dbProvider, GetConnectionCreator(MigrationType.DuendeOperational), insertMigrationHistory);
+            builder.AddMigration(MigrationType.Configuration, dbProvider, GetConnectionCreator(MigrationType.Configuration), insertMigrationHistory)
+                .AddMigration(MigrationType.Operational, dbProvider, GetConnectionCreator(MigrationType.Operational), insertMigrationHistory);
             AddAdminUIMigrationsToBuilder(dbProvider);
         }
 
@@ -140,11 +141,11 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
         {
             // CydetraDynamicAuthentication is not in this set. It is queued only when requested by
             // name.
-            builder.AddMigration(MigrationType.DuendeEntity, dbProvider, GetConnectionCreator(MigrationType.DuendeEntity), insertMigrationHistory)
+            builder.AddMigration(MigrationType.ExtendedConfiguration, dbProvider, GetConnectionCreator(MigrationType.ExtendedConfiguration), insertMigrationHistory)
                 .AddMigration(MigrationType.Audit, dbProvider, GetConnectionCreator(MigrationType.Audit), insertMigrationHistory)
-                .AddMigration(MigrationType.SamlConfiguration, dbProvider, GetConnectionCreator(MigrationType.SamlConfiguration), insertMigrationHistory)
-                .AddMigration(MigrationType.WsFedConfiguration, dbProvider, GetConnectionCreator(MigrationType.WsFedConfiguration), insertMigrationHistory)
-                .AddMigration(MigrationType.DataProtectionKey, dbProvider, GetConnectionCreator(MigrationType.DataProtectionKey), insertMigrationHistory);
+                .AddMigration(MigrationType.Saml, dbProvider, GetConnectionCreator(MigrationType.Saml), insertMigrationHistory)
+                .AddMigration(MigrationType.WsFed, dbProvider, GetConnectionCreator(MigrationType.WsFed), insertMigrationHistory)
+                .AddMigration(MigrationType.DataProtection, dbProvider, GetConnectionCreator(MigrationType.DataProtection), insertMigrationHistory);
         }
 
         private Func<IBaseDatabaseConnectionFactory, System.Data.Common.DbConnection> GetConnectionCreator(MigrationType migrationType)
@@ -156,12 +157,12 @@ namespace GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner
             // SAML, WS-Fed and CydetraDynamicAuthentication all share the IdentityServer connection.
             return migrationType switch
             {
-                MigrationType.DuendeIdentityServer or MigrationType.DuendeEntity or MigrationType.SamlConfiguration or MigrationType.WsFedConfiguration or MigrationType.CydetraDynamicAuthentication
+                MigrationType.Configuration or MigrationType.ExtendedConfiguration or MigrationType.Saml or MigrationType.WsFed or MigrationType.CydetraDynamicAuth
                     => factory => (factory as IDuendeDbConnectionFactory)?.CreateIdentityServerConnection(true) ?? throw new Cydetra.Enforcer.AspNetCore.MissingDependencyException(),
-                MigrationType.DuendeOperational => factory => (factory as IDuendeDbConnectionFactory)?.CreateOperationalConnection(true) ?? throw new Cydetra.Enforcer.AspNetCore.MissingDependencyException(),
-                MigrationType.AspNetIdentity => factory => factory.CreateIdentityConnection(true),
+                MigrationType.Operational => factory => (factory as IDuendeDbConnectionFactory)?.CreateOperationalConnection(true) ?? throw new Cydetra.Enforcer.AspNetCore.MissingDependencyException(),
+                MigrationType.Identity => factory => factory.CreateIdentityConnection(true),
                 MigrationType.Audit => factory => (factory as IDuendeDbConnectionFactory)?.CreateAuditRecordsConnection(true) ?? throw new Cydetra.Enforcer.AspNetCore.MissingDependencyException(),
-                MigrationType.DataProtectionKey => factory => factory.CreateDataProtectionConnection(true),
+                MigrationType.DataProtection => factory => factory.CreateDataProtectionConnection(true),
 
                 _ => throw new InvalidMigrationException($"Invalid migration type: {migrationType}")
             };

@@ -13,7 +13,7 @@ namespace GalviZa.Manager.UI.Duende.DatabaseTools.TestConnection;
 /// Tests each configured database's connection in turn, logging progress and errors.
 /// </summary>
 public class ConsoleTestConnectionRunner :
-    GalviZa.Manager.UI.DatabaseTools.ConsoleRunner, IConsoleTestConnectionRunner
+    GalviZa.Manager.MigrationRunner.ConsoleRunner, IConsoleTestConnectionRunner
 {
     private readonly IConnectionTester connectionTester;
     private readonly ITestConnectionConsoleRunnerLogger logger;
