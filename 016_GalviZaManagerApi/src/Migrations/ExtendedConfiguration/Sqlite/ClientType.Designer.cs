@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using GalviZa.Manager.DbContexts.ExtendedConfigurationDbContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -5,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
 {
-    [DbContext(typeof(SqliteExtendedConfigurationDbContext))]
+    [DbContext(typeof(DuendeSqliteExtendedConfigurationDbContext))]
     [Migration("20190401105246_ClientType")]
     partial class ClientType
     {

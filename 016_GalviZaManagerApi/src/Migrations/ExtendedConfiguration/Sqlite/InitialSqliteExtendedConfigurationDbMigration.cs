@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
 {
     using Microsoft.EntityFrameworkCore;
@@ -9,7 +10,7 @@ namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
     /// Migration for the SQLite extended-configuration context. EF orders migrations by the
     /// timestamp prefix of this id, so it runs before any later migration of the same context.
     /// </summary>
-    [DbContext(typeof(SqliteExtendedConfigurationDbContext))]
+    [DbContext(typeof(DuendeSqliteExtendedConfigurationDbContext))]
     [Migration("20171026082828_InitialSqliteExtendedConfigurationDbMigration")]
     public class InitialSqliteExtendedConfigurationDbMigration : Migration
     {

@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using GalviZa.Manager.DbContexts.ExtendedConfigurationDbContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -8,7 +9,7 @@ namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
     /// EF Core compares the model against this snapshot to build the next migration, so it must
     /// equal the latest migration's target model, including ClientType.
     /// </summary>
-    [DbContext(typeof(SqliteExtendedConfigurationDbContext))]
+    [DbContext(typeof(DuendeSqliteExtendedConfigurationDbContext))]
     class SqliteExtendedConfigurationDbContextModelSnapshot : ModelSnapshot
     {
         protected override void BuildModel(ModelBuilder modelBuilder)

@@ -1,3 +1,4 @@
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
 {
     using Microsoft.EntityFrameworkCore;
@@ -5,7 +6,7 @@ namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
     using Microsoft.EntityFrameworkCore.Metadata;
     using Microsoft.EntityFrameworkCore.Migrations;
 
-    [DbContext(typeof(SqliteExtendedConfigurationDbContext))]
+    [DbContext(typeof(DuendeSqliteExtendedConfigurationDbContext))]
     [Migration("20171122163430_UserSearchOptimizationExtendedConfigurationDbMigration")]
     public class UserSearchOptimizationExtendedConfigurationDbMigration : Migration
     {
