@@ -1,5 +1,4 @@
 using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
-using GalviZa.Manager.DbContexts.ExtendedConfigurationDbContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
