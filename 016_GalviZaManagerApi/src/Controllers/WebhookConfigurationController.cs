@@ -1,7 +1,9 @@
 using System;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using System.Linq;
 using System.Threading.Tasks;
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Dtos.Webhook;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Interfaces;
+using GalviZa.Manager.UI.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.Authorization;
@@ -67,7 +68,7 @@ namespace GalviZa.Manager.Controllers
                 return Unauthorized(authResult.FailureAdvice);
             }
 
-            var result = await _relyingPartyService.FindByClientId(id);
+            var result = await _relyingPartyService.FindByClientDbId(id);
             // A null result means the client has no relying party. This is audited as a failure
             // and answered with 404.
             if (result == null)

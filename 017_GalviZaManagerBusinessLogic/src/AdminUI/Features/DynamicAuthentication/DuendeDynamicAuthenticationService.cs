@@ -11,6 +11,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Constants = GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
 namespace AdminUI.Features.DynamicAuthentication;
 
@@ -30,6 +31,12 @@ public class DuendeDynamicAuthenticationService : IDynamicAuthenticationService
 		this.unitOfWorkFactory = unitOfWorkFactory ?? throw new ArgumentNullException(nameof(unitOfWorkFactory));
 		this.serviceMapper = serviceMapper ?? throw new ArgumentNullException(nameof(serviceMapper));
 	}
+
+	/// <summary>
+	/// The providers are kept in the identity server's own configuration store, which the console
+	/// always has, so dynamic authentication is always available (as the Duende store reports).
+	/// </summary>
+	public Task<bool> IsValid() => Task.FromResult(true);
 
 	/// <summary>
 	/// Results are marked as sorted, so callers should not re-sort them; the order comes from the
