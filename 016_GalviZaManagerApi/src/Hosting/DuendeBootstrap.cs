@@ -2,6 +2,7 @@ using System;
 using GalviZa.Identity;
 using GalviZa.Manager.BusinessLogic.Logic.Bootstrap;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
+using GalviZa.Manager.Hosting;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 
@@ -46,16 +47,16 @@ namespace GalviZa.Manager.Api.Hosting
             identityTransaction = this.identityContext.Database.BeginTransaction();
         }
 
-        public void Initialize()
+        public async Task Initialize()
         {
             // Both contexts are disposed when Initialize ends, on success or failure.
             using (identityContext)
             using (allConfigurationDbContext)
             {
                 // Admin Identity 
-                openIdConnectBootstrap.Initialize();
+                await openIdConnectBootstrap.Initialize();
                 // Admin UI
-                adminUIBootstrap.Initialize();
+                await adminUIBootstrap.Initialize();
 
                 // The steps only stage changes. Nothing is written until SaveChanges runs inside
                 // the open transactions.

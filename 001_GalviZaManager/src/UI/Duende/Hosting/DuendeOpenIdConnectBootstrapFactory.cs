@@ -1,6 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende;
 using GalviZa.Manager.BusinessLogic.Logic.Bootstrap;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
+using GalviZa.Manager.Api.Hosting;
 using GalviZa.Manager.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Cydetra.CustomIdentity.Interfaces;

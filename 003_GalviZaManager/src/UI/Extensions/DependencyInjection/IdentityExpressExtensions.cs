@@ -19,7 +19,6 @@ using GalviZa.Manager.BusinessLogic.Formatters;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
-using GalviZa.Manager.BusinessLogic.Interfaces.Policy;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Stores;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
@@ -65,7 +64,6 @@ using GalviZa.Manager.UI.IdentityServer.DatabaseTools.SchemaCheck;
 using GalviZa.Manager.UI.Duende.DatabaseTools.TestConnection;
 using GalviZa.Manager.UI.Duende.Hosting;
 using GalviZa.Manager.UI.Duende.Services.Auditing;
-using GalviZa.Manager.UI.Mappers;
 using GalviZa.Manager.UI.Services.Auditing;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -257,9 +255,9 @@ public static class IdentityExpressExtensions
         services.AddScoped<IMapper<NewGenericWizardClient, Client>, DuendeGenericClientMapper>();
         services.AddScoped<IBootstrapConfigurationStore, BootstrapConfigurationStore>();
         services.AddScoped<IIdentityBootstrap, IdentityBootstrap>();
-        services.AddScoped<IOpenIdConnectBootstrapFactory, DuendeOpenIdConnectBootstrapFactory>();
+        services.AddScoped<GalviZa.Manager.Api.Hosting.IOpenIdConnectBootstrapFactory, DuendeOpenIdConnectBootstrapFactory>();
         services.AddScoped<IAdminUIBootstrapFactory, GalviZa.Manager.UI.Duende.Hosting.DuendeAdminUIBootstrapFactory>();
-        services.AddScoped<IBootstrap, DuendeBootstrap>();
+        services.AddScoped<IBootstrap, GalviZa.Manager.Api.Hosting.DuendeBootstrap>();
         services.AddScoped<IDatabaseValidator, DuendeDatabaseValidator>();
         return services;
     }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Configuration.Migrations;
-using GalviZa.Manager.BusinessLogic.Configuration.Validators;
 using GalviZa.Manager.UI.CLI;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;

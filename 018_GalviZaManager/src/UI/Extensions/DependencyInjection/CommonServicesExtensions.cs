@@ -3,7 +3,6 @@ using CYDETRA.Audit.EF;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
-using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
@@ -24,7 +23,6 @@ using GalviZa.Manager.UI.Configurations.Migrations;
 using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
 using GalviZa.Manager.UI.DatabaseTools.TestConnection;
-using GalviZa.Manager.UI.Controllers.Internal;
 using GalviZa.Manager.UI.Middleware;
 using GalviZa.Manager.UI.Services;
 using GalviZa.Shared.Middleware;
@@ -140,10 +138,6 @@ public static class CommonServicesExtensions
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
         services.AddScoped<GalviZa.Manager.BusinessLogic.Logic.Services.IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Logic.Services.WebhookConfigurationService>();
-
-        services.AddScoped<IUsersInternalController, UsersInternalController>();
-        services.AddScoped<IRolesInternalController, RolesInternalController>();
-        services.AddScoped<IClaimTypesInternalController, GalviZa.Manager.Controllers.ClaimTypesController>();
         return services;
     }
 
@@ -171,13 +165,13 @@ public static class CommonServicesExtensions
         services.AddScoped<IAuditDescriptionService, AuditDescriptionService>();
         services.AddScoped<IRecordAuditEventsService, RecordAuditEventsService>();
         services.AddScoped<IQueryAuditedEventsService, QueryAuditedEventsService>();
-        services.AddScoped<IAuditInternalController, AuditInternalController>();
         return services;
     }
 
     /// <summary>
-    /// The console's own authorization handler: the Enforcer's policy, or the claims-to-permissions
-    /// policy, behind the check for a signed-in user with the console's scope.
+    /// The permissions the claims handler maps the user's claims to (starter mode grants all), the
+    /// console's authorization handler and the internal controllers (AddInternalControllers), and the
+    /// framework's authorization for [Authorize] and the MCP endpoint.
     /// </summary>
     private static IServiceCollection AddAuthorizationHandlers(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
@@ -186,18 +180,10 @@ public static class CommonServicesExtensions
         services.AddScoped<IPermissionService>(provider => new StarterModePermissionService(
             provider.GetRequiredService<PermissionService>(), provider.GetRequiredService<ILicenseValidationService>()));
 
-        if (configuration.FeatureFlagOptions.EnableEnforcerAuthorization)
-        {
-            services.AddScoped<IAuthorizationHandler, EnforcerAuthorizationHandler>();
-        }
-        else
-        {
-            services.AddScoped<IAuthorizationHandler, ClaimAuthorizationHandler>();
-        }
+        services.AddInternalControllers(configuration);
 
-        services.Decorate<IAuthorizationHandler, AuthorizedAndCorrectScopesAuthorizationHandler>();
-        // The framework's authorization ([Authorize], the MCP endpoint); this class's namespace has
-        // its own AddAuthorization (the platform's starter mode decorator), hence the full name.
+        // This class's namespace has its own AddAuthorization (the platform's starter mode
+        // decorator), hence the full name.
         Microsoft.Extensions.DependencyInjection.PolicyServiceCollectionExtensions.AddAuthorization(services);
         return services;
     }
