@@ -4,7 +4,6 @@ using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
-using GalviZa.Manager.Api.Controllers.Features.WsFedRelyingParty.Configuration;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Api.Models;
 

@@ -1,4 +1,5 @@
 using GalviZa.Manager.Api.Authorization;
+using GalviZa.Manager.Models;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Models;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;

@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.Models;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using GalviZa.Manager.Api.Models.SAML;
+using GalviZa.Manager.Models.SAML;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Entities;
 
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 namespace GalviZa.Manager.Controllers
 {
     public class AuditQueryArguments

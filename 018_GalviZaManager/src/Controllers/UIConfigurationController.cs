@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.BusinessLogic.Interfaces.Stores;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.Models;

@@ -1,4 +1,5 @@
 using System;
+using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using System.Linq;
 using System.Threading.Tasks;

@@ -14,7 +14,6 @@ using GalviZa.Manager.BusinessLogic.Stubs.Audit;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
-using GalviZa.Manager.BusinessLogic.Stores.Configuration;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 
