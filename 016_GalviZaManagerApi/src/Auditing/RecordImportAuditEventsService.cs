@@ -1,6 +1,4 @@
 using GalviZa.Manager.BusinessLogic.Constants;
-using GalviZa.Manager.Mappers;
-using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using CYDETRA.Audit;

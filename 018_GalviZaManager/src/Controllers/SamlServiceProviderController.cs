@@ -110,7 +110,7 @@ namespace GalviZa.Manager.Controllers
                     return Unauthorized(authorization.FailureAdvice);
                 }
 
-                var request = serviceProviderMapper.Map(clientId, update);
+                var request = serviceProviderMapper.MapToServiceModel(clientId, update);
                 var result = await this.configurationService.UpdateServiceProviderForClient(request);
                 // The response is built from result.Current, the state after the update, not from
                 // the incoming DTO.

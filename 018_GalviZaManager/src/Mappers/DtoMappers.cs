@@ -1,4 +1,5 @@
 using AutoMapper;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 using GalviZa.Identity;
 using GalviZa.Manager.BusinessLogic.Dtos.Webhook;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;

@@ -1,5 +1,4 @@
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
-using GalviZa.Manager.BusinessLogic.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.Models.SAML;
 using System;
