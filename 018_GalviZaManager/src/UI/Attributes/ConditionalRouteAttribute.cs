@@ -6,7 +6,7 @@ namespace GalviZa.Manager.UI.Attributes;
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
 public class ConditionalRouteAttribute : Attribute, IRouteTemplateProvider
 {
-    [StringSyntax(StringSyntaxAttribute.Route)]
+    [StringSyntax("Route")]
     public string Template { get; }
 
     public int? Order { get; }
@@ -18,8 +18,8 @@ public class ConditionalRouteAttribute : Attribute, IRouteTemplateProvider
     /// though only one is used.
     /// </summary>
     public ConditionalRouteAttribute(
-        [StringSyntax(StringSyntaxAttribute.Route)] string duendeTemplate,
-        [StringSyntax(StringSyntaxAttribute.Route)] string openiddictTemplate)
+        [StringSyntax("Route")] string duendeTemplate,
+        [StringSyntax("Route")] string openiddictTemplate)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(duendeTemplate);
         ArgumentException.ThrowIfNullOrWhiteSpace(openiddictTemplate);

@@ -1,11 +1,12 @@
 using Duende.IdentityServer.Models;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.Auditing;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
-using GalviZa.Manager.BusinessLogic.Services.DynamicProviders;
+using GalviZa.Manager.BusinessLogic.Models;
 using GalviZa.Manager.Models.SAML;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
