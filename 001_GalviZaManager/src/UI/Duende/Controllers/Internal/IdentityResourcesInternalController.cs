@@ -35,7 +35,7 @@ public class IdentityResourcesInternalController(
         var result = await authorizationHandler.CanCreate(new DuendeIdentityResource());
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionCreateIdentityResource", AuditableResourceType.IdentityResource);
+            audit.RecordUnauthorizedFailure("ActionCreateIdentityResource", AuditableResourceType.IdentityResource, "", "");
             return Unauthorized(result.FailureAdvice);
         }
 
@@ -76,7 +76,7 @@ public class IdentityResourcesInternalController(
         var result = await authorizationHandler.CanView(new DuendeIdentityResource());
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource);
+            audit.RecordUnauthorizedFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, "", "");
             return Unauthorized(result.FailureAdvice);
         }
 
@@ -100,23 +100,23 @@ public class IdentityResourcesInternalController(
         result = await authorizationHandler.CanDelete(new DuendeIdentityResource());
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, id: resource.Id, description: resource.Name);
+            audit.RecordUnauthorizedFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, resource.Id, resource.Name);
             return Unauthorized(result.FailureAdvice);
         }
 
         var identityResult = await service.Delete(resource.Id);
         if (!identityResult.Succeeded)
         {
-            audit.RecordFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, id: id);
+            audit.RecordFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, id, "");
             // Only the first error's description is returned. It is null when Errors is empty.
             return BadRequest(identityResult.Errors.FirstOrDefault()?.Description);
         }
 
         audit.RecordSuccess("ActionDeleteIdentityResource",
                                     AuditableResourceType.IdentityResource,
-                                    id: id,
-                                    description: resource.DisplayName,
-                                    message: new FormattedString("SuccessDeleteIdentityResource", audit.GetResourceActor().DisplayName, resource.DisplayName));
+                                    id,
+                                    resource.DisplayName,
+                                    new FormattedString("SuccessDeleteIdentityResource", audit.GetResourceActor().DisplayName, resource.DisplayName));
         return NoContent();
     }
 
@@ -125,14 +125,14 @@ public class IdentityResourcesInternalController(
         var result = await authorizationHandler.CanView(new DuendeIdentityResource());              
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionGetByIdIdentityResource", AuditableResourceType.IdentityResource);
+            audit.RecordUnauthorizedFailure("ActionGetByIdIdentityResource", AuditableResourceType.IdentityResource, "", "");
             return Unauthorized(result.FailureAdvice);
         }
 
         var found = await service.GetById(id);
         if (found is null)
         {
-            audit.RecordFailure("ActionGetByIdIdentityResource", AuditableResourceType.IdentityResource, id);
+            audit.RecordFailure("ActionGetByIdIdentityResource", AuditableResourceType.IdentityResource, id, "");
             return NotFound();
         }
 
@@ -150,7 +150,7 @@ public class IdentityResourcesInternalController(
         var result = await authorizationHandler.CanView(new DuendeIdentityResource());
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionGetIdentityResource", AuditableResourceType.IdentityResource);
+            audit.RecordUnauthorizedFailure("ActionGetIdentityResource", AuditableResourceType.IdentityResource, "", "");
             return Unauthorized(result.FailureAdvice);
         }
 
@@ -181,7 +181,7 @@ public class IdentityResourcesInternalController(
         var result = await authorizationHandler.CanView(new DuendeIdentityResource());
         if (!result.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure("ActionUpdateIdentityResource", AuditableResourceType.IdentityResource, id: id);
+            audit.RecordUnauthorizedFailure("ActionUpdateIdentityResource", AuditableResourceType.IdentityResource, id, "");
             return Unauthorized(result.FailureAdvice);
         }
 
@@ -222,16 +222,16 @@ public class IdentityResourcesInternalController(
 
         if (!identityResult.Succeeded)
         {
-            audit.RecordFailure("ActionUpdateIdentityResource", AuditableResourceType.IdentityResource, id: id, description: resource.DisplayName);
+            audit.RecordFailure("ActionUpdateIdentityResource", AuditableResourceType.IdentityResource, id, resource.DisplayName);
             return BadRequest(identityResult.Errors.FirstOrDefault()?.Description);
         }
 
         // The difference text compares foundResource, loaded before the update, with the submitted
         // DTO. Reloading it after Update would leave nothing to compare.
         audit.RecordSuccess("ActionUpdateIdentityResource", AuditableResourceType.IdentityResource,
-                            id: id,
-                            description: resource.DisplayName,
-                            message: new FormattedString("SuccessUpdateIdentityResource", audit.GetResourceActor().DisplayName, resource.DisplayName, descriptionService.BuildUpdateDifferencesDescription(foundResource.ToDto(), resource)));
+                            id,
+                            resource.DisplayName,
+                            new FormattedString("SuccessUpdateIdentityResource", audit.GetResourceActor().DisplayName, resource.DisplayName, descriptionService.BuildUpdateDifferencesDescription(foundResource.ToDto(), resource)));
         return NoContent();
     }
 }
