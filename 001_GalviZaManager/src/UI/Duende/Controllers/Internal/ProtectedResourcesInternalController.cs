@@ -147,16 +147,16 @@ public class ProtectedResourcesInternalController(
             return denied;
         }
 
-        var resources = await service.GetPaginated(new Pagination(page, pagesize), name);
+        // One page of the resources that match the name, in display name order.
+        var pagination = new Pagination(page, pagesize);
+        var resources = (await service.Get(name)).OrderBy(x => x.DisplayName).ToList();
         RecordListed(name);
-        return Ok(new PagedResult<DuendeLightweightApiResource>
+        return Ok(new PagedResult<DuendeLightweightApiResource>(pagination)
         {
-            CurrentPage = resources.CurrentPage,
-            IsSorted = resources.IsSorted,
-            PageCount = resources.PageCount,
-            PageSize = resources.PageSize,
-            TotalCount = resources.TotalCount,
-            Results = resources.Results.Select(x => x.ToDuendeLightweightApiResource()).ToList()
+            TotalCount = resources.Count,
+            IsSorted = true,
+            Results = resources.Skip(pagination.LinesToSkip()).Take(pagination.PageSize)
+                .Select(x => x.ToDuendeLightweightApiResource()).ToList()
         });
     }
 
@@ -354,16 +354,10 @@ public class ProtectedResourcesInternalController(
             return NoContent();
         }
 
+        // The resource stops listing the scope; the scope itself stays, as other resources may list it.
         found.Scopes = found.Scopes.Where(x => x != scopeName).ToList();
-        var saved = await Save(found, AuditActions.ActionDeleteScopeProtectedResource,
+        return await Save(found, AuditActions.ActionDeleteScopeProtectedResource,
             new FormattedString(AuditActions.SuccessDeleteScopeProtectedResource, audit.GetResourceActor().DisplayName, scopeName, found.DisplayName));
-        // The scope itself goes once this resource no longer lists it.
-        if (saved is NoContentResult)
-        {
-            await service.DeleteScope(scopeName);
-        }
-
-        return saved;
     }
 
     private Secret NewSecret(CreateSecretDto secret)
