@@ -1,19 +1,23 @@
+using System.Linq;
 using System.Reflection;
 using System.Security.Claims;
 
 namespace GalviZa.Manager.BusinessLogic.Constants;
 
 /// <summary>
-/// The attribute names a claim may be mapped to for SAML and WS-Federation: the standard claim type
-/// URIs (System.Security.Claims.ClaimTypes).
+/// The SAML attribute names (the claim type URIs of System.Security.Claims.ClaimTypes) that SAML and
+/// WS-Federation claim mappings may name.
 /// </summary>
 public static class SamlClaimTypes
 {
-    private static readonly IReadOnlyList<string> All = typeof(ClaimTypes)
+    private static readonly string[] All = typeof(ClaimTypes)
         .GetFields(BindingFlags.Public | BindingFlags.Static)
         .Where(field => field.IsLiteral && field.FieldType == typeof(string))
         .Select(field => (string)field.GetRawConstantValue())
-        .ToList();
+        .ToArray();
 
-    public static IReadOnlyList<string> GetAll() => All;
+    /// <summary>
+    /// Returns a new list on every call, so callers may change it freely.
+    /// </summary>
+    public static List<string> GetAll() => All.ToList();
 }

@@ -3,7 +3,6 @@ using CYDETRA.Audit.EF;
 using GalviZa.Identity;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
-using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
@@ -18,8 +17,12 @@ using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Services.UserService;
 using GalviZa.Manager.Extensions;
 using GalviZa.Manager.UI.Builder;
+using GalviZa.Manager.MigrationRunner;
 using GalviZa.Manager.UI.ConfigurationExtensions;
-using GalviZa.Manager.UI.Controllers.Internal;
+using GalviZa.Manager.UI.Configurations.Migrations;
+using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
+using GalviZa.Manager.UI.DatabaseTools.SchemaCheck;
+using GalviZa.Manager.UI.DatabaseTools.TestConnection;
 using GalviZa.Manager.UI.Middleware;
 using GalviZa.Manager.UI.Services;
 using GalviZa.Shared.Middleware;
@@ -80,7 +83,29 @@ public static class CommonServicesExtensions
 
         services.AddAuthentication(configuration);
         services.AddDataProtection(configuration);
+        services.AddMigrationServices();
 
+        return services;
+    }
+
+    /// <summary>
+    /// What -migrate, -schema and -test use whatever the platform (ConfigureMigrationServices adds
+    /// the platform's runners and static maps): migration options per store, the migrator and its
+    /// history, the schema and connection checks and their console output.
+    /// </summary>
+    private static IServiceCollection AddMigrationServices(this IServiceCollection services)
+    {
+        services.AddScoped(typeof(IMigrationDbContextOptionsFactory<>), typeof(MigrationDbContextOptionsFactory<>));
+        services.AddScoped<IDatabaseMigrator, DatabaseMigrator>();
+        services.AddScoped<IMigrationHistoryInserter, MigrationHistoryInserter>();
+        services.AddScoped<IAdminUIMigrationBuilder, AdminUIMigrationBuilder>();
+        services.AddScoped<ISchemaChecker, SchemaChecker>();
+        services.AddScoped<IEfSchemaService, DuendeEfSchemaService>();
+        services.AddScoped<IDbSchemaService, DbSchemaService>();
+        services.AddScoped<ISchemaCheckerConfiguration, SchemaCheckerConfiguration>();
+        services.AddScoped<ISchemaCheckConsoleRunnerLogger, SchemaCheckConsoleLogger>();
+        services.AddScoped<IConnectionTester, ConnectionTester>();
+        services.AddScoped<ITestConnectionConsoleRunnerLogger, TestConnectionConsoleLogger>();
         return services;
     }
 
@@ -112,11 +137,7 @@ public static class CommonServicesExtensions
         services.AddScoped<IMergeUserService, MergeUserService>();
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
-        services.AddScoped<IWebhookConfigurationService, WebhookConfigurationService>();
-
-        services.AddScoped<IUsersInternalController, UsersInternalController>();
-        services.AddScoped<IRolesInternalController, RolesInternalController>();
-        services.AddScoped<IClaimTypesInternalController, GalviZa.Manager.Controllers.ClaimTypesController>();
+        services.AddScoped<GalviZa.Manager.BusinessLogic.Logic.Services.IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Logic.Services.WebhookConfigurationService>();
         return services;
     }
 
@@ -144,13 +165,13 @@ public static class CommonServicesExtensions
         services.AddScoped<IAuditDescriptionService, AuditDescriptionService>();
         services.AddScoped<IRecordAuditEventsService, RecordAuditEventsService>();
         services.AddScoped<IQueryAuditedEventsService, QueryAuditedEventsService>();
-        services.AddScoped<IAuditInternalController, AuditInternalController>();
         return services;
     }
 
     /// <summary>
-    /// The console's own authorization handler: the Enforcer's policy, or the claims-to-permissions
-    /// policy, behind the check for a signed-in user with the console's scope.
+    /// The permissions the claims handler maps the user's claims to (starter mode grants all), the
+    /// console's authorization handler and the internal controllers (AddInternalControllers), and the
+    /// framework's authorization for [Authorize] and the MCP endpoint.
     /// </summary>
     private static IServiceCollection AddAuthorizationHandlers(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
@@ -159,18 +180,10 @@ public static class CommonServicesExtensions
         services.AddScoped<IPermissionService>(provider => new StarterModePermissionService(
             provider.GetRequiredService<PermissionService>(), provider.GetRequiredService<ILicenseValidationService>()));
 
-        if (configuration.FeatureFlagOptions.EnableEnforcerAuthorization)
-        {
-            services.AddScoped<IAuthorizationHandler, EnforcerAuthorizationHandler>();
-        }
-        else
-        {
-            services.AddScoped<IAuthorizationHandler, ClaimAuthorizationHandler>();
-        }
+        services.AddInternalControllers(configuration);
 
-        services.Decorate<IAuthorizationHandler, AuthorizedAndCorrectScopesAuthorizationHandler>();
-        // The framework's authorization ([Authorize], the MCP endpoint); this class's namespace has
-        // its own AddAuthorization (the platform's starter mode decorator), hence the full name.
+        // This class's namespace has its own AddAuthorization (the platform's starter mode
+        // decorator), hence the full name.
         Microsoft.Extensions.DependencyInjection.PolicyServiceCollectionExtensions.AddAuthorization(services);
         return services;
     }
