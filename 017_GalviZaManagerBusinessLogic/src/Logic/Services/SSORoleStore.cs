@@ -486,7 +486,7 @@ public class SSORoleStore : ISSORoleStore
 
         var usersState = new UserState(true, false, false);
 
-        var paginationUse = pagination as Shared.Models.Pagination;
+        var paginationUse = pagination as BusinessLogic.Shared.Models.Pagination;
 
         using var uow = identityUnitOfWorkFactory.Create();
 
@@ -519,7 +519,7 @@ public class SSORoleStore : ISSORoleStore
 
         var userWithRoleStatusQuery = userQueryFactory.CreateGetUserIsInRole();
 
-        var paginationImpl = pagination as Shared.Models.Pagination;
+        var paginationImpl = pagination as BusinessLogic.Shared.Models.Pagination;
 
         var (users, usersInRole, count) = await userWithRoleStatusQuery.GetUsers(roleId, searchTerm, userState, paginationImpl);
 
