@@ -310,9 +310,9 @@ public static class IdentityExpressExtensions
 
     private static IServiceCollection AddDuendeDynamicAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        // Registration happens only when the flag is exactly DynamicAuthFlag.Enable. With any
+        // Registration happens only when the flag is exactly DynamicAuthFlag.Duende. With any
         // other value these services are absent, and GetRequiredService for them fails.
-        if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Enable)
+        if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Duende)
         {
             services.AddScoped<IDynamicAuthenticationInternalController, DynamicAuthenticationInternalController>();
             services.AddScoped<IDynamicAuthenticationService, DynamicAuthenticationService>();

@@ -116,7 +116,7 @@ public static class CommonServicesExtensions
     /// </summary>
     private static IServiceCollection AddIdentityServices(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        if (configuration.IdentityType == IdentityType.Builtin)
+        if (configuration.IdentityType == IdentityType.DefaultIdentity)
         {
             services.AddGalviZaAdminUiConfiguration(_ => { });
             services.AddDbContext<GalviZaDbContext>(ConfigureDbContext.ConfigureDbContextConnection(
