@@ -21,7 +21,7 @@ namespace GalviZa.Manager.UI
             builder.Configure(args);
             
             // have to pass in a temp adminUISettings because we dont know if the main database (the one with the adminUI settings in it) is available yet
-            builder.Services.AddAdminUI(new AdminUISettings(builder.Configuration), new AdminUIMigrationSettings(builder.Configuration));
+            builder.Services.AddAdminUI(new DuendeAdminUISettings(builder.Configuration), new AdminUIMigrationSettings(builder.Configuration));
 
             var app = builder.Build();
 
