@@ -1,9 +1,7 @@
-using Cydetra.CustomIdentity.Interfaces;
 using CYDETRA.Audit.EF;
-using GalviZa.Identity;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
-using GalviZa.Manager.BusinessLogic;
+using GalviZa.Manager.BusinessLogic.Extensions;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
@@ -37,10 +35,10 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
 
 /// <summary>
 /// Registers what the console needs whatever identity platform it manages: settings, users, roles
-/// and claim types over the identity store, auditing, licensing, permissions and the authorization
-/// handlers, sign-in, data protection and the web basics. ConfigurePlatformServices adds the
-/// platform's own services after these (its starter mode handler decorates the handlers added
-/// here).
+/// and claim types over the identity store, licensing, permissions and the authorization handlers,
+/// sign-in, data protection, the migration tools and the web basics. ConfigurePlatformServices adds
+/// the platform's own services after these (with the audit trail, AddAuditing below; its starter
+/// mode handler decorates the handlers added here).
 /// </summary>
 public static class CommonServicesExtensions
 {
@@ -67,7 +65,6 @@ public static class CommonServicesExtensions
 
         services.AddIdentityServices(configuration);
         services.AddLicensing();
-        services.AddAuditing(configuration);
         services.AddAuthorizationHandlers(configuration);
         services.AddComplianceServices<DuendeClient>();
 
@@ -118,13 +115,13 @@ public static class CommonServicesExtensions
     {
         if (configuration.IdentityType == IdentityType.DefaultIdentity)
         {
+            // The user and role managers over GalviZa.Identity's stores; AddIdentityDatabase gives
+            // their context the identity connection.
             services.AddGalviZaAdminUiConfiguration(_ => { });
-            services.AddDbContext<GalviZaDbContext>(ConfigureDbContext.ConfigureDbContextConnection(
-                configuration.DbProvider, factory => factory.CreateIdentityConnection()));
+            services.AddIdentityDatabase(configuration);
             services.AddScoped<IIdentityUnitOfWorkFactory, IdentityUnitOfWorkFactory>();
             services.AddScoped<IUserManagerFactory, GalviZaUserManagerFactory>();
             services.AddScoped<IRoleManagerFactory, GalviZaRoleManagerFactory>();
-            services.AddScoped<ISSOStoreFactory, SSOStoreFactory>();
         }
         else
         {
@@ -153,8 +150,8 @@ public static class CommonServicesExtensions
     }
 
     /// <summary>
-    /// The audit trail on the audit records database: recording, querying and the descriptions
-    /// (texts without a resource file read as their keys).
+    /// The audit trail on the audit records database (the platform's AddExtraFeatures calls it):
+    /// recording, querying and the descriptions (texts without a resource file read as their keys).
     /// </summary>
     internal static IServiceCollection AddAuditing(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
