@@ -1,4 +1,5 @@
 using CYDETRA.Audit.EF;
+using GalviZa.Manager.Api.AccessTokenValidation;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
 using GalviZa.Manager.BusinessLogic.Extensions;
@@ -14,6 +15,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Services.Reports;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Services.UserService;
 using GalviZa.Manager.Extensions;
+using GalviZa.Manager.TokenRetrievers;
 using GalviZa.Manager.UI.Builder;
 using GalviZa.Manager.MigrationRunner;
 using GalviZa.Manager.UI.ConfigurationExtensions;
@@ -25,6 +27,7 @@ using GalviZa.Manager.UI.Middleware;
 using GalviZa.Manager.UI.Services;
 using GalviZa.Shared.Middleware;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.Identity;
@@ -192,41 +195,50 @@ public static class CommonServicesExtensions
     /// </summary>
     private static IServiceCollection AddAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        services.AddAuthentication(options =>
+        // Access tokens of the authority for the console's API scope; the MCP endpoint takes the
+        // same tokens under its own scheme name. Reference tokens, when on, go to introspection.
+        void ConfigureBearer(JwtBearerOptions options)
+        {
+            options.Authority = configuration.AuthorityUrl;
+            options.RequireHttpsMetadata = configuration.RequireHttpsMetadata;
+            options.MapInboundClaims = false;
+            options.TokenValidationParameters.ValidAudience = string.IsNullOrEmpty(configuration.AdminUICustomScopeName)
+                ? "admin_api"
+                : configuration.AdminUICustomScopeName;
+            options.TokenValidationParameters.NameClaimType = "name";
+            options.TokenValidationParameters.RoleClaimType = "role";
+            if (configuration.ReferenceTokenOptions.UseReferenceTokens)
+            {
+                options.ForwardDefaultSelector = Selector.ForwardReferenceToken();
+            }
+        }
+
+        var authentication = services.AddAuthentication(options =>
             {
                 options.DefaultScheme = AdminUIScheme;
-                options.DefaultAuthenticateScheme = AdminUIScheme;
                 options.DefaultChallengeScheme = "oidc";
                 options.DefaultSignInScheme = CookieAuthenticationDefaults.AuthenticationScheme;
                 options.DefaultSignOutScheme = CookieAuthenticationDefaults.AuthenticationScheme;
             })
             .AddPolicyScheme(AdminUIScheme, AdminUIScheme, options =>
                 options.ForwardDefaultSelector = context => context.GetSchemeFromAuthHeader(CookieAuthenticationDefaults.AuthenticationScheme))
-            .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme, options =>
-            {
-                options.Cookie.Name = "AdminUI";
-                options.Cookie.SameSite = SameSiteMode.Lax;
-                options.Cookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
-                // API calls without a session get 401 instead of a redirect to the authority.
-                options.Events.OnRedirectToLogin = context =>
-                {
-                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
-                    return Task.CompletedTask;
-                };
-            })
+            .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme)
             .AddAdminUIOpenId(configuration)
-            .AddJwtBearer("Bearer", options =>
+            .AddJwtBearer("Bearer", ConfigureBearer)
+            .AddJwtBearer("McpAuth", ConfigureBearer);
+
+        if (configuration.ReferenceTokenOptions.UseReferenceTokens)
+        {
+            authentication.AddOAuth2Introspection("introspection", options =>
             {
                 options.Authority = configuration.AuthorityUrl;
-                options.RequireHttpsMetadata = configuration.AuthorityUrl?.StartsWith("https", StringComparison.OrdinalIgnoreCase) == true;
-                options.MapInboundClaims = false;
-                options.TokenValidationParameters.ValidateAudience = true;
-                options.TokenValidationParameters.ValidAudience = string.IsNullOrEmpty(configuration.AdminUICustomScopeName)
-                    ? "admin_api"
-                    : configuration.AdminUICustomScopeName;
-                options.TokenValidationParameters.NameClaimType = "name";
-                options.TokenValidationParameters.RoleClaimType = "role";
+                options.DiscoveryPolicy.RequireHttps = configuration.RequireHttpsMetadata;
+                options.ClientId = string.IsNullOrEmpty(configuration.AdminUICustomScopeName) ? "admin_api" : configuration.AdminUICustomScopeName;
+                options.ClientSecret = configuration.ReferenceTokenOptions.Secret;
+                options.TokenRetriever = FormBodyTokenRetriever.FromFormBody;
             });
+        }
+
         return services;
     }
 
