@@ -37,14 +37,14 @@ public partial class ClaimAuthorizationHandler : IAuthorizationHandler
          case "protectedResource":
          case "identityResource":
          case "claimType":
-            return Permission.ManageResources;
+            return Permission.AuthorizationServerManager;
          case "user":
          case "role":
-            return Permission.ManageUsers;
+            return Permission.UserManager;
          case "audit":
-            return Permission.AuditManagement;
+            return Permission.Auditer;
          default:
-            return Permission.Admin;
+            return Permission.All;
       }
    }
 
@@ -57,25 +57,25 @@ public partial class ClaimAuthorizationHandler : IAuthorizationHandler
    {
       var requiredPermissions = new List<Permission>
       {
-         Permission.Admin,
-         Permission.ViewAdmin,
+         Permission.All,
+         Permission.AllReadOnly,
       };
 
       var resourcePermission = MapResourceToPermissionType(resource);
       switch (resourcePermission)
       {
-         case Permission.ManageResources:
-            requiredPermissions.Add(Permission.ViewResources);
-            requiredPermissions.Add(Permission.ManageResources);
+         case Permission.AuthorizationServerManager:
+            requiredPermissions.Add(Permission.AuthorizationServerManagerReadOnly);
+            requiredPermissions.Add(Permission.AuthorizationServerManager);
             break;
-         case Permission.ManageUsers:
-            requiredPermissions.Add(Permission.ManageUsers);
-            requiredPermissions.Add(Permission.ViewUsers);
+         case Permission.UserManager:
+            requiredPermissions.Add(Permission.UserManager);
+            requiredPermissions.Add(Permission.UserManagerReadOnly);
             break;
          // Audit has no separate view permission, so AuditManagement covers both viewing and
          // changing.
-         case Permission.AuditManagement:
-            requiredPermissions.Add(Permission.AuditManagement);
+         case Permission.Auditer:
+            requiredPermissions.Add(Permission.Auditer);
             break;
       }
 
@@ -90,20 +90,20 @@ public partial class ClaimAuthorizationHandler : IAuthorizationHandler
    {
       var requiredPermissions = new List<Permission>
       {
-         Permission.Admin,
+         Permission.All,
       };
 
       var resourcePermission = MapResourceToPermissionType(resource);
       switch (resourcePermission)
       {
-         case Permission.ManageResources:
-            requiredPermissions.Add(Permission.ManageResources);
+         case Permission.AuthorizationServerManager:
+            requiredPermissions.Add(Permission.AuthorizationServerManager);
             break;
-         case Permission.ManageUsers:
-            requiredPermissions.Add(Permission.ManageUsers);
+         case Permission.UserManager:
+            requiredPermissions.Add(Permission.UserManager);
             break;
-         case Permission.AuditManagement:
-            requiredPermissions.Add(Permission.AuditManagement);
+         case Permission.Auditer:
+            requiredPermissions.Add(Permission.Auditer);
             break;
       }
 
@@ -158,7 +158,7 @@ public partial class ClaimAuthorizationHandler : IAuthorizationHandler
       // A user with Admin access can perform all operations, but they may also have Claim
       // based rules defined in their users claims too. So check Admin first, before rules.
       var userClaims = httpContextAccessor.HttpContext.User.Claims;
-      if (permissionService.HasPermission(userClaims, Permission.Admin))
+      if (permissionService.HasPermission(userClaims, new[] { Permission.All }))
       {
          return AuthorizationResult.Success;
       }

@@ -75,6 +75,6 @@ public class PermissionController : Controller
             
             // The names come from the Permission enum in declaration order, excluding Null. Adding
             // an enum member therefore adds it to this list.
-            return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission),Permission.Null)).ToArray());
+            return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission),Permission.None)).ToArray());
         }
 }

@@ -101,7 +101,7 @@ namespace GalviZa.Manager.Auditing
         /// </summary>
         private void AuditImportedClient(ImportResourceReport<ClientWithExtensions> clientAudit, ResourceActor resourceActor)
         {
-            if (clientAudit.Action == ImportAction.Create)
+            if (clientAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate", 
                                     AuditableResourceType.Client,
@@ -111,7 +111,7 @@ namespace GalviZa.Manager.Auditing
                                     resourceActor.DisplayName,
                                     clientAudit.ImportedResource.Client.ClientName));
             }
-            else if(clientAudit.Action == ImportAction.Update)
+            else if(clientAudit.Action == ImportAction.Updated)
             {
                 // Starts with the diff of the common client DTOs. The protocol-specific diff is
                 // appended after it.
@@ -126,7 +126,7 @@ namespace GalviZa.Manager.Auditing
                         oldNewDiff = oldNewDiff != string.Empty ? oldNewDiff + ", " + diff : diff;
                     }
                 }
-                else if(clientAudit.ImportedResource.Client.ClientType == BusinessLogicResources.GenericClientType.WsFederationNative)
+                else if(clientAudit.ImportedResource.Client.ClientType == BusinessLogicResources.GenericClientType.WsFed)
                 {
                     // Relying parties are mapped to DTOs before comparing, matching the single
                     // relying-party update audit.
@@ -159,7 +159,7 @@ namespace GalviZa.Manager.Auditing
 
         private void AuditImportedIdentityResource(ImportResourceReport<BusinessLogicResources.IdentityResource> identityResAudit, ResourceActor resourceActor)
         {
-            if (identityResAudit.Action == ImportAction.Create)
+            if (identityResAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate",
                                     AuditableResourceType.IdentityResource,
@@ -169,7 +169,7 @@ namespace GalviZa.Manager.Auditing
                                     resourceActor.DisplayName,
                                     identityResAudit.ImportedResource.DisplayName));
             }
-            else if (identityResAudit.Action == ImportAction.Update)
+            else if (identityResAudit.Action == ImportAction.Updated)
             {
                 var oldNewDiff = auditDescriptionService.BuildUpdateDifferencesDescription(identityResAudit.ExistingResource.ToDto(), identityResAudit.ImportedResource.ToDto());
                 audit.RecordSuccess("ActionImportUpdate",
@@ -185,7 +185,7 @@ namespace GalviZa.Manager.Auditing
 
         private void AuditImportedProtectedResource(ImportResourceReport<BusinessLogicResources.ApiResource> protectedResAudit, ResourceActor resourceActor)
         {
-            if (protectedResAudit.Action == ImportAction.Create)
+            if (protectedResAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate",
                                     AuditableResourceType.ProtectedResource,
@@ -195,7 +195,7 @@ namespace GalviZa.Manager.Auditing
                                     resourceActor.DisplayName,
                                     protectedResAudit.ImportedResource.DisplayName));
             }
-            else if (protectedResAudit.Action == ImportAction.Update)
+            else if (protectedResAudit.Action == ImportAction.Updated)
             {
                 // Both API resources are converted with the same null argument, so neither side of
                 // the comparison gains anything from it.
@@ -213,7 +213,7 @@ namespace GalviZa.Manager.Auditing
 
         private void AuditImportedClaimType(ImportResourceReport<BusinessLogicResources.ClaimType> claimTypeAudit, ResourceActor resourceActor)
         {
-            if (claimTypeAudit.Action == ImportAction.Create)
+            if (claimTypeAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate",
                                     AuditableResourceType.ClaimType,
@@ -223,7 +223,7 @@ namespace GalviZa.Manager.Auditing
                                     resourceActor.DisplayName,
                                     claimTypeAudit.ImportedResource.Name));
             }
-            else if (claimTypeAudit.Action == ImportAction.Update)
+            else if (claimTypeAudit.Action == ImportAction.Updated)
             {
                 var oldNewDiff = auditDescriptionService.BuildUpdateDifferencesDescription(claimTypeAudit.ExistingResource.ToDto(), claimTypeAudit.ImportedResource.ToDto());
                 audit.RecordSuccess("ActionImportUpdate",

@@ -43,20 +43,20 @@ namespace GalviZa.Manager.Authorization
                 case "identityResource":
                 case "claimType":
                 case "DynamicAuthentication":
-                    return Permission.AppRegister;
+                    return Permission.AuthorizationServerManager;
 
                 case "serverSideSession":
                 case "user":
                 case "role":
-                    return Permission.Users;
+                    return Permission.UserManager;
 
                 case "audit":
-                    return Permission.Audit;
+                    return Permission.Auditer;
 
                 // Unknown resource types need Administrator, so a new resource kind stays locked
                 // until it is listed above.
                 default:
-                    return Permission.Administrator;
+                    return Permission.All;
             }
         }
 
@@ -69,8 +69,8 @@ namespace GalviZa.Manager.Authorization
             // Administrator.
             var permissions = new List<Permission>
             {
-                Permission.Administrator,
-                Permission.Editor
+                Permission.All,
+                Permission.AllReadOnly
             };
 
             // The Administrator mapping adds nothing, so only Administrator and Editor may view
@@ -79,16 +79,16 @@ namespace GalviZa.Manager.Authorization
             {
                 // Reader grants viewing only of app-registration resources, never users, roles,
                 // sessions or audit.
-                case Permission.AppRegister:
-                    permissions.Add(Permission.Reader);
-                    permissions.Add(Permission.AppRegister);
+                case Permission.AuthorizationServerManager:
+                    permissions.Add(Permission.AuthorizationServerManagerReadOnly);
+                    permissions.Add(Permission.AuthorizationServerManager);
                     break;
-                case Permission.Users:
-                    permissions.Add(Permission.Users);
-                    permissions.Add(Permission.UsersReader);
+                case Permission.UserManager:
+                    permissions.Add(Permission.UserManager);
+                    permissions.Add(Permission.UserManagerReadOnly);
                     break;
-                case Permission.Audit:
-                    permissions.Add(Permission.Audit);
+                case Permission.Auditer:
+                    permissions.Add(Permission.Auditer);
                     break;
             }
 
@@ -104,19 +104,19 @@ namespace GalviZa.Manager.Authorization
             // anything.
             var permissionNeeded = new List<Permission>
             {
-                Permission.Administrator,
+                Permission.All,
             };
 
             switch (MapResourceToPermissionType(resource))
             {
-                case Permission.AppRegister:
-                    permissionNeeded.Add(Permission.AppRegister);
+                case Permission.AuthorizationServerManager:
+                    permissionNeeded.Add(Permission.AuthorizationServerManager);
                     break;
-                case Permission.Users:
-                    permissionNeeded.Add(Permission.Users);
+                case Permission.UserManager:
+                    permissionNeeded.Add(Permission.UserManager);
                     break;
-                case Permission.Audit:
-                    permissionNeeded.Add(Permission.Audit);
+                case Permission.Auditer:
+                    permissionNeeded.Add(Permission.Auditer);
                     break;
             }
 
@@ -183,7 +183,7 @@ namespace GalviZa.Manager.Authorization
 
             // Administrators skip the policy lookup entirely and may apply any claim.
             var userIdentity = httpContextAccessor.HttpContext.User.Claims;
-            if (permissionService.HasPermission(userIdentity, Permission.Administrator))
+            if (permissionService.HasPermission(userIdentity, new[] { Permission.All }))
                 return AuthorizationResult.Success;
 
             var accessPolicyDefinition = await provideClaimsToPermissionsPolicy.GetAccessPolicyDefinition();

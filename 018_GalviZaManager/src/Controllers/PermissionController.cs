@@ -55,7 +55,7 @@ namespace GalviZa.Manager.Controllers
 
             // Returns every Permission enum name except NONE, since NONE is not assignable; adding
             // an enum member adds it to this list automatically.
-            return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission), Permission.NONE)).ToArray());
+            return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission), Permission.None)).ToArray());
         }
     }
 }

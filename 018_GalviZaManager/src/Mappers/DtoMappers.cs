@@ -212,7 +212,7 @@ public static class DtoMappers
         // The cast below throws InvalidCastException if the DTO's runtime type is not
         // SamlCreateClientDto, so ClientType must agree with the concrete DTO class the caller
         // built.
-        if (client.ClientType == GenericClientType.SAML)
+        if (client.ClientType == GenericClientType.Saml)
         {
             // Mapping to the derived wizard type applies the SAML profile (binding types and
             // endpoints trimmed); the result is returned through the generic base type.
@@ -221,7 +221,7 @@ public static class DtoMappers
 
         // As with SAML, a WSFED ClientType requires the instance to actually be a
         // WsFedCreateClientDto, or the cast throws.
-        if (client.ClientType == GenericClientType.WSFED)
+        if (client.ClientType == GenericClientType.WsFed)
         {
             return Mapper.Map<NewWsFedWizardClient>((WsFedCreateClientDto) client);
         }

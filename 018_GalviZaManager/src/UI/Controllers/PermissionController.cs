@@ -70,6 +70,6 @@ public class PermissionController : Controller
 
         // This returns every Permission name except NoPermissionSet, in the order Enum.GetNames
         // gives (by underlying value). A new enum member appears here with no other change.
-        return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission), Permission.NoPermissionSet)).ToArray());
+        return Ok(Enum.GetNames(typeof(Permission)).Where(x => x != Enum.GetName(typeof(Permission), Permission.None)).ToArray());
     }
 }

@@ -12,14 +12,14 @@ public class DuendeStarterModeAuthorizationHandler : StarterModeAuthorizationHan
     }
 
     /// <summary>
-    /// Only Spa, Public and Device application types may be created in starter mode; every other
+    /// Only browser-based, native (PKCE) and device application types may be created in starter mode; every other
     /// type, including any added to GenericClientType later, falls to the default arm and is
     /// refused.
     /// </summary>
     public override bool CanCreateClientInStarterMode(DuendeClient client) => client.ClientType switch
     {
-        GenericClientType.Spa => true,
-        GenericClientType.Public => true,
+        GenericClientType.BrowserBased => true,
+        GenericClientType.NativePKCE => true,
         GenericClientType.Device => true,
         _ => false,
     };

@@ -25,7 +25,7 @@ public class ScopesController : ControllerBase
     /// </summary>
     /// <returns>A list of all scopes.</returns>
     [HttpGet]
-    [ProducesResponseType(typeof(List<BusinessLogic.Entities.Services.ScopesLightWeightDto>), 200)]
+    [ProducesResponseType(typeof(List<GalviZa.Manager.Models.ScopesLightWeightDto>), 200)]
     [ProducesResponseType(404)]
     [Produces("application/json")]
     public async Task<IActionResult> GetAllScopes()
@@ -40,7 +40,7 @@ public class ScopesController : ControllerBase
     /// <param name="pagesize">The page size.</param>
     /// <returns>A list of scopes.</returns>
     [HttpGet("getPaginated")]
-    [ProducesResponseType(typeof(List<BusinessLogic.Entities.Services.ScopesLightWeightDto>), 200)]
+    [ProducesResponseType(typeof(List<GalviZa.Manager.Models.ScopesLightWeightDto>), 200)]
     [ProducesResponseType(404)]
     [Produces("application/json")]
     public async Task<IActionResult> GetPaginated([FromQuery] int page = 1, int pagesize = 25, string? name = null)
@@ -54,7 +54,7 @@ public class ScopesController : ControllerBase
     /// <param name="id">The scope id.</param>
     /// <returns>A scope.</returns>
     [HttpGet("{id}")]
-    [ProducesResponseType(typeof(BusinessLogic.Entities.Services.ScopesLightWeightDto), 200)]
+    [ProducesResponseType(typeof(GalviZa.Manager.Models.ScopesLightWeightDto), 200)]
     [ProducesResponseType(404)]
     [Produces("application/json")]
     public async Task<IActionResult> GetById([FromRoute] string id,

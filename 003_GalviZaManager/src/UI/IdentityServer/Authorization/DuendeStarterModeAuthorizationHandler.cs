@@ -12,16 +12,16 @@ namespace GalviZa.Manager.UI.IdentityServer.Authorization
         }
 
         /// <summary>
-        /// Only Web, MobileApplication and M2M clients are allowed in starter mode. Every other
+        /// Only server-side, native and machine clients are allowed in starter mode. Every other
         /// type, including any enum member added later, falls through and is denied.
         /// </summary>
         public override bool CanCreateClientInStarterMode(DuendeClient client)
         {
             switch(client.ClientType)
             {
-                case GenericClientType.Web:
-                case GenericClientType.MobileApplication:
-                case GenericClientType.M2M:
+                case GenericClientType.ServerSide:
+                case GenericClientType.Native:
+                case GenericClientType.Machine:
                     return true;
             }
 

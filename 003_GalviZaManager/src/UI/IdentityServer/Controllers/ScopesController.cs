@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.Models;
 using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using Microsoft.AspNetCore.Mvc;
 

@@ -84,7 +84,7 @@ public class DynamicAuthenticationController : Controller
             var authz = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
             if (!authz.IsAuthorized)
             {
-                this.audit.RecordUnauthorizedFailure(AuditableAction.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+                this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
                 return Unauthorized(authz.FailureAdvice);
             }
             
@@ -97,7 +97,7 @@ public class DynamicAuthenticationController : Controller
             if (scheme == null)
             {
                 this.audit.RecordSuccess(
-                    AuditableAction.ActionGetDynamicAuthentication,
+                    AuditActions.ActionGetDynamicAuthentication,
                     AuditableResourceType.DynamicAuthentication,
                     AuditResourceIdentifier.All,
                     AuditResourceIdentifier.All,
@@ -106,7 +106,7 @@ public class DynamicAuthenticationController : Controller
             else
             {
                 this.audit.RecordSuccess(
-                    AuditableAction.ActionGetDynamicAuthentication,
+                    AuditActions.ActionGetDynamicAuthentication,
                     AuditableResourceType.DynamicAuthentication,
                     scheme,
                     AuditResourceIdentifier.All,
@@ -125,7 +125,7 @@ public class DynamicAuthenticationController : Controller
         }
         catch (Exception e)
         {
-            this.audit.RecordFailure(AuditableAction.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest(e.Message);
         }
     }
@@ -145,13 +145,13 @@ public class DynamicAuthenticationController : Controller
         var authz = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authz.FailureAdvice);
         }
         
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme is required.");
         }
 
@@ -159,12 +159,12 @@ public class DynamicAuthenticationController : Controller
         
         if (foundDynamicAuth == null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
         }
 
         var auditDescriptingText = new CYDETRA.Audit.FormattedString(AuditDescriptions.SuccessGetDynamicAuthenticationByScheme, this.audit.GetResourceActor().DisplayName, foundDynamicAuth.DisplayName);
-        audit.RecordSuccess(AuditableAction.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuth.Scheme, foundDynamicAuth.DisplayName, auditDescriptingText);
+        audit.RecordSuccess(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuth.Scheme, foundDynamicAuth.DisplayName, auditDescriptingText);
         
         return Ok(foundDynamicAuth.ToDto());
     }
@@ -183,19 +183,19 @@ public class DynamicAuthenticationController : Controller
         var authz = await this.authorizationHandler.CanCreate(new DynamicAuthenticationDto());
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authz.FailureAdvice);
         }
         
         if (dynamicAuthentication == null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("dynamicAuthentication is required.");
         }
 
         if (string.IsNullOrEmpty(dynamicAuthentication.Scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("Scheme in dynamicAuthentication is required.");
         }
 
@@ -210,18 +210,18 @@ public class DynamicAuthenticationController : Controller
                                                                      dynamicAuthentication.Scheme,
                                                                      this.auditDescription.BuildCreateDescription(created));
             
-            this.audit.RecordSuccess(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, created.Scheme, dynamicAuthentication.Scheme, auditDescriptingText);
+            this.audit.RecordSuccess(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, created.Scheme, dynamicAuthentication.Scheme, auditDescriptingText);
 
             return CreatedAtAction("Create", "DynamicAuthentication", new { scheme = created.Scheme }, created.ToDto());
         }
         catch (DynamicAuthenticationAlreadyExistsException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest(ex.Message);
         }
         catch (DynamicAuthenticationCreationFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest(ex.Message);
         }
     }
@@ -240,13 +240,13 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty");
         }
 
         if (dynamicAuthentication == null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("dynamicAuthentication is required");
         }
 
@@ -255,14 +255,14 @@ public class DynamicAuthenticationController : Controller
 
         if (foundDynamicAuthDto is null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, dynamicAuthentication.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, dynamicAuthentication.DisplayName);
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
         }
 
         var authz = await this.authorizationHandler.CanUpdate(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuthDto.Scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuthDto.Scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -279,13 +279,13 @@ public class DynamicAuthenticationController : Controller
                 dynamicAuthentication.Scheme,
                 this.auditDescription.BuildUpdateDifferencesDescription(foundDynamicAuthDto, updated.ToDto()));
             
-            this.audit.RecordSuccess(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
+            this.audit.RecordSuccess(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
 
             return Ok(updated.ToDto());
         }
         catch (DynamicAuthenticationUpdateFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest(ex.Message);
         }
     }
@@ -303,7 +303,7 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
@@ -313,14 +313,14 @@ public class DynamicAuthenticationController : Controller
         if (foundDynamicAuthDto is null)
         {
             var auditTextDeletingNotFound = new CYDETRA.Audit.FormattedString(AuditDescriptions.FailureDeleteDynamicAuthenticationDoesntExist, this.audit.GetResourceActor().DisplayName, scheme);
-            this.audit.RecordFailure(AuditableAction.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, "", auditTextDeletingNotFound);
+            this.audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, "", auditTextDeletingNotFound);
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
         }
 
         var authz = await this.authorizationHandler.CanDelete(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuthDto.Scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuthDto.Scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -334,12 +334,12 @@ public class DynamicAuthenticationController : Controller
                                                                   this.audit.GetResourceActor().DisplayName,
                                                                   scheme);
             
-            this.audit.RecordSuccess(AuditableAction.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditTextDeleting);
+            this.audit.RecordSuccess(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditTextDeleting);
             return NoContent();
         }
         catch (DynamicAuthenticationDeleteFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return BadRequest(ex.Message);
         }
     }
@@ -360,13 +360,13 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
         if (certificateUploadDto == null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("certificateUploadDto cannot be empty.");
         }
 
@@ -375,14 +375,14 @@ public class DynamicAuthenticationController : Controller
 
         if (foundDynamicAuthDto is null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
 
         var authz = await this.authorizationHandler.CanUpdate(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -399,13 +399,13 @@ public class DynamicAuthenticationController : Controller
                 foundDynamicAuth.SamlOptions.SigningCertificateDto, replacedCertDto);
             var auditDescriptingText = new CYDETRA.Audit.FormattedString(AuditDescriptions.SuccessUpdateSpSigningCertificateOfSamlDynamicAuthentication, this.audit.GetResourceActor().DisplayName, scheme, auditDescriptionText);
             
-            this.audit.RecordSuccess(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
+            this.audit.RecordSuccess(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
             
             return Ok(replacedCertDto);
         }
         catch (DynamicAuthenticationReplaceCertificateFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return BadRequest(ex.Message);
         }
     }
@@ -426,13 +426,13 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
         if (certificateUploadDto == null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("certificateUploadDto cannot be empty.");
         }
 
@@ -441,14 +441,14 @@ public class DynamicAuthenticationController : Controller
 
         if (foundDynamicAuthDto is null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
 
         var authz = await this.authorizationHandler.CanUpdate(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -466,13 +466,13 @@ public class DynamicAuthenticationController : Controller
             
             var auditDescriptionText = new CYDETRA.Audit.FormattedString(AuditDescriptions.SuccessUpdateSpEncryptionCertificateOfSamlDynamicAuthentication, this.audit.GetResourceActor().DisplayName, scheme, auditDescription);
             
-            this.audit.RecordSuccess(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptionText);
+            this.audit.RecordSuccess(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptionText);
             
             return Ok(replacedCertDto);
         }
         catch (DynamicAuthenticationReplaceCertificateFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return BadRequest(ex.Message);
         }
     }
@@ -490,7 +490,7 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
@@ -499,15 +499,15 @@ public class DynamicAuthenticationController : Controller
 
         if (foundDynamicAuthDto is null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, 
-                                     AuditableResourceType.DynamicAuthentication, scheme);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, 
+                                     AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
 
         var authz = await this.authorizationHandler.CanUpdate(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -518,13 +518,13 @@ public class DynamicAuthenticationController : Controller
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Deleting DynamicAuthentication");
             
             var auditDescriptingText = new CYDETRA.Audit.FormattedString(AuditDescriptions.SuccessRemoveSpSigningCertificateFromSamlDynamicAuthentication, this.audit.GetResourceActor().DisplayName, scheme);
-            this.audit.RecordSuccess(AuditableAction.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
+            this.audit.RecordSuccess(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
             
             return Ok();
         }
         catch (DynamicAuthenticationRemoveCertificateFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return BadRequest(ex.Message);
         }
     }
@@ -542,7 +542,7 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest("scheme cannot be empty.");
         }
         
@@ -551,14 +551,14 @@ public class DynamicAuthenticationController : Controller
 
         if (foundDynamicAuthDto is null)
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
 
         var authz = await this.authorizationHandler.CanUpdate(foundDynamicAuthDto);
         if (!authz.IsAuthorized)
         {
-            this.audit.RecordUnauthorizedFailure(AuditableAction.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authz.FailureAdvice);
         }
         
@@ -569,14 +569,14 @@ public class DynamicAuthenticationController : Controller
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Deleting DynamicAuthentication");
             
             var auditDescriptingText = new CYDETRA.Audit.FormattedString(AuditDescriptions.SuccessRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, this.audit.GetResourceActor().DisplayName, scheme);
-            this.audit.RecordSuccess(AuditableAction.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, 
+            this.audit.RecordSuccess(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, 
                                      AuditableResourceType.DynamicAuthentication, scheme, scheme, auditDescriptingText);
             
             return Ok();
         }
         catch (DynamicAuthenticationRemoveCertificateFailureException ex)
         {
-            this.audit.RecordFailure(AuditableAction.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
+            this.audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return BadRequest(ex.Message);
         }
     }
@@ -594,7 +594,7 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(authority))
         {
-            this.audit.RecordFailure(AuditableAction.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority);
+            this.audit.RecordFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
             return BadRequest("authority is required.");
         }
         
@@ -605,7 +605,7 @@ public class DynamicAuthenticationController : Controller
         }
         catch (Exception e)
         {
-            this.audit.RecordFailure(AuditableAction.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority);
+            this.audit.RecordFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
             return BadRequest(e.Message);
         }
     }
@@ -621,7 +621,7 @@ public class DynamicAuthenticationController : Controller
     {
         if (string.IsNullOrWhiteSpace(metadataUrl))
         {
-            this.audit.RecordFailure(AuditableAction.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl);
+            this.audit.RecordFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
             return BadRequest("metadataUrl is required.");
         }
         
@@ -632,7 +632,7 @@ public class DynamicAuthenticationController : Controller
         }
         catch (Exception e)
         {
-            this.audit.RecordFailure(AuditableAction.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl);
+            this.audit.RecordFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
             return BadRequest(e.Message);
         }
     }

@@ -63,7 +63,7 @@ public class ClientsInternalController(
 
         var created = await service.GetByClientId(client.ClientId);
         audit.RecordSuccess(AuditActions.ActionCreateClient, AuditableResourceType.Client, created.Id, created.ClientName,
-            new FormattedString(AuditActions.SuccessCreateClient, audit.GetResourceActor().DisplayName, created.ClientName, descriptionService.BuildCreateDescription(client)));
+            new FormattedString(AuditDescriptions.SuccessCreateClient, audit.GetResourceActor().DisplayName, created.ClientName, descriptionService.BuildCreateDescription(client)));
         return CreatedAtAction(nameof(GetById), "Clients", new { id = created.Id }, created.ToDto());
     }
 
@@ -102,7 +102,7 @@ public class ClientsInternalController(
 
         var clone = await service.GetByClientId(cloneClientDto.ClientId);
         audit.RecordSuccess(AuditActions.ActionCloneClient, AuditableResourceType.Client, clone.Id, clone.ClientName,
-            new FormattedString(AuditActions.SuccessClonedClient, audit.GetResourceActor().DisplayName, existing.ClientName, clone.ClientName));
+            new FormattedString(AuditDescriptions.SuccessClonedClient, audit.GetResourceActor().DisplayName, existing.ClientName, clone.ClientName));
         return CreatedAtAction(nameof(GetById), "Clients", new { id = clone.Id }, clone.ToDto());
     }
 
@@ -126,7 +126,7 @@ public class ClientsInternalController(
         if (found is null)
         {
             audit.RecordFailure(AuditActions.ActionDeleteClient, AuditableResourceType.Client, id, "",
-                new FormattedString(AuditActions.FailureDeleteClientDoesntExist, audit.GetResourceActor().DisplayName, id));
+                new FormattedString(AuditDescriptions.FailureDeleteClientDoesntExist, audit.GetResourceActor().DisplayName, id));
             return NoContent();
         }
 
@@ -138,7 +138,7 @@ public class ClientsInternalController(
         }
 
         audit.RecordSuccess(AuditActions.ActionDeleteClient, AuditableResourceType.Client, found.Id, found.ClientName,
-            new FormattedString(AuditActions.SuccessDeleteClient, audit.GetResourceActor().DisplayName, found.ClientName));
+            new FormattedString(AuditDescriptions.SuccessDeleteClient, audit.GetResourceActor().DisplayName, found.ClientName));
         return NoContent();
     }
 
@@ -165,7 +165,7 @@ public class ClientsInternalController(
         }
 
         audit.RecordSuccess(AuditActions.ActionGetClientById, AuditableResourceType.Client, found.Id, found.ClientName,
-            new FormattedString(AuditActions.SuccessGetClientById, audit.GetResourceActor().DisplayName, found.ClientName));
+            new FormattedString(AuditDescriptions.SuccessGetClientById, audit.GetResourceActor().DisplayName, found.ClientName));
         return Ok(found.ToDto());
     }
 
@@ -182,8 +182,8 @@ public class ClientsInternalController(
         audit.RecordSuccess(AuditActions.ActionGetClient, AuditableResourceType.Client,
             name ?? AuditResourceIdentifier.All, AuditResourceIdentifier.All,
             name is null
-                ? new FormattedString(AuditActions.SuccessGetClients, audit.GetResourceActor().DisplayName)
-                : new FormattedString(AuditActions.SuccessGetClientByName, audit.GetResourceActor().DisplayName, name));
+                ? new FormattedString(AuditDescriptions.SuccessGetClients, audit.GetResourceActor().DisplayName)
+                : new FormattedString(AuditDescriptions.SuccessGetClientByName, audit.GetResourceActor().DisplayName, name));
 
         return Ok(new PagedResult<ClientDto>
         {
@@ -239,7 +239,7 @@ public class ClientsInternalController(
         }
 
         audit.RecordSuccess(AuditActions.ActionUpdateClient, AuditableResourceType.Client, found.Id, toUpdate.ClientName,
-            new FormattedString(AuditActions.SuccessUpdateClient, audit.GetResourceActor().DisplayName, toUpdate.ClientName,
+            new FormattedString(AuditDescriptions.SuccessUpdateClient, audit.GetResourceActor().DisplayName, toUpdate.ClientName,
                 descriptionService.BuildUpdateDifferencesDescription(found.ToDto(), toUpdate.ToDto())));
         return NoContent();
     }
@@ -270,7 +270,7 @@ public class ClientsInternalController(
         };
         found.ClientSecrets = (found.ClientSecrets ?? new List<Secret>()).Append(added).ToList();
 
-        return await SaveSecretChange(found, AuditActions.ActionAddClientSecret, AuditActions.SuccessAddClientSecret, Ok());
+        return await SaveSecretChange(found, AuditActions.ActionAddClientSecret, AuditDescriptions.SuccessAddClientSecret, Ok());
     }
 
     public async Task<IActionResult> UpdateSecret(string id, int secretId, SecretDto secret)
@@ -298,7 +298,7 @@ public class ClientsInternalController(
         existing.Description = secret.Description;
         existing.Expiration = secret.Expiration;
 
-        return await SaveSecretChange(found, AuditActions.ActionUpdateClientSecret, AuditActions.SuccessUpdateClientSecret, NoContent());
+        return await SaveSecretChange(found, AuditActions.ActionUpdateClientSecret, AuditDescriptions.SuccessUpdateClientSecret, NoContent());
     }
 
     public async Task<IActionResult> DeleteSecret(string id, int secretId)
@@ -316,7 +316,7 @@ public class ClientsInternalController(
         }
 
         found.ClientSecrets = found.ClientSecrets.Where(x => x.Id != secretId).ToList();
-        return await SaveSecretChange(found, AuditActions.ActionDeleteClientSecret, AuditActions.SuccessDeleteClientSecret, NoContent());
+        return await SaveSecretChange(found, AuditActions.ActionDeleteClientSecret, AuditDescriptions.SuccessDeleteClientSecret, NoContent());
     }
 
     /// <summary>

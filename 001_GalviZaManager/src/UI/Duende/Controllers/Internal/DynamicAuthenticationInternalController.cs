@@ -52,7 +52,7 @@ public class DynamicAuthenticationInternalController(
             var authResult = await authorizationHandler.CanView(new DynamicAuthenticationDto());
             if (!authResult.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure(AuditableActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+                audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
                 return Unauthorized(authResult.FailureAdvice);
             }
 
@@ -62,13 +62,13 @@ public class DynamicAuthenticationInternalController(
             // scheme becomes the resource id.
             if (scheme is null)
             {
-                audit.RecordSuccess(AuditableActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
+                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
                     AuditResourceIdentifier.All, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetDynamicAuthentications", audit.GetResourceActor().DisplayName));
             }
             else
             {
-                audit.RecordSuccess(AuditableActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
+                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
                     scheme, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetDynamicAuthenticationByScheme", audit.GetResourceActor().DisplayName, scheme));
             }
@@ -87,7 +87,7 @@ public class DynamicAuthenticationInternalController(
         }
         catch (Exception exception)
         {
-            audit.RecordFailure(AuditableActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             // Any exception from the permission check, the query or the auditing is turned into
             // 400 with the exception message. Only the generic failure is audited.
             return BadRequest(exception.Message);
@@ -99,7 +99,7 @@ public class DynamicAuthenticationInternalController(
         var authResult = await authorizationHandler.CanView(new DynamicAuthenticationDto());
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordUnauthorizedFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authResult.FailureAdvice);
         }
 
@@ -107,21 +107,21 @@ public class DynamicAuthenticationInternalController(
         // even when the scheme is blank.
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest("scheme is required.");
         }
 
         var model = await service.GetByScheme(scheme);
         if (model is null)
         {
-            audit.RecordFailure(AuditableActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
         }
 
         // The audit text uses the provider's display name, while the resource id is the stored
         // scheme.
         var successText = new FormattedString("SuccessGetDynamicAuthenticationByScheme", audit.GetResourceActor().DisplayName, model.DisplayName);
-        audit.RecordSuccess(AuditableActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, model.Scheme, model.DisplayName, successText);
+        audit.RecordSuccess(AuditActions.ActionGetBySchemeDynamicAuthentication, AuditableResourceType.DynamicAuthentication, model.Scheme, model.DisplayName, successText);
 
         return Ok(model.ToDto());
     }
@@ -131,13 +131,13 @@ public class DynamicAuthenticationInternalController(
         var authResult = await authorizationHandler.CanCreate(new DynamicAuthenticationDto());
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordUnauthorizedFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authResult.FailureAdvice);
         }
 
         if (dynamicAuthentication is null)
         {
-            audit.RecordFailure(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest("dynamicAuthentication is required.");
         }
 
@@ -145,7 +145,7 @@ public class DynamicAuthenticationInternalController(
         // is left to the service.
         if (string.IsNullOrEmpty(dynamicAuthentication.Scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest("Scheme in dynamicAuthentication is required.");
         }
 
@@ -156,7 +156,7 @@ public class DynamicAuthenticationInternalController(
             var continuation = await service.Create(dynamicAuthentication.ToModel());
 
             logger.LogInformation(1003, "Creating DynamicAuthentication");
-            audit.RecordSuccess(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
+            audit.RecordSuccess(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
                 continuation.Scheme, dynamicAuthentication.Scheme,
                 new FormattedString("SuccessCreateDynamicAuthentication", audit.GetResourceActor().DisplayName, dynamicAuthentication.Scheme, auditDescription.BuildCreateDescription(continuation)));
             // The location header is built from the Create action with Id set to the stored
@@ -165,12 +165,12 @@ public class DynamicAuthenticationInternalController(
         }
         catch (DynamicAuthenticationAlreadyExistsException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest(exception.Message);
         }
         catch (DynamicAuthenticationCreationFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionCreateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest(exception.Message);
         }
     }
@@ -179,13 +179,13 @@ public class DynamicAuthenticationInternalController(
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest("scheme cannot be empty");
         }
 
         if (dynamicAuthentication is null)
         {
-            audit.RecordFailure(AuditableActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest("dynamicAuthentication is required");
         }
 
@@ -197,7 +197,7 @@ public class DynamicAuthenticationInternalController(
 
         if (foundDynamicAuth is null)
         {
-            audit.RecordFailure(AuditableActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, dynamicAuthentication.DisplayName);
+            audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, dynamicAuthentication.DisplayName);
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
         }
 
@@ -207,7 +207,7 @@ public class DynamicAuthenticationInternalController(
         var authResult = await authorizationHandler.CanUpdate(foundDynamicAuth);
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionUpdateDynamicAuthentication,
+            audit.RecordUnauthorizedFailure(AuditActions.ActionUpdateDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, foundDynamicAuth.Scheme, foundDynamicAuth.DisplayName);
             return Unauthorized(authResult.FailureAdvice);
         }
@@ -222,7 +222,7 @@ public class DynamicAuthenticationInternalController(
             var updated = await service.Update(dynamicAuthentication.ToModel());
 
             logger.LogInformation(1003, "Updating DynamicAuthentication");
-            audit.RecordSuccess(AuditableActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme,
+            audit.RecordSuccess(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme,
                 new FormattedString("SuccessUpdateDynamicAuthentication", audit.GetResourceActor().DisplayName, dynamicAuthentication.Scheme, auditDescription.BuildUpdateDifferencesDescription(foundDynamicAuth, updated.ToDto())));
             return Ok(updated.ToDto());
         }
@@ -230,7 +230,7 @@ public class DynamicAuthenticationInternalController(
         {
             // Only update failures of this type are caught. They are audited without a scheme or
             // display name.
-            audit.RecordFailure(AuditableActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionUpdateDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return BadRequest(exception.Message);
         }
     }
@@ -240,7 +240,7 @@ public class DynamicAuthenticationInternalController(
         if (string.IsNullOrWhiteSpace(scheme))
         {
             // A blank scheme is rejected before any lookup, so nothing reaches the service.
-            audit.RecordFailure(AuditableActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
@@ -251,7 +251,7 @@ public class DynamicAuthenticationInternalController(
         {
             // A missing provider is audited with its own message naming the requested scheme, then
             // returns 404.
-            audit.RecordFailure(AuditableActions.ActionDeleteDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty,
                 new FormattedString("FailureDeleteDynamicAuthenticationDoesntExist", audit.GetResourceActor().DisplayName, scheme));
             return NotFound($"Dynamic provider with scheme '{scheme}' not found.");
@@ -261,7 +261,7 @@ public class DynamicAuthenticationInternalController(
         var authResult = await authorizationHandler.CanDelete(foundDynamicAuth);
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuth.Scheme, foundDynamicAuth.DisplayName);
+            audit.RecordUnauthorizedFailure(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, foundDynamicAuth.Scheme, foundDynamicAuth.DisplayName);
             return Unauthorized(authResult.FailureAdvice);
         }
 
@@ -272,13 +272,13 @@ public class DynamicAuthenticationInternalController(
             await service.Delete(scheme);
 
             logger.LogInformation(1003, "Deleting DynamicAuthentication");
-            audit.RecordSuccess(AuditableActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme,
+            audit.RecordSuccess(AuditActions.ActionDeleteDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme,
                 new FormattedString("SuccessDeleteDynamicAuthentication", audit.GetResourceActor().DisplayName, scheme));
             return NoContent();
         }
         catch (DynamicAuthenticationDeleteFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionDeleteDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionDeleteDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuth.DisplayName);
             return BadRequest(exception.Message);
         }
@@ -288,13 +288,13 @@ public class DynamicAuthenticationInternalController(
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
         if (certificateUploadDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("certificateUploadDto cannot be empty.");
         }
 
@@ -303,7 +303,7 @@ public class DynamicAuthenticationInternalController(
 
         if (foundDynamicAuthDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             // In the certificate endpoints an unknown scheme gives 400, not 404.
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
@@ -313,7 +313,7 @@ public class DynamicAuthenticationInternalController(
 
         if (!authorizationResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordUnauthorizedFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
@@ -329,12 +329,12 @@ public class DynamicAuthenticationInternalController(
             // new one returned by the service.
             var differences = auditDescription.BuildUpdateDifferencesDescription(foundModel.SamlOptions.SigningCertificateDto, result);
             var logText = new FormattedString("SuccessUpdateSpSigningCertificateOfSamlDynamicAuthentication", audit.GetResourceActor().DisplayName, scheme, differences);
-            audit.RecordSuccess(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, logText);
+            audit.RecordSuccess(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, logText);
             return Ok(result);
         }
         catch (DynamicAuthenticationReplaceCertificateFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionReplaceSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundModel.DisplayName);
             return BadRequest(exception.Message);
         }
@@ -344,13 +344,13 @@ public class DynamicAuthenticationInternalController(
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
 
         if (certificateUploadDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
             return BadRequest("certificateUploadDto cannot be empty.");
         }
 
@@ -359,7 +359,7 @@ public class DynamicAuthenticationInternalController(
 
         if (foundDynamicAuthDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
@@ -368,7 +368,7 @@ public class DynamicAuthenticationInternalController(
 
         if (!authorizationResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordUnauthorizedFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundModel.DisplayName);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
@@ -382,12 +382,12 @@ public class DynamicAuthenticationInternalController(
             // old encryption certificate with the new one.
             var differences = auditDescription.BuildUpdateDifferencesDescription(foundModel.SamlOptions.EncryptionCertificateDto, result);
             var logText = new FormattedString("SuccessUpdateSpEncryptionCertificateOfSamlDynamicAuthentication", audit.GetResourceActor().DisplayName, scheme, differences);
-            audit.RecordSuccess(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, logText);
+            audit.RecordSuccess(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication, AuditableResourceType.DynamicAuthentication, scheme, scheme, logText);
             return Ok(result);
         }
         catch (DynamicAuthenticationReplaceCertificateFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionReplaceSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundModel.DisplayName);
             return BadRequest(exception.Message);
         }
@@ -397,7 +397,7 @@ public class DynamicAuthenticationInternalController(
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication);
             return BadRequest("scheme cannot be empty.");
         }
@@ -407,7 +407,7 @@ public class DynamicAuthenticationInternalController(
 
         if (foundDynamicAuthDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
@@ -416,7 +416,7 @@ public class DynamicAuthenticationInternalController(
 
         if (!authorizationResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordUnauthorizedFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundDynamicAuthDto.DisplayName);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
@@ -429,14 +429,14 @@ public class DynamicAuthenticationInternalController(
 
             logger.LogInformation(1003, "Deleting DynamicAuthentication");
 
-            audit.RecordSuccess(AuditableActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordSuccess(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, scheme,
                 new FormattedString("SuccessRemoveSpSigningCertificateFromSamlDynamicAuthentication", audit.GetResourceActor().DisplayName, scheme));
             return Ok();
         }
         catch (DynamicAuthenticationRemoveCertificateFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundModel.DisplayName);
             return BadRequest(exception.Message);
         }
@@ -446,7 +446,7 @@ public class DynamicAuthenticationInternalController(
     {
         if (string.IsNullOrWhiteSpace(scheme))
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest("scheme cannot be empty.");
         }
@@ -456,7 +456,7 @@ public class DynamicAuthenticationInternalController(
 
         if (foundDynamicAuthDto is null)
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, string.Empty);
             return BadRequest($"Dynamic authentication with scheme '{scheme}', does not exist.");
         }
@@ -466,7 +466,7 @@ public class DynamicAuthenticationInternalController(
         if (!authorizationResult.IsAuthorized)
         {
             // This unauthorized record carries no scheme or display name.
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordUnauthorizedFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
@@ -477,14 +477,14 @@ public class DynamicAuthenticationInternalController(
 
             logger.LogInformation(1003, "Deleting DynamicAuthentication");
 
-            audit.RecordSuccess(AuditableActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordSuccess(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, scheme,
                 new FormattedString("SuccessRemoveSpEncryptionCertificateFromSamlDynamicAuthentication", audit.GetResourceActor().DisplayName, scheme));
             return Ok();
         }
         catch (DynamicAuthenticationRemoveCertificateFailureException exception)
         {
-            audit.RecordFailure(AuditableActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
+            audit.RecordFailure(AuditActions.ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication,
                 AuditableResourceType.DynamicAuthentication, scheme, foundModel.DisplayName);
             return BadRequest(exception.Message);
         }
@@ -496,14 +496,14 @@ public class DynamicAuthenticationInternalController(
         {
             // The authority is checked for content before the permission check. A blank value is
             // audited as it arrived.
-            audit.RecordFailure(AuditableActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
             return BadRequest("authority is required.");
         }
 
         var authResult = await authorizationHandler.CanView(new DynamicAuthenticationDto());
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication);
+            audit.RecordUnauthorizedFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authResult.FailureAdvice);
         }
 
@@ -516,7 +516,7 @@ public class DynamicAuthenticationInternalController(
         }
         catch (Exception exception)
         {
-            audit.RecordFailure(AuditableActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
             return BadRequest(exception.Message);
         }
     }
@@ -526,14 +526,14 @@ public class DynamicAuthenticationInternalController(
         if (string.IsNullOrWhiteSpace(metadataUrl))
         {
             // A blank URL is rejected and audited before any permission check or outbound request.
-            audit.RecordFailure(AuditableActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
+            audit.RecordFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
             return BadRequest("metadataUrl is required.");
         }
 
         var authResult = await authorizationHandler.CanView(new DynamicAuthenticationDto());
         if (!authResult.IsAuthorized)
         {
-            audit.RecordUnauthorizedFailure(AuditableActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication);
+            audit.RecordUnauthorizedFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             return Unauthorized(authResult.FailureAdvice);
         }
 
@@ -546,7 +546,7 @@ public class DynamicAuthenticationInternalController(
         }
         catch (Exception exception)
         {
-            audit.RecordFailure(AuditableActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
+            audit.RecordFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
             return BadRequest(exception.Message);
         }
     }

@@ -59,7 +59,7 @@ public class ProtectedResourcesInternalController(
 
         var found = await service.GetByApiResourceName(resource.Name);
         audit.RecordSuccess(AuditActions.ActionCreateProtectedResource, Type, found.Id, found.DisplayName,
-            new FormattedString(AuditActions.SuccessCreateProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName, descriptionService.BuildCreateDescription(resource)));
+            new FormattedString(AuditDescriptions.SuccessCreateProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName, descriptionService.BuildCreateDescription(resource)));
         return CreatedAtAction(nameof(GetById), "ProtectedResources", new { id = found.Id }, "Protected Resource Successfully Created");
     }
 
@@ -94,7 +94,7 @@ public class ProtectedResourcesInternalController(
         }
 
         audit.RecordSuccess(AuditActions.ActionDeleteProtectedResource, Type, id, found.DisplayName,
-            new FormattedString(AuditActions.SuccessDeleteProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
+            new FormattedString(AuditDescriptions.SuccessDeleteProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
         return NoContent();
     }
 
@@ -116,7 +116,7 @@ public class ProtectedResourcesInternalController(
 
         var scopes = await service.GetScopesForResource(found);
         audit.RecordSuccess(AuditActions.ActionGetByIdProtectedResource, Type, id, found.DisplayName,
-            new FormattedString(AuditActions.SuccessGetByIdProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
+            new FormattedString(AuditDescriptions.SuccessGetByIdProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
         return Ok(found.ToDto(scopes, true));
     }
 
@@ -171,7 +171,7 @@ public class ProtectedResourcesInternalController(
 
         var scopes = await scopesService.GetAll();
         audit.RecordSuccess(AuditActions.ActionGetScopes, AuditableResourceType.Scope, AuditResourceIdentifier.All, AuditResourceIdentifier.All,
-            new FormattedString(AuditActions.SuccessGetAllScopes, audit.GetResourceActor().DisplayName));
+            new FormattedString(AuditDescriptions.SuccessGetAllScopes, audit.GetResourceActor().DisplayName));
         return Ok(scopes);
     }
 
@@ -198,7 +198,7 @@ public class ProtectedResourcesInternalController(
         toUpdate.ApiSecrets = found.ApiSecrets;
         var scopes = await service.GetScopesForResource(found);
         return await Save(toUpdate, AuditActions.ActionUpdateProtectedResource,
-            new FormattedString(AuditActions.SuccessUpdateProtectedResource, audit.GetResourceActor().DisplayName, toUpdate.DisplayName,
+            new FormattedString(AuditDescriptions.SuccessUpdateProtectedResource, audit.GetResourceActor().DisplayName, toUpdate.DisplayName,
                 descriptionService.BuildUpdateDifferencesDescription(found.ToDto(scopes, true), toUpdate.ToDto(scopes, true))));
     }
 
@@ -218,7 +218,7 @@ public class ProtectedResourcesInternalController(
 
         found.ApiSecrets = (found.ApiSecrets ?? new List<Secret>()).Append(NewSecret(secret)).ToList();
         return await Save(found, AuditActions.ActionAddSecretProtectedResource,
-            new FormattedString(AuditActions.SuccessAddSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName), Ok());
+            new FormattedString(AuditDescriptions.SuccessAddSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName), Ok());
     }
 
     public async Task<IActionResult> UpdateSecret(string id, int secretId, SecretDto secret)
@@ -246,7 +246,7 @@ public class ProtectedResourcesInternalController(
         existing.Description = secret.Description;
         existing.Expiration = secret.Expiration;
         return await Save(found, AuditActions.ActionUpdateSecretProtectedResource,
-            new FormattedString(AuditActions.SuccessUpdateSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
+            new FormattedString(AuditDescriptions.SuccessUpdateSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
     }
 
     public async Task<IActionResult> DeleteSecret(string id, int secretId)
@@ -265,7 +265,7 @@ public class ProtectedResourcesInternalController(
 
         found.ApiSecrets = found.ApiSecrets.Where(x => x.Id != secretId).ToList();
         return await Save(found, AuditActions.ActionDeleteSecretProtectedResource,
-            new FormattedString(AuditActions.SuccessDeleteSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
+            new FormattedString(AuditDescriptions.SuccessDeleteSecretProtectedResource, audit.GetResourceActor().DisplayName, found.DisplayName));
     }
 
     public async Task<IActionResult> AddScope(string id, ScopeDto scope)
@@ -299,7 +299,7 @@ public class ProtectedResourcesInternalController(
         }
 
         return await Save(found, AuditActions.ActionAddScopeProtectedResource,
-            new FormattedString(AuditActions.SuccessAddScopeProtectedResource, audit.GetResourceActor().DisplayName, scope.Name, found.DisplayName), Ok());
+            new FormattedString(AuditDescriptions.SuccessAddScopeProtectedResource, audit.GetResourceActor().DisplayName, scope.Name, found.DisplayName), Ok());
     }
 
     public async Task<IActionResult> UpdateScope(string id, string scopeName, ScopeDto scope)
@@ -335,7 +335,7 @@ public class ProtectedResourcesInternalController(
         }
 
         audit.RecordSuccess(AuditActions.ActionUpdateScopeProtectedResource, Type, found.Id, found.DisplayName,
-            new FormattedString(AuditActions.SuccessUpdateScopeProtectedResource, audit.GetResourceActor().DisplayName, scopeName, found.DisplayName,
+            new FormattedString(AuditDescriptions.SuccessUpdateScopeProtectedResource, audit.GetResourceActor().DisplayName, scopeName, found.DisplayName,
                 descriptionService.BuildUpdateDifferencesDescription(existing.ToDto(), toUpdate.ToDto())));
         return NoContent();
     }
@@ -357,7 +357,7 @@ public class ProtectedResourcesInternalController(
         // The resource stops listing the scope; the scope itself stays, as other resources may list it.
         found.Scopes = found.Scopes.Where(x => x != scopeName).ToList();
         return await Save(found, AuditActions.ActionDeleteScopeProtectedResource,
-            new FormattedString(AuditActions.SuccessDeleteScopeProtectedResource, audit.GetResourceActor().DisplayName, scopeName, found.DisplayName));
+            new FormattedString(AuditDescriptions.SuccessDeleteScopeProtectedResource, audit.GetResourceActor().DisplayName, scopeName, found.DisplayName));
     }
 
     private Secret NewSecret(CreateSecretDto secret)
@@ -390,8 +390,8 @@ public class ProtectedResourcesInternalController(
     {
         audit.RecordSuccess(AuditActions.ActionGetProtectedResource, Type, name ?? AuditResourceIdentifier.All, AuditResourceIdentifier.All,
             name is null
-                ? new FormattedString(AuditActions.SuccessGetProtectedResource, audit.GetResourceActor().DisplayName)
-                : new FormattedString(AuditActions.SuccessGetProtectedResourceByName, audit.GetResourceActor().DisplayName, name));
+                ? new FormattedString(AuditDescriptions.SuccessGetProtectedResource, audit.GetResourceActor().DisplayName)
+                : new FormattedString(AuditDescriptions.SuccessGetProtectedResourceByName, audit.GetResourceActor().DisplayName, name));
     }
 
     /// <summary>

@@ -42,13 +42,13 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             // A bad value returns 400 before any query runs.
             if (!TryParseDateTime(created, out var from))
             {
-                audit.RecordFailure(AuditEvents.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
+                audit.RecordFailure(AuditActions.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
                 return BadRequest("From contains invalidate date time, should be in iso format");
             }
 
             if (!TryParseDateTime(expires, out var to))
             {
-                audit.RecordFailure(AuditEvents.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
+                audit.RecordFailure(AuditActions.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
                 return BadRequest("To contains invalidate date time, should be in iso format");
             }
             var pagedSessions =
@@ -63,7 +63,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
 
             if (!authorizationResult.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure(AuditEvents.ActionGetUserSessions,
+                audit.RecordUnauthorizedFailure(AuditActions.ActionGetUserSessions,
                     AuditableResourceType.ServerSideSession, AuditResourceIdentifier.All,
                     audit.GetResourceActor().DisplayName);
                 return Unauthorized(authorizationResult.FailureAdvice);
@@ -73,7 +73,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             // query itself failed.
             if (pagedSessions is null)
             {
-                audit.RecordFailure(AuditEvents.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
+                audit.RecordFailure(AuditActions.ActionGetUserSessions, AuditableResourceType.ServerSideSession);
                 return BadRequest("Failed to query server side sessions");
             }
 
@@ -81,13 +81,13 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             // message is recorded.
             if (query == null)
             {
-                audit.RecordSuccess(AuditEvents.ActionGetUserSessions, AuditableResourceType.ServerSideSession,
+                audit.RecordSuccess(AuditActions.ActionGetUserSessions, AuditableResourceType.ServerSideSession,
                     AuditResourceIdentifier.All, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetUser", audit.GetResourceActor().DisplayName));
             }
             else
             {
-                audit.RecordSuccess(AuditEvents.ActionGetUserSessions, AuditableResourceType.ServerSideSession,
+                audit.RecordSuccess(AuditActions.ActionGetUserSessions, AuditableResourceType.ServerSideSession,
                     AuditResourceIdentifier.All, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetUserByCriteria", audit.GetResourceActor().DisplayName, query));
             }
@@ -123,7 +123,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
                 // A blank or whitespace id is rejected before any lookup.
                 if (string.IsNullOrWhiteSpace(id))
                 {
-                    audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
+                    audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
                     return BadRequest("Server Side Session Id cannot be null");
                 }
 
@@ -133,7 +133,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
                 {
                     // A missing session is logged with event id 4000, audited, and returns 404.
                     logger.LogError(4000, "Cannot get");
-                    audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
+                    audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
                     return NotFound("Cannot find");
                 }
 
@@ -143,7 +143,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
 
                 if (!authorizationResult.IsAuthorized)
                 {
-                    audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionDeleteUserSession,
+                    audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteUserSession,
                         AuditableResourceType.ServerSideSession, session.SessionId, session.DisplayName);
                     return Unauthorized(authorizationResult.FailureAdvice);
                 }
@@ -151,7 +151,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
                 // Deletion uses the stored SessionId rather than the raw id argument.
                 await serverSideSessionService.DeleteServerSideSession(session.SessionId);
 
-                audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionDeleteUserSession, AuditableResourceType.ServerSideSession,
+                audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteUserSession, AuditableResourceType.ServerSideSession,
                     session.SessionId, session.DisplayName, 
                     new FormattedString("SuccessDeleteUserServerSideSession", audit.GetResourceActor().DisplayName, session.DisplayName));
 
@@ -159,7 +159,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             }
             catch (Exception ex)
             {
-                audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
+                audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteUserSession, AuditableResourceType.ServerSideSession);
                 return BadRequest(ex.Message);
             }
         }

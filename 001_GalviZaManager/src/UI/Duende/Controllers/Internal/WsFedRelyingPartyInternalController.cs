@@ -52,7 +52,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
 
             if (result == null)
             {
-                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionGetWsFedRelyingParty);
+                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetWsFedRelyingParty);
                 return NotFound($"No relying party found for client with Id {id}");
             }
 
@@ -86,12 +86,12 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             {
                 // Only the service's not-found exception becomes 404. Every other exception is
                 // audited and then rethrown unchanged.
-                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionUpdateRelyingParty);
+                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionUpdateRelyingParty);
                 return NotFound($"No relying party found for client with Id {id}");
             }
             catch (Exception)
             {
-                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditEvents.ActionUpdateRelyingParty);
+                audit.RecordFailure(id, GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionUpdateRelyingParty);
                 throw;
             }
         }

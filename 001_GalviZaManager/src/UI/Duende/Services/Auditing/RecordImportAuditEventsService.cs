@@ -79,18 +79,18 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
         /// </summary>
         private void AuditImportedClient(ImportResourceReport<ClientWithExtensions> clientAudit, ResourceActor resourceActor)
         {
-            if (clientAudit.Action == ImportAction.Create)
+            if (clientAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate", AuditableResourceType.Client, clientAudit.Identifier, clientAudit.ImportedResource.Client.ClientName, new FormattedString("ImportCreatedClient",
                     resourceActor.DisplayName, clientAudit.ImportedResource.Client.ClientName));
             }
 
-            else if (clientAudit.Action == ImportAction.Update)
+            else if (clientAudit.Action == ImportAction.Updated)
             {
                 // For the client fields, the existing resource is passed first and the imported
                 // resource second.
                 var auditDescription = this.auditDescriptionService.BuildUpdateDifferencesDescription(clientAudit.ExistingResource.Client.ToDto(), clientAudit.ImportedResource.Client.ToDto());
-                if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.SAML)
+                if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.Saml)
                 {
                     // For the SAML service provider, the argument order is reversed: imported
                     // first, existing second.
@@ -102,7 +102,7 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
                         auditDescription = (auditDescription != string.Empty) ? auditDescription + ", " + samlDifferences : samlDifferences;
                     }
                 }
-                else if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.WS_FED)
+                else if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.WsFed)
                 {
                     // The WS-Fed relying parties are mapped before comparison, with the imported
                     // one first.
@@ -124,13 +124,13 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
 
         private void AuditImportedIdentityResource(ImportResourceReport<BusinessLogic.Entities.Services.IdentityResource> identityResAudit, ResourceActor resourceActor)
         {
-            if (identityResAudit.Action == ImportAction.Create)
+            if (identityResAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate", AuditableResourceType.IdentityResource, identityResAudit.Identifier, identityResAudit.ImportedResource.DisplayName,
                     new FormattedString("ImportCreatedIdentityResource", resourceActor.DisplayName, identityResAudit.ImportedResource.DisplayName));
             }
 
-            else if (identityResAudit.Action == ImportAction.Update)
+            else if (identityResAudit.Action == ImportAction.Updated)
             {
                 // Unlike client updates, an empty description is passed through as it is.
                 var auditDescription = this.auditDescriptionService.BuildUpdateDifferencesDescription(identityResAudit.ExistingResource.ToDto(), identityResAudit.ImportedResource.ToDto());
@@ -141,13 +141,13 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
 
         private void AuditImportedProtectedResource(ImportResourceReport<BusinessLogic.Entities.Services.ApiResource> protectedResAudit, ResourceActor resourceActor)
         {
-            if (protectedResAudit.Action == ImportAction.Create)
+            if (protectedResAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate", AuditableResourceType.ProtectedResource, protectedResAudit.Identifier, protectedResAudit.ImportedResource.DisplayName,
                     new FormattedString("ImportCreatedProtectedResource", resourceActor.DisplayName, protectedResAudit.ImportedResource.DisplayName));
             }
 
-            else if (protectedResAudit.Action == ImportAction.Update)
+            else if (protectedResAudit.Action == ImportAction.Updated)
             {
                 var auditDescription = this.auditDescriptionService.BuildUpdateDifferencesDescription(protectedResAudit.ExistingResource.ToDto(), protectedResAudit.ImportedResource.ToDto());
                 audit.RecordSuccess("ActionImportUpdate", AuditableResourceType.ProtectedResource, protectedResAudit.Identifier, protectedResAudit.ImportedResource.DisplayName,
@@ -160,13 +160,13 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
         /// </summary>
         private void AuditImportedClaimType(ImportResourceReport<BusinessLogic.Entities.Services.ClaimType> claimTypeAudit, ResourceActor resourceActor)
         {
-            if (claimTypeAudit.Action == ImportAction.Create)
+            if (claimTypeAudit.Action == ImportAction.Created)
             {
                 audit.RecordSuccess("ActionImportCreate", AuditableResourceType.ClaimType, claimTypeAudit.Identifier, claimTypeAudit.ImportedResource.Name,
                     new FormattedString("ImportCreatedClaimType", resourceActor.DisplayName, claimTypeAudit.ImportedResource.Name));
             }
 
-            else if (claimTypeAudit.Action == ImportAction.Update)
+            else if (claimTypeAudit.Action == ImportAction.Updated)
             {
                 var auditDescription = this.auditDescriptionService.BuildUpdateDifferencesDescription(claimTypeAudit.ExistingResource.ToDto(), claimTypeAudit.ImportedResource.ToDto());
                 audit.RecordSuccess("ActionImportUpdate", AuditableResourceType.ClaimType, claimTypeAudit.Identifier, claimTypeAudit.ImportedResource.Name,

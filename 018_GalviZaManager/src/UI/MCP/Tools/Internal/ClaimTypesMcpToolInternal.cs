@@ -92,7 +92,7 @@ public class ClaimTypesMcpToolInternal : Controllers.IdentityStoreController, IC
     {
         if (string.IsNullOrWhiteSpace(id))
         {
-            _auditService.RecordFailure(AuditableAction.ActionUpdateClaimType, AuditableResourceType.ClaimType, "", "");
+            _auditService.RecordFailure(AuditActions.ActionUpdateClaimType, AuditableResourceType.ClaimType, "", "");
             return BadRequest("id cannot be null");
         }
 
@@ -112,7 +112,7 @@ public class ClaimTypesMcpToolInternal : Controllers.IdentityStoreController, IC
         IAuthorizationResult authorizationResult = await _authorizationHandler.CanUpdate(foundClaimType ?? new ClaimType());
         if (!authorizationResult.IsAuthorized)
         {
-            _auditService.RecordUnauthorizedFailure(AuditableAction.ActionUpdateClaimType,
+            _auditService.RecordUnauthorizedFailure(AuditActions.ActionUpdateClaimType,
                 AuditableResourceType.ClaimType, foundClaimType?.Id, foundClaimType?.Name);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
@@ -121,7 +121,7 @@ public class ClaimTypesMcpToolInternal : Controllers.IdentityStoreController, IC
         // with its own message.
         if (foundClaimType == null)
         {
-            _auditService.RecordFailure(AuditableAction.ActionUpdateClaimType, AuditableResourceType.ClaimType, id,
+            _auditService.RecordFailure(AuditActions.ActionUpdateClaimType, AuditableResourceType.ClaimType, id,
                 string.Empty, $"Claim type with id {id} not found.");
             return NotFound($"Claim type with id {id} not found.");
         }
@@ -149,7 +149,7 @@ public class ClaimTypesMcpToolInternal : Controllers.IdentityStoreController, IC
         // The audit uses newClaimType rather than the service's returned object, and describes the
         // change as the difference between the old and new DTOs.
         _auditService.RecordSuccess(
-            AuditableAction.ActionUpdateClaimType,
+            AuditActions.ActionUpdateClaimType,
             AuditableResourceType.ClaimType,
             newClaimType.Id,
             newClaimType.Name,

@@ -58,7 +58,7 @@ public class RolesMcpToolInternal : Controllers.IdentityStoreController, IRolesM
     {
         if (string.IsNullOrWhiteSpace(id))
         {
-            _audit.RecordFailure(AuditableAction.ActionUpdateRole, AuditableResourceType.Role, string.Empty, string.Empty);
+            _audit.RecordFailure(AuditActions.ActionUpdateRole, AuditableResourceType.Role, string.Empty, string.Empty);
             return BadRequest("Id cannot be null or empty");
         }
 
@@ -79,14 +79,14 @@ public class RolesMcpToolInternal : Controllers.IdentityStoreController, IRolesM
         {
             // Unlike the claim type tool, the requested id is recorded even when no role was
             // found.
-            _audit.RecordUnauthorizedFailure(AuditableAction.ActionUpdateRole, AuditableResourceType.Role, id,
+            _audit.RecordUnauthorizedFailure(AuditActions.ActionUpdateRole, AuditableResourceType.Role, id,
                 foundRole?.Name);
             return Unauthorized(authorizationResult.FailureAdvice);
         }
 
         if (foundRole == null)
         {
-            _audit.RecordFailure(AuditableAction.ActionUpdateRole, AuditableResourceType.Role, id, string.Empty);
+            _audit.RecordFailure(AuditActions.ActionUpdateRole, AuditableResourceType.Role, id, string.Empty);
             return NotFound("Cannot find role with Id: "+id);
         }
         // A blank or whitespace name keeps the old name, but description only falls back on null,
@@ -97,7 +97,7 @@ public class RolesMcpToolInternal : Controllers.IdentityStoreController, IRolesM
         // The loaded role is changed in place and saved; the service's result is not used, and the
         // reply is a fixed message.
         await _rolesService.Update(foundRole);
-        _audit.RecordSuccess(AuditableAction.ActionUpdateRole, AuditableResourceType.Role, id, foundRole.Name, new("SuccessUpdateRole", _audit.GetResourceActor().DisplayName, foundRole.Name));
+        _audit.RecordSuccess(AuditActions.ActionUpdateRole, AuditableResourceType.Role, id, foundRole.Name, new("SuccessUpdateRole", _audit.GetResourceActor().DisplayName, foundRole.Name));
         return Ok("Updated successfully");
     }
 

@@ -94,7 +94,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         List<string> allowedScopes)
     {
         // usePkce selects the code-flow variant of the server-side type.
-        var clientType = usePkce ? GenericClientType.ServerSideWithCode : GenericClientType.ServerSide;
+        var clientType = usePkce ? GenericClientType.ServerSidePKCE : GenericClientType.ServerSide;
         return await CreateOidcClient(clientType, clientId, clientName, description, displayUrl, logoUrl,
             requireConsent, callbackUrls, logoutUrls, clientSecrets, allowedScopes);
     }
@@ -110,7 +110,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         List<string> logoutUrls,
         List<string> allowedScopes)
     {
-        var clientType = GenericClientType.Spa;
+        var clientType = GenericClientType.BrowserBased;
         // SPA clients are created without secrets.
         return await CreateOidcClient(clientType, clientId, clientName, description, displayUrl, logoUrl,
             requireConsent, callbackUrls, logoutUrls, null, allowedScopes);
@@ -129,7 +129,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         List<string> allowedScopes)
     {
         // usePkce selects the code-flow variant of the native type.
-        var clientType = usePkce ? GenericClientType.NativeWithCode : GenericClientType.Native;
+        var clientType = usePkce ? GenericClientType.NativePKCE : GenericClientType.Native;
         // Native clients take no logout URLs.
         return await CreateOidcClient(clientType, clientId, clientName, description, displayUrl, logoUrl,
             requireConsent, callbackUrls, null, clientSecrets, allowedScopes);
@@ -157,7 +157,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         int pollingInterval,
         int lifetime)
     {
-        var clientType = GenericClientType.Ciba;
+        var clientType = GenericClientType.CIBAMachine;
         // Only CIBA passes a polling interval and lifetime through.
         return await CreateOidcClient(clientType, clientId, clientName, description, null, null,
             false, null, null, clientSecrets, allowedScopes, pollingInterval, lifetime);
@@ -186,7 +186,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         List<string> logoutUrls,
         List<string> allowedScopes)
     {
-        var clientType = GenericClientType.Legacy;
+        var clientType = GenericClientType.LegacyClientSide;
         return await CreateOidcClient(clientType, clientId, clientName, description, displayUrl, logoUrl,
             requireConsent, callbackUrls, logoutUrls, null, allowedScopes);
     }
@@ -408,7 +408,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         UpdateDpopMcpDto? dpopSection = null,
         UpdateOthersMcpDto? othersSection = null)
     {
-        var ssoProtocol = SsoProtocol.Oidc;
+        var ssoProtocol = SsoProtocol.OIDC;
         return await UpdateClient(ssoProtocol, id, detailsSection, applicationUrlsSection, secretsSection, resourcesSection,
             cibaSection, authenticationRequestSection, consentSection, tokensSection, refreshTokensSection,
             singleSignOutSection, deviceFlowSection, claimsSection, identityProvidersSection, dpopSection, othersSection);
@@ -422,7 +422,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         UpdateIdentityProvidersMcpDto? identityProvidersSection = null,
         UpdateOthersMcpDto? othersSection = null)
     {
-        var ssoProtocol = SsoProtocol.Saml;
+        var ssoProtocol = SsoProtocol.SAML;
         // Arguments are positional, and samlSection is the 18th parameter of UpdateClient. Any
         // change to that parameter list must be mirrored here.
         return await UpdateClient(ssoProtocol, id, detailsSection,
@@ -439,7 +439,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         UpdateIdentityProvidersMcpDto? identityProvidersSection = null,
         UpdateOthersMcpDto? othersSection = null)
     {
-        var ssoProtocol = SsoProtocol.WsFed;
+        var ssoProtocol = SsoProtocol.WS_FED;
         // relyingPartySection is the 19th positional argument, and the null just before it fills
         // samlSection.
         return await UpdateClient(ssoProtocol, id, detailsSection, applicationUrlsSection, null, resourcesSection,
@@ -600,9 +600,9 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         // URL is required.
         if (clientType == GenericClientType.ServerSide ||
             clientType == GenericClientType.Native ||
-            clientType == GenericClientType.Spa ||
-            clientType == GenericClientType.ServerSideWithCode ||
-            clientType == GenericClientType.NativeWithCode)
+            clientType == GenericClientType.BrowserBased ||
+            clientType == GenericClientType.ServerSidePKCE ||
+            clientType == GenericClientType.NativePKCE)
         {
             // Process redirect URIs
             if (callbackUrls == null || callbackUrls.Count == 0)
@@ -636,7 +636,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
             DtoMappers.ToSecret(s)).ToList() ?? new List<Secret>();
 
         // Set CIBA-specific fields if provided
-        if (clientType == GenericClientType.Ciba)
+        if (clientType == GenericClientType.CIBAMachine)
         {
             // Only CIBA clients get these values. CreateOidcCibaClient always passes both ints, so
             // the defaults of 5 and 300 apply only to callers that leave them null, and a passed 0
@@ -672,7 +672,7 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
         
         // Every type except SPA and Device gets a warning linking to its secrets page. The link is
         // built from adminuiConfig.UIUrl, a fixed en-GB path segment and the new client's Id.
-        if (clientType != GenericClientType.Spa && clientType != GenericClientType.Device)
+        if (clientType != GenericClientType.BrowserBased && clientType != GenericClientType.Device)
         {
             warnings.Add(
                 $"Client secrets can be configured here: {adminuiConfig.UIUrl}/en-GB/clients/{createdClient.Id}/secrets");
@@ -737,19 +737,19 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
 
         // An OIDC update accepts every type except SAML and WS-Federation. The SAML and
         // WS-Federation updates each accept only their own type.
-        if (ssoProtocol == SsoProtocol.Oidc && foundClient.ClientType is GenericClientType.Saml or GenericClientType.WsFed)
+        if (ssoProtocol == SsoProtocol.OIDC && foundClient.ClientType is GenericClientType.Saml or GenericClientType.WsFed)
         {
             audit.RecordFailure("ActionUpdateClient", AuditableResourceType.Client, foundClient.Id,
                 foundClient.ClientName);
             return BadRequest("Client is not a OIDC client type.");
         }
-        if (ssoProtocol == SsoProtocol.Saml && foundClient.ClientType != GenericClientType.Saml)
+        if (ssoProtocol == SsoProtocol.SAML && foundClient.ClientType != GenericClientType.Saml)
         {
             audit.RecordFailure("ActionUpdateClient", AuditableResourceType.Client, foundClient.Id,
                 foundClient.ClientName);
             return BadRequest("Client is not a SAML client type.");
         }
-        if (ssoProtocol == SsoProtocol.WsFed && foundClient.ClientType != GenericClientType.WsFed)
+        if (ssoProtocol == SsoProtocol.WS_FED && foundClient.ClientType != GenericClientType.WsFed)
         {
             audit.RecordFailure("ActionUpdateClient", AuditableResourceType.Client, foundClient.Id,
                 foundClient.ClientName);
