@@ -1,6 +1,7 @@
 using GalviZa.Manager.BusinessLogic.Entities.Import;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using GalviZa.Manager.Models;
+using SerializerOptions = GalviZa.Manager.Models.SerializerOptions;
 using GalviZa.Manager.UI.Extensions;
 using Microsoft.AspNetCore.Mvc.Formatters;
 using Microsoft.Extensions.Logging;

@@ -4,6 +4,7 @@ using GalviZa.Manager.Api.Authorization;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Api.Models;
+using BadRequestWithError = GalviZa.Manager.Models.BadRequestWithError;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Entities.Import;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using GalviZa.Manager.Api.Models;
+using SerializerOptions = GalviZa.Manager.Api.Models.SerializerOptions;
 using GalviZa.Manager.BusinessLogic.Entities.Import;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using Microsoft.AspNetCore.Mvc.Formatters;

@@ -1,4 +1,5 @@
 using GalviZa.Manager.Api.Models;
+using SerializerOptions = GalviZa.Manager.Api.Models.SerializerOptions;
 using GalviZa.Manager.BusinessLogic.Entities.Import;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using Microsoft.AspNetCore.Mvc.Formatters;

@@ -2,6 +2,7 @@ using System.Text;
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Export;
 using GalviZa.Manager.Models;
+using SerializerOptions = GalviZa.Manager.Models.SerializerOptions;
 using Microsoft.AspNetCore.Mvc.Formatters;
 
 namespace GalviZa.Manager.Formatters;

@@ -1,6 +1,7 @@
 using System.Text;
 using GalviZa.Manager.BusinessLogic.Entities.Import;
 using GalviZa.Manager.Models;
+using SerializerOptions = GalviZa.Manager.Models.SerializerOptions;
 using Microsoft.Extensions.Logging;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 using Microsoft.AspNetCore.Mvc.Formatters;

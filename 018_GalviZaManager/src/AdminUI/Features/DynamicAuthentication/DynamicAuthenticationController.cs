@@ -391,7 +391,7 @@ public class DynamicAuthenticationController : Controller
             var replacedCertDto = await service
                 .ReplaceSpCertificate(scheme,
                                       certificateUploadDto,
-                                      SpCertificates.SigningCertificate);
+                                      SpCertificates.SigningCert);
             
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Updating DynamicAuthentication");
 
@@ -457,7 +457,7 @@ public class DynamicAuthenticationController : Controller
             var replacedCertDto = await service
                 .ReplaceSpCertificate(scheme,
                                       certificateUploadDto,
-                                      SpCertificates.EncryptionCertificate);
+                                      SpCertificates.EncryptionCert);
             
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Updating DynamicAuthentication");
 
@@ -513,7 +513,7 @@ public class DynamicAuthenticationController : Controller
         
         try
         {
-            await service.RemoveSpCertificate(scheme, SpCertificates.SigningCertificate);
+            await service.RemoveSpCertificate(scheme, SpCertificates.SigningCert);
             
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Deleting DynamicAuthentication");
             
@@ -564,7 +564,7 @@ public class DynamicAuthenticationController : Controller
         
         try
         {
-            await service.RemoveSpCertificate(scheme, SpCertificates.EncryptionCertificate);
+            await service.RemoveSpCertificate(scheme, SpCertificates.EncryptionCert);
             
             logger.LogInformation(Events.WebEventIdTypes.CreatingDynamicAuthentication, "Deleting DynamicAuthentication");
             

@@ -1,4 +1,5 @@
 using GalviZa.Manager.BusinessLogic;
+using Constants = GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;

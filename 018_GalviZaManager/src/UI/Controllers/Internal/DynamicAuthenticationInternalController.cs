@@ -299,7 +299,7 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 
 			try
 			{
-				var result = await this.service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.SigningCertificate);
+				var result = await this.service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.SigningCert);
 				this.logger.LogInformation(1003, "Updating DynamicAuthentication");
 				var updateDescription = this.auditDescription.BuildUpdateDifferencesDescription(foundDynamicAuth.SamlOptions.SigningCertificateDto, result);
 				var description = new FormattedString(
@@ -351,7 +351,7 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 
 			try
 			{
-				var result = await this.service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.EncryptionCertificate);
+				var result = await this.service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.EncryptionCert);
 				this.logger.LogInformation(1003, "Updating DynamicAuthentication");
 				var updateDescription = this.auditDescription.BuildUpdateDifferencesDescription(foundDynamicAuth.SamlOptions.EncryptionCertificateDto, result);
 				var description = new FormattedString(
@@ -397,7 +397,7 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 
 			try
 			{
-				await this.service.RemoveSpCertificate(scheme, SpCertificates.SigningCertificate);
+				await this.service.RemoveSpCertificate(scheme, SpCertificates.SigningCert);
 				this.logger.LogInformation(1003, "Deleting DynamicAuthentication");
 				audit.RecordSuccess("ActionRemoveSpSigningCertificateFromSamlDynamicAuthentication", AuditableResourceType.DynamicAuthentication, scheme, scheme, new FormattedString(
 							"SuccessRemoveSpSigningCertificateFromSamlDynamicAuthentication",
@@ -439,7 +439,7 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 
 			try
 			{
-				await this.service.RemoveSpCertificate(scheme, SpCertificates.EncryptionCertificate);
+				await this.service.RemoveSpCertificate(scheme, SpCertificates.EncryptionCert);
 				this.logger.LogInformation(1003, "Deleting DynamicAuthentication");
 				audit.RecordSuccess("ActionRemoveSpEncryptionCertificateFromSamlDynamicAuthentication", AuditableResourceType.DynamicAuthentication, scheme, scheme, new FormattedString(
 							"SuccessRemoveSpEncryptionCertificateFromSamlDynamicAuthentication",

@@ -26,6 +26,7 @@ using Cydetra.CustomIdentity.Exceptions;
 using Cydetra.CustomIdentity.Models;
 using Role = GalviZa.Manager.BusinessLogic.Entities.Services.Role;
 using User = GalviZa.Manager.BusinessLogic.Entities.Services.User;
+using DtoMappers = GalviZa.Manager.BusinessLogic.Mappers.DtoMappers;
 
 
 namespace GalviZa.Manager.UI.Controllers.Internal;

@@ -321,7 +321,7 @@ public class DynamicAuthenticationInternalController(
         try
         {
             // The service returns the new certificate DTO, which is also the response body.
-            var result = await service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.Signing);
+            var result = await service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.SigningCert);
 
             logger.LogInformation(1003, "Updating DynamicAuthentication");
             // foundModel was loaded before ReplaceSpCertificate ran, so it still holds the old
@@ -375,7 +375,7 @@ public class DynamicAuthenticationInternalController(
 
         try
         {
-            var result = await service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.Encryption);
+            var result = await service.ReplaceSpCertificate(scheme, certificateUploadDto, SpCertificates.EncryptionCert);
 
             logger.LogInformation(1003, "Updating DynamicAuthentication");
             // As with signing, foundModel predates the replacement, so the audit text compares the
@@ -425,7 +425,7 @@ public class DynamicAuthenticationInternalController(
         {
             // Removal returns 200 with no body on success. Only remove-certificate failures of
             // this type are turned into 400.
-            await service.RemoveSpCertificate(scheme, SpCertificates.Signing);
+            await service.RemoveSpCertificate(scheme, SpCertificates.SigningCert);
 
             logger.LogInformation(1003, "Deleting DynamicAuthentication");
 
@@ -473,7 +473,7 @@ public class DynamicAuthenticationInternalController(
 
         try
         {
-            await service.RemoveSpCertificate(scheme, SpCertificates.Encryption);
+            await service.RemoveSpCertificate(scheme, SpCertificates.EncryptionCert);
 
             logger.LogInformation(1003, "Deleting DynamicAuthentication");
 

@@ -43,10 +43,10 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
 
             if (!authorizationResult.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, Scope, All, All);
+                audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, AuditableResourceType.Scope, All, All);
                 return Unauthorized(authorizationResult.FailureAdvice);
             }
-            audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, Scope, All, All, new FormattedString("SuccessGetAllScopes", audit.GetResourceActor().DisplayName));
+            audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, AuditableResourceType.Scope, All, All, new FormattedString("SuccessGetAllScopes", audit.GetResourceActor().DisplayName));
             // Scopes are mapped to DTOs only after the success record is written.
             return Ok(scopes.Select(g => g.ToDto()).ToList());
         }
@@ -67,14 +67,14 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
 
             if (!authorizationResult.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, Scope, All, All);
+                audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, AuditableResourceType.Scope, All, All);
                 return Unauthorized(authorizationResult.FailureAdvice);
             }
             // With a name, the name is audited as both the resource identifier and the display
             // name. Without one, the identifier is All.
             if (name != null)
             {
-                audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, Scope, name, name,
+                audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetAllScopes, AuditableResourceType.Scope, name, name,
                     new FormattedString("SuccessGetScopesByName", audit.GetResourceActor().DisplayName, name));
             }
             else
@@ -112,18 +112,18 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             if (!authorizationResult.IsAuthorized)
             {
                 audit.RecordUnauthorizedFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetByIdScope,
-                    Scope, id, "");
+                    AuditableResourceType.Scope, id, "");
                 return Unauthorized(authorizationResult.FailureAdvice);
             }
 
             if (scope == null)
             {
                 audit.RecordFailure(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionDeleteScope,
-                    Scope, "", "");
+                    AuditableResourceType.Scope, "", "");
                 return NotFound();
             }
 
-            audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetByIdScope, Scope,
+            audit.RecordSuccess(GalviZa.Manager.BusinessLogic.Constants.AuditActions.ActionGetByIdScope, AuditableResourceType.Scope,
                 id, scope.DisplayName, new FormattedString("SuccessGetByIdScopes", audit.GetResourceActor().DisplayName, scope.DisplayName));
 
             // Related resources and clients are looked up by scope.Name, not by the id that was

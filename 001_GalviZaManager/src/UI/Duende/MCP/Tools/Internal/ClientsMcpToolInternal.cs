@@ -26,6 +26,7 @@ using IAuthorizationResult = GalviZa.Manager.Authorization.IAuthorizationResult;
 using ModelContextProtocol;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.UI.Duende.Controllers.Internal;
+using QuotaReachedResult = GalviZa.Manager.Api.Controllers.QuotaReachedResult;
 
 namespace GalviZa.Manager.UI.Duende.MCP.Tools.Internal;
 
