@@ -1,8 +1,9 @@
 using System;
+using GalviZa.Manager.Mappers;
+using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
-using GalviZa.Manager.Api.Controllers.Features.WsFedRelyingParty.Configuration;
 using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Api.Models;
 

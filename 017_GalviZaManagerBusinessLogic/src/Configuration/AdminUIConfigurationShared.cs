@@ -1,5 +1,7 @@
 using System.Globalization;
 using GalviZa.Manager.BusinessLogic.Configuration.Migrations;
+using GalviZa.Manager.BusinessLogic.Configuration.Options;
+using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 
 namespace GalviZa.Manager.BusinessLogic.Configuration;
 
@@ -124,6 +126,18 @@ internal abstract class AdminUIConfigurationShared : IAdminUIConfiguration
 
     public WebhookOptions WebhookOptions { get; init; }
 
+    // The older single settings, read from where WebhookOptions keeps them.
+    public string WebhookClientId => WebhookOptions?.ClientId;
+    public string WebhookClientSecret => WebhookOptions?.ClientSecret;
+    public string ClientId => WebhookClientId;
+    public string ClientSecret => WebhookClientSecret;
+    public string PasswordResetEndpoint => WebhookUrl(WebhookNames.PasswordReset);
+    public string RegistrationConfirmationEndpoint => WebhookUrl(WebhookNames.UserRegistration);
+    public string ResetMFAEndpoint => WebhookUrl(WebhookNames.MfaReset);
+
+    private string WebhookUrl(WebhookNames name) =>
+        WebhookOptions?.Webhooks != null && WebhookOptions.Webhooks.TryGetValue(name, out var webhook) ? webhook?.Url : null;
+
     public bool ConsentToStarterMode { get; init; }
 
     public CultureInfo[] SupportedLanguages { get; init; }
@@ -149,17 +163,17 @@ internal abstract class AdminUIConfigurationShared : IAdminUIConfiguration
         }
 
         // The check is case-sensitive and ordinal, so "sqlserver" fails where "SqlServer" passes.
-        if (!new[] { nameof(Providers.MySql), nameof(Providers.PostgreSql), nameof(Providers.SqlServer), nameof(Providers.Sqlite) }
+        if (!new[] { nameof(SupportedDbProviders.MySql), nameof(SupportedDbProviders.PostgreSql), nameof(SupportedDbProviders.SqlServer), nameof(SupportedDbProviders.Sqlite) }
             .Contains(DbProvider))
         {
             throw new InvalidConfigurationException(
-                $"Invalid {nameof(DbProvider)}, must be one of the following values: {nameof(Providers.MySql)}, {nameof(Providers.PostgreSql)}, {nameof(Providers.SqlServer)}, {nameof(Providers.Sqlite)}");
+                $"Invalid {nameof(DbProvider)}, must be one of the following values: {nameof(SupportedDbProviders.MySql)}, {nameof(SupportedDbProviders.PostgreSql)}, {nameof(SupportedDbProviders.SqlServer)}, {nameof(SupportedDbProviders.Sqlite)}");
         }
 
         // An empty identity connection string is only rejected for the internal static factory
         // with internal identity; other combinations may leave it empty.
-        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.InternalStatic &&
-            IdentityType == IdentityType.InternalIdentity &&
+        if (DatabaseConnectionFactoryType == DatabaseConnectionFactoryType.Default &&
+            IdentityType == IdentityType.Builtin &&
             string.IsNullOrWhiteSpace(IdentityConnectionString))
         {
             throw new InvalidConfigurationException(

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
-using GalviZa.Manager.BusinessLogic.Interfaces.Policy;
+using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Stores;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
@@ -14,7 +14,6 @@ using GalviZa.Manager.BusinessLogic.Stubs.Audit;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
-using GalviZa.Manager.BusinessLogic.Stores.Configuration;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 

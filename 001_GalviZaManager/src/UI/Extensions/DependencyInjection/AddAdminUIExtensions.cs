@@ -1,7 +1,7 @@
 using Cydetra.Enforcer.AspNetCore;
 using Cydetra.Enforcer.PDP;
 using GalviZa.Manager.BusinessLogic.Configuration;
-using GalviZa.Manager.UI.Duende.Builder;
+using GalviZa.Manager.UI.IdentityServer.Builder;
 using GalviZa.Manager.UI.Duende.MCP;
 using Microsoft.Extensions.Configuration;
 
@@ -50,7 +50,7 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection
 
             // With a custom identity type, bootstrap is always disabled, whatever the settings
             // say.
-            if (adminUIConfiguration.IdentityType == IdentityType.Custom)
+            if (adminUIConfiguration.IdentityType == IdentityType.CustomIdentity)
             {
                 adminUISetConfiguration.DisableBootstrap = true;
             }

@@ -19,7 +19,6 @@ using GalviZa.Manager.BusinessLogic.Formatters;
 using GalviZa.Manager.BusinessLogic.Interfaces;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
-using GalviZa.Manager.BusinessLogic.Interfaces.Policy;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Stores;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
@@ -56,15 +55,15 @@ using GalviZa.Manager.UI.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.Hosting.IdentityServerDuende;
 using GalviZa.Manager.UI.IdentityServer.Authorization;
 using GalviZa.Manager.UI.IdentityServer.CLI;
-using GalviZa.Manager.UI.IdentityServer.Configuration;
+using GalviZa.Manager.UI.Duende.Configuration;
 using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner;
+using GalviZa.Manager.UI.Duende.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.SchemaCheck;
-using GalviZa.Manager.UI.IdentityServer.DatabaseTools.TestConnection;
-using GalviZa.Manager.UI.IdentityServer.Hosting;
-using GalviZa.Manager.UI.IdentityServer.Services.Auditing;
-using GalviZa.Manager.UI.Mappers;
+using GalviZa.Manager.UI.Duende.DatabaseTools.TestConnection;
+using GalviZa.Manager.UI.Duende.Hosting;
+using GalviZa.Manager.UI.Duende.Services.Auditing;
 using GalviZa.Manager.UI.Services.Auditing;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -90,7 +89,7 @@ public static class IdentityExpressExtensions
         services.AddDatabaseRelatedServices(configuration);
         services.AddVersionSpecificServices(configuration);
 
-        services.AddSettingsStores<DuendeAccessPolicyStore, StarterModeConsentPersistedStore, WebhookStore>();
+        services.AddSettingsStores();
         // Bootstrapping runs as a hosted service when the host starts, not during registration.
         services.AddHostedService<BootstrapHostService>();
 
@@ -154,7 +153,7 @@ public static class IdentityExpressExtensions
     internal static IServiceCollection AddDatabaseRelatedServices(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
         services.AddSingleton<IAssemblyNameProvider, DuendeAssemblyNameProvider>();
-        services.AddSingleton<IDuendeDbConnectionFactory, DuendeDbConnectionFactory>();
+        services.AddSingleton<IDuendeDbConnectionFactory, GalviZa.Manager.UI.Extensions.DatabaseConnectionFromConfigFactory>();
         // Forwards to the IDuendeDbConnectionFactory singleton, so both interfaces share one
         // instance. If that registration is removed, resolving this throws
         // MissingDependencyException instead of returning null.
@@ -256,9 +255,9 @@ public static class IdentityExpressExtensions
         services.AddScoped<IMapper<NewGenericWizardClient, Client>, DuendeGenericClientMapper>();
         services.AddScoped<IBootstrapConfigurationStore, BootstrapConfigurationStore>();
         services.AddScoped<IIdentityBootstrap, IdentityBootstrap>();
-        services.AddScoped<IOpenIdConnectBootstrapFactory, DuendeOpenIdConnectBootstrapFactory>();
-        services.AddScoped<IAdminUIBootstrapFactory, DuendeAdminUIBootstrapFactory>();
-        services.AddScoped<IBootstrap, DuendeBootstrap>();
+        services.AddScoped<GalviZa.Manager.Api.Hosting.IOpenIdConnectBootstrapFactory, DuendeOpenIdConnectBootstrapFactory>();
+        services.AddScoped<IAdminUIBootstrapFactory, GalviZa.Manager.UI.Duende.Hosting.DuendeAdminUIBootstrapFactory>();
+        services.AddScoped<IBootstrap, GalviZa.Manager.Api.Hosting.DuendeBootstrap>();
         services.AddScoped<IDatabaseValidator, DuendeDatabaseValidator>();
         return services;
     }
@@ -311,9 +310,9 @@ public static class IdentityExpressExtensions
 
     private static IServiceCollection AddDuendeDynamicAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        // Registration happens only when the flag is exactly DynamicAuthFlag.Enable. With any
+        // Registration happens only when the flag is exactly DynamicAuthFlag.Duende. With any
         // other value these services are absent, and GetRequiredService for them fails.
-        if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Enable)
+        if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Duende)
         {
             services.AddScoped<IDynamicAuthenticationInternalController, DynamicAuthenticationInternalController>();
             services.AddScoped<IDynamicAuthenticationService, DynamicAuthenticationService>();
@@ -428,13 +427,13 @@ public static class IdentityExpressExtensions
         // context means registering its MigrationDbContextOptionsFactory here too.
         services.AddScoped<IDuendeMigrationDbContextOptionsFactories, DuendeMigrationDbContextOptionsFactories>();
 
-        services.AddScoped<IDbContextInitialMigrationStaticMap, DuendeDbContextInitialMigrationStaticMap>();
+        services.AddScoped<IDbContextInitialMigrationStaticMap, DbContextInitialMigrationStaticMap>();
 
         services.AddScoped<IAdminUIMigrationRunner, DuendeAdminUIMigrationRunner>();
         services.AddScoped<IMigrationConsoleRunner, DuendeMigrationRunner>();
         services.AddScoped<ICheckSchemaConsoleRunner, DuendeCheckSchemaRunner>();
         services.AddScoped<IConsoleTestConnectionRunner, DuendeConsoleTestConnectionRunner>();
-        services.AddScoped<IMigrationConsoleRunnerLogger, DuendeMigrationConsoleRunnerLogger>();
+        services.AddScoped<IMigrationConsoleRunnerLogger, MigrationConsoleRunnerLogger>();
         services.AddScoped<IProvideMigrationDbContexts, DuendeMigrationDbContextStaticMap>();
     }
 }

@@ -1,11 +1,11 @@
-using GalviZa.Manager.DbContexts.ExtendedConfigurationDbContext;
+using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace GalviZa.Manager.Api.Migrations.ExtendedConfiguration.Sqlite
 {
-    [DbContext(typeof(SqliteExtendedConfigurationDbContext))]
+    [DbContext(typeof(DuendeSqliteExtendedConfigurationDbContext))]
     [Migration("20180724143644_ConfigurationEntries")]
     partial class ConfigurationEntries
     {

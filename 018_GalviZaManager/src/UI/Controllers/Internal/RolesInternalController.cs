@@ -13,8 +13,6 @@ using GalviZa.Manager.BusinessLogic.Mappers;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.Mappers;
 using GalviZa.Manager.Models;
-using GalviZa.Manager.UI.Controllers.Conventions;
-using GalviZa.Manager.UI.Controllers.Internal.Conventions;
 using IdentityModel.AspNetCore.OAuth2Introspection;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Mvc;
@@ -28,6 +26,7 @@ using Cydetra.CustomIdentity.Exceptions;
 using Cydetra.CustomIdentity.Models;
 using Role = GalviZa.Manager.BusinessLogic.Entities.Services.Role;
 using User = GalviZa.Manager.BusinessLogic.Entities.Services.User;
+using DtoMappers = GalviZa.Manager.BusinessLogic.Mappers.DtoMappers;
 
 
 namespace GalviZa.Manager.UI.Controllers.Internal;

@@ -9,14 +9,13 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
     using Microsoft.AspNetCore.Identity;
     using Microsoft.Extensions.Logging;
 
-    using GalviZa.Identity.Services;
     using Services;
     using Shared;
 
     using Microsoft.EntityFrameworkCore;
     using Services.Clients;
 
-    using Client = GalviZa.Manager.BusinessLogic.Entities.Client;
+    using Client = GalviZa.Manager.BusinessLogic.Entities.Services.Client;
 
     public class DuendeClientRepository : IClientRepository
     {

@@ -1,5 +1,6 @@
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.MCP.Models.Client.Update;
 using GalviZa.Manager.BusinessLogic.MCP.Dtos;
 using GalviZa.Manager.BusinessLogic.Interfaces;
@@ -33,7 +34,7 @@ public class WsFedMcpValidator : IWsFedMcpValidator
             return; // Skip update
         }
 
-        if (client.ClientType != Entities.Services.GenericClientType.WsFederation)
+        if (client.ClientType != Entities.Services.GenericClientType.WsFed)
         {
             throw new McpException("Relying Party settings can only be applied to clients of type WS-Fed.");
         }
