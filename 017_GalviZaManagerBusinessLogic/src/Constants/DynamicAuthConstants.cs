@@ -6,8 +6,8 @@ namespace GalviZa.Manager.BusinessLogic.Constants;
 /// </summary>
 public static class DynamicAuthConstants
 {
-    public static readonly string OIDC = "oidc";
-    public static readonly string SAML = "saml2p";
+    public const string OIDC = "oidc";
+    public const string SAML = "saml2p";
 
     public static readonly string Enabled = "enabled";
     public static readonly string Disabled = "disabled";
