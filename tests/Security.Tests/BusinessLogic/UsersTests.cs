@@ -33,7 +33,7 @@ public class UsersTests
         public Task<int> GetClientQuotaRemaining(int maxClients, int clientsBeingAdded = 0) => Task.FromResult(maxClients - clientsBeingAdded);
     }
 
-    private class Unused : DispatchProxy
+    internal class Unused : DispatchProxy
     {
         protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new InvalidOperationException(targetMethod.Name);
     }
