@@ -90,7 +90,9 @@ public class ClientServiceTests
         using var connection = new SqliteConnection("DataSource=:memory:");
         connection.Open();
         var service = await Service(connection);
-        for (var i = 0; i < 4; i++)
+        Assert.True((await service.WizardCreate(Client("app0"))).Succeeded);
+        Assert.Equal(ErrorCodeConstants.ClientErrors.ClientIdConflict, (await service.WizardCreate(Client("app0"))).Errors.Single().Code);
+        for (var i = 1; i < 4; i++)
         {
             Assert.True((await service.WizardCreate(Client("app" + i))).Succeeded);
         }
