@@ -46,8 +46,8 @@ public abstract class ClientServiceTemplate : IClientService
     {
         ArgumentNullException.ThrowIfNull(client);
 
+        // The template's mapper decides which settings (secrets among them) the client type takes.
         var newClient = genericClientMapper.Map(client);
-        newClient.ClientSecrets = client.Secrets?.ToList() ?? new List<Secret>();
 
         using var uow = factory.Create();
         var result = await CanAdd(uow, newClient);
