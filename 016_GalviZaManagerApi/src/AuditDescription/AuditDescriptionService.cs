@@ -42,7 +42,7 @@ namespace GalviZa.Manager.Api.AuditDescription
                     if (prop.Value is ICollection collection)
                     {
                         // Empty collections are left out instead of being shown as "()".
-                        if (!collection.Any())
+                        if (collection.Count == 0)
                         {
                             continue;
                         }
@@ -88,7 +88,7 @@ namespace GalviZa.Manager.Api.AuditDescription
                     if (diff.Previous is ICollection lastDataCollection && diff.New is ICollection newDataCollection)
                     {
                         // A change between two empty collections is left out.
-                        if (!lastDataCollection.Any() && !newDataCollection.Any())
+                        if (lastDataCollection.Count == 0 && newDataCollection.Count == 0)
                         {
                             continue;
                         }

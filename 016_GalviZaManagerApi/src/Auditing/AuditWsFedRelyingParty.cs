@@ -65,7 +65,7 @@ namespace GalviZa.Manager.Api.Auditing
                 AuditableResourceType.RelyingParty,
                 result.ClientId,
                 result.ClientName,
-                auditDescription.BuildUpdateDifferencesDescription(
+                (CYDETRA.Audit.FormattedString)auditDescription.BuildUpdateDifferencesDescription(
                     mapper.Map(result.OldRelyingParty), 
                     mapper.Map(result.NewRelyingParty)
                 )

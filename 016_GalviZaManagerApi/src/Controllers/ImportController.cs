@@ -3,6 +3,7 @@ using GalviZa.Manager.Api.Auditing;
 using GalviZa.Manager.Api.Authorization;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Mappers;
+using ImportConfigurationMapper = GalviZa.Manager.Mappers.ImportConfigurationMapper;
 using GalviZa.Manager.Api.Models;
 using BadRequestWithError = GalviZa.Manager.Models.BadRequestWithError;
 using GalviZa.Manager.BusinessLogic.Constants;

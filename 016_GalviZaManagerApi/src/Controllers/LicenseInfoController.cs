@@ -30,7 +30,7 @@ namespace GalviZa.Manager.Api.Controllers
         {
             // The licence is read before authorisation because CanView decides access from the
             // licence itself.
-            var license = licenseValidationService.GetLicenseData();
+            var license = await licenseValidationService.GetLicenseData();
 
             //check authorisation
             var authorisation = await this.authorizationHandler.CanView(license);

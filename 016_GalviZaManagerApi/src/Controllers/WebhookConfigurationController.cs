@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using GalviZa.Manager.Api.Authorization;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Api.Mappers;
+using GalviZa.Manager.Mappers;
 using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Dtos.Webhook;
 using GalviZa.Manager.BusinessLogic.Logic.Services;

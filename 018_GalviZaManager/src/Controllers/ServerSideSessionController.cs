@@ -6,6 +6,7 @@ using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.Models;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;

@@ -68,8 +68,8 @@ namespace GalviZa.Manager.Controllers
                     DynamicAuthenticationFlag = featureFlagService.GetDynamicAuthenticationFlag()
                 },
                 
-                ResetPasswordConfigured = configuredEnabledWebhooks.Contains(WebhookNames.ResetPassword),
-                ResetMfaConfigured = configuredEnabledWebhooks.Contains(WebhookNames.ResetMfa),
+                ResetPasswordConfigured = configuredEnabledWebhooks.Contains(WebhookNames.PasswordReset),
+                ResetMfaConfigured = configuredEnabledWebhooks.Contains(WebhookNames.MfaReset),
                 RequireEmailInUsers = adminUIConfiguration.UsernamePolicy.RequireEmail,
             };
             

@@ -93,8 +93,8 @@ public class UIConfigurationController : Controller
                 EnableRoleClaims = featureFlagService.AreRoleClaimsEnabled()
             },
             SamlPersistenceAvailable = samlCapable,
-            ResetPasswordConfigured = webhooks.Contains(WebhookNames.ResetPassword),
-            ResetMfaConfigured = webhooks.Contains(WebhookNames.ResetMfa),
+            ResetPasswordConfigured = webhooks.Contains(WebhookNames.PasswordReset),
+            ResetMfaConfigured = webhooks.Contains(WebhookNames.MfaReset),
             PolicyPersistence = !accessPolicyStore.IsReadOnly,
             WebhookPersistence = !webhookStore.IsReadOnly,
             StarterModePersistence = !starterModeConsentStore.IsReadOnly,

@@ -148,7 +148,7 @@ public class UsersInternalController : IdentityStoreController, IUsersInternalCo
         {
             // Authorization is checked against an empty User before the DTO is inspected. An
             // unauthorized caller gets 401 even for a null body.
-            IAuthorizationResult authorizationResult = await authorizationHandler.CanCreate(new());
+            IAuthorizationResult authorizationResult = await authorizationHandler.CanCreate(new User());
 
             if (!authorizationResult.IsAuthorized)
             {
@@ -286,7 +286,7 @@ public class UsersInternalController : IdentityStoreController, IUsersInternalCo
         {
             // Delete rights are judged on an empty User before the subject is validated or looked
             // up, not on the target user.
-            IAuthorizationResult authorizationResult = await authorizationHandler.CanDelete(new());
+            IAuthorizationResult authorizationResult = await authorizationHandler.CanDelete(new User());
 
             if (!authorizationResult.IsAuthorized)
             {
@@ -1951,7 +1951,7 @@ public class UsersInternalController : IdentityStoreController, IUsersInternalCo
     /// </summary>
     public async Task<IActionResult> InternalImportFromCsv(IFormFile file)
     {
-        IAuthorizationResult authorizationResult = await authorizationHandler.CanCreate(new());
+        IAuthorizationResult authorizationResult = await authorizationHandler.CanCreate(new User());
 
         if (!authorizationResult.IsAuthorized)
         {

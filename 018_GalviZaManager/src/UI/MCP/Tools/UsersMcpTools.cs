@@ -47,7 +47,6 @@ public class UsersMcpTools : BaseMcpTools
         => ExecuteMcpTool(
             () => usersToolInternal.CreateUser(
                 username: username,
-                subject: null,
                 email: email,
                 firstName: firstName,
                 lastName: lastName,

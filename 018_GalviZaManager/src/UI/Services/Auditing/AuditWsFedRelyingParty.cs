@@ -46,7 +46,7 @@ public class AuditWsFedRelyingParty : IAuditWsFedRelyingParty
         // The summary text is passed straight through, so an update with no differences is
         // recorded with an empty description.
         auditEventsService.RecordSuccess("ActionUpdateRelyingParty", AuditableResourceType.RelyingParty, result.ClientId, result.ClientName,
-            auditDescription.BuildUpdateDifferencesDescription(mapper.Map(result.OldRelyingParty), mapper.Map(result.NewRelyingParty)));
+            (CYDETRA.Audit.FormattedString)auditDescription.BuildUpdateDifferencesDescription(mapper.Map(result.OldRelyingParty), mapper.Map(result.NewRelyingParty)));
     }
 
     public void RecordFailure(string clientId, string action)

@@ -66,7 +66,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
         {
             // This direct cast runs before authorization and outside the try. A body of another
             // type throws InvalidCastException, and no audit record is written.
-            var relyingPartyDtoTyped = (Models.WsFedRelyingPartyDto) relyingPartyDto;
+            var relyingPartyDtoTyped = (GalviZa.Manager.Models.WsFedRelyingPartyDto) relyingPartyDto;
             
             var canCreate = await authorizationHandler.CanUpdate(new DuendeClient());
             if (!canCreate.IsAuthorized)

@@ -122,7 +122,7 @@ public class ClaimTypesMcpToolInternal : Controllers.IdentityStoreController, IC
         if (foundClaimType == null)
         {
             _auditService.RecordFailure(AuditActions.ActionUpdateClaimType, AuditableResourceType.ClaimType, id,
-                string.Empty, $"Claim type with id {id} not found.");
+                string.Empty, (CYDETRA.Audit.FormattedString)$"Claim type with id {id} not found.");
             return NotFound($"Claim type with id {id} not found.");
         }
 

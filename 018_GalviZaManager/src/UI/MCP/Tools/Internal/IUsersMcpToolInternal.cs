@@ -30,7 +30,7 @@ public interface IUsersMcpToolInternal
         List<ClaimMcpDto> claims = null);
 
     /// <summary>
-    /// Null arguments leave the matching field unchanged, and isBlocked toggles blocking.
+    /// Null arguments leave the matching field unchanged, and blocked toggles blocking.
     /// </summary>
     Task<IActionResult> UpdateUser(
         string subject,
@@ -38,7 +38,7 @@ public interface IUsersMcpToolInternal
         string email = null,
         string firstName = null,
         string lastName = null,
-        bool? isBlocked = null);
+        bool? blocked = null);
 
     Task<IActionResult> AddRoles(
         string subject,
@@ -50,11 +50,11 @@ public interface IUsersMcpToolInternal
 
     Task<IActionResult> AddClaim(
         string subject,
-        ClaimMcpDto claims);
+        ClaimMcpDto claim);
 
     Task<IActionResult> DeleteClaim(
         string subject,
-        ClaimMcpDto claims);
+        ClaimMcpDto claim);
 
     Task<IActionResult> DeleteUser(string subject);
 

@@ -99,7 +99,7 @@ public class ProtectedResourcesMcpToolsInternal : ControllerBase, IProtectedReso
                 {
                     serviceResource.ApiSecrets.Add(new Secret
                     {
-                        Value = secret.HashSecret("SharedSecret"),
+                        Value = DomainMappers.HashSecret(secret, "SharedSecret"),
                         Type = "SharedSecret",
                         Description = "Secret provided throw MCP. Do not use in production.",
                         Expiration = _timeProvider.GetUtcNow().DateTime.AddDays(30),
@@ -248,7 +248,7 @@ public class ProtectedResourcesMcpToolsInternal : ControllerBase, IProtectedReso
                 {
                     updatingResource.ApiSecrets.Add(new Secret()
                     {
-                        Value = secret.HashSecret("SharedSecret"),
+                        Value = DomainMappers.HashSecret(secret, "SharedSecret"),
                         Type = "SharedSecret",
                         Description = "Secret provided throw MCP. Do not use in production.",
                         Expiration = _timeProvider.GetUtcNow().DateTime.AddDays(30),

@@ -1,0 +1,36 @@
+using Cydetra.Enforcer.PEP;
+using GalviZa.Manager.Authorization;
+using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.UI.Controllers.Internal;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
+
+/// <summary>
+/// Registers the permission checks and the internal controllers that the UI controllers of users,
+/// roles, claim types and audit hand their work to. It runs before ConfigurePlatformServices,
+/// whose starter mode decorator wraps the handler registered here.
+/// </summary>
+internal static class InternalControllerServiceCollectionExtensions
+{
+    internal static IServiceCollection AddInternalControllers(this IServiceCollection services, IAdminUIConfiguration configuration)
+    {
+        services.AddHttpContextAccessor();
+
+        // The feature flag picks the permission source, as the MCP tool filter does: Enforcer
+        // policy evaluation or the claims-to-permissions mapping. Authentication and the access
+        // token's scopes are checked before either.
+        services.AddScoped<IAuthorizationHandler>(sp => new AuthorizedAndCorrectScopesAuthorizationHandler(
+            sp.GetRequiredService<IHttpContextAccessor>(),
+            configuration.FeatureFlagOptions.EnableEnforcerAuthorization
+                ? new EnforcerAuthorizationHandler(sp.GetRequiredService<IPolicyEnforcementPoint>())
+                : ActivatorUtilities.CreateInstance<ClaimAuthorizationHandler>(sp),
+            configuration));
+
+        services.AddScoped<IClaimTypesInternalController, GalviZa.Manager.Controllers.ClaimTypesController>();
+        services.AddScoped<IRolesInternalController, RolesInternalController>();
+        services.AddScoped<IUsersInternalController, UsersInternalController>();
+        services.AddScoped<IAuditInternalController, AuditInternalController>();
+        return services;
+    }
+}
