@@ -1,11 +1,10 @@
-namespace GalviZa.Manager.Authorization
+namespace GalviZa.Manager.Authorization;
+
+/// <summary>
+/// Whether the console signs its users in itself (AuthController, through the authority). Requests
+/// reach the console's endpoints only while it does (UseMcpAuthorization); this program does.
+/// </summary>
+public static class AdminUiAuthorization
 {
-    /// <summary>
-    /// How the console signs its users in. The program signs them in itself (AuthController's
-    /// OpenID Connect challenge and cookie), so the MCP authorization middleware hands requests on.
-    /// </summary>
-    public static class AdminUiAuthorization
-    {
-        public static bool DotnetLoginEnabled { get; } = true;
-    }
+    public static bool DotnetLoginEnabled { get; set; } = true;
 }

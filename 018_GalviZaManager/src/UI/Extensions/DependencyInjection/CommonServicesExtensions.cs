@@ -1,9 +1,8 @@
-using Cydetra.CustomIdentity.Interfaces;
 using CYDETRA.Audit.EF;
-using GalviZa.Identity;
+using GalviZa.Manager.Api.AccessTokenValidation;
 using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
-using GalviZa.Manager.BusinessLogic;
+using GalviZa.Manager.BusinessLogic.Extensions;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
@@ -16,6 +15,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Services.Reports;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Services.UserService;
 using GalviZa.Manager.Extensions;
+using GalviZa.Manager.TokenRetrievers;
 using GalviZa.Manager.UI.Builder;
 using GalviZa.Manager.MigrationRunner;
 using GalviZa.Manager.UI.ConfigurationExtensions;
@@ -27,6 +27,7 @@ using GalviZa.Manager.UI.Middleware;
 using GalviZa.Manager.UI.Services;
 using GalviZa.Shared.Middleware;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.Identity;
@@ -37,10 +38,10 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
 
 /// <summary>
 /// Registers what the console needs whatever identity platform it manages: settings, users, roles
-/// and claim types over the identity store, auditing, licensing, permissions and the authorization
-/// handlers, sign-in, data protection and the web basics. ConfigurePlatformServices adds the
-/// platform's own services after these (its starter mode handler decorates the handlers added
-/// here).
+/// and claim types over the identity store, licensing, permissions and the authorization handlers,
+/// sign-in, data protection, the migration tools and the web basics. ConfigurePlatformServices adds
+/// the platform's own services after these (with the audit trail, AddAuditing below; its starter
+/// mode handler decorates the handlers added here).
 /// </summary>
 public static class CommonServicesExtensions
 {
@@ -67,7 +68,6 @@ public static class CommonServicesExtensions
 
         services.AddIdentityServices(configuration);
         services.AddLicensing();
-        services.AddAuditing(configuration);
         services.AddAuthorizationHandlers(configuration);
         services.AddComplianceServices<DuendeClient>();
 
@@ -116,15 +116,15 @@ public static class CommonServicesExtensions
     /// </summary>
     private static IServiceCollection AddIdentityServices(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        if (configuration.IdentityType == IdentityType.Builtin)
+        if (configuration.IdentityType == IdentityType.DefaultIdentity)
         {
+            // The user and role managers over GalviZa.Identity's stores; AddIdentityDatabase gives
+            // their context the identity connection.
             services.AddGalviZaAdminUiConfiguration(_ => { });
-            services.AddDbContext<GalviZaDbContext>(ConfigureDbContext.ConfigureDbContextConnection(
-                configuration.DbProvider, factory => factory.CreateIdentityConnection()));
+            services.AddIdentityDatabase(configuration);
             services.AddScoped<IIdentityUnitOfWorkFactory, IdentityUnitOfWorkFactory>();
             services.AddScoped<IUserManagerFactory, GalviZaUserManagerFactory>();
             services.AddScoped<IRoleManagerFactory, GalviZaRoleManagerFactory>();
-            services.AddScoped<ISSOStoreFactory, SSOStoreFactory>();
         }
         else
         {
@@ -153,8 +153,8 @@ public static class CommonServicesExtensions
     }
 
     /// <summary>
-    /// The audit trail on the audit records database: recording, querying and the descriptions
-    /// (texts without a resource file read as their keys).
+    /// The audit trail on the audit records database (the platform's AddExtraFeatures calls it):
+    /// recording, querying and the descriptions (texts without a resource file read as their keys).
     /// </summary>
     internal static IServiceCollection AddAuditing(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
@@ -195,41 +195,50 @@ public static class CommonServicesExtensions
     /// </summary>
     private static IServiceCollection AddAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        services.AddAuthentication(options =>
+        // Access tokens of the authority for the console's API scope; the MCP endpoint takes the
+        // same tokens under its own scheme name. Reference tokens, when on, go to introspection.
+        void ConfigureBearer(JwtBearerOptions options)
+        {
+            options.Authority = configuration.AuthorityUrl;
+            options.RequireHttpsMetadata = configuration.RequireHttpsMetadata;
+            options.MapInboundClaims = false;
+            options.TokenValidationParameters.ValidAudience = string.IsNullOrEmpty(configuration.AdminUICustomScopeName)
+                ? "admin_api"
+                : configuration.AdminUICustomScopeName;
+            options.TokenValidationParameters.NameClaimType = "name";
+            options.TokenValidationParameters.RoleClaimType = "role";
+            if (configuration.ReferenceTokenOptions.UseReferenceTokens)
+            {
+                options.ForwardDefaultSelector = Selector.ForwardReferenceToken();
+            }
+        }
+
+        var authentication = services.AddAuthentication(options =>
             {
                 options.DefaultScheme = AdminUIScheme;
-                options.DefaultAuthenticateScheme = AdminUIScheme;
                 options.DefaultChallengeScheme = "oidc";
                 options.DefaultSignInScheme = CookieAuthenticationDefaults.AuthenticationScheme;
                 options.DefaultSignOutScheme = CookieAuthenticationDefaults.AuthenticationScheme;
             })
             .AddPolicyScheme(AdminUIScheme, AdminUIScheme, options =>
                 options.ForwardDefaultSelector = context => context.GetSchemeFromAuthHeader(CookieAuthenticationDefaults.AuthenticationScheme))
-            .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme, options =>
-            {
-                options.Cookie.Name = "AdminUI";
-                options.Cookie.SameSite = SameSiteMode.Lax;
-                options.Cookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
-                // API calls without a session get 401 instead of a redirect to the authority.
-                options.Events.OnRedirectToLogin = context =>
-                {
-                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
-                    return Task.CompletedTask;
-                };
-            })
+            .AddCookie(CookieAuthenticationDefaults.AuthenticationScheme)
             .AddAdminUIOpenId(configuration)
-            .AddJwtBearer("Bearer", options =>
+            .AddJwtBearer("Bearer", ConfigureBearer)
+            .AddJwtBearer("McpAuth", ConfigureBearer);
+
+        if (configuration.ReferenceTokenOptions.UseReferenceTokens)
+        {
+            authentication.AddOAuth2Introspection("introspection", options =>
             {
                 options.Authority = configuration.AuthorityUrl;
-                options.RequireHttpsMetadata = configuration.AuthorityUrl?.StartsWith("https", StringComparison.OrdinalIgnoreCase) == true;
-                options.MapInboundClaims = false;
-                options.TokenValidationParameters.ValidateAudience = true;
-                options.TokenValidationParameters.ValidAudience = string.IsNullOrEmpty(configuration.AdminUICustomScopeName)
-                    ? "admin_api"
-                    : configuration.AdminUICustomScopeName;
-                options.TokenValidationParameters.NameClaimType = "name";
-                options.TokenValidationParameters.RoleClaimType = "role";
+                options.DiscoveryPolicy.RequireHttps = configuration.RequireHttpsMetadata;
+                options.ClientId = string.IsNullOrEmpty(configuration.AdminUICustomScopeName) ? "admin_api" : configuration.AdminUICustomScopeName;
+                options.ClientSecret = configuration.ReferenceTokenOptions.Secret;
+                options.TokenRetriever = FormBodyTokenRetriever.FromFormBody;
             });
+        }
+
         return services;
     }
 
