@@ -84,7 +84,7 @@ public class DynamicAuthenticationController : Controller
             var authz = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
             if (!authz.IsAuthorized)
             {
-                this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+                this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
                 return Unauthorized(authz.FailureAdvice);
             }
             
@@ -97,7 +97,7 @@ public class DynamicAuthenticationController : Controller
             if (scheme == null)
             {
                 this.audit.RecordSuccess(
-                    AuditActions.ActionGetDynamicAuthentication,
+                    AuditActions.ActionGetDynamicAuthentications,
                     AuditableResourceType.DynamicAuthentication,
                     AuditResourceIdentifier.All,
                     AuditResourceIdentifier.All,
@@ -106,7 +106,7 @@ public class DynamicAuthenticationController : Controller
             else
             {
                 this.audit.RecordSuccess(
-                    AuditActions.ActionGetDynamicAuthentication,
+                    AuditActions.ActionGetDynamicAuthentications,
                     AuditableResourceType.DynamicAuthentication,
                     scheme,
                     AuditResourceIdentifier.All,
@@ -125,7 +125,7 @@ public class DynamicAuthenticationController : Controller
         }
         catch (Exception e)
         {
-            this.audit.RecordFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication);
+            this.audit.RecordFailure(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication);
             return BadRequest(e.Message);
         }
     }

@@ -52,7 +52,7 @@ public class DynamicAuthenticationInternalController(
             var authResult = await authorizationHandler.CanView(new DynamicAuthenticationDto());
             if (!authResult.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+                audit.RecordUnauthorizedFailure(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
                 return Unauthorized(authResult.FailureAdvice);
             }
 
@@ -62,13 +62,13 @@ public class DynamicAuthenticationInternalController(
             // scheme becomes the resource id.
             if (scheme is null)
             {
-                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
+                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication,
                     AuditResourceIdentifier.All, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetDynamicAuthentications", audit.GetResourceActor().DisplayName));
             }
             else
             {
-                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication,
+                audit.RecordSuccess(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication,
                     scheme, AuditResourceIdentifier.All,
                     new FormattedString("SuccessGetDynamicAuthenticationByScheme", audit.GetResourceActor().DisplayName, scheme));
             }
@@ -87,7 +87,7 @@ public class DynamicAuthenticationInternalController(
         }
         catch (Exception exception)
         {
-            audit.RecordFailure(AuditActions.ActionGetDynamicAuthentication, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            audit.RecordFailure(AuditActions.ActionGetDynamicAuthentications, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
             // Any exception from the permission check, the query or the auditing is turned into
             // 400 with the exception message. Only the generic failure is audited.
             return BadRequest(exception.Message);
