@@ -3,19 +3,22 @@ using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.UI.Controllers.Internal;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
 
 /// <summary>
 /// Registers the permission checks and the internal controllers that the UI controllers of users,
-/// roles, claim types and audit hand their work to. It runs before ConfigurePlatformServices,
-/// whose starter mode decorator wraps the handler registered here.
+/// roles, claim types and audit hand their work to, and the clock that the licence info, clients and
+/// protected resources controllers take. It runs before ConfigurePlatformServices, whose starter mode
+/// decorator wraps the handler registered here.
 /// </summary>
 internal static class InternalControllerServiceCollectionExtensions
 {
     internal static IServiceCollection AddInternalControllers(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
         services.AddHttpContextAccessor();
+        services.TryAddSingleton(TimeProvider.System);
 
         // The feature flag picks the permission source, as the MCP tool filter does: Enforcer
         // policy evaluation or the claims-to-permissions mapping. Authentication and the access
