@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Configuration;
-using GalviZa.Manager.UI;
 using GalviZa.Manager.UI.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Builder;
 

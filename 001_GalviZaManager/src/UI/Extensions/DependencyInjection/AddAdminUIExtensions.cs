@@ -50,7 +50,7 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection
 
             // With a custom identity type, bootstrap is always disabled, whatever the settings
             // say.
-            if (adminUIConfiguration.IdentityType == IdentityType.CustomIdentity)
+            if (adminUIConfiguration.IdentityType == IdentityType.Custom)
             {
                 adminUISetConfiguration.DisableBootstrap = true;
             }

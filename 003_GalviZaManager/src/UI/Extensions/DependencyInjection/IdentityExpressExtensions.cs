@@ -43,6 +43,7 @@ using GalviZa.Manager.BusinessLogic.Validators;
 using GalviZa.Manager.BusinessLogic.Wrappers;
 using GalviZa.Manager.Formatters;
 using GalviZa.Manager.Hosting;
+using GalviZa.Manager.Api.Mappers;
 using GalviZa.Manager.Mappers;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.Models.SAML;
@@ -57,7 +58,7 @@ using GalviZa.Manager.UI.IdentityServer.Authorization;
 using GalviZa.Manager.UI.IdentityServer.CLI;
 using GalviZa.Manager.UI.Duende.Configuration;
 using GalviZa.Manager.UI.IdentityServer.Configuration.Migrations;
-using GalviZa.Manager.UI.IdentityServer.Controllers.Internal;
+using GalviZa.Manager.UI.Duende.Controllers.Internal;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.Duende.DatabaseTools.MigrationRunner;
 using GalviZa.Manager.UI.IdentityServer.DatabaseTools.SchemaCheck;
@@ -314,8 +315,8 @@ public static class IdentityExpressExtensions
         // other value these services are absent, and GetRequiredService for them fails.
         if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Duende)
         {
-            services.AddScoped<IDynamicAuthenticationInternalController, DynamicAuthenticationInternalController>();
-            services.AddScoped<IDynamicAuthenticationService, DynamicAuthenticationService>();
+            services.AddScoped<GalviZa.Manager.UI.Controllers.Internal.IDynamicAuthenticationInternalController, GalviZa.Manager.UI.Controllers.Internal.DynamicAuthenticationInternalController>();
+            services.AddScoped<IDynamicAuthenticationService, DuendeDynamicAuthenticationService>();
             services.AddScoped<IDynamicAuthServiceMapper<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider>, DuendeDynamicAuthServiceMapper>();
             services.AddScoped<IDynamicAuthStore, DuendeDynamicAuthStore>();
             services.AddScoped<IDynamicAuthUrlValidator, DynamicAuthUrlValidator>();

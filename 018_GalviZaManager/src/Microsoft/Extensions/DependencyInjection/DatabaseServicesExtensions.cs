@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Duende.IdentityServer.EntityFramework.Options;
 using GalviZa.Manager.Api.Policy;
+using GalviZa.Manager.BusinessLogic.Repository;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 
 namespace Microsoft.Extensions.DependencyInjection
@@ -35,7 +36,7 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddDbContext<ConfigurationDbContext>(configurationBuilder);
             services.AddDbContext<PersistedGrantDbContext>(operationalBuilder);
             services.AddDbContext<DuendeExtendedConfigurationDbContext>(configurationBuilder);
-            services.AddScoped<IAdminUIConfigurationRepository, DuendeAdminUIConfigurationRepository>();
+            services.AddScoped<IAdminUIConfigurationRepository, AdminUIConfigurationRepository<DuendeExtendedConfigurationDbContext>>();
             return services;
         }
     }

@@ -116,7 +116,7 @@ public static class CommonServicesExtensions
     /// </summary>
     private static IServiceCollection AddIdentityServices(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        if (configuration.IdentityType == IdentityType.DefaultIdentity)
+        if (configuration.IdentityType == IdentityType.Builtin)
         {
             // The user and role managers over GalviZa.Identity's stores; AddIdentityDatabase gives
             // their context the identity connection.
@@ -137,7 +137,7 @@ public static class CommonServicesExtensions
         services.AddScoped<IMergeUserService, MergeUserService>();
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
-        services.AddScoped<GalviZa.Manager.BusinessLogic.Logic.Services.IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Logic.Services.WebhookConfigurationService>();
+        services.AddScoped<IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Services.WebhookService.WebhookConfigurationService>();
         return services;
     }
 
