@@ -15,6 +15,7 @@ public interface IApiResourceService
     Task<IList<ApiResource>> Get(string name = null);
     Task<IdentityResult> Update(ApiResource resource);
     Task<Scope> GetScopeByName(string name);
+    Task<IdentityResult> CreateScope(Scope scope);
     Task<IdentityResult> UpdateScope(Scope scope);
     Task<List<Scope>> GetScopesForResource(ApiResource resource);
 }

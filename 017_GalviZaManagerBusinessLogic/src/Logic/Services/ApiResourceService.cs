@@ -134,6 +134,15 @@ public class ApiResourceService : IApiResourceService
         return await uow.ApiResourceRepository.GetByScopeName(name);
     }
 
+    public async Task<IdentityResult> CreateScope(Scope scope)
+    {
+        ArgumentNullException.ThrowIfNull(scope);
+
+        using var uow = factory.Create();
+        var result = await uow.ApiResourceRepository.AddScope(scope);
+        return result.Succeeded ? await uow.Commit() : result;
+    }
+
     public async Task<IdentityResult> UpdateScope(Scope scope)
     {
         ArgumentNullException.ThrowIfNull(scope);
