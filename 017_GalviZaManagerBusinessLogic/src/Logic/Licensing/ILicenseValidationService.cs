@@ -19,6 +19,14 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Licensing
         Task<bool> IsDemoExpired();
 
         Task<bool> IsStarterMode();
+
+        /// <summary>
+        /// The edition checks: each needs a verified licence key, so in starter mode all three are
+        /// false. allowGracePeriod lets an expired licence still in its grace period count.
+        /// </summary>
+        bool IsUnEditionLicensed(bool allowGracePeriod);
+        bool IsProLicensed(bool allowGracePeriod);
+        bool IsEnterpriseLicensed();
     }
 
     public static class LicensingConstants

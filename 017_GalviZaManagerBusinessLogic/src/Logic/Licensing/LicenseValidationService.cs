@@ -110,6 +110,35 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Licensing
         }
 
         /// <summary>
+        /// A verified licence that names no production edition (non-production, demo, or no type).
+        /// </summary>
+        public bool IsUnEditionLicensed(bool allowGracePeriod)
+        {
+            return IsLicensed(allowGracePeriod, license => license.LicenseType != nameof(LicenseType.Production));
+        }
+
+        public bool IsProLicensed(bool allowGracePeriod)
+        {
+            return IsLicensed(allowGracePeriod, license => license.LicenseType == nameof(LicenseType.Production));
+        }
+
+        /// <summary>
+        /// A production licence with neither a user nor a client limit, outside any grace period.
+        /// </summary>
+        public bool IsEnterpriseLicensed()
+        {
+            return IsLicensed(false, license => license.LicenseType == nameof(LicenseType.Production)
+                && license.MaxUsers is null && license.MaxClients is null);
+        }
+
+        private bool IsLicensed(bool allowGracePeriod, Func<AdminUiLicenseData, bool> edition)
+        {
+            // The validator answers at once (no I/O), so waiting on it here does not block.
+            var license = GetLicense().GetAwaiter().GetResult();
+            return license != null && (allowGracePeriod || !license.IsInGracePeriod) && edition(license);
+        }
+
+        /// <summary>
         /// The verified licence, or null (starter mode) when there is no valid key.
         /// </summary>
         private async Task<AdminUiLicenseData> GetLicense()

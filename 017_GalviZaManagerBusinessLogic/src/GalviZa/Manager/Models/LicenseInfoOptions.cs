@@ -3,7 +3,7 @@ using System;
 namespace GalviZa.Manager.Models
 {
     /// <summary>
-    /// Value equality over all nine properties. Init-only setters fix the values after
+    /// Value equality over all ten properties. Init-only setters fix the values after
     /// construction, so the hash stays stable in sets and dictionaries.
     /// </summary>
     public class LicenseInfoOptions
@@ -11,6 +11,8 @@ namespace GalviZa.Manager.Models
         public string Organisation { get; init; }
 
         public string LicenseType { get; init; }
+
+        public DateTime? ExpirationDate { get; init; }
 
         public bool IsExpired { get; init; }
 
@@ -33,6 +35,7 @@ namespace GalviZa.Manager.Models
         {
             return string.Equals(this.Organisation, other.Organisation) &&
                    string.Equals(this.LicenseType, other.LicenseType) &&
+                   Equals(this.ExpirationDate, other.ExpirationDate) &&
                    Equals(this.GracePeriodExpiry, other.GracePeriodExpiry) &&
                    this.IsExpired == other.IsExpired &&
                    this.IsInGracePeriod == other.IsInGracePeriod &&
