@@ -53,7 +53,7 @@ public class ClientServiceTests
     }
 
     // The console's configuration as AddAdminUI builds it from the Duende settings (no licence key).
-    private static IAdminUIConfiguration Configuration() => (IAdminUIConfiguration)Activator.CreateInstance(
+    internal static IAdminUIConfiguration Configuration() => (IAdminUIConfiguration)Activator.CreateInstance(
         typeof(DuendeAdminUISettings).Assembly.GetType("GalviZa.Manager.BusinessLogic.Configuration.AdminUIConfiguration"),
         BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
         [new DuendeAdminUISettings { FeatureFlagOptions = new(), WebhookOptions = new() }, new AdminUIMigrationSettings()], null);

@@ -4,6 +4,9 @@ using System.Text;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;
 using GalviZa.Manager.BusinessLogic.License;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;
+using Cydetra.CustomIdentity.Interfaces;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Security.Tests.BusinessLogic;
@@ -29,5 +32,17 @@ public class LicensingTests
 
         Assert.IsType<InvalidLicenseException>(Refusal(key));
         Assert.IsType<InvalidLicenseException>(Refusal(""));
+    }
+
+    [Fact]
+    public void Without_a_licence_key_no_edition_is_licensed()
+    {
+        var licence = new LicenseValidationService(new AdminUiLicenseValidator(Defaults.Of<IStarterModeConsentStore>()),
+            ClientServiceTests.Configuration(), Defaults.Of<ISSOStoreFactory>(), Defaults.Of<IClientQuotaService>(),
+            new MemoryCache(new MemoryCacheOptions()), NullLogger<LicenseValidationService>.Instance);
+
+        Assert.False(licence.IsUnEditionLicensed(true));
+        Assert.False(licence.IsProLicensed(true));
+        Assert.False(licence.IsEnterpriseLicensed());
     }
 }
