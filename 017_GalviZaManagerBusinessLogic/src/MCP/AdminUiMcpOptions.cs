@@ -3,7 +3,10 @@ namespace GalviZa.Manager.BusinessLogic.MCP
     public class AdminUiMcpOptions
     {
         public string Title { get; set; } = "AdminUI MCP Server API";
-        public string? Instructions { get; set; }
+        /// <summary>
+        /// A format string: {0} is the console's URL, {1} the authority's.
+        /// </summary>
+        public string? Instructions { get; set; } = "Manages the AdminUI console at {0} (users, roles, claim types, clients, resources and audit); tokens come from the authority at {1}.";
         public string RoutePath { get; set; } = "/mcp";
         public string ScopeName { get; set; } = "admin_mcp";
 
