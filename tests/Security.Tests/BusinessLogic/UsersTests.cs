@@ -2,6 +2,7 @@ using System.Reflection;
 using GalviZa.Identity;
 using GalviZa.Manager.BusinessLogic;
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.BusinessLogic.Entities.Configuration.Webhooks;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Features.StarterMode;
 using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
@@ -27,7 +28,7 @@ namespace Security.Tests.BusinessLogic;
 
 public class UsersTests
 {
-    // The clients' store, the webhooks and the CSV reader are not on this path.
+    // The clients' store and the webhook calls are not on these paths.
     private class NoClients : IClientQuotaService
     {
         public Task<int> GetClientQuotaRemaining(int maxClients, int clientsBeingAdded = 0) => Task.FromResult(maxClients - clientsBeingAdded);
@@ -38,11 +39,14 @@ public class UsersTests
         protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new InvalidOperationException(targetMethod.Name);
     }
 
-    [Fact]
-    public async Task A_user_created_through_the_user_service_is_found_again()
+    // Webhooks are configured but none is enabled.
+    internal class NoWebhooks : DispatchProxy
     {
-        using var connection = new SqliteConnection("DataSource=:memory:");
-        connection.Open();
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => Task.FromResult(new WebhookConfiguration());
+    }
+
+    private static IUserService Users(SqliteConnection connection)
+    {
         var dbOptions = new DbContextOptionsBuilder<GalviZaDbContext>().UseSqlite(connection).Options;
         using (var context = new GalviZaDbContext(dbOptions)) context.Database.EnsureCreated();
 
@@ -58,8 +62,16 @@ public class UsersTests
         var stores = new SSOStoreFactory(unitsOfWork, new LegacyUserQueryFactory(unitsOfWork, configuration), normalizer);
         var licensing = new LicenseValidationService(new AdminUiLicenseValidator(new StarterModeConsentSettingsStore(configuration, TimeProvider.System)), configuration, stores,
             new NoClients(), new MemoryCache(new MemoryCacheOptions()), NullLogger<LicenseValidationService>.Instance);
-        IUserService users = new UserService(stores, normalizer, licensing, DispatchProxy.Create<IWebhookConfigurationService, Unused>(), DispatchProxy.Create<IUserRegistrationService, Unused>(),
-            DispatchProxy.Create<IWebhookService, Unused>(), new ClaimTypeService(stores, normalizer), DispatchProxy.Create<ICsvService, Unused>(), NullLogger<UserService>.Instance);
+        return new UserService(stores, normalizer, licensing, DispatchProxy.Create<IWebhookConfigurationService, NoWebhooks>(), DispatchProxy.Create<IUserRegistrationService, Unused>(),
+            DispatchProxy.Create<IWebhookService, Unused>(), new ClaimTypeService(stores, normalizer), new CsvService(), NullLogger<UserService>.Instance);
+    }
+
+    [Fact]
+    public async Task A_user_created_through_the_user_service_is_found_again()
+    {
+        using var connection = new SqliteConnection("DataSource=:memory:");
+        connection.Open();
+        var users = Users(connection);
 
         var created = await users.Create(new User("alice") { Email = "alice@example.com", FirstName = "Alice" }, "Passw0rd!", callRegistrationWebhook: false);
 
@@ -67,5 +79,23 @@ public class UsersTests
         Assert.Equal((created.Subject, "alice@example.com", "Alice"), (found.Subject, found.Email, found.FirstName));
         var page = await users.Get(new Pagination(1, 10), "ali", new UserState(active: true), new AdvancedFilters(null));
         Assert.Equal(created.Subject, Assert.Single(page.Results).Subject);
+    }
+
+    [Fact]
+    public async Task Bulk_creation_from_a_csv_file_creates_the_valid_rows_and_returns_the_others_as_a_failure_file()
+    {
+        using var connection = new SqliteConnection("DataSource=:memory:");
+        connection.Open();
+        var users = Users(connection);
+        var csv = System.Text.Encoding.UTF8.GetBytes("username,email\r\nbob,bob@example.com\r\nbob,bob2@example.com\r\n");
+        var file = new Microsoft.AspNetCore.Http.FormFile(new MemoryStream(csv), 0, csv.Length, "file", "users.csv");
+
+        var result = await users.ImportFromFile(file);
+
+        Assert.Null(result.Error);
+        Assert.Equal("bob", Assert.Single(result.CreatedUsers).Username);
+        var failures = System.Text.Encoding.UTF8.GetString(result.FailedImportsFile).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal("username,email", failures[0]);
+        Assert.StartsWith("bob,bob2@example.com,", Assert.Single(failures[1..]));
     }
 }
