@@ -27,6 +27,7 @@ public static class DuendeMcpBuildExtensions
         services.AddScoped<IIdentityResourcesMcpToolsInternal, IdentityResourcesMcpToolsInternal>();
         services.AddScoped<IClientMcpValidator, ClientMcpValidator>();
         services.AddScoped<ISamlMcpValidator, SamlMcpValidator>();
+        services.AddScoped<IClaimsMappingValidation, ClaimsMappingValidation>();
         services.AddScoped<IWsFedMcpValidator, WsFedMcpValidator>();
         services.AddScoped<IDuendeClientMcpMapper, DuendeClientMcpMapper>();
 

@@ -266,6 +266,8 @@ public static class IdentityExpressExtensions
     internal static IServiceCollection AddSettingsStores(this IServiceCollection services)
     {
         services.AddScoped<ISerializer<AccessPolicyDefinition>, GalviZa.Manager.Api.Policy.JsonSerializer<AccessPolicyDefinition>>();
+        // the webhook and bootstrap configuration stores read theirs the same way
+        services.AddScoped(typeof(ISerializer<>), typeof(GalviZa.Manager.Api.Policy.JsonSerializer<>));
         // One concrete store is registered, and both interfaces below are served from it. Being
         // transient, every resolution creates a new store, so the two interfaces never share an
         // instance.
@@ -318,6 +320,7 @@ public static class IdentityExpressExtensions
             services.AddScoped<GalviZa.Manager.UI.Controllers.Internal.IDynamicAuthenticationInternalController, GalviZa.Manager.UI.Controllers.Internal.DynamicAuthenticationInternalController>();
             services.AddScoped<IDynamicAuthenticationService, DuendeDynamicAuthenticationService>();
             services.AddScoped<IDynamicAuthServiceMapper<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider>, DuendeDynamicAuthServiceMapper>();
+            services.AddScoped<IDynamicAuthServiceMapper, DuendeDynamicAuthServiceMapper>();
             services.AddScoped<IDynamicAuthStore, DuendeDynamicAuthStore>();
             services.AddScoped<IDynamicAuthUrlValidator, DynamicAuthUrlValidator>();
         }

@@ -17,7 +17,7 @@ namespace AdminUI.Features.DynamicAuthentication
     /// Maps admin models to Duende provider entities and back. The SAML conversions come from the
     /// base class.
     /// </summary>
-    public class DuendeDynamicAuthServiceMapper : DuendeSamlDynamicAuthServiceMapper, IDynamicAuthServiceMapper<IdentityProvider>
+    public class DuendeDynamicAuthServiceMapper : DuendeSamlDynamicAuthServiceMapper, IDynamicAuthServiceMapper<IdentityProvider>, IDynamicAuthServiceMapper
     {
      
         /// <summary>

@@ -12,6 +12,7 @@ using GalviZa.Manager.BusinessLogic.Logic.Licensing;
 using GalviZa.Manager.BusinessLogic.Logic.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.MergeUser;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Reports;
+using GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
 using GalviZa.Manager.BusinessLogic.Services.UserService;
 using GalviZa.Manager.Extensions;
@@ -123,6 +124,7 @@ public static class CommonServicesExtensions
             services.AddGalviZaAdminUiConfiguration(_ => { });
             services.AddIdentityDatabase(configuration);
             services.AddScoped<IIdentityUnitOfWorkFactory, IdentityUnitOfWorkFactory>();
+            services.AddScoped<IUserQueryFactory, LegacyUserQueryFactory>();
             services.AddScoped<IUserManagerFactory, GalviZaUserManagerFactory>();
             services.AddScoped<IRoleManagerFactory, GalviZaRoleManagerFactory>();
         }
@@ -138,6 +140,9 @@ public static class CommonServicesExtensions
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
         services.AddScoped<IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Services.WebhookService.WebhookConfigurationService>();
+        services.AddScoped<IWebhookService, WebhookService>();
+        services.AddScoped<IUserRegistrationService, UserRegistrationService>();
+        services.AddScoped<GalviZa.Manager.BusinessLogic.Services.CsvService.ICsvService, GalviZa.Manager.BusinessLogic.Services.CsvService.CsvService>();
         return services;
     }
 
