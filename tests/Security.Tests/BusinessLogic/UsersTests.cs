@@ -94,7 +94,7 @@ public class UsersTests
 
         Assert.Null(result.Error);
         Assert.Equal("bob", Assert.Single(result.CreatedUsers).Username);
-        var failures = System.Text.Encoding.UTF8.GetString(result.FailedImportsFile).Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
+        var failures = System.Text.Encoding.UTF8.GetString(result.FailedImportsFile).Split(["\r\n", "\n"], StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal("username,email", failures[0]);
         Assert.StartsWith("bob,bob2@example.com,", Assert.Single(failures[1..]));
     }
