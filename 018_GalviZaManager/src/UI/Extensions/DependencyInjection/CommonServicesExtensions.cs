@@ -221,6 +221,8 @@ public static class CommonServicesExtensions
         var authentication = services.AddAuthentication(options =>
             {
                 options.DefaultScheme = AdminUIScheme;
+                // the identity store's AddIdentity makes its own cookie the scheme that authenticates
+                options.DefaultAuthenticateScheme = AdminUIScheme;
                 options.DefaultChallengeScheme = "oidc";
                 options.DefaultSignInScheme = CookieAuthenticationDefaults.AuthenticationScheme;
                 options.DefaultSignOutScheme = CookieAuthenticationDefaults.AuthenticationScheme;

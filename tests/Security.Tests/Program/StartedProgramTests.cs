@@ -1,0 +1,92 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json;
+using Xunit;
+
+namespace Security.Tests.Program;
+
+/// <summary>
+/// The started program (its app.Run path) with the sign-in authority stand-in, both as processes on
+/// this machine: the health check, and the UI configuration and licence info endpoints called with
+/// the authority's access token (no licence: starter mode).
+/// </summary>
+public class StartedProgramTests : IDisposable
+{
+    private readonly string folder = ProgramSwitchesTests.NewFolder();
+    private readonly List<Process> processes = new();
+
+    private static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://127.0.0.1:{port}";
+    }
+
+    private static async Task<HttpResponseMessage> WaitFor(HttpClient client, string url)
+    {
+        for (var i = 0; ; i++)
+        {
+            try
+            {
+                return await client.GetAsync(url);
+            }
+            catch (HttpRequestException) when (i < 120)
+            {
+                await Task.Delay(500);
+            }
+        }
+    }
+
+    private void Launch(ProcessStartInfo start) => processes.Add(Process.Start(start)!);
+
+    [Fact]
+    public async Task Serves_the_health_check_and_answers_signed_in_calls_in_starter_mode()
+    {
+        var (authority, ui) = (FreeUrl(), FreeUrl());
+        var authorityDll = ProgramSwitchesTests.ProgramDll.Replace("018_GalviZaManager", "stubs/Authority").Replace("GalviZa.Manager.UI.dll", "Authority.dll");
+        Launch(new ProcessStartInfo("dotnet", new[] { authorityDll, "--urls", authority }) { WorkingDirectory = Path.GetDirectoryName(authorityDll)! });
+        using (var migrate = Process.Start(ProgramSwitchesTests.Start(folder, "-migrate", "All"))!)
+        {
+            await migrate.StandardOutput.ReadToEndAsync();
+            migrate.WaitForExit();
+        }
+        var program = ProgramSwitchesTests.Start(folder, "--urls", ui);
+        (program.RedirectStandardOutput, program.RedirectStandardError) = (false, false);
+        (program.Environment["AuthorityUrl"], program.Environment["UiUrl"]) = (authority, ui);
+        Launch(program);
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+
+        Assert.Equal(HttpStatusCode.OK, (await WaitFor(client, $"{ui}/healthcheck/checkui")).StatusCode);
+
+        await WaitFor(client, $"{authority}/.well-known/openid-configuration");
+        var token = await client.PostAsync($"{authority}/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "client_credentials", ["client_id"] = "admin_ui_machine", ["client_secret"] = "secret", ["scope"] = "admin_api"
+        }));
+        var accessToken = (await token.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+
+        var login = await client.GetAsync($"{ui}/auth/login");
+        Assert.Equal($"{ui}/auth", login.Headers.Location?.ToString());
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{ui}/uiconfiguration")).StatusCode);
+        var license = await client.GetFromJsonAsync<JsonElement>($"{ui}/license");
+        Assert.Equal("Starter", license.GetProperty("licenseType").GetString());
+    }
+
+    public void Dispose()
+    {
+        foreach (var process in processes)
+        {
+            if (!process.HasExited) process.Kill(true);
+            process.WaitForExit();
+            process.Dispose();
+        }
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, true);
+    }
+}
