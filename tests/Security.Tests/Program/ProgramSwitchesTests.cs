@@ -23,14 +23,16 @@ public class ProgramSwitchesTests : IDisposable
         return folder;
     }
 
+    private static readonly (string Key, string Name)[] Databases = { ("IdentityConnectionString", "identity"), ("IdentityServerConnectionString", "configuration"),
+        ("OperationalConnectionString", "operational"), ("AuditRecordsConnectionString", "audit"), ("DataProtectionConnectionString", "dataprotection") };
+
     internal static ProcessStartInfo Start(string folder, params string[] args)
     {
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(ProgramDll);
         foreach (var arg in args) start.ArgumentList.Add(arg);
         start.Environment["DbProvider"] = "Sqlite";
-        foreach (var (key, name) in new[] { ("IdentityConnectionString", "identity"), ("IdentityServerConnectionString", "configuration"),
-                     ("OperationalConnectionString", "operational"), ("AuditRecordsConnectionString", "audit"), ("DataProtectionConnectionString", "dataprotection") })
+        foreach (var (key, name) in Databases)
         {
             start.Environment[key] = $"Data Source={Path.Combine(folder, name + ".db")}";
         }
@@ -70,6 +72,55 @@ public class ProgramSwitchesTests : IDisposable
         Assert.Contains("PersistedGrants", Tables("operational"));
         Assert.Contains("AuditEntries", Tables("audit"));
         Assert.Contains("DataProtectionKeys", Tables("dataprotection"));
+    }
+
+    [Theory]
+    [InlineData("PostgreSql", "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres")]
+    [InlineData("MySql", "Server=127.0.0.1;Port=3306;User=adminui;Password=adminui")]
+    public void Migrate_all_creates_the_databases_on_a_server(string provider, string server)
+    {
+        System.Data.Common.DbConnection Connect(string database)
+        {
+            System.Data.Common.DbConnection connection = provider == "MySql" ? new MySqlConnector.MySqlConnection() : new Npgsql.NpgsqlConnection();
+            connection.ConnectionString = $"{server};Database={database}";
+            connection.Open();
+            return connection;
+        }
+        var names = Databases.Select(database => database.Name).ToArray();
+        using (var connection = Connect(provider == "MySql" ? "mysql" : "postgres"))
+        {
+            foreach (var name in names) Execute(connection, $"DROP DATABASE IF EXISTS adminui_test_{name}");
+        }
+        var start = Start(folder, "-migrate", "All");
+        start.Environment["DbProvider"] = provider;
+        foreach (var (key, name) in Databases)
+        {
+            start.Environment[key] = $"{server};Database=adminui_test_{name}";
+        }
+
+        using (var process = Process.Start(start)!)
+        {
+            var output = process.StandardOutput.ReadToEndAsync();
+            process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, output.Result);
+        }
+
+        foreach (var (name, table) in names.Zip(new[] { "AspNetUsers", "Clients", "PersistedGrants", "AuditEntries", "DataProtectionKeys" }))
+        {
+            using var connection = Connect($"adminui_test_{name}");
+            Assert.Equal(1L, Convert.ToInt64(Execute(connection, "SELECT COUNT(*) FROM information_schema.tables WHERE table_name = @table AND table_schema = " + (provider == "MySql" ? "DATABASE()" : "'public'"), table)));
+        }
+    }
+
+    private static object? Execute(System.Data.Common.DbConnection connection, string sql, string? table = null)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        var parameter = command.CreateParameter();
+        (parameter.ParameterName, parameter.Value) = ("@table", table ?? "");
+        command.Parameters.Add(parameter);
+        return command.ExecuteScalar();
     }
 
     [Fact]
