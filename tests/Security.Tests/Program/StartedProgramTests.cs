@@ -18,7 +18,7 @@ public class StartedProgramTests : IDisposable
     private readonly string folder = ProgramSwitchesTests.NewFolder();
     private readonly List<Process> processes = new();
 
-    private static string FreeUrl()
+    internal static string FreeUrl()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

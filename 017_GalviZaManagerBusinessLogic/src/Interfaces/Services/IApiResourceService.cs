@@ -17,5 +17,6 @@ public interface IApiResourceService
     Task<Scope> GetScopeByName(string name);
     Task<IdentityResult> CreateScope(Scope scope);
     Task<IdentityResult> UpdateScope(Scope scope);
+    Task<IdentityResult> DeleteScope(string name);
     Task<List<Scope>> GetScopesForResource(ApiResource resource);
 }

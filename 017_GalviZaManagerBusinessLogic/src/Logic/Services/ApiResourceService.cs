@@ -152,6 +152,15 @@ public class ApiResourceService : IApiResourceService
         return result.Succeeded ? await uow.Commit() : result;
     }
 
+    public async Task<IdentityResult> DeleteScope(string name)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(name);
+
+        using var uow = factory.Create();
+        var result = await uow.ApiResourceRepository.DeleteScope(name);
+        return result.Succeeded ? await uow.Commit() : result;
+    }
+
     /// <summary>
     /// The scopes that the resource names, in its order; names with no scope are skipped.
     /// </summary>

@@ -12,8 +12,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace GalviZa.Manager.UI.Duende.MCP;
 
 /// <summary>
-/// The MCP server for Duende IdentityServer: the client and protected resource tools, added to the
-/// users, roles, claim types and audit tools that AddBaseMcp brings.
+/// The MCP server for Duende IdentityServer: the client, protected resource, identity resource and
+/// scope tools, added to the users, roles, claim types and audit tools that AddBaseMcp brings.
 /// </summary>
 public static class DuendeMcpBuildExtensions
 {
@@ -25,6 +25,7 @@ public static class DuendeMcpBuildExtensions
         services.AddScoped<IClientsMcpToolInternal, ClientsMcpToolInternal>();
         services.AddScoped<IProtectedResourcesMcpToolsInternal, ProtectedResourcesMcpToolsInternal>();
         services.AddScoped<IIdentityResourcesMcpToolsInternal, IdentityResourcesMcpToolsInternal>();
+        services.AddScoped<IScopesMcpToolsInternal, ScopesMcpToolsInternal>();
         services.AddScoped<IClientMcpValidator, ClientMcpValidator>();
         services.AddScoped<ISamlMcpValidator, SamlMcpValidator>();
         services.AddScoped<IClaimsMappingValidation, ClaimsMappingValidation>();
@@ -36,10 +37,15 @@ public static class DuendeMcpBuildExtensions
         var toolsPermissions = new McpToolsPermissions(GetIdpResource);
         var clientTools = BaseMcpBuildExtensions.GetToolsForType<ClientsMcpTools>();
         var protectedResourceTools = BaseMcpBuildExtensions.GetToolsForType<ProtectedResourcesMcpTools>();
+        var identityResourceTools = BaseMcpBuildExtensions.GetToolsForType<IdentityResourcesMcpTools>();
+        var scopeTools = BaseMcpBuildExtensions.GetToolsForType<ScopesMcpTools>();
         toolsPermissions.AddIdpPermissionsRange(clientTools, "client", adminuiConfig.McpOptions);
         toolsPermissions.AddIdpPermissionsRange(protectedResourceTools, "protectedResource", adminuiConfig.McpOptions);
+        toolsPermissions.AddIdpPermissionsRange(identityResourceTools, "identityResource", adminuiConfig.McpOptions);
+        toolsPermissions.AddIdpPermissionsRange(scopeTools, "scope", adminuiConfig.McpOptions);
 
-        return services.AddBaseMcp(adminuiConfig.McpOptions, toolsPermissions, clientTools.Concat(protectedResourceTools).ToList());
+        return services.AddBaseMcp(adminuiConfig.McpOptions, toolsPermissions,
+            clientTools.Concat(protectedResourceTools).Concat(identityResourceTools).Concat(scopeTools).ToList());
     }
 
     private static IAuthorizationResource GetIdpResource(string resourceType) => resourceType switch

@@ -328,7 +328,10 @@ public class DuendeApiResourceRepository : IApiResourceRepository
     {
         ArgumentNullException.ThrowIfNull(entity);
 
-        var existingScope = await this.context.ApiScopes.FirstOrDefaultAsync(x => x.Name == entity.Name);
+        // The stored claims and properties are loaded with the scope, so replacing them below
+        // deletes them.
+        var existingScope = await this.context.ApiScopes.Include(x => x.UserClaims).Include(x => x.Properties)
+            .FirstOrDefaultAsync(x => x.Name == entity.Name);
 
         if (existingScope == null)
         {

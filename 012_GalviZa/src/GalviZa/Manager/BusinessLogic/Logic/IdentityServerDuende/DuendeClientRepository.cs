@@ -275,7 +275,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
         {
             ArgumentNullException.ThrowIfNull(entity);
 
-            var existingClient = await context.Clients.FirstOrDefaultAsync(x => x.ClientId == entity.ClientId);
+            var clientQuery = context.Clients.Where(x => x.ClientId == entity.ClientId);
+            var existingClient = await clientQuery.FirstOrDefaultAsync();
             var existingExtendedClient = await context.ExtendedClients.FirstOrDefaultAsync(x => x.ClientId == entity.ClientId);
 
             if (existingClient == null || existingExtendedClient == null)
@@ -283,6 +284,10 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
                 // This should never happen because the calling controller has checked it exists.
                 throw new InvalidOperationException(nameof(entity));
             }
+
+            // The stored children are loaded into the tracked client, so the collections replaced
+            // below delete them rather than leave them beside the new rows.
+            await AddChildRelationships(clientQuery);
 
             existingClient.ClientName = entity.ClientName;
             existingClient.AlwaysIncludeUserClaimsInIdToken = entity.AlwaysIncludeUserClaimsInIdToken;

@@ -183,6 +183,7 @@ public static class DuendeServiceMappers
             UserClaims = resource.UserClaims != null ? resource.UserClaims.Select(x => x.Type).ToList() : [],
             Properties = resource.Properties != null ? resource.Properties.ToDictionary(x => x.Key, x => x.Value) : [],
             Scopes = resource.Scopes != null ? resource.Scopes.Select(x => x.Scope).ToList() : [],
+            Created = resource.Created,
             AllowedAccessTokenSigningAlgorithms = string.IsNullOrWhiteSpace(resource.AllowedAccessTokenSigningAlgorithms) ? [] : resource.AllowedAccessTokenSigningAlgorithms.Split(",").ToList()
         };
     }
