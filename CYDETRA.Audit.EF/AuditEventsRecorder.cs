@@ -19,7 +19,7 @@ public class AuditEventsRecorder
     /// <param name="source">The application the events come from, e.g. "AdminUI".</param>
     /// <param name="actor">Who the events are recorded for.</param>
     /// <param name="findText">Gives the text for a description key, or null for a key it doesn't
-    /// know; without it, descriptions are stored with their format as given.</param>
+    /// know; without it, a text is stored formatted and a key with its arguments.</param>
     /// <param name="culture">Formats the description arguments; the invariant culture if null.</param>
     public AuditEventsRecorder(AuditDatabaseContext context, string source, ResourceActor actor,
         Func<string, string> findText = null, IFormatProvider culture = null)

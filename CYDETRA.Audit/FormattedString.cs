@@ -26,11 +26,18 @@ public class FormattedString
 
     /// <summary>
     /// Looks the format up by key and fills in the arguments. A key that <paramref name="findText"/>
-    /// doesn't know is used as the format itself.
+    /// doesn't know is used as the format itself; one with no place for its arguments (a bare key,
+    /// e.g. "SuccessCreateUser") is written with its arguments after it, each after " | ".
     /// </summary>
     public string ToString(Func<string, string> findText, IFormatProvider culture)
     {
-        var format = findText?.Invoke(Format) ?? Format;
+        var format = findText?.Invoke(Format);
+        if (format is null && !Format.Contains('{') && Arguments.Length > 0)
+        {
+            return string.Join(" | ", Arguments.Select(argument => Convert.ToString(argument, culture)).Prepend(Format));
+        }
+
+        format ??= Format;
         return Arguments.Length == 0 ? format : string.Format(culture, format, Arguments);
     }
 

@@ -143,6 +143,9 @@ public static class IdentityExpressExtensions
             // Inserted first so this formatter is tried before any output formatter registered
             // earlier.
             options.OutputFormatters.Insert(0, new ExportJsonFileOutputFormatter());
+            // Added last: it writes only text/csv (the audit routes), so a string or a result
+            // whose route names no content type still goes to the formatters before it.
+            options.OutputFormatters.Add(new AuditCsvOutputFormatter());
         }
         ).AddJsonOptions((options) =>
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Logic.Services;
 
 namespace GalviZa.Manager.Models
 {
@@ -9,6 +10,10 @@ namespace GalviZa.Manager.Models
     public class CreateUserDto
     {
         public string Username { get; set; }
+        /// <summary>
+        /// Left out of the audit description of a new user (as a protected resource's secrets are).
+        /// </summary>
+        [IgnorePropertyComparison]
         public string Password { get; set; }
         public string Email { get; set; }
         public string FirstName { get; set; }
