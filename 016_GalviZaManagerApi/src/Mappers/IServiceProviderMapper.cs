@@ -1,4 +1,5 @@
 using GalviZa.Manager.Models.SAML;
+using GalviZa.Manager.BusinessLogic.Dtos.SAML;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using System.Collections.Generic;

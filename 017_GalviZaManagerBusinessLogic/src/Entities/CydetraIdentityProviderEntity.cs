@@ -3,6 +3,10 @@ using GalviZa.Manager.BusinessLogic.Logic.Extensions;
 using Microsoft.AspNetCore.Authentication;
 using System;
 
+// Written without nullable annotations: the context requires HandlerType and Options only, so
+// DisplayName is an optional column, as the store's migrations make it.
+#nullable disable
+
 namespace GalviZa.Manager.BusinessLogic.Entities;
 
 public class CydetraIdentityProviderEntity

@@ -4,7 +4,6 @@ using GalviZa.Manager.BusinessLogic.Dtos.SAML;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Saml;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.Models.SAML;
-using SamlServiceDTO = GalviZa.Manager.Models.SAML.SamlServiceDTO;
 using System.Security.Cryptography.X509Certificates;
 using Store = Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
 

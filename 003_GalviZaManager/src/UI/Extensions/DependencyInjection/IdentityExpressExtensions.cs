@@ -177,8 +177,8 @@ public static class IdentityExpressExtensions
                 return null;
             });
 
-        // Operational contexts, the grant and dynamic-auth data, get the operational connection
-        // instead of the IdentityServer one.
+        // Operational contexts, the grant data, get the operational connection instead of the
+        // IdentityServer one.
         Action<IServiceProvider, DbContextOptionsBuilder> operationalBuilder = ConfigureDbContext.ConfigureDbContextConnection(
             configuration.DbProvider,
             factory =>
@@ -198,12 +198,13 @@ public static class IdentityExpressExtensions
         services.AddSingleton(storeOptionFactory.CreateOperationalStoreOptions());
         services.AddSingleton(storeOptionFactory.CreateConfigurationStoreOptions());
 
-        // These contexts share the IdentityServer connection builder. PersistedGrantDbContext and
-        // CydetraDynamicAuthDbContext use the operational one.
+        // These contexts share the IdentityServer connection builder. PersistedGrantDbContext uses
+        // the operational one. CydetraDynamicAuthDbContext is on the IdentityServer connection, where
+        // -migrate CydetraDynamicAuth creates its table.
         services.AddDbContext<DuendeAllConfigurationDbContext>(storeOptionBuilder);
         services.AddDbContext<ConfigurationDbContext>(storeOptionBuilder);
         services.AddDbContext<PersistedGrantDbContext>(operationalBuilder);
-        services.AddDbContext<CydetraDynamicAuthDbContext>(operationalBuilder);
+        services.AddDbContext<CydetraDynamicAuthDbContext>(storeOptionBuilder);
 
         services.AddSingleton<IDbContextWrapper>(x => new DbContextWrapper(x.GetService<DuendeAllConfigurationDbContext>()));
 
@@ -313,8 +314,8 @@ public static class IdentityExpressExtensions
 
     private static IServiceCollection AddDuendeDynamicAuthentication(this IServiceCollection services, IAdminUIConfiguration configuration)
     {
-        // Registration happens only when the flag is exactly DynamicAuthFlag.Duende. With any
-        // other value these services are absent, and GetRequiredService for them fails.
+        // Registration happens only when the flag is DynamicAuthFlag.Duende or DynamicAuthFlag.Cydetra.
+        // With any other value these services are absent, and GetRequiredService for them fails.
         if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Duende)
         {
             services.AddScoped<GalviZa.Manager.UI.Controllers.Internal.IDynamicAuthenticationInternalController, GalviZa.Manager.UI.Controllers.Internal.DynamicAuthenticationInternalController>();
@@ -322,6 +323,16 @@ public static class IdentityExpressExtensions
             services.AddScoped<IDynamicAuthServiceMapper<global::Duende.IdentityServer.EntityFramework.Entities.IdentityProvider>, DuendeDynamicAuthServiceMapper>();
             services.AddScoped<IDynamicAuthServiceMapper, DuendeDynamicAuthServiceMapper>();
             services.AddScoped<IDynamicAuthStore, DuendeDynamicAuthStore>();
+            services.AddScoped<IDynamicAuthUrlValidator, DynamicAuthUrlValidator>();
+        }
+        else if (configuration.FeatureFlagOptions.EnableDynamicAuthentication == DynamicAuthFlag.Cydetra)
+        {
+            // The providers in CydetraDynamicAuthDbContext, through the Cydetra store.
+            services.AddScoped<GalviZa.Manager.UI.Controllers.Internal.IDynamicAuthenticationInternalController, GalviZa.Manager.UI.Controllers.Internal.DynamicAuthenticationInternalController>();
+            services.AddScoped<IDynamicAuthenticationService, DynamicAuthenticationService>();
+            services.AddScoped<IDynamicAuthServiceMapper<GalviZa.Manager.BusinessLogic.Entities.CydetraIdentityProviderEntity>, CydetraDynamicAuthServiceMapper>();
+            services.AddScoped<IDynamicAuthStore, CydetraDynamicAuthStore>();
+            services.AddScoped<GalviZa.Manager.BusinessLogic.Interfaces.ICydetraIdentityProvidersRepository, GalviZa.Manager.BusinessLogic.Repository.CydetraIdentityProvidersRepository>();
             services.AddScoped<IDynamicAuthUrlValidator, DynamicAuthUrlValidator>();
         }
 

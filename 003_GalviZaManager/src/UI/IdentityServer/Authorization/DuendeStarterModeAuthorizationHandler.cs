@@ -13,11 +13,12 @@ namespace GalviZa.Manager.UI.IdentityServer.Authorization
 
         /// <summary>
         /// Only server-side, native and machine clients are allowed in starter mode. Every other
-        /// type, including any enum member added later, falls through and is denied.
+        /// type, including any enum member added later, falls through and is denied, as is a null
+        /// client (a resource that is no DuendeClient, which the base hands on as null).
         /// </summary>
         public override bool CanCreateClientInStarterMode(DuendeClient client)
         {
-            switch(client.ClientType)
+            switch(client?.ClientType)
             {
                 case GenericClientType.ServerSide:
                 case GenericClientType.Native:
