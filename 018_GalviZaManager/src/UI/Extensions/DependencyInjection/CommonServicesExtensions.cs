@@ -4,7 +4,11 @@ using GalviZa.Manager.Api.Policy;
 using GalviZa.Manager.Auditing;
 using GalviZa.Manager.BusinessLogic.Extensions;
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.BusinessLogic.Compliance.Services;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.IdentityServer.Compliance;
+using GalviZa.Manager.BusinessLogic.IdentityServer.Compliance.Extensions;
+using GalviZa.Manager.BusinessLogic.IdentityServer.Compliance.RuleSets;
 using GalviZa.Manager.BusinessLogic.Interfaces.Identity;
 using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Identity;
@@ -71,6 +75,10 @@ public static class CommonServicesExtensions
         services.AddLicensing();
         services.AddAuthorizationHandlers(configuration);
         services.AddComplianceServices<DuendeClient>();
+        // The identity server's clients and its rule sets (the registry's default is oauth-2.1)
+        services.AddScoped<IBulkClientSource<DuendeClient>, IdentityServerBulkClientSource>();
+        services.AddComplianceRuleSet<IdentityServerOAuth21RuleSetProvider>();
+        services.AddComplianceRuleSet<IdentityServerFapi20RuleSetProvider>();
 
         services.AddMemoryCache();
         services.AddDistributedMemoryCache();
@@ -139,6 +147,8 @@ public static class CommonServicesExtensions
         services.AddScoped<IMergeUserService, MergeUserService>();
         services.AddScoped<IInitialAdminCreationService, InitialAdminCreationService>();
         services.AddScoped<IReportsService, ReportsService>();
+        services.AddScoped<IUserReport, LockedOutUsersReport>();
+        services.AddScoped<IUserReport, UnconfirmedUsersReport>();
         services.AddScoped<IWebhookConfigurationService, GalviZa.Manager.BusinessLogic.Services.WebhookService.WebhookConfigurationService>();
         services.AddScoped<IWebhookService, WebhookService>();
         services.AddScoped<IUserRegistrationService, UserRegistrationService>();
