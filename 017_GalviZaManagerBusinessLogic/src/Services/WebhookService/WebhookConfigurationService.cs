@@ -12,7 +12,7 @@ namespace GalviZa.Manager.BusinessLogic.Services.WebhookService;
 /// <summary>
 /// Saves webhook settings and keeps the shared machine client in step. The client is created when
 /// webhooks go from none enabled to some, and deleted when they go from some to none. Otherwise its
-/// scopes are refreshed.
+/// scopes are refreshed when it exists.
 /// </summary>
 public class WebhookConfigurationService : IWebhookConfigurationService
 {
@@ -92,7 +92,7 @@ public class WebhookConfigurationService : IWebhookConfigurationService
             updatedConfiguration.ClientId = null;
             updatedConfiguration.ClientSecret = null;
         }
-        else if (!needsClientCreated)
+        else if (!string.IsNullOrEmpty(updatedConfiguration.ClientId))
         {
             var updateScopesResult = await this.UpdateWebhookClientScopes(updatedConfiguration);
             if (!updateScopesResult.Succeeded)
