@@ -2,6 +2,7 @@ using GalviZa.Identity.Extensions;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace GalviZa.Identity;
 
@@ -56,5 +57,16 @@ public class GalviZaDbContext<TUser> : IdentityDbContext<TUser, GalviZaRole, str
         // The schema is built for TUser, so a derived user type gets its mapping from the same
         // method.
         builder.AddGalviZaSchema<TUser>();
+    }
+
+    /// <inheritdoc />
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        // SQLite can't compare DateTimeOffset values (the locked-out users report filters on
+        // LockoutEnd): they are kept in the text form SQLite stores them in and compared as text.
+        if (Database.ProviderName == "Microsoft.EntityFrameworkCore.Sqlite")
+        {
+            configurationBuilder.Properties<DateTimeOffset>().HaveConversion<DateTimeOffsetToStringConverter>();
+        }
     }
 }
