@@ -11,7 +11,7 @@ namespace Security.Tests.Program;
 /// <summary>
 /// The started program (its app.Run path) with the sign-in authority stand-in, both as processes on
 /// this machine: the health check, and the UI configuration and licence info endpoints called with
-/// the authority's access token (no licence: starter mode).
+/// the authority's access token (no licence: starter mode); a browser's sign-in through the authority.
 /// </summary>
 public class StartedProgramTests : IDisposable
 {
@@ -44,12 +44,14 @@ public class StartedProgramTests : IDisposable
 
     private void Launch(ProcessStartInfo start) => processes.Add(Process.Start(start)!);
 
-    [Fact]
-    public async Task Serves_the_health_check_and_answers_signed_in_calls_in_starter_mode()
+    /// <summary>Starts the authority stand-in (its console client redirecting to the program's port) and the migrated program; waits for both.</summary>
+    private async Task<(string Authority, string Ui)> StartAsync(HttpClient client)
     {
         var (authority, ui) = (FreeUrl(), FreeUrl());
         var authorityDll = ProgramSwitchesTests.ProgramDll.Replace("018_GalviZaManager", "stubs/Authority").Replace("GalviZa.Manager.UI.dll", "Authority.dll");
-        Launch(new ProcessStartInfo("dotnet", new[] { authorityDll, "--urls", authority }) { WorkingDirectory = Path.GetDirectoryName(authorityDll)! });
+        var standIn = new ProcessStartInfo("dotnet", new[] { authorityDll, "--urls", authority }) { WorkingDirectory = Path.GetDirectoryName(authorityDll)! };
+        standIn.Environment["Authority__Clients__0__RedirectUris__0"] = $"{ui}/signin-oidc";
+        Launch(standIn);
         using (var migrate = Process.Start(ProgramSwitchesTests.Start(folder, "-migrate", "All"))!)
         {
             await migrate.StandardOutput.ReadToEndAsync();
@@ -59,11 +61,18 @@ public class StartedProgramTests : IDisposable
         (program.RedirectStandardOutput, program.RedirectStandardError) = (false, false);
         (program.Environment["AuthorityUrl"], program.Environment["UiUrl"]) = (authority, ui);
         Launch(program);
-        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
         Assert.Equal(HttpStatusCode.OK, (await WaitFor(client, $"{ui}/healthcheck/checkui")).StatusCode);
-
         await WaitFor(client, $"{authority}/.well-known/openid-configuration");
+        return (authority, ui);
+    }
+
+    [Fact]
+    public async Task Serves_the_health_check_and_answers_signed_in_calls_in_starter_mode()
+    {
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var (authority, ui) = await StartAsync(client);
+
         var token = await client.PostAsync($"{authority}/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
         {
             ["grant_type"] = "client_credentials", ["client_id"] = "admin_ui_machine", ["client_secret"] = "secret", ["scope"] = "admin_api"
@@ -76,6 +85,23 @@ public class StartedProgramTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{ui}/uiconfiguration")).StatusCode);
         var license = await client.GetFromJsonAsync<JsonElement>($"{ui}/license");
         Assert.Equal("Starter", license.GetProperty("licenseType").GetString());
+    }
+
+    [Fact]
+    public async Task A_browser_signs_in_through_the_authority_into_the_console_cookie()
+    {
+        var cookies = new CookieContainer();
+        using var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
+        var (_, ui) = await StartAsync(client);
+        Assert.False((await client.GetFromJsonAsync<JsonElement>($"{ui}/auth/isauthenticated")).GetProperty("isAuthenticated").GetBoolean());
+
+        // the login challenge goes to the authority, which signs its user in and sends the code back to /signin-oidc
+        var login = await client.GetAsync($"{ui}/auth/login");
+
+        Assert.Equal($"{ui}/auth", login.RequestMessage!.RequestUri!.ToString());
+        Assert.Contains(cookies.GetCookies(new Uri(ui)), cookie => cookie.Name == ".AspNetCore.Cookies");
+        var state = await client.GetFromJsonAsync<JsonElement>($"{ui}/auth/isauthenticated");
+        Assert.Equal((true, "admin"), (state.GetProperty("isAuthenticated").GetBoolean(), state.GetProperty("username").GetString()));
     }
 
     public void Dispose()
