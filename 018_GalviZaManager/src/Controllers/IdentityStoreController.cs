@@ -9,6 +9,8 @@ namespace GalviZa.Manager.Controllers
 	/// Base controller that runs an identity store operation and maps the known store exceptions to
 	/// HTTP error replies; any exception type not caught here escapes to the caller.
 	/// </summary>
+	// A base class of internal controllers and MCP tools, not routed; [NonController] is inherited by them.
+	[NonController]
 	public class IdentityStoreController : ControllerBase
 	{
 		/// <summary>

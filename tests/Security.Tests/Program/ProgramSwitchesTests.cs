@@ -133,6 +133,15 @@ public class ProgramSwitchesTests : IDisposable
     }
 
     [Fact]
+    public async Task MigrationRunner_reports_an_unsupported_provider_as_a_failure()
+    {
+        var result = await new AdminUIMigrationRunner(ProgramDll, folder).RunAuditMigration("Oracle", "Data Source=x");
+
+        Assert.False(result.Successful);
+        Assert.Contains("Unsupported DbProvider: Oracle", result.ErrorMessage);
+    }
+
+    [Fact]
     public void Bootstrap_seeds_the_console_client()
     {
         Assert.Equal(0, Run("-migrate", "All").ExitCode);

@@ -84,8 +84,10 @@ public class CliProcessRunner : ICliProcessRunner
 
             consoleRunner.Run(configuration);
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            // Standard error is where the installer's migration runner reads a failure.
+            Console.Error.WriteLine(e.Message);
             Environment.ExitCode = 500;
         }
     }

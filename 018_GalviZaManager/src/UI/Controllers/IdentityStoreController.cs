@@ -15,6 +15,8 @@ namespace GalviZa.Manager.UI.Controllers
     /// <summary>
     /// Identity store controller.
     /// </summary>
+    // A base class of internal controllers and MCP tools, not routed; [NonController] is inherited by them.
+    [NonController]
     public class IdentityStoreController : ControllerBase
     {
         /// <summary>

@@ -99,11 +99,11 @@ public static class IdentityExpressExtensions
 
         // Internal controllers are scoped, so each request gets its own instance along with the
         // scoped stores and services they depend on.
-        services.AddScoped<IClientsInternalController, ClientsInternalController>();
+        services.AddInternalController<IClientsInternalController, ClientsInternalController>();
         services.AddScoped<IExportInternalController, ExportInternalController>();
-        services.AddScoped<IIdentityResourcesInternalController, IdentityResourcesInternalController>();
+        services.AddInternalController<IIdentityResourcesInternalController, IdentityResourcesInternalController>();
         services.AddScoped<IImportInternalController, ImportInternalController>();
-        services.AddScoped<IProtectedResourcesInternalController, ProtectedResourcesInternalController>();
+        services.AddInternalController<IProtectedResourcesInternalController, ProtectedResourcesInternalController>();
         services.AddScoped<IScopesInternalController, ScopesInternalController>();
         services.AddScoped<IServerSideSessionInternalController, ServerSideSessionInternalController>();
         services.AddScoped<IWsFedRelyingPartyInternalController, WsFedRelyingPartyInternalController>();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace GalviZa.Manager.Models
 {
@@ -7,6 +8,7 @@ namespace GalviZa.Manager.Models
     /// </summary>
     public class CreateIdentityResourceDto
     {
+        [Required(AllowEmptyStrings = false)]
         public string Name { get; set; }
         public string DisplayName { get; set; }
         public string Description { get; set; }

@@ -12,11 +12,14 @@ namespace Microsoft.Extensions.DependencyInjection
     /// </summary>
     public static class IdentityExpressExtensions
     {
-        /// <summary>Certificates uploaded as files or as base64 text (SAML and dynamic providers).</summary>
+        /// <summary>Certificates uploaded as files or as base64 text (SAML and dynamic providers); the models' validation.</summary>
         public static void AddCommonMvc(MvcOptions options)
         {
             options.InputFormatters.Insert(0, new X509CertificateInputFormatter());
             options.InputFormatters.Insert(0, new X509CertificateBase64InputFormatter());
+            // Only a model's own [Required] makes a field required: the models are written without
+            // nullable annotations, which the build's annotations context would read as required.
+            options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
         }
 
         /// <summary>camelCase names, nulls left out, and key/value collections as the console writes them.</summary>

@@ -2,6 +2,8 @@ using Cydetra.Enforcer.PEP;
 using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.UI.Controllers.Internal;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
@@ -35,5 +37,25 @@ internal static class InternalControllerServiceCollectionExtensions
         services.AddScoped<IUsersInternalController, UsersInternalController>();
         services.AddScoped<IAuditInternalController, AuditInternalController>();
         return services;
+    }
+
+    /// <summary>
+    /// Registers an internal controller that reads the request's model state: it is made in the
+    /// controller context of the UI controller's action that hands it the request (none outside an
+    /// MVC action, e.g. for the MCP tools).
+    /// </summary>
+    internal static IServiceCollection AddInternalController<TService, TController>(this IServiceCollection services)
+        where TService : class where TController : ControllerBase, TService
+    {
+        services.TryAddSingleton<IActionContextAccessor, ActionContextAccessor>();
+        return services.AddScoped<TService>(sp =>
+        {
+            var controller = ActivatorUtilities.CreateInstance<TController>(sp);
+            if (sp.GetRequiredService<IActionContextAccessor>().ActionContext is { } actionContext)
+            {
+                controller.ControllerContext = new ControllerContext(actionContext);
+            }
+            return controller;
+        });
     }
 }

@@ -35,6 +35,8 @@ namespace GalviZa.Manager.UI.Duende.MCP.Tools.Internal;
 /// BadRequest, Unauthorized, CreatedAtAction and Ok. Each operation checks permission before it
 /// validates input or touches the store, and records audit entries for successes and most failures.
 /// </summary>
+// Reached through its interface only, not routed (the MCP tools call it).
+[NonController]
 public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
 {
     private readonly IClientServiceFactory serviceFactory;

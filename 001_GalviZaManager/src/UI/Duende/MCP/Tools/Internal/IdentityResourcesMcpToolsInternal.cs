@@ -19,6 +19,8 @@ namespace GalviZa.Manager.UI.Duende.MCP.Tools.Internal;
 /// MCP tool entry points. Create, get and delete pass straight to the internal controller, while
 /// update merges only the supplied fields itself and audits each outcome.
 /// </summary>
+// Reached through its interface only, not routed (the MCP tools call it).
+[NonController]
 public class IdentityResourcesMcpToolsInternal : ControllerBase, IIdentityResourcesMcpToolsInternal
 {
     private IIdentityResourcesInternalController _internalController;

@@ -23,6 +23,8 @@ namespace GalviZa.Manager.UI.Duende.MCP.Tools.Internal;
 /// denial, a failed step or a success, and returns an MVC result rather than writing to the
 /// response itself.
 /// </summary>
+// Reached through its interface only, not routed (the MCP tools call it).
+[NonController]
 public class ProtectedResourcesMcpToolsInternal : ControllerBase, IProtectedResourcesMcpToolsInternal
     {
         
