@@ -20,6 +20,8 @@ namespace GalviZa.Manager.UI.Duende.MCP.Tools.Internal;
 /// controller (the scope is made and listed on that resource); update merges only the supplied
 /// fields; each other action checks permission and audits its outcome.
 /// </summary>
+// Reached through its interface only, not routed (the MCP tools call it).
+[NonController]
 public class ScopesMcpToolsInternal : ControllerBase, IScopesMcpToolsInternal
 {
     private IProtectedResourcesInternalController _protectedResourcesInternalController;
