@@ -2,7 +2,6 @@ using BootstrapperUI.Properties;
 using BootstrapperUI.View;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Stylet;
-using Stylet.Logging;
 using Stylet.Xaml;
 using System.Windows;
 

@@ -1,3 +1,4 @@
+using BootstrapperUI.Model;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using BootstrapperUI.Model;
 using BootstrapperUI.ViewModel;
 using Stylet;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using MigrationRunner.Helper;
 using Action = System.Action;
 using Math = System.Math;
 using ErrorEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs;
@@ -187,7 +186,13 @@ namespace BootstrapperUI.View
         /// view has been laid out.
         /// </summary>
         private int ValidateValue(int value) =>
-            Math.Min(Math.Max(0, value), Convert.ToInt32(View?.RenderSize.Width)); //clamps value between 0 and width of render box
+            Math.Min(Math.Max(0, value), ViewWidth()); //clamps value between 0 and width of render box
+
+        /// <summary>
+        /// Read on the view's own thread: engine callbacks (ApplyComplete makes the migrations screen,
+        /// which sets the progress) come on the engine's thread, where the view can't be read.
+        /// </summary>
+        private int ViewWidth() => View == null ? 0 : Convert.ToInt32(View.Dispatcher.Invoke(() => View.RenderSize.Width));
 
 
         private List<IInnerScreen> _previousScreens;
@@ -202,7 +207,7 @@ namespace BootstrapperUI.View
 
         private int ConvertPercentageToWidth(int percentage)
         {
-            var onePercentWidth = Convert.ToInt32(View?.RenderSize.Width) / 100;
+            var onePercentWidth = ViewWidth() / 100;
             var res = percentage * onePercentWidth;
             return res;
         }

@@ -4,7 +4,6 @@ using MigrationRunner;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Win32;
 using Stylet;
-using StyletIoC;
 
 namespace BootstrapperUI.ViewModel
 {
@@ -219,7 +218,7 @@ namespace BootstrapperUI.ViewModel
 
             // ProgramPath is concatenated without a separator, so it must already end in a
             // backslash; for example "C:\Prog\" gives "C:\Prog\Api\".
-            var runner = new AdminUIMigrationRunner("GalviZa.Manager.Api.dll", programPath + @"Api\");
+            var runner = new AdminUIMigrationRunner("GalviZa.Manager.UI.dll", programPath + @"Api\");
                 
             Dictionary<MigrationType, Func<System.Threading.Tasks.Task<MigrationResult>>> migrationActions = 
                 new Dictionary<MigrationType, Func<System.Threading.Tasks.Task<MigrationResult>>>();

@@ -252,8 +252,8 @@ namespace BootstrapperUI.ViewModel
 
             CheckedStorage = checker;
             
-            ((Parent as Conductor<IScreen>.StackNavigation)?.ActivateItem(
-                new DatabaseSchemaDetailsAdvancedViewModel(BootstrapperApplication, Bundle, CheckedStorage)));
+            (Parent as Conductor<IScreen>.StackNavigation)?.ActivateItem(
+                new DatabaseSchemaDetailsAdvancedViewModel(BootstrapperApplication, Bundle, CheckedStorage));
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace BootstrapperUI.ViewModel
         public Dictionary<MigrationType, Func<System.Threading.Tasks.Task<MigrationResult>>>
             GrabRunnerActions()
         {
-            var runner = new AdminUIMigrationRunner("GalviZa.Manager.Api.dll", installDir + @"Api\");
+            var runner = new AdminUIMigrationRunner("GalviZa.Manager.UI.dll", installDir + @"Api\");
 
             
             Dictionary<MigrationType, Func<System.Threading.Tasks.Task<MigrationResult>>> migrationActions =
