@@ -1,8 +1,8 @@
 namespace Cydetra.CustomIdentity.Models;
 
 /// <summary>
-/// The fields of a role that a search fills. The Role* names are the same fields under the names
-/// that some callers use.
+/// The fields of a role that a search fills. The Role* names and Users are the same fields under
+/// the names that some callers use.
 /// </summary>
 public enum RoleFields
 {
@@ -16,5 +16,6 @@ public enum RoleFields
     RoleId = Id,
     RoleName = Name,
     NormalizedRoleName = NormalizedName,
-    RoleDescription = Description
+    RoleDescription = Description,
+    Users = RoleUsersFields
 }

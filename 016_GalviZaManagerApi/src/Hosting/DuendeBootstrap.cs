@@ -9,8 +9,11 @@ using Microsoft.Extensions.Logging;
 namespace GalviZa.Manager.Api.Hosting
 {
     /// <summary>
-    /// Duende counterpart of the IdentityServer bootstrap. It seeds the identity and Duende
-    /// configuration databases inside one pair of transactions, so both succeed or both roll back.
+    /// Duende counterpart of the IdentityServer bootstrap. It seeds the Duende configuration database
+    /// inside one transaction; the identity store's part (claim types, administrator role, bootstrap
+    /// user) is committed by the stores' own units of work, as in IdentityServerBootstrap. Those share
+    /// the scope's identity connection, so no identity transaction is held open here: the stores'
+    /// saves would be nested in it, which the providers refuse.
     /// </summary>
     public class DuendeBootstrap : IDisposable, IBootstrap
     {
@@ -19,7 +22,6 @@ namespace GalviZa.Manager.Api.Hosting
         private readonly ILogger<DuendeBootstrap> logger;
 
         private readonly IDbContextTransaction allConfigurationTransaction;
-        private readonly IDbContextTransaction identityTransaction;
         private readonly IAdminUiBootstrap adminUIBootstrap;
         private readonly IOpenIdConnectBootstrap openIdConnectBootstrap;
 
@@ -41,10 +43,9 @@ namespace GalviZa.Manager.Api.Hosting
             adminUIBootstrap = adminUiBootstrapFactory.Create;
             openIdConnectBootstrap = openIdConnectBootstrapFactory.Create;
 
-            // Transactions are opened at construction so they cover every change the steps make
-            // later in Initialize.
+            // The transaction is opened at construction so it covers every configuration change the
+            // steps make later in Initialize.
             allConfigurationTransaction = this.allConfigurationDbContext.Database.BeginTransaction();
-            identityTransaction = this.identityContext.Database.BeginTransaction();
         }
 
         public async Task Initialize()
@@ -58,24 +59,21 @@ namespace GalviZa.Manager.Api.Hosting
                 // Admin UI
                 await adminUIBootstrap.Initialize();
 
-                // The steps only stage changes. Nothing is written until SaveChanges runs inside
-                // the open transactions.
+                // The steps only stage configuration changes. Nothing of them is written until
+                // SaveChanges runs inside the open transaction.
                 try
                 {
                     identityContext.SaveChanges();
                     allConfigurationDbContext.SaveChanges();
 
-                    // Commits happen only after both saves succeed, so a failure on either context
-                    // leaves both databases untouched.
-                    identityTransaction.Commit();
+                    // The commit happens only after both saves succeed.
                     allConfigurationTransaction.Commit();
                 }
                 catch (Exception e)
                 {
                     logger.LogError("Bootstrap Failed - Rolling Back");
-                    // Both transactions are rolled back, then the exception is rethrown so the
-                    // caller sees the original failure.
-                    identityTransaction.Rollback();
+                    // The transaction is rolled back, then the exception is rethrown so the caller
+                    // sees the original failure.
                     allConfigurationTransaction.Rollback();
                     logger.LogError(e.Message);
                     throw;
@@ -84,11 +82,10 @@ namespace GalviZa.Manager.Api.Hosting
         }
 
         /// <summary>
-        /// Transactions are disposed before the contexts that own their connections.
+        /// The transaction is disposed before the contexts.
         /// </summary>
         public void Dispose()
         {
-            identityTransaction.Dispose();
             allConfigurationTransaction.Dispose();
             identityContext.Dispose();
             allConfigurationDbContext.Dispose();

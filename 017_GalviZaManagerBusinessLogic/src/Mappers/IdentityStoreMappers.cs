@@ -561,6 +561,8 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
                     return SSOClaimValueType.string_type;
                 case GalviZaClaimValueType.boolean_type:
                     return SSOClaimValueType.boolean_type;
+                case GalviZaClaimValueType.DateTime:
+                    return SSOClaimValueType.DateTime;
                 default:
                     throw new ClaimValueTypeMisMatchException();
             }
@@ -581,6 +583,8 @@ namespace GalviZa.Manager.BusinessLogic.Mappers
                     return GalviZaClaimValueType.string_type;
                 case SSOClaimValueType.boolean_type:
                     return GalviZaClaimValueType.boolean_type;
+                case SSOClaimValueType.DateTime:
+                    return GalviZaClaimValueType.DateTime;
                 default:
                     throw new ClaimValueTypeMisMatchException();
             }

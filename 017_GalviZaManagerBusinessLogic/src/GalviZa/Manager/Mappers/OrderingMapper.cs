@@ -9,9 +9,10 @@ using ValidationException = GalviZa.Manager.BusinessLogic.Entities.Exceptions.Va
 namespace GalviZa.Manager.Mappers
 {
     /// <summary>
-    /// Reads the sort and field names of the list queries ("name asc", "name desc", "description").
-    /// A name is matched, ignoring case, against the member's display name or the member itself,
-    /// with "asc"/"desc" standing for Ascending/Descending; anything else is a ValidationException.
+    /// Reads the sort and field names of the list queries ("name asc", "name desc", "description",
+    /// or "name" and "-name" as the MCP role tool sends them). A name is matched, ignoring case,
+    /// against the member's display name or the member itself, with "asc"/"desc" standing for
+    /// Ascending/Descending and a leading "-" for "desc"; anything else is a ValidationException.
     /// </summary>
     public static class OrderingMapper
     {
@@ -24,6 +25,11 @@ namespace GalviZa.Manager.Mappers
         private static T Parse<T>(string value) where T : struct, Enum
         {
             var text = value?.Trim() ?? string.Empty;
+            if (text.StartsWith('-'))
+            {
+                text = text[1..] + " desc";
+            }
+
             var byDisplayName = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static)
                 .FirstOrDefault(f => string.Equals(f.GetCustomAttribute<DisplayAttribute>()?.Name, text, StringComparison.OrdinalIgnoreCase));
             if (byDisplayName != null)

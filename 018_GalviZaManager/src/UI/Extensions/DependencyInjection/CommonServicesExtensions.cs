@@ -126,6 +126,7 @@ public static class CommonServicesExtensions
             services.AddScoped<IIdentityUnitOfWorkFactory, IdentityUnitOfWorkFactory>();
             services.AddScoped<IUserQueryFactory, LegacyUserQueryFactory>();
             services.AddScoped<IUserManagerFactory, GalviZaUserManagerFactory>();
+            services.AddScoped<IGalviZaUserValidator<GalviZa.Identity.GalviZaUser>, GalviZaUserValidator<GalviZa.Identity.GalviZaUser>>();
             services.AddScoped<IRoleManagerFactory, GalviZaRoleManagerFactory>();
         }
         else

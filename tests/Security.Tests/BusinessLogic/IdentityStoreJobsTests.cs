@@ -1,0 +1,95 @@
+using Cydetra.CustomIdentity.Interfaces;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.Models;
+using GalviZa.Manager.UI.Controllers.Internal;
+using GalviZa.Manager.UI.MCP.Tools.Internal;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
+using Security.Tests.Program;
+using Xunit;
+
+namespace Security.Tests.BusinessLogic;
+
+/// <summary>
+/// Roles, claim types and users' claims through the program's internal controllers and MCP tools, on
+/// one started program (its bootstrap has run: the standard claim types and the administrator role).
+/// </summary>
+public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFixture<IdentityStoreJobsTests.Host>
+{
+    public sealed class Host : IAsyncLifetime
+    {
+        public ProgramHost Program { get; private set; } = null!;
+        public async Task InitializeAsync() => Program = await ProgramHost.StartAsync();
+        public async Task DisposeAsync() => await Program.DisposeAsync();
+    }
+
+    private static T Value<T>(IActionResult result) => Assert.IsType<T>(Assert.IsAssignableFrom<ObjectResult>(result).Value);
+
+    private static async Task<string> CreateUser(IServiceProvider services, string username)
+    {
+        var created = await services.GetRequiredService<IUsersInternalController>().Create(new CreateUserDto { Username = username, Email = username + "@example.com", Password = "Passw0rd!" });
+        return Value<UserDto>(created).Subject;
+    }
+
+    [Fact]
+    public async Task Roles_are_created_given_users_and_listed_by_name_as_the_mcp_tool_asks()
+    {
+        await using var scope = host.Program.Scope();
+        var roles = scope.ServiceProvider.GetRequiredService<IRolesInternalController>();
+        await roles.Create(new CreateRoleDto { Name = "Zeta Team", Description = "z" });
+        var created = Assert.IsType<CreatedAtActionResult>(await roles.Create(new CreateRoleDto { Name = "Alpha Team", Description = "a" }));
+        var subject = await CreateUser(scope.ServiceProvider, "carol");
+        Assert.IsType<OkResult>(await roles.AddUsers((string)created.RouteValues!["id"]!, [new UserDto { Subject = subject }]));
+
+        var tool = scope.ServiceProvider.GetRequiredService<IRolesMcpToolInternal>();
+        var ascending = Value<List<RoleDto>>(await tool.GetRoles(includeUsers: true)).Select(x => x.Name).ToList();
+        Assert.Equal(["AdminUI Administrator", "Alpha Team", "Zeta Team"], ascending);
+        var descending = Value<List<RoleDto>>(await tool.GetRoles(sortDescending: true)).Select(x => x.Name);
+        Assert.Equal(ascending.AsEnumerable().Reverse(), descending);
+        var members = await roles.GetUsersByRole((string)created.RouteValues["id"]!);
+        Assert.Equal("carol", Assert.Single(Value<GalviZa.Manager.BusinessLogic.Shared.Models.PagedResult<UserLightWeightDto>>(members).Results).Username);
+    }
+
+    [Fact]
+    public async Task Claim_types_keep_the_value_type_they_are_created_with()
+    {
+        await using var scope = host.Program.Scope();
+        var claimTypes = scope.ServiceProvider.GetRequiredService<IClaimTypesInternalController>();
+        await claimTypes.Create(new CreateClaimTypeDto { Name = "shoe_size", DisplayName = "Shoe size", ValueType = "Int", UserEditable = true });
+
+        var all = Value<List<ClaimTypeDto>>(await claimTypes.Get()).ToDictionary(x => x.Name, x => x.ValueType);
+        Assert.Equal(("Int", "Boolean", "DateTime", "String"), (all["shoe_size"], all["email_verified"], all["birthdate"], all["email"]));
+    }
+
+    [Fact]
+    public async Task Claims_of_seeded_and_custom_types_are_set_on_a_user_and_checked_against_their_type()
+    {
+        await using var scope = host.Program.Scope();
+        await scope.ServiceProvider.GetRequiredService<IClaimTypesInternalController>().Create(new CreateClaimTypeDto { Name = "employee_number", ValueType = "Int", UserEditable = true });
+        var users = scope.ServiceProvider.GetRequiredService<IUsersInternalController>();
+        var subject = await CreateUser(scope.ServiceProvider, "dave");
+
+        Assert.IsType<OkResult>(await users.AddClaim(subject, new ClaimDto("employee_number", "42")));
+        Assert.IsType<BadRequestObjectResult>(await users.AddClaim(subject, new ClaimDto("employee_number", "forty-two")));
+        // The console's user edit sends back the claims it read, email_verified (a seeded Boolean type) changed.
+        var edited = Value<UserDto>(await users.GetByIdentifier(subject));
+        edited.Claims.Single(x => x.Type == "email_verified").Value = "true";
+        Assert.IsType<OkObjectResult>(await users.Update(subject, edited));
+
+        var claims = Value<UserDto>(await users.GetByIdentifier(subject)).Claims.Select(x => (x.Type, x.Value));
+        Assert.Equal([("email_verified", "true"), ("employee_number", "42")], claims.Where(x => x.Type is "email_verified" or "employee_number").OrderBy(x => x.Type));
+    }
+
+    [Fact]
+    public async Task A_user_without_a_username_is_refused_and_not_stored()
+    {
+        await using var scope = host.Program.Scope();
+        var store = scope.ServiceProvider.GetRequiredService<ISSOStoreFactory>().CreateUserStore();
+        var before = await store.GetUsersCount();
+
+        var result = await scope.ServiceProvider.GetRequiredService<IUsersInternalController>().Create(new CreateUserDto { Username = "", Email = "nobody@example.com", Password = "Passw0rd!" });
+
+        Assert.IsType<BadRequestObjectResult>(result);
+        Assert.Equal(before, await store.GetUsersCount());
+    }
+}
