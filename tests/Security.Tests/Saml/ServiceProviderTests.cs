@@ -11,9 +11,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging.Abstractions;
-using Microsoft.Extensions.Options;
 using Xunit;
 using InvalidLicenseException = cydetra.tools.licensevalidator.License.InvalidLicenseException;
 
@@ -53,9 +51,7 @@ public class ServiceProviderTests
     {
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseTestServer();
-        builder.Services.AddSamlSpCoreRegistrations();
-        builder.Services.TryAddEnumerable(ServiceDescriptor.Singleton<IPostConfigureOptions<Saml2pAuthenticationOptions>, Saml2pAuthenticationPostConfigureOptions>());
-        builder.Services.AddAuthentication().AddRemoteScheme<Saml2pAuthenticationOptions, Saml2pAuthenticationHandler>("saml", "SAML", o =>
+        builder.Services.AddAuthentication().AddSaml2p("saml", "SAML", o =>
         {
             o.SignInScheme = "cookie";
             o.Licensee = "Security";
