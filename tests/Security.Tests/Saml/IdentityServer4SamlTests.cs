@@ -14,7 +14,9 @@ using is4::IdentityServer4.Hosting;
 using is4::IdentityServer4.Models;
 using is4::IdentityServer4.Services;
 using is4::IdentityServer4.Stores;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
@@ -73,6 +75,20 @@ public class IdentityServer4SamlTests
         Assert.Equal("alice", response.Descendants(saml + "NameID").Single().Value);
         Assert.Equal("alice@localhost", response.Descendants(saml + "Attribute").Single(x => (string)x.Attribute("Name") == "urn:oid:0.9.2342.19200300.100.1.3").Value);
         Assert.Contains(host.Sessions, x => x == SpEntityId);
+    }
+
+    [Fact]
+    public async Task The_plugin_middleware_refuses_SAML_requests_without_a_valid_licence()
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseTestServer();
+        new Host(new ClaimsPrincipal(), CreateCertificate("CN=idp.localhost")).Register(builder.Services.AddMemoryCache());
+        new Builder(builder.Services).AddSamlPlugin(o => (o.Licensee, o.LicenseKey) = ("Security", "not-a-licence")).AddInMemoryServiceProviders([]);
+        await using var app = builder.Build();
+        Microsoft.AspNetCore.Builder.IdentityServerSamlApplicationBuilderExtensions.UseIdentityServerSamlPlugin(app);
+        await app.StartAsync();
+
+        await Assert.ThrowsAsync<IdentityServer4.Saml.License.InvalidLicenseException>(() => app.GetTestClient().GetAsync("/saml/metadata"));
     }
 
     private static async Task<string> CreateSignedAuthnRequest(X509Certificate2 certificate)
