@@ -12,7 +12,9 @@ public enum SamlEndpointName
 {
     IdpLogin,
     IdpLogout,
-    IdpError
+    IdpError,
+    /// <summary>The identity provider's single logout endpoint ("{SamlEndpoint}/slo", with its front-channel "slo/callback").</summary>
+    SingleLogout
 }
 
 /// <summary>

@@ -45,9 +45,23 @@ public interface ISamlArtifactResolutionService
 }
 
 /// <summary>
+/// What the host registers for <see cref="ISamlArtifactResolutionService"/>: it has no members yet.
+/// </summary>
+public class SamlArtifactResolutionService : ISamlArtifactResolutionService
+{
+}
+
+/// <summary>
 /// Builds the front-channel sign-out URLs of a logout. The single logout endpoint is handed it;
 /// no caller uses a member of it yet.
 /// </summary>
 public interface ISamlSignOutUrlGenerationService
+{
+}
+
+/// <summary>
+/// What the host registers for <see cref="ISamlSignOutUrlGenerationService"/>: it has no members yet.
+/// </summary>
+public class SamlSignOutUrlGenerationService : ISamlSignOutUrlGenerationService
 {
 }

@@ -11,9 +11,15 @@ using Cydetra.Saml.Configuration;
 using Cydetra.Saml.DuendeIdentityServer.Configuration;
 using Cydetra.Saml.DuendeIdentityServer.DynamicProviders;
 using Cydetra.Saml.DuendeIdentityServer.DynamicProviders.Serializers;
+using Cydetra.Saml.DuendeIdentityServer.Endpoints;
 using Cydetra.Saml.DuendeIdentityServer.Services;
+using Cydetra.Saml.DuendeIdentityServer.Stores;
+using Cydetra.Saml.Extensions;
+using Cydetra.Saml.Generators;
 using Cydetra.Saml.Hosting;
+using Cydetra.Saml.Services;
 using Cydetra.Saml.Stores;
+using Cydetra.Saml.Validation;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
@@ -145,6 +151,7 @@ public static class IIdentityServerBuilderExtensions
             var registeredSamlEndpoints = resolver.GetServices<SamlEndpointMapping>();
             var samlHostOptions = resolver.GetService<IdentityServerOptions>() as IdentityServerOptions;
             ArgumentNullException.ThrowIfNull(samlHostOptions, nameof(samlHostOptions));
+            var samlIdpOptions = resolver.GetRequiredService<SamlIdpOptions>();
             // The login, logout and error URLs must all be set and must all differ from one
             // another, because a duplicate key makes the dictionary initializer throw.
             var endpointPathToNameMap = new Dictionary<string, SamlEndpointName>
@@ -152,10 +159,43 @@ public static class IIdentityServerBuilderExtensions
                 { samlHostOptions.UserInteraction!.ErrorUrl!, SamlEndpointName.IdpError },
                 { samlHostOptions.UserInteraction!.LoginUrl!, SamlEndpointName.IdpLogin },
                 { samlHostOptions.UserInteraction!.LogoutUrl!, SamlEndpointName.IdpLogout },
+                // where the logout notification service sends the front-channel callback too ("slo/callback")
+                { $"{samlIdpOptions.SamlEndpoint.EnsureTrailingSlash()}slo", SamlEndpointName.SingleLogout },
             };
             return new SamlEndpointRouter(endpointPathToNameMap, registeredSamlEndpoints, resolver.GetRequiredService<ILogger<SamlEndpointRouter>>());
         });
+        builder.AddSamlSingleLogoutEndpoint();
         return builder;
+    }
+
+    /// <summary>
+    /// Registers the plug-in's single logout endpoint for the router, and the services it is built
+    /// from; TryAdd keeps any the host registered before. The host registers SamlIdpOptions.
+    /// </summary>
+    private static void AddSamlSingleLogoutEndpoint(this IIdentityServerBuilder builder)
+    {
+        builder.Services.AddTransient<SamlSingleLogoutEndpoint>();
+        builder.Services.AddSingleton(new SamlEndpointMapping { Endpoint = SamlEndpointName.SingleLogout, Handler = typeof(SamlSingleLogoutEndpoint) });
+
+        builder.Services.AddSamlSpCoreRegistrations();
+        builder.Services.TryAddSingleton<SamlOptions>(services => services.GetRequiredService<SamlIdpOptions>());
+        builder.Services.TryAddSingleton(services => services.GetRequiredService<SamlIdpOptions>().CspOptions);
+        builder.Services.TryAddSingleton(services => services.GetRequiredService<SamlIdpOptions>().SigningOptions);
+        builder.Services.TryAddTransient<ISamlPathConfiguration, SamlPathConfiguration>();
+        builder.Services.TryAddTransient<ISamlKeyService, SamlKeyService>();
+        builder.Services.TryAddTransient<ISamlSigningCertificateStore, SamlSigningCertificateStore>();
+        builder.Services.TryAddTransient<ISamlClientStore, SamlClientStore>();
+        builder.Services.TryAddTransient<ISamlPersistedGrantStore, SamlPersistedGrantStore>();
+        builder.Services.TryAddTransient<ISamlPersistedGrantService, SamlPersistedGrantService>();
+        builder.Services.TryAddTransient<ISamlUserSessionService, SamlUserSessionService>();
+        builder.Services.TryAddTransient<ISamlIdentityServerLogoutMessageStore, SamlIdentityServerLogoutMessageStore>();
+        builder.Services.TryAddTransient<ISamlSloRequestGenerator, SamlSloRequestGenerator>();
+        builder.Services.TryAddTransient<ISamlIterativeSloService, SamlIterativeSloService>();
+        builder.Services.TryAddTransient<ISamlSingleLogoutRequestValidator, SamlSingleLogoutRequestValidator>();
+        builder.Services.TryAddTransient<ISamlSingleLogoutIdpResponseValidator, SamlSingleLogoutIdpResponseValidator>();
+        builder.Services.TryAddTransient<ISamlSingleLogoutResponseGenerator, SamlSingleLogoutResponseGenerator>();
+        builder.Services.TryAddTransient<ISamlSignOutUrlGenerationService, SamlSignOutUrlGenerationService>();
+        builder.Services.TryAddTransient<ISamlArtifactResolutionService, SamlArtifactResolutionService>();
     }
 
     /// <summary>
