@@ -1,9 +1,13 @@
 using Cydetra.CustomIdentity.Interfaces;
+using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.UI.Controllers.Internal;
+using GalviZa.Manager.UI.Extensions;
 using GalviZa.Manager.UI.MCP.Tools.Internal;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Security.Tests.Program;
 using Xunit;
@@ -12,7 +16,8 @@ namespace Security.Tests.BusinessLogic;
 
 /// <summary>
 /// Roles, claim types and users' claims through the program's internal controllers and MCP tools, on
-/// one started program (its bootstrap has run: the standard claim types and the administrator role).
+/// one started program (its bootstrap has run: the console's, MCP and webhook configuration, the standard claim
+/// types, the administrator role and the bootstrap user).
 /// </summary>
 public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFixture<IdentityStoreJobsTests.Host>
 {
@@ -29,6 +34,27 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
     {
         var created = await services.GetRequiredService<IUsersInternalController>().Create(new CreateUserDto { Username = username, Email = username + "@example.com", Password = "Passw0rd!" });
         return Value<UserDto>(created).Subject;
+    }
+
+    [Fact]
+    public async Task The_bootstrap_seeds_the_mcp_resource_the_webhook_client_and_the_administrator_once()
+    {
+        await using (var restart = host.Program.Scope())
+        {
+            await restart.ServiceProvider.GetRequiredService<IAdminUIConfiguration>().RunBootstrapperIfConfigured(restart.ServiceProvider);
+        }
+        await using var scope = host.Program.Scope();
+        var configuration = scope.ServiceProvider.GetRequiredService<DuendeAllConfigurationDbContext>();
+
+        var mcp = await configuration.ApiResources.Include(x => x.Scopes).SingleAsync(x => x.Name == "http://localhost/mcp");
+        Assert.Equal(8, mcp.Scopes.Count(x => x.Scope.StartsWith("admin_mcp_")));
+        Assert.Equal(1, await configuration.ApiScopes.CountAsync(x => x.Name == "admin_mcp_access"));
+        var clients = await configuration.Clients.Include(x => x.AllowedScopes).Where(x => x.ClientId.StartsWith("admin_ui")).ToListAsync();
+        Assert.Equal(["admin_ui", "admin_ui_webhooks"], clients.Select(x => x.ClientId).Order());
+        Assert.Equal("admin_ui_webhooks", Assert.Single(clients.Single(x => x.ClientId == "admin_ui_webhooks").AllowedScopes).Scope);
+        var administrator = Assert.Single(Value<List<RoleDto>>(await scope.ServiceProvider.GetRequiredService<IRolesMcpToolInternal>().GetRoles("AdminUI Administrator")));
+        var members = await scope.ServiceProvider.GetRequiredService<IRolesInternalController>().GetUsersByRole(administrator.Id);
+        Assert.Equal("info@admin-bootstrap.example", Assert.Single(Value<GalviZa.Manager.BusinessLogic.Shared.Models.PagedResult<UserLightWeightDto>>(members).Results).Username);
     }
 
     [Fact]

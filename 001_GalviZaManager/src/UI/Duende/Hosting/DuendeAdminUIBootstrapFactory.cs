@@ -4,7 +4,6 @@ using GalviZa.Manager.BusinessLogic.Logic.Bootstrap;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.Hosting;
 using Microsoft.AspNetCore.Identity;
-using Cydetra.CustomIdentity.Interfaces;
 
 
 namespace GalviZa.Manager.UI.Duende.Hosting;
@@ -34,11 +33,6 @@ public class DuendeAdminUIBootstrapFactory : IAdminUIBootstrapFactory
     /// tracked state and the same context lifetime.
     /// </summary>
     private readonly DuendeAllConfigurationDbContext allConfigurationDbContext;
-    /// <summary>
-    /// The identity store's stores, through which the bootstrap seeds the administrator role and the
-    /// bootstrap user.
-    /// </summary>
-    private readonly ISSOStoreFactory storeFactory;
 
     /// <summary>
     /// Initializes a new instance of <see cref="DuendeAdminUIBootstrapFactory"/>.
@@ -46,25 +40,22 @@ public class DuendeAdminUIBootstrapFactory : IAdminUIBootstrapFactory
     /// <param name="adminUiConfiguration">The Admin UI configuration provided by the hosting application.</param>
     /// <param name="normalizer">Lookup normalizer used for identity normalization.</param>
     /// <param name="allConfigurationDbContext">The configuration database context.</param>
-    /// <param name="storeFactory">The identity store's store factory.</param>
     /// <exception cref="ArgumentNullException">Thrown if any parameter is <c>null</c>.</exception>
     public DuendeAdminUIBootstrapFactory(
         IAdminUIConfiguration adminUiConfiguration,
         ILookupNormalizer normalizer,
-        DuendeAllConfigurationDbContext allConfigurationDbContext,
-        ISSOStoreFactory storeFactory)
+        DuendeAllConfigurationDbContext allConfigurationDbContext)
     {
         // Rejecting null here makes a missing registration fail when the factory is resolved,
         // rather than later when Create is read during startup.
         this.adminUiConfiguration = adminUiConfiguration ?? throw new ArgumentNullException(nameof(adminUiConfiguration));
         this.normalizer = normalizer ?? throw new ArgumentNullException(nameof(normalizer));
         this.allConfigurationDbContext = allConfigurationDbContext ?? throw new ArgumentNullException(nameof(allConfigurationDbContext));
-        this.storeFactory = storeFactory ?? throw new ArgumentNullException(nameof(storeFactory));
     }
 
     /// <summary>
     /// Create a new <see cref="IAdminUiBootstrap"/> instance.
     /// </summary>
-    /// <returns>A <see cref="DuendeAdminUiBootstrap"/> instance (017's, the fullest copy: it also seeds the administrator role and the bootstrap user) configured with the supplied database context, store factory, normalizer and admin configuration.</returns>
-    public IAdminUiBootstrap Create => new BusinessLogic.Logic.Bootstrap.IdentityServerDuende.DuendeAdminUiBootstrap(allConfigurationDbContext, storeFactory, normalizer, adminUiConfiguration);
+    /// <returns>A <see cref="DuendeAdminUiBootstrap"/> instance configured with the supplied database context, normalizer and admin configuration.</returns>
+    public IAdminUiBootstrap Create => new BusinessLogic.Bootstrap.IdentityServerDuende.DuendeAdminUiBootstrap(allConfigurationDbContext, normalizer, adminUiConfiguration);
 }
