@@ -1,7 +1,5 @@
 using System.Reflection;
-using System.Security.Claims;
 using GalviZa.Manager.Authorization;
-using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Services.AuditQueries;
 using GalviZa.Manager.BusinessLogic.Services.Auditing;
@@ -22,7 +20,7 @@ namespace Security.Tests.Program;
 /// The audit trail in the program built as its start builds it (ProgramHost): rows recorded by its
 /// internal controllers, read back by its query service, and the audit query written as CSV by its
 /// output formatters. Starter mode refuses audit queries, so the query runs behind that check, with
-/// the authorization handler that starter mode wraps.
+/// the authorization handlers as a licence leaves them.
 /// </summary>
 public class AuditTrailTests(AuditTrailTests.Host host) : IClassFixture<AuditTrailTests.Host>
 {
@@ -36,16 +34,15 @@ public class AuditTrailTests(AuditTrailTests.Host host) : IClassFixture<AuditTra
     }
 
     /// <summary>
-    /// The handler that the program's starter-mode decorator wraps (its permission checks), with the
-    /// scope's user given the console's API scope, as the authority's access tokens carry it.
+    /// The program's handlers as a licence leaves them: the authentication and scope checks over the
+    /// permission checks, without the starter-mode decorator that stands between them.
     /// </summary>
     internal static IAuthorizationHandler BehindStarterMode(IServiceProvider services)
     {
-        var scope = services.GetRequiredService<IAdminUIConfiguration>().AdminUICustomScopeName;
-        ((ClaimsIdentity)services.GetRequiredService<IHttpContextAccessor>().HttpContext!.User.Identity!).AddClaim(new Claim("scope", scope));
-        var starterMode = services.GetRequiredService<IAuthorizationHandler>();
-        return (IAuthorizationHandler)typeof(StarterModeAuthorizationHandler<DuendeClient>)
-            .GetField("component", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(starterMode)!;
+        const BindingFlags component = BindingFlags.Instance | BindingFlags.NonPublic;
+        var starterMode = typeof(AuthorizedAndCorrectScopesAuthorizationHandler).GetField("component", component)!.GetValue(services.GetRequiredService<IAuthorizationHandler>());
+        var permissions = typeof(StarterModeAuthorizationHandler<DuendeClient>).GetField("component", component)!.GetValue(starterMode)!;
+        return ActivatorUtilities.CreateInstance<AuthorizedAndCorrectScopesAuthorizationHandler>(services, permissions);
     }
 
     /// <summary>An action's result as the program's MVC writes it: status, content type and body.</summary>

@@ -54,7 +54,7 @@ public sealed class ProgramHost : IAsyncDisposable
         return host;
     }
 
-    /// <summary>A request scope whose HttpContext (as the internal controllers read it) is signed in as the bootstrap's administrator.</summary>
+    /// <summary>A request scope whose HttpContext (as the internal controllers read it) is signed in as the bootstrap's administrator, with the admin scope a token or the cookie carries.</summary>
     public AsyncServiceScope Scope()
     {
         var scope = App.Services.CreateAsyncScope();
@@ -62,7 +62,7 @@ public sealed class ProgramHost : IAsyncDisposable
         accessor.HttpContext = new DefaultHttpContext
         {
             RequestServices = scope.ServiceProvider,
-            User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("sub", "test-admin"), new Claim("name", "Test Admin"), new Claim("role", "AdminUI Administrator") }, "Test", "name", "role"))
+            User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("sub", "test-admin"), new Claim("name", "Test Admin"), new Claim("role", "AdminUI Administrator"), new Claim("scope", "admin_api") }, "Test", "name", "role"))
         };
         return scope;
     }

@@ -10,8 +10,9 @@ namespace Security.Tests.Program;
 
 /// <summary>
 /// The started program (its app.Run path) with the sign-in authority stand-in, both as processes on
-/// this machine: the health check, and the UI configuration and licence info endpoints called with
-/// the authority's access token (no licence: starter mode); a browser's sign-in through the authority.
+/// this machine: the health check, the users, UI configuration and licence info endpoints refused
+/// without credentials and answered with the authority's access token (no licence: starter mode); a
+/// browser's sign-in through the authority.
 /// </summary>
 public class StartedProgramTests : IDisposable
 {
@@ -68,10 +69,13 @@ public class StartedProgramTests : IDisposable
     }
 
     [Fact]
-    public async Task Serves_the_health_check_and_answers_signed_in_calls_in_starter_mode()
+    public async Task Serves_the_health_check_and_answers_signed_in_calls_only_in_starter_mode()
     {
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         var (authority, ui) = await StartAsync(client);
+        var user = new { username = "anon1", email = "anon1@example.com", password = "Password123!" };
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync($"{ui}/users")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync($"{ui}/users", user)).StatusCode);
 
         var token = await client.PostAsync($"{authority}/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
         {
@@ -80,6 +84,9 @@ public class StartedProgramTests : IDisposable
         var accessToken = (await token.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("access_token").GetString();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
 
+        var users = await client.GetFromJsonAsync<JsonElement>($"{ui}/users");
+        Assert.Equal("info@admin-bootstrap.example", Assert.Single(users.GetProperty("results").EnumerateArray()).GetProperty("username").GetString());
+        Assert.Equal(HttpStatusCode.Created, (await client.PostAsJsonAsync($"{ui}/users", user)).StatusCode);
         var login = await client.GetAsync($"{ui}/auth/login");
         Assert.Equal($"{ui}/auth", login.Headers.Location?.ToString());
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{ui}/uiconfiguration")).StatusCode);
@@ -102,6 +109,7 @@ public class StartedProgramTests : IDisposable
         Assert.Contains(cookies.GetCookies(new Uri(ui)), cookie => cookie.Name == ".AspNetCore.Cookies");
         var state = await client.GetFromJsonAsync<JsonElement>($"{ui}/auth/isauthenticated");
         Assert.Equal((true, "admin"), (state.GetProperty("isAuthenticated").GetBoolean(), state.GetProperty("username").GetString()));
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"{ui}/users")).StatusCode);
     }
 
     public void Dispose()

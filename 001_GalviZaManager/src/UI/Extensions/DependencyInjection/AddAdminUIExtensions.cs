@@ -1,5 +1,6 @@
 using Cydetra.Enforcer.AspNetCore;
 using Cydetra.Enforcer.PDP;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.UI.IdentityServer.Builder;
 using GalviZa.Manager.UI.Duende.MCP;
@@ -59,6 +60,8 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection
 
             services.ConfigureCommonServices(adminUIConfiguration);
             services.ConfigurePlatformServices(adminUIConfiguration);
+            // Authentication and the admin scope are checked before starter mode and the permissions
+            services.Decorate<IAuthorizationHandler, AuthorizedAndCorrectScopesAuthorizationHandler>();
             // The Enforcer path (FeatureFlagOptions.EnableEnforcerAuthorization) decides with this policy
             services.AddPolicyEnforcementPoint()
                 .AddPolicyFile(Path.Combine(AppContext.BaseDirectory, "Authorization", "enforcer-policy.json"))

@@ -13,7 +13,7 @@ namespace GalviZa.Manager.UI.Extensions.DependencyInjection;
 /// Registers the permission checks and the internal controllers that the UI controllers of users,
 /// roles, claim types and audit hand their work to, and the clock that the licence info, clients and
 /// protected resources controllers take. It runs before ConfigurePlatformServices, whose starter mode
-/// decorator wraps the handler registered here.
+/// decorator wraps the permission handler registered here.
 /// </summary>
 internal static class InternalControllerServiceCollectionExtensions
 {
@@ -23,14 +23,11 @@ internal static class InternalControllerServiceCollectionExtensions
         services.TryAddSingleton(TimeProvider.System);
 
         // The feature flag picks the permission source, as the MCP tool filter does: Enforcer
-        // policy evaluation or the claims-to-permissions mapping. Authentication and the access
-        // token's scopes are checked before either.
-        services.AddScoped<IAuthorizationHandler>(sp => new AuthorizedAndCorrectScopesAuthorizationHandler(
-            sp.GetRequiredService<IHttpContextAccessor>(),
-            configuration.FeatureFlagOptions.EnableEnforcerAuthorization
-                ? new EnforcerAuthorizationHandler(sp.GetRequiredService<IPolicyEnforcementPoint>())
-                : ActivatorUtilities.CreateInstance<ClaimAuthorizationHandler>(sp),
-            configuration));
+        // policy evaluation or the claims-to-permissions mapping. AddAdminUI wraps it, after the
+        // starter mode decorator, in the authentication and admin scope checks.
+        services.AddScoped<IAuthorizationHandler>(sp => configuration.FeatureFlagOptions.EnableEnforcerAuthorization
+            ? new EnforcerAuthorizationHandler(sp.GetRequiredService<IPolicyEnforcementPoint>())
+            : ActivatorUtilities.CreateInstance<ClaimAuthorizationHandler>(sp));
 
         services.AddScoped<IClaimTypesInternalController, GalviZa.Manager.Controllers.ClaimTypesController>();
         services.AddScoped<IRolesInternalController, RolesInternalController>();
