@@ -39,9 +39,9 @@ public class AuditTrailTests(AuditTrailTests.Host host) : IClassFixture<AuditTra
     /// </summary>
     internal static IAuthorizationHandler BehindStarterMode(IServiceProvider services)
     {
-        const BindingFlags component = BindingFlags.Instance | BindingFlags.NonPublic;
-        var starterMode = typeof(AuthorizedAndCorrectScopesAuthorizationHandler).GetField("component", component)!.GetValue(services.GetRequiredService<IAuthorizationHandler>());
-        var permissions = typeof(StarterModeAuthorizationHandler<DuendeClient>).GetField("component", component)!.GetValue(starterMode)!;
+        const BindingFlags privateField = BindingFlags.Instance | BindingFlags.NonPublic;
+        var starterMode = typeof(AuthorizedAndCorrectScopesAuthorizationHandler).GetField("component", privateField)!.GetValue(services.GetRequiredService<IAuthorizationHandler>());
+        var permissions = typeof(StarterModeAuthorizationHandler<DuendeClient>).GetField("component", privateField)!.GetValue(starterMode)!;
         return ActivatorUtilities.CreateInstance<AuthorizedAndCorrectScopesAuthorizationHandler>(services, permissions);
     }
 
