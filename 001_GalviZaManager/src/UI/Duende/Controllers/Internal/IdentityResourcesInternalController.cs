@@ -97,7 +97,7 @@ public class IdentityResourcesInternalController(
 
         // The delete permission is checked only after the lookup, so a refused delete is audited
         // with the stored resource's Id and Name. An unknown id never reaches this check.
-        result = await authorizationHandler.CanDelete(new DuendeIdentityResource());
+        result = await authorizationHandler.CanDelete(resource);
         if (!result.IsAuthorized)
         {
             audit.RecordUnauthorizedFailure("ActionDeleteIdentityResource", AuditableResourceType.IdentityResource, resource.Id, resource.Name);
