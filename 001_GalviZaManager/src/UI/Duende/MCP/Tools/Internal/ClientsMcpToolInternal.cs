@@ -598,10 +598,11 @@ public class ClientsMcpToolInternal : ControllerBase, IClientsMcpToolInternal
             RequireConsent = requireConsent,
             AllowedScopes = EnsureOpenIdScopeIncluded(allowedScopes, warnings),
         };
-        // Only these five types take redirect, logout, display and logo URLs. Legacy, Machine,
-        // Ciba and Device skip the block, so URLs passed with them are not stored and no callback
-        // URL is required.
+        // Only these six types take redirect, logout, display and logo URLs. Machine, Ciba and
+        // Device skip the block, so URLs passed with them are not stored and no callback URL is
+        // required.
         if (clientType == GenericClientType.ServerSide ||
+            clientType == GenericClientType.LegacyClientSide ||
             clientType == GenericClientType.Native ||
             clientType == GenericClientType.BrowserBased ||
             clientType == GenericClientType.ServerSidePKCE ||
