@@ -92,9 +92,9 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
                 var auditDescription = this.auditDescriptionService.BuildUpdateDifferencesDescription(clientAudit.ExistingResource.Client.ToDto(), clientAudit.ImportedResource.Client.ToDto());
                 if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.Saml)
                 {
-                    // For the SAML service provider, the argument order is reversed: imported
-                    // first, existing second.
-                    var samlDifferences = this.auditDescriptionService.BuildUpdateDifferencesDescription(clientAudit.ImportedResource.ServiceProvider, clientAudit.ExistingResource.ServiceProvider);
+                    // The SAML service providers are mapped before comparison, with the existing
+                    // one first and the imported one second.
+                    var samlDifferences = this.auditDescriptionService.BuildUpdateDifferencesDescription(this.serviceProviderMapper.Map(clientAudit.ExistingResource.ServiceProvider), this.serviceProviderMapper.Map(clientAudit.ImportedResource.ServiceProvider));
                     if (samlDifferences != string.Empty)
                     {
                         // Protocol-specific differences are joined to the client differences with
