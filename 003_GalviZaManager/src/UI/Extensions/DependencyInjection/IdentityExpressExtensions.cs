@@ -209,7 +209,7 @@ public static class IdentityExpressExtensions
         services.AddDbContext<PersistedGrantDbContext>(operationalBuilder);
         services.AddDbContext<CydetraDynamicAuthDbContext>(storeOptionBuilder);
 
-        services.AddSingleton<IDbContextWrapper>(x => new DbContextWrapper(x.GetService<DuendeAllConfigurationDbContext>()));
+        services.AddScoped<IDbContextWrapper>(x => new DbContextWrapper(x.GetService<DuendeAllConfigurationDbContext>()));
 
         services.AddDbContext<DuendeExtendedConfigurationDbContext>(storeOptionBuilder);
         services.AddScoped<IAdminUIConfigurationRepository, AdminUIConfigurationRepository<DuendeExtendedConfigurationDbContext>>();
