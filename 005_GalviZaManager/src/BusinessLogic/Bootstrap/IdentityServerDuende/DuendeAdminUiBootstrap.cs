@@ -110,25 +110,33 @@ public class DuendeAdminUiBootstrap : BaseConfigurationBootstrap, IAdminUiBootst
     }
     private void CheckForWebhookScopeAndResource()
     {
-        // This checks only for an API resource that carries the webhook scope. If just the
-        // resource is missing and the scope row exists, the scope is added a second time.
+        // This checks only for an API resource that carries the webhook scope. The scope row is
+        // added only if no scope with its name exists yet.
         if (!allConfigurationDbContext.ApiResources.Any(x => x.Scopes.Any(y => y.Scope == entityStore.UiWebHookScope.Name)))
         {
-            allConfigurationDbContext.ApiScopes.Add(entityStore.UiWebHookScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.UiWebHookScope.ToDuendeEntity());
             allConfigurationDbContext.ApiResources.Add(entityStore.UiWebhookResource.ToDuendeEntity());
             allConfigurationDbContext.ExtendedApiResources.Add(entityStore.UiWebhookResource.ToExtendedApiResource(normalizer));
+        }
+    }
+
+    private void AddApiScopeIfMissing(ApiScope apiScope)
+    {
+        if (!allConfigurationDbContext.ApiScopes.Any(x => x.Name == apiScope.Name))
+        {
+            allConfigurationDbContext.ApiScopes.Add(apiScope);
         }
     }
 
     private async Task CheckForAdminUiResourcesAndCorrectValues()
     {
         ApiScope? existingApiScopeAdminApi;
-        // The existing admin API scope is found by a resource that lists it. The read-only scope
-        // is only ever added together with it, never on its own.
+        // The existing admin API scope is found by a resource that lists it. Each scope row is
+        // added only if no scope with its name exists yet.
         if (!allConfigurationDbContext.ApiResources.Any(apiResource => apiResource.Scopes.Any(resourceScope => resourceScope.Scope == entityStore.AdminApiScope.Name)))
         {
-            allConfigurationDbContext.ApiScopes.Add(entityStore.AdminApiScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.AdminApiScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
             allConfigurationDbContext.ApiResources.Add(entityStore.AdminApiResource.ToDuendeEntity());
             allConfigurationDbContext.ExtendedApiResources.Add(entityStore.AdminApiResource.ToExtendedApiResource(normalizer));
         }
@@ -161,20 +169,20 @@ public class DuendeAdminUiBootstrap : BaseConfigurationBootstrap, IAdminUiBootst
                 entityStore.AdminUiResource.ToExtendedIdentityResource(normalizer));
         }
 
-        // Only AccessMcpScope is checked here. If it exists, none of the other MCP scopes are
-        // added, even when some are missing.
+        // Each MCP scope is added when missing. The MCP resource is added when no resource lists
+        // AccessMcpScope.
+        //Add all MCP related app resources and scopes
+        AddApiScopeIfMissing(entityStore.AccessMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.UsersReadMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.UsersWriteMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.UsersDeleteMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.IdpReadMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.IdpWriteMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.IdpDeleteMcpScope.ToDuendeEntity());
+        AddApiScopeIfMissing(entityStore.AuditsMcpScope.ToDuendeEntity());
+
         if (!allConfigurationDbContext.ApiResources.Any(apiResource => apiResource.Scopes.Any(resourceScope => resourceScope.Scope == entityStore.AccessMcpScope.Name)))
         {
-            //Add all MCP related app resources and scopes
-            allConfigurationDbContext.ApiScopes.Add(entityStore.AccessMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.UsersReadMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.UsersWriteMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.UsersDeleteMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.IdpReadMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.IdpWriteMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.IdpDeleteMcpScope.ToDuendeEntity());
-            allConfigurationDbContext.ApiScopes.Add(entityStore.AuditsMcpScope.ToDuendeEntity());
-
             allConfigurationDbContext.ApiResources.Add(entityStore.AdminMcpResource.ToDuendeEntity());
             allConfigurationDbContext.ExtendedApiResources.Add(entityStore.AdminMcpResource.ToExtendedApiResource(normalizer));
         }
