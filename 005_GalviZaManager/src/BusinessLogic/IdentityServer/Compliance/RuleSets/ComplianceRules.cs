@@ -156,6 +156,7 @@ public static class ComplianceRules
         IsApplicable = context => ClientTypeGrouping.OidcPublic.Intersects(context.ClientTypeGrouping)
                                   && context.Client.AllowOfflineAccess,
         MeetsRequirement = context => context.Client.RefreshTokenUsage == TokenUsage.OneTimeOnly
+                                      || context.Client.RequireDPoP
     };
 
     /// <summary>
