@@ -88,6 +88,10 @@ public class DuendeApiResourceRepository(
         var existingExtendedResource = await context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == entity.Id) ?? throw new InvalidOperationException("existingExtendedResource");
 
         var existingResource = await context.ApiResources
+            .Include(x => x.Scopes)
+            .Include(x => x.Properties)
+            .Include(x => x.UserClaims)
+            .Include(x => x.Secrets)
             .FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName) ?? throw new InvalidOperationException("existingResource");
 
         existingResource.Name = entity.Name;
@@ -183,10 +187,11 @@ public class DuendeApiResourceRepository(
             .OrderBy(r => r.Name);
 
         var apiResources = await apiResourcesQuery.ToListAsync();
-        // Companion records are filtered by the same term so that the list stays small. They are
-        // still matched to resources by exact name below.
+        // Companion records are limited to the matched resources so that the list stays small. They
+        // are still matched to resources by exact name below.
+        var matchedNames = apiResources.Select(r => r.Name).ToList();
         var extendedApiResources = await context.ExtendedApiResources
-                                    .Where(ext => ext.NormalizedName.ToLower().Contains(toMatch) || ext.ApiResourceName.ToLower().Contains(toMatch))
+                                    .Where(ext => matchedNames.Contains(ext.ApiResourceName))
                                     .ToListAsync();
 
         // Loading children through the same context fills the navigation collections of the
@@ -343,6 +348,8 @@ public class DuendeApiResourceRepository(
         ArgumentNullException.ThrowIfNull(entity);
 
         var existingScope = await context.ApiScopes
+            .Include(x => x.Properties)
+            .Include(x => x.UserClaims)
             .FirstOrDefaultAsync(x => x.Name == entity.Name) ?? throw new InvalidOperationException("existingScope");
 
         existingScope.Name = entity.Name;
