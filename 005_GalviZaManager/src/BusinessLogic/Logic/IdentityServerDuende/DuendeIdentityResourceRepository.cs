@@ -173,7 +173,8 @@ public class DuendeIdentityResourceRepository : IIdentityResourceRepository
 			throw new InvalidOperationException(nameof(existingExtendedEntity));
 		}
 
-		var existingEntity = await context.IdentityResources.FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName);
+		var existingEntity = await context.IdentityResources.Include(x => x.UserClaims).Include(x => x.Properties)
+			.FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName);
 		if (existingEntity is null)
 		{
 			throw new InvalidOperationException(nameof(existingEntity));
