@@ -293,8 +293,11 @@ namespace Cydetra.Enforcer.AspNetCore.PIP
      var attribute = parameters[i].GetCustomAttribute<PolicyAttributeValueAttribute>();
      if (attribute != null)
      {
-      var value = context.ActionArguments.Single(kv => kv.Key == parameters[i].Name).Value;
-      AddItemAsPolicyAttribute(parameters[i].ParameterType, parameters[i].Name, value, attribute);
+      var value = context.ActionArguments.SingleOrDefault(kv => kv.Key == parameters[i].Name).Value;
+      if (value != null)
+      {
+       AddItemAsPolicyAttribute(parameters[i].ParameterType, parameters[i].Name, value, attribute);
+      }
      }
     }
    }
