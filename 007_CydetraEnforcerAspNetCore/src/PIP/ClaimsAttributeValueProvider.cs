@@ -59,14 +59,14 @@ namespace Cydetra.Enforcer.AspNetCore.PIP
    // built in.
    user = contextAccessor.HttpContext?.User;
 
-   sensitiveClaims.AddRange(options.Value.SensitiveClaims);
-   nonSensitiveClaims.AddRange(options.Value.NonSensitiveClaims);
+   sensitiveClaims.AddRange(options.Value.SensitiveClaims ?? Enumerable.Empty<string>());
+   nonSensitiveClaims.AddRange(options.Value.NonSensitiveClaims ?? Enumerable.Empty<string>());
 
    // These calls run after AddRange so an option can move a built-in claim from one list to the
    // other, or drop it as PII.
-   RemoveNonSensitiveNowMarkedAsSensitive(options.Value.SensitiveClaims);
-   RemoveSensitiveNowMarkedAsNonSensitive(options.Value.NonSensitiveClaims);
-   RemoveClaimsNowMarkedAsPII(options.Value.PIIClaims);
+   RemoveNonSensitiveNowMarkedAsSensitive(options.Value.SensitiveClaims ?? Enumerable.Empty<string>());
+   RemoveSensitiveNowMarkedAsNonSensitive(options.Value.NonSensitiveClaims ?? Enumerable.Empty<string>());
+   RemoveClaimsNowMarkedAsPII(options.Value.PIIClaims ?? Enumerable.Empty<string>());
   }
 
   protected override ValueTask<AttributeValueResult<T>> GetSupportedValue<T>(PolicyAttribute attribute, IAttributeResolver attributeResolver, IEnforcerLogger evaluationLogger, CancellationToken ct)
