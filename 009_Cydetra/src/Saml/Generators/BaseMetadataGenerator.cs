@@ -36,7 +36,7 @@ public abstract class BaseMetadataGenerator
 
         if (cert != null)
         {
-            entityDescriptor.SigningCredentials = new X509SigningCredentials(cert);
+            entityDescriptor.SigningCredentials = new Cydetra.IdentityModel.Tokens.X509SigningCredentials(cert);
         }
 
         if (!string.IsNullOrWhiteSpace(metadataOptions.Version))
