@@ -109,8 +109,8 @@ public class SamlArtifactResponse : SamlResponse
             SamlMessageType = embeddedSamlMessage.Name.LocalName;
         }
 
-        // Status is looked up directly under the envelope element, not under ArtifactResponse.
-        var status = xml.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
+        // Status is looked up directly under the ArtifactResponse element.
+        var status = artifactResponse.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
         var statusValue = status?.Attribute("Value")?.Value;
         if (!string.IsNullOrWhiteSpace(statusValue))
         {
