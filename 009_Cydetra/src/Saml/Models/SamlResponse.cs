@@ -111,7 +111,8 @@ public class SamlResponse : SamlMessage
             Issuer = new EntityId(issuer);
         }
 
-        var statusCode = xml.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
+        var status = xml.Element(SamlConstants.NameSpaces.Protocol + "Status");
+        var statusCode = status?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
 
         string statusCodeValue = statusCode?.Attribute("Value")?.Value;
 
@@ -121,8 +122,8 @@ public class SamlResponse : SamlMessage
         {
             Status = new SamlResponseStatus(statusCodeValue)
             {
-                Message = statusCode.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
-                Detail  = statusCode.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
+                Message = status.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
+                Detail  = status.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
             };
         }
 
@@ -183,21 +184,20 @@ public class SamlResponse : SamlMessage
         if (Status != null)
         {
             XElement status = new XElement(SamlConstants.NameSpaces.Protocol + "Status");
-            // StatusMessage and StatusDetail are written inside StatusCode, which mirrors where
-            // ParseXml reads them.
+            // StatusMessage and StatusDetail are written inside Status, after StatusCode.
             XElement statusCode = new XElement(SamlConstants.NameSpaces.Protocol + "StatusCode", new XAttribute("Value", Status.Code));
 
             if (!string.IsNullOrWhiteSpace(Status.Message))
             {
-                statusCode.Add(new XElement(SamlConstants.NameSpaces.Protocol + "StatusMessage", Status.Message));
+                status.Add(new XElement(SamlConstants.NameSpaces.Protocol + "StatusMessage", Status.Message));
             }
 
             if (!string.IsNullOrWhiteSpace(Status.Detail))
             {
-                statusCode.Add(new XElement(SamlConstants.NameSpaces.Protocol + "StatusDetail", Status.Detail));
+                status.Add(new XElement(SamlConstants.NameSpaces.Protocol + "StatusDetail", Status.Detail));
             }
 
-            status.Add(statusCode);
+            status.AddFirst(statusCode);
 
             xml.Add(status);
         }
