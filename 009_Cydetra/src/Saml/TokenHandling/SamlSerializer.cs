@@ -106,7 +106,10 @@ namespace Cydetra.Saml.TokenHandling
                                       _ => throw new ArgumentOutOfRangeException()
                                   });
 
-                    var authnContext = new Saml2AuthenticationContext(declRef);
+                    // The declaration is kept as the declaration reference, which gives no
+                    // class-reference claim; a relative one, which that property cannot hold, is
+                    // left out.
+                    var authnContext = new Saml2AuthenticationContext { DeclarationReference = declRef.IsAbsoluteUri ? declRef : null };
 
                     while (reader.IsStartElement("AuthenticatingAuthority", "urn:oasis:names:tc:SAML:2.0:assertion"))
                     {
