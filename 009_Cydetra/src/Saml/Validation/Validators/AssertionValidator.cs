@@ -183,7 +183,7 @@ namespace Cydetra.Saml.Validation.Validators
                 Saml2AuthenticationStatement? loginStatement = response.Assertion.Statements
                                                                        .OfType<Saml2AuthenticationStatement>()
                                                                        .FirstOrDefault();
-                if (loginStatement != null)
+                if (loginStatement?.SessionIndex != null)
                 {
                     response.Identity.AddClaim(new Claim(this.options.IdPSessionIndexClaimType, loginStatement.SessionIndex!));
                 }
