@@ -79,9 +79,9 @@ namespace Cydetra.Saml.Validation.Validators
                 || validationContext.SamlMessage.Destination != null
             )
             {
-                // If Destination is required but null, this dereference throws instead of adding a
-                // validation error.
-                var sentToUrlString = validationContext.SamlMessage.Destination.OriginalString;
+                // If Destination is required but null, the comparison below fails and a validation
+                // error is added.
+                var sentToUrlString = validationContext.SamlMessage.Destination?.OriginalString;
 
                 // Absolute URL comparison as per SAML Spec:
                 // The Destination attribute MUST contain a URI reference.  It is OPTIONAL in all SAML protocol message
