@@ -49,8 +49,8 @@ internal class AdminUIConfiguration : AdminUIConfigurationShared
         // dictionary rather than null.
         WebhookOptions = new WebhookOptions
         {
-            ClientId = settings.WebhookOptions.ClientId,
-            ClientSecret = settings.WebhookOptions.ClientSecret,
+            ClientId = settings.WebhookOptions?.ClientId,
+            ClientSecret = settings.WebhookOptions?.ClientSecret,
             Webhooks = new Dictionary<WebhookNames, WebhookValueOptions>()
         };
         if (settings.WebhookOptions?.Webhooks != null)
