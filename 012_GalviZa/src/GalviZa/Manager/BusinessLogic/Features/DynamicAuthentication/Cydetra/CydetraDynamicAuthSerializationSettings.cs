@@ -58,7 +58,7 @@ public static class CydetraDynamicAuthSerializationSettings
     /// </summary>
     public static TObject? DeserializeObject<TObject>(string? json)
     {
-        if (json == null)
+        if (string.IsNullOrEmpty(json))
         {
             return default;
         }
