@@ -166,7 +166,7 @@ public class DuendeIdentityResourceRepository : IIdentityResourceRepository
             throw new InvalidOperationException("existingExtendedEntity");
         }
         // Looked up by the old name held on the extended row, before the rename below.
-        var existingEntity = await context.IdentityResources.FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName );
+        var existingEntity = await context.IdentityResources.Include(x => x.UserClaims).Include(x => x.Properties).FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName );
         if (existingEntity == null)
         {
             throw new InvalidOperationException("existingEntity");
