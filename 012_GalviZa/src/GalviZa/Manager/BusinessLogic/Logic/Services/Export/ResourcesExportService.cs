@@ -19,7 +19,7 @@ public class ResourcesExportService : IResourcesExportService
 	/// Returns all resources.
 	/// </summary>
 	/// <returns>Both identity resources and protected (Api) resources.</returns>
-	public async Task<(IEnumerable<ImportExportIdentityResource> IdentityResources, IEnumerable<ImportExportProtectedResource> ProtectedResources)> GetAllResources()
+	public async Task<(IEnumerable<ImportExportIdentityResource> identityResources, IEnumerable<ImportExportProtectedResource> protectedResources)> GetAllResources()
 	{
 		var identityResources = await identityResourceExportService.GetIdentityResources();
 		var protectedResources = await protectedResourceExportService.GetProtectedResources();
@@ -31,7 +31,7 @@ public class ResourcesExportService : IResourcesExportService
 	/// </summary>
 	/// <param name="scopes">List of scopes to filter resources by.</param>
 	/// <returns>Both identity resources and protected (Api) resources, filtered by scope.</returns>
-	public async Task<(IEnumerable<ImportExportIdentityResource> IdentityResources, IEnumerable<ImportExportProtectedResource> ProtectedResources)> GetResources(IEnumerable<string> scopes)
+	public async Task<(IEnumerable<ImportExportIdentityResource> identityResources, IEnumerable<ImportExportProtectedResource> protectedResources)> GetResources(IEnumerable<string> scopes)
 	{
 		// A null scope list throws, while an empty one returns two empty lists without touching
 		// the stores.
