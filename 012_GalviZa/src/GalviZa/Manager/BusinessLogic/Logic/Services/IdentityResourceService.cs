@@ -162,9 +162,9 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
                 return IdentityResult.Failed(new IdentityError() { Description = "Resource with Id " + resource.Id + " does not exist" });
             }
 
-            // The flag is read from the incoming resource, not the stored one, so the refusal
-            // depends on what the caller sends.
-            if (resource.NonEditable)
+            // The flag is read from the stored resource, so the refusal does not depend on what
+            // the caller sends.
+            if (existingResource.NonEditable)
             {
                 return IdentityResult.Failed(new IdentityError() { Description = "Cannot update reserved resource" });
 
