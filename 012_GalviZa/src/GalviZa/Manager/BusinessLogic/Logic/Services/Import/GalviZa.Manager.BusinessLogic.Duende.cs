@@ -119,7 +119,7 @@ public class ImportBatchCreator : IImportBatchCreator
     Entities.Client foundClient = await uow.ClientRepository.GetByClientId(importClient.ClientId);
     // An existing client is updated in place only when existing secrets are to be kept. In every
     // other case it is deleted and re-added.
-    if (foundClient != null && importClientConfiguration.UseExistingSecrets)
+    if (foundClient != null && importClientConfiguration?.UseExistingSecrets == true)
     {
       // Update is reported only on this path. A client that existed but was deleted and re-added
       // below is still reported as Create.
@@ -134,7 +134,7 @@ public class ImportBatchCreator : IImportBatchCreator
         await uow.ClientRepository.Delete(foundClient.ClientId);
       // Configured plain-text secrets replace the imported secrets only when at least one is
       // supplied. An empty list keeps the mapped secrets.
-      if (importClientConfiguration.Secrets != null && importClientConfiguration.Secrets.Any<PlainTextSecret>())
+      if (importClientConfiguration?.Secrets != null && importClientConfiguration.Secrets.Any<PlainTextSecret>())
         client.ClientSecrets = importClientConfiguration.Secrets.Select<PlainTextSecret, Entities.Services.Secret>((Func<PlainTextSecret, Entities.Services.Secret>) (secret => secret.ToImportServiceSecret())).ToList<Entities.Services.Secret>();
       await uow.ClientRepository.Add(client);
     }
@@ -164,14 +164,14 @@ public class ImportBatchCreator : IImportBatchCreator
         ServiceProvider serviceProvider = mapper.MapExportServiceProvider(importClient).ToEntity();
         // Existing certificates can only be reused when an earlier service provider was found.
         // Otherwise the configured certificates, if any, are used.
-        if (importClientConfiguration.UseExistingCertificates && foundServiceProvider != null)
+        if (importClientConfiguration?.UseExistingCertificates == true && foundServiceProvider != null)
         {
           serviceProvider.EncryptionCertificate = unknownEncryptionCertificate;
           // The certificates are copied into new rows that point at the new service provider, so
           // they are not tied to the deleted entity.
           serviceProvider.SigningCertificates = this.CloneSigningCertificates(signingCertificate, serviceProvider);
         }
-        else if (importClientConfiguration.Certificates != null)
+        else if (importClientConfiguration?.Certificates != null)
         {
           if (importClientConfiguration.Certificates.EncryptionCertificate != null)
             serviceProvider.EncryptionCertificate = importClientConfiguration.Certificates.EncryptionCertificate;
@@ -273,7 +273,7 @@ public class ImportBatchCreator : IImportBatchCreator
     ImportAction protectedResourceImportAction = ImportAction.Create;
     Entities.Services.ApiResource protectedResource = this.mapper.MapExportProtectedResource(importProtectedResource);
     // Configured secrets override the mapped API secrets only when at least one is given.
-    if (protectedResourceConfiguration.Secrets != null && protectedResourceConfiguration.Secrets.Any<PlainTextSecret>())
+    if (protectedResourceConfiguration?.Secrets != null && protectedResourceConfiguration.Secrets.Any<PlainTextSecret>())
       protectedResource.ApiSecrets = (ICollection<Entities.Services.Secret>) protectedResourceConfiguration.Secrets.Select<PlainTextSecret, Entities.Services.Secret>((Func<PlainTextSecret, Entities.Services.Secret>) (secret => secret.ToClientServiceSecret())).ToList<Entities.Services.Secret>();
     IEnumerable<Entities.Services.ApiResourceScope> source = this.mapper.MapExportProtectedResourceScopes(importProtectedResource);
     // Scope names are taken from the mapped resource scopes. The scopes themselves are stored
@@ -290,7 +290,7 @@ public class ImportBatchCreator : IImportBatchCreator
       protectedResourceImportAction = ImportAction.Update;
       // Secrets are only kept when the stored resource has any. If it has none, the imported or
       // configured secrets stay.
-      if (protectedResourceConfiguration.UseExistingSecrets && foundProtectedResource.ApiSecrets.Any<Entities.Services.Secret>())
+      if (protectedResourceConfiguration?.UseExistingSecrets == true && foundProtectedResource.ApiSecrets.Any<Entities.Services.Secret>())
         ImportBatchCreator.CloneApiResourceSecrets(protectedResource, foundProtectedResource);
       await uow.ApiResourceRepository.Update(protectedResource);
     }
@@ -333,8 +333,8 @@ public class ImportBatchCreator : IImportBatchCreator
     List<ISSOClaimType> claimTypesToUpdate = (await this.claimTypeStore.GetAllClaimTypes()).Where<ISSOClaimType>((Func<ISSOClaimType, bool>) (claimType => importClaimTypeNames.Contains(this.normalizer.NormalizeName(claimType.Name)))).ToList<ISSOClaimType>();
     foreach (ISSOClaimType auditClaimType in claimTypesToUpdate)
     {
-      // The imported counterpart is looked up by Name as stored, not by normalized name.
-      ISSOClaimType importUpdatedClaimType = importClaimTypesMapped.FirstOrDefault<ISSOClaimType>((Func<ISSOClaimType, bool>) (importCt => importCt.Name == auditClaimType.Name));
+      // The imported counterpart is looked up by normalized name.
+      ISSOClaimType importUpdatedClaimType = importClaimTypesMapped.FirstOrDefault<ISSOClaimType>((Func<ISSOClaimType, bool>) (importCt => this.normalizer.NormalizeName(importCt.Name) == this.normalizer.NormalizeName(auditClaimType.Name)));
       // The before snapshot is taken before the stored claim type is changed in place.
       Entities.Services.ClaimType before = auditClaimType.ToService();
       auditClaimType.Description = importUpdatedClaimType.Description;
