@@ -73,9 +73,9 @@ public class ImportExportObjectPropertyComparator : IImportExportObjectPropertyC
         }
 
         // The relying party is expanded into grouped field and claim-mapping conflicts only when
-        // the existing client has one. Otherwise any RelyingParty difference stays in the flat
-        // Client group.
-        if (previous.RelyingParty != null)
+        // both clients have one. Otherwise any RelyingParty difference stays in the flat Client
+        // group.
+        if (previous.RelyingParty != null && next.RelyingParty != null)
         {
             conflicts = conflicts.Where(conflict =>
                     conflict.PropertyName != ImportResourceConflictConstants.RelyingParty)
@@ -87,9 +87,9 @@ public class ImportExportObjectPropertyComparator : IImportExportObjectPropertyC
             importClientConflicts.AddRange(relyingPartyConflicts);
         }
 
-        // Same rule as the relying party: the SAML service provider is expanded only when the
-        // existing client has one.
-        if (previous.ServiceProvider != null)
+        // Same rule as the relying party: the SAML service provider is expanded only when both
+        // clients have one.
+        if (previous.ServiceProvider != null && next.ServiceProvider != null)
         {
             conflicts = conflicts.Where(conflict =>
                     conflict.PropertyName != ImportResourceConflictConstants.ServiceProvider)
