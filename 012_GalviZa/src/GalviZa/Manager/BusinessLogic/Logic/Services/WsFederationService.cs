@@ -80,9 +80,16 @@ public class WsFederationService : ClientServiceTemplate
 
     protected override async Task<IdentityResult> SpecializedClone(IUnitOfWork uow, string existingClientId, Client clonedClient, CloneClientOptions options)
     {
-        // Copies every relying-party setting from the source client; the lookup result is passed
-        // to the mapper unchecked.
-        var relyingParty = RelyingPartyMappers.ToModel(await uow.RelyingPartyRepository.GetByClientId(existingClientId));
+        // Copies every relying-party setting from the source client; a source client without a
+        // relying party has nothing to copy.
+        var existingRelyingParty = await uow.RelyingPartyRepository.GetByClientId(existingClientId);
+
+        if (existingRelyingParty == null)
+        {
+            return IdentityResult.Success;
+        }
+
+        var relyingParty = RelyingPartyMappers.ToModel(existingRelyingParty);
 
         // Only the realm changes, pointing the copy at the new client id so it does not collide
         // with the source.
