@@ -59,9 +59,9 @@ public class ServerSideSessionDto
     {
         unchecked
         {
-            var hashCode = SessionId != null ? SessionId.GetHashCode() : 0;
+            var hashCode = User?.Identifier?.GetHashCode() ?? 0;
             hashCode = ((hashCode * 397) ^ (Scheme != null ? Scheme.GetHashCode() : 0));
-            hashCode = ((hashCode * 397) ^ (User != null ? User.GetHashCode() : 0));
+            hashCode = ((hashCode * 397) ^ (User?.Name?.GetHashCode() ?? 0));
             hashCode = ((hashCode * 397) ^ Created.GetHashCode());
             hashCode = ((hashCode * 397) ^ (Expires.HasValue ? Expires.GetHashCode() : 0));
             hashCode = ((hashCode * 397) ^ Renewed.GetHashCode());
