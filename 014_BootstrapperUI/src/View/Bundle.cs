@@ -53,6 +53,8 @@ namespace BootstrapperUI.View
 
         int _progressPercentage = 0;
 
+        bool _legacyRemovalFailed = false;
+
 
         public Bundle()
         {
@@ -148,7 +150,7 @@ namespace BootstrapperUI.View
 
         private void CheckLegacy(string VersionName, BootstrapperApplication bootstrapperApplication)
         {
-            if (bootstrapperApplication.Engine.StringVariables.Contains(VersionName) && bootstrapperApplication.Engine.StringVariables[VersionName] != "0")
+            if (!_legacyRemovalFailed && bootstrapperApplication.Engine.StringVariables.Contains(VersionName) && bootstrapperApplication.Engine.StringVariables[VersionName] != "0")
             {
                 // Throws if the variable does not hold a dotted version, and nothing here catches
                 // it.
@@ -160,6 +162,7 @@ namespace BootstrapperUI.View
                 // 1603 is the Windows Installer fatal-error exit code.
                 if (result != 0)
                 {
+                    _legacyRemovalFailed = true;
                     MessageBox.Show("Something went wrong, please retry");
                     bootstrapperApplication.Engine.Quit(1603);
                     return;
@@ -188,6 +191,11 @@ namespace BootstrapperUI.View
             CheckLegacy("AdminUI231Installed", bootstrapperApplication);
             CheckLegacy("AdminUI230Installed", bootstrapperApplication);
 
+            if (_legacyRemovalFailed)
+            {
+                return;
+            }
+
 
             // Settings are carried over from the installed Api and Ui Web.Config files under
             // InstallDirAUI. A missing file or key yields an empty string.
@@ -199,11 +207,13 @@ namespace BootstrapperUI.View
             bootstrapperApplication.Engine.StringVariables["ISIdentityConnectionString"] = GetValueFromAPIConfig("IdentityConnectionString", bootstrapperApplication, installLocation);
             bootstrapperApplication.Engine.StringVariables["ISIdentityServerConnectionString"] = GetValueFromAPIConfig("IdentityServerConnectionString", bootstrapperApplication, installLocation);
 
-            var uiUrl = new Uri(GetValueFromUIConfig("UiUrl", bootstrapperApplication, installLocation));
-            var apiUrl = new Uri(GetValueFromUIConfig("ApiUrl", bootstrapperApplication, installLocation));
+            Uri uiUrl;
+            Uri apiUrl;
 
-            bootstrapperApplication.Engine.StringVariables["UiPort"] = uiUrl.Port.ToString();
-            bootstrapperApplication.Engine.StringVariables["ApiPort"] = apiUrl.Port.ToString();
+            if (Uri.TryCreate(GetValueFromUIConfig("UiUrl", bootstrapperApplication, installLocation), UriKind.Absolute, out uiUrl))
+                bootstrapperApplication.Engine.StringVariables["UiPort"] = uiUrl.Port.ToString();
+            if (Uri.TryCreate(GetValueFromUIConfig("ApiUrl", bootstrapperApplication, installLocation), UriKind.Absolute, out apiUrl))
+                bootstrapperApplication.Engine.StringVariables["ApiPort"] = apiUrl.Port.ToString();
 
 
             // On a major upgrade the sample is upgraded only when the user opted in. Otherwise its
@@ -218,10 +228,13 @@ namespace BootstrapperUI.View
                     bootstrapperApplication.Engine.Log(LogLevel.Verbose, "[Bundle] : Plan Upgrade : Upgrading Sample IdentityServer");
                     SampleIdentityServerPackage.RequestedState = RequestState.Present;
 
-                    var dbConnection = new Uri(bootstrapperApplication.Engine.StringVariables["AuthorityUrl"]);
+                    Uri dbConnection;
 
-                    bootstrapperApplication.Engine.StringVariables["ISPort"] = dbConnection.Port.ToString();
-                    bootstrapperApplication.Engine.StringVariables["ISHostName"] = dbConnection.Host;
+                    if (Uri.TryCreate(bootstrapperApplication.Engine.StringVariables["AuthorityUrl"], UriKind.Absolute, out dbConnection))
+                    {
+                        bootstrapperApplication.Engine.StringVariables["ISPort"] = dbConnection.Port.ToString();
+                        bootstrapperApplication.Engine.StringVariables["ISHostName"] = dbConnection.Host;
+                    }
 
 
                 }
