@@ -444,9 +444,17 @@ namespace BootstrapperUI.View
             if (e.Result == Result.Abort || e.Result == Result.Cancel)
             {
                 this.BootstrapperApplication.Engine.Log(LogLevel.Verbose, "[ApplyComplete] User Cancellation Detected");
-                // Quit is requested, but execution falls through to the switch below, so a
-                // completion screen may still be activated while the engine shuts down.
+                // Quit is requested and no completion screen is activated while the engine shuts
+                // down.
                 this.BootstrapperApplication.Engine.Quit(0);
+                return;
+            }
+
+            if (e.Status < 0)
+            {
+                this.BootstrapperApplication.Engine.Log(LogLevel.Verbose, "[ApplyComplete] Apply failed with status " + e.Status);
+                this.BootstrapperApplication.Engine.Quit(e.Status);
+                return;
             }
 
             switch (RunMode)
@@ -785,10 +793,21 @@ namespace BootstrapperUI.View
 
             System.Windows.MessageBoxResult result = System.Windows.MessageBoxResult.None;
 
+            if (this.DisplayMode == Display.Embedded || this.DisplayMode == Display.None)
+            {
+                return;
+            }
+
+            var dispatcher = this.ActiveItem?.View?.Dispatcher ?? this.View?.Dispatcher;
+            if (dispatcher == null)
+            {
+                return;
+            }
+
             // Engine callbacks may run off the UI thread, so the dialog is shown through the
             // active view's dispatcher. Invoke blocks until the user answers, so result is set
             // before it is read.
-            this.ActiveItem.View.Dispatcher.Invoke(() =>
+            dispatcher.Invoke(() =>
             {
                 result = System.Windows.MessageBox.Show(e.ErrorMessage, "", msgbox, System.Windows.MessageBoxImage.Error);
             });
