@@ -236,10 +236,13 @@ namespace BootstrapperUI.ViewModel
 
             if (CheckedAdminUI)
             {
-                // The AdminUI extended configuration always uses the IdentityServer connection;
-                // its own text box is ignored here.
+                // A cleared AdminUI box falls back to the IdentityServer connection rather than
+                // passing an empty string.
                 migrationActions.Add(MigrationType.AdminUI, async () =>
-                    await runner.RunExtendedConfigurationMigration(dbProvider, IdentityServerConnectionStringText));
+                    await runner.RunExtendedConfigurationMigration(dbProvider,
+                        string.IsNullOrWhiteSpace(AdminUIExtendedConnectionStringText)
+                        ? IdentityServerConnectionStringText
+                        : AdminUIExtendedConnectionStringText));
             }
 
             if (CheckedWSFed)
@@ -297,9 +300,8 @@ namespace BootstrapperUI.ViewModel
             var dict = GrabRunnerActions();
             
             BootstrapperApplication.Engine.Log(LogLevel.Verbose, "[ApplyComplete] Install Successful");
-            // CheckedAdminUI is not part of this test, so an AdminUI-only selection goes straight
-            // to completion and its action is never run.
-            if (CheckedIdentityServer || CheckedSAML || CheckedWSFed || CheckedIdentity || CheckedAudit)
+            // Any checked schema, AdminUI included, goes to the progress screen to run its action.
+            if (CheckedIdentityServer || CheckedSAML || CheckedWSFed || CheckedIdentity || CheckedAudit || CheckedAdminUI)
             {
                 parent?.ActivateItem(new MigrationsProgressViewModel(BootstrapperApplication, Bundle, CheckedStorage, dict));
             }
