@@ -379,11 +379,11 @@ namespace BootstrapperUI.ViewModel
                 var parts = v.Split(' ');
                 System.Version version = new System.Version();
 
-                // One name that does not parse fails the whole check even when another entry would
-                // qualify, and a name with fewer than four words throws.
+                // A name whose fourth word does not parse is skipped, and a name with fewer than
+                // four words throws.
                 if (!System.Version.TryParse(parts[3], out version))
                 {
-                    return false;
+                    continue;
                 }
 
                 if (version > maxVersion)
