@@ -131,7 +131,9 @@ namespace GalviZa.Manager.Api.Auditing
                 // must therefore carry the matching ServiceProvider or RelyingParty.
                 if (clientAudit.ImportedResource.Client.ClientType == GenericClientType.SamlServiceProvider)
                 {
-                    string samlDifferencesDescription = auditDescriptionService.BuildUpdateDifferencesDescription(clientAudit.ExistingResource.ServiceProvider, clientAudit.ImportedResource.ServiceProvider);
+                    string samlDifferencesDescription = auditDescriptionService.BuildUpdateDifferencesDescription(
+                        serviceProviderMapper.Map(clientAudit.ExistingResource.ServiceProvider),
+                        serviceProviderMapper.Map(clientAudit.ImportedResource.ServiceProvider));
                     if (samlDifferencesDescription != string.Empty)
                     {
                         // For example, client differences "A" and SAML differences "B" give "A,
