@@ -55,7 +55,7 @@ namespace GalviZa.Manager.Api.Controllers
             var canView = await this.authorizationHandler.CanView(serializedKeys.FirstOrDefault() ?? new());
             if (!canView.IsAuthorized)
             {
-                this.audit.RecordUnauthorizedFailure(AuditActions.ActionUpdateAccessPolicy, AuditableResourceType.AccessPolicy, string.Empty, string.Empty);
+                this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetSigningKeys, AuditableResourceType.SigningKey, string.Empty, string.Empty);
                 return this.Unauthorized(canView.FailureAdvice);
             }
 
@@ -96,7 +96,7 @@ namespace GalviZa.Manager.Api.Controllers
             var canDelete = await this.authorizationHandler.CanDelete(key ?? new());
             if (!canDelete.IsAuthorized)
             {
-                this.audit.RecordUnauthorizedFailure(AuditActions.ActionUpdateAccessPolicy, AuditableResourceType.AccessPolicy, key?.Id ?? string.Empty, string.Empty);
+                this.audit.RecordUnauthorizedFailure(AuditActions.ActionDeleteSigningKey, AuditableResourceType.SigningKey, key?.Id ?? string.Empty, string.Empty);
                 return this.Unauthorized(canDelete.FailureAdvice);
             }
 
