@@ -295,7 +295,7 @@ namespace GalviZa.Manager.Api
                     new Secret
                     {
                         Type = IdentityServerConstants.SecretTypes.SharedSecret,
-                        Value = "secret"
+                        Value = "secret".Sha256()
                     }
                 }
             };
