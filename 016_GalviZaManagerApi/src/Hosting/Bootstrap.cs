@@ -57,6 +57,7 @@ namespace GalviZa.Manager.Api.Hosting
                 openIdConnectBootstrap.Initialize();
                 adminUIBootstrap.Initialize();
 
+                var identityCommitted = false;
                 try
                 {
                     // Identity changes are saved and committed before configuration changes, and
@@ -65,14 +66,19 @@ namespace GalviZa.Manager.Api.Hosting
                     allConfigurationDbContext.SaveChanges();
 
                     identityTransaction.Commit();
+                    identityCommitted = true;
                     allConfigurationTransaction.Commit();
                 }
                 catch (Exception e)
                 {
-                    // Any failure in saving or committing rolls back both transactions, logs the
-                    // message, and rethrows the original exception with its stack trace.
+                    // Any failure in saving or committing rolls back every transaction not yet
+                    // committed, logs the message, and rethrows the original exception with its
+                    // stack trace.
                     logger.LogError("Bootstrap Failed - Rolling Back");
-                    identityTransaction.Rollback();
+                    if (!identityCommitted)
+                        identityTransaction.Rollback();
+                    else
+                        logger.LogError("Identity changes were already committed and cannot be rolled back");
                     allConfigurationTransaction.Rollback();
 
                     logger.LogError(e.Message);
