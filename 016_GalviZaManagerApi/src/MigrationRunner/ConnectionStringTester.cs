@@ -6,8 +6,11 @@ namespace GalviZa.Manager.Api.MigrationRunner
     {
         public void TestConnectionString(DbContext dbContext)
         {
-            // The boolean result is discarded; a failure is only reported when CanConnect throws.
-            dbContext.Database.CanConnect();
+            // A failure is reported when CanConnect throws or returns false.
+            if (!dbContext.Database.CanConnect())
+            {
+                throw new System.InvalidOperationException("Unable to connect to the database using the configured connection string.");
+            }
         }
     }
 }

@@ -72,9 +72,17 @@ namespace GalviZa.Manager.Api.MigrationRunner.SchemaCheck
             {
                 var dbContextsForProvider = dbContextsMap.GetDbContext(dbDetails.Provider.ToString(), dbDetails.SchemaType, dbDetails.ConnectionString);
                 var dbContext = dbContextsForProvider.GetFirstIdentityServer4DbContext();
-                // Any exception from here down, except a failed Open, is replaced by the generic
-                // "Cannot connect to database" and the original exception is dropped.
-                connectionStringTester.TestConnectionString(dbContext);
+                // Any exception from here down, except a failed connection test or Open, is
+                // replaced by the generic "Cannot connect to database" and the original exception
+                // is dropped. A database that cannot be reached yet counts as a missing schema.
+                try
+                {
+                    connectionStringTester.TestConnectionString(dbContext);
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
 
                 // This connection is built separately from the EF context and disposed by the
                 // using block below.
