@@ -85,9 +85,12 @@ public class MigrationHistoryInserter : IMigrationHistoryInserter
             await migrationsHistoryTableBuilderCommand.ExecuteNonQueryAsync();
         }
 
-        var insertMigrationsCommand = conn.CreateCommand();
-        insertMigrationsCommand.CommandText = insertionScript;
-        await insertMigrationsCommand.ExecuteNonQueryAsync();
+        if (appliedMigrations.Count > 0)
+        {
+            var insertMigrationsCommand = conn.CreateCommand();
+            insertMigrationsCommand.CommandText = insertionScript;
+            await insertMigrationsCommand.ExecuteNonQueryAsync();
+        }
         await conn.CloseAsync();
     }
 
