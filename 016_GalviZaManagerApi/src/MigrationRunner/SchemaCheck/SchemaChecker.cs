@@ -85,13 +85,13 @@ namespace GalviZa.Manager.Api.MigrationRunner.SchemaCheck
                     continue;
                 }
 
-                // Single throws if the live list holds the name twice, e.g. one table name in two
-                // schemas, since only MySQL rows are filtered by database.
-                var currentTable = currentSchema.Single(x => string.Equals(x.Name, table.Name, StringComparison.CurrentCultureIgnoreCase));
+                // The live list may hold the name twice, e.g. one table name in two schemas, since
+                // only MySQL rows are filtered by database. A column counts if any of them has it.
+                var currentTable = currentSchema.First(x => string.Equals(x.Name, table.Name, StringComparison.CurrentCultureIgnoreCase));
 
                 foreach (var column in table.Columns)
                 {
-                    if (!currentTable.Columns.Any(x => string.Equals(x.Name, column.Name, StringComparison.CurrentCultureIgnoreCase)))
+                    if (!currentSchema.Where(t => string.Equals(t.Name, table.Name, StringComparison.CurrentCultureIgnoreCase)).Any(t => t.Columns.Any(x => string.Equals(x.Name, column.Name, StringComparison.CurrentCultureIgnoreCase))))
                     {
                         validationErrors.Add("Database table " + currentTable.Name + " does not contain column " + column.Name);
                     }
