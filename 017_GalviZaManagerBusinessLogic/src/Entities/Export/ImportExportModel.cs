@@ -162,8 +162,8 @@ namespace GalviZa.Manager.BusinessLogic.Entities.Export
 
         /// <summary>
         /// Multiply-xor with 397 over each field, where a null field counts as 0. ClaimMappings
-        /// adds its reference hash, so two parties that are Equals but hold distinct collections
-        /// can hash differently.
+        /// adds only its count, which equal parties always share, whatever the order or contents
+        /// of the collections.
         /// </summary>
         public override int GetHashCode()
         {
@@ -174,7 +174,7 @@ namespace GalviZa.Manager.BusinessLogic.Entities.Export
                 hashCode = (hashCode * 397) ^ (SignatureAlgorithm != null ? SignatureAlgorithm.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (DigestAlgorithm != null ? DigestAlgorithm.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (SamlNameIdentifierFormat != null ? SamlNameIdentifierFormat.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ClaimMappings != null ? ClaimMappings.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (ClaimMappings != null ? ClaimMappings.Count : 0);
                 return hashCode;
             }
         }
