@@ -227,10 +227,10 @@ namespace GalviZa.Manager.BusinessLogic.Entities.Export
                 hashCode = (hashCode * 397) ^ EncryptAssertions.GetHashCode();
                 hashCode = (hashCode * 397) ^ RequireSamlMessageDestination.GetHashCode();
                 hashCode = (hashCode * 397) ^ RequireAuthenticationRequestsSigned.GetHashCode();
-                hashCode = (hashCode * 397) ^ (SingleLogoutServices != null ? SingleLogoutServices.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (AssertionConsumerServices != null ? AssertionConsumerServices.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ArtifactResolutionServices != null ? ArtifactResolutionServices.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ClaimMappings != null ? ClaimMappings.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (SingleLogoutServices != null ? SingleLogoutServices.Count() : 0);
+                hashCode = (hashCode * 397) ^ (AssertionConsumerServices != null ? AssertionConsumerServices.Count() : 0);
+                hashCode = (hashCode * 397) ^ (ArtifactResolutionServices != null ? ArtifactResolutionServices.Count() : 0);
+                hashCode = (hashCode * 397) ^ (ClaimMappings != null ? ClaimMappings.Count() : 0);
                 hashCode = (hashCode * 397) ^ (NameIdentifierFormat != null ? NameIdentifierFormat.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (ArtifactDeliveryBindingType != null ? ArtifactDeliveryBindingType.GetHashCode() : 0);
                 // An empty nullable bool adds 0. A set one adds its value's hash: false adds 0 and
