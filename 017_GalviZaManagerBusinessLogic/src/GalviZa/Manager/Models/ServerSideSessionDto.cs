@@ -33,7 +33,7 @@ namespace GalviZa.Manager.Models
         {
             // The repeated multiply can overflow. It wraps silently unless checked arithmetic is
             // enabled.
-            return (((((((((SessionId != null ? SessionId.GetHashCode() : 0) * 397) ^ (Scheme != null ? Scheme.GetHashCode() : 0)) * 397) ^ (User != null ? User.GetHashCode() : 0)) * 397) ^ Created.GetHashCode()) * 397) ^ Expires.GetHashCode()) * 397 ^ Renewed.GetHashCode();
+            return (((((((((Scheme != null ? Scheme.GetHashCode() : 0) * 397) ^ (User?.Identifier != null ? User.Identifier.GetHashCode() : 0)) * 397) ^ (User?.Name != null ? User.Name.GetHashCode() : 0)) * 397) ^ Created.GetHashCode()) * 397) ^ Expires.GetHashCode()) * 397 ^ Renewed.GetHashCode();
         }
     }
 
