@@ -1,5 +1,6 @@
 namespace GalviZa.Manager.BusinessLogic.Logic.Identity
 {
+    using System;
     using Microsoft.EntityFrameworkCore;
     using System.Data;
     using System.Data.Common;
@@ -28,7 +29,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Identity
             if (direction == ParameterDirection.Input ||
                 direction == ParameterDirection.InputOutput)
             {
-                param.Value = value;
+                param.Value = value ?? DBNull.Value;
             }
 
             cmd.Parameters.Add(param);
