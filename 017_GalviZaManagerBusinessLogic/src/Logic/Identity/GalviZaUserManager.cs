@@ -90,24 +90,34 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Identity
 
         private async Task<(IEnumerable<TU> users, int totalMatches)> ExecuteFindUsersStoredProcedure<TU>(StoredProcedureBase<TU> storedProcedure)
         {
+            var connWasOpen = Context.Database.GetDbConnection().State == ConnectionState.Open;
             var (conn, cmd) = await CreateDbCommand();
 
-            await using (conn)
-            await using (cmd)
+            try
             {
-                cmd.CommandType = CommandType.StoredProcedure;
-                // The procedure name is qualified by the configured schema. For example, prefix
-                // "dbo" and FindUsersWithCount give "dbo.FindUsersWithCount".
-                cmd.CommandText = $"{_configuration.StoredProcedureSchemaPrefix}.{storedProcedure.StoredProcedureName}";
-
-                // Parameter names already carry their "@" prefix from the procedure classes, so
-                // they are added as they are.
-                foreach (var item in storedProcedure.@params)
+                await using (cmd)
                 {
-                    cmd.AddParameter(item.Key, item.Value.DbType, item.Value.Value);
-                }
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    // The procedure name is qualified by the configured schema. For example, prefix
+                    // "dbo" and FindUsersWithCount give "dbo.FindUsersWithCount".
+                    cmd.CommandText = $"{_configuration.StoredProcedureSchemaPrefix}.{storedProcedure.StoredProcedureName}";
 
-                return await ReturnCountAndUsers(storedProcedure, cmd);
+                    // Parameter names already carry their "@" prefix from the procedure classes, so
+                    // they are added as they are.
+                    foreach (var item in storedProcedure.@params)
+                    {
+                        cmd.AddParameter(item.Key, item.Value.DbType, item.Value.Value);
+                    }
+
+                    return await ReturnCountAndUsers(storedProcedure, cmd);
+                }
+            }
+            finally
+            {
+                if (!connWasOpen)
+                {
+                    await conn.CloseAsync();
+                }
             }
         }
 
