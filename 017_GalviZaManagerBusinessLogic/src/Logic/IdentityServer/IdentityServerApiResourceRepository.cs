@@ -115,9 +115,14 @@ public class IdentityServerApiResourceRepository : IApiResourceRepository
             throw new InvalidOperationException(nameof(existingExtendedResource));
         }
 
-        var existingResource = await context.ApiResources.FirstOrDefaultAsync(x
-                                                                                  => x.Name
-                                                                                      == existingExtendedResource.ApiResourceName);
+        var existingResource = await context.ApiResources
+                                            .Include(x => x.Scopes)
+                                            .Include(x => x.Properties)
+                                            .Include(x => x.UserClaims)
+                                            .Include(x => x.Secrets)
+                                            .FirstOrDefaultAsync(x
+                                                                     => x.Name
+                                                                         == existingExtendedResource.ApiResourceName);
         if (existingResource == null)
         {
             throw new InvalidOperationException(nameof(existingResource));
@@ -207,14 +212,15 @@ public class IdentityServerApiResourceRepository : IApiResourceRepository
                                                 || r.DisplayName.ToLower().Contains(toMatch))
                                        .OrderBy(r => r.Name);
         var apiResources = await apiResourcesQuery.ToListAsync();
-        // The extended records are filtered on the search text on their own. An API that matches
-        // only by display name is dropped below when its extended record did not also match.
-        // Because totalCount is taken before that drop, a page can hold fewer items than the count
-        // suggests.
+        var apiResourceNames = apiResources.Select(r => r.Name).ToList();
+        // The extended records are filtered on the search text or on the names of the matched
+        // resources. An API without an extended record is dropped below. Because totalCount is
+        // taken before that drop, a page can hold fewer items than the count suggests.
         var extendedApiResources = await context.ExtendedApiResources
                                                 .Where(ext => ext.NormalizedName.ToLower().Contains(toMatch)
                                                            || ext.ApiResourceName.ToLower()
-                                                               .Contains(toMatch))
+                                                               .Contains(toMatch)
+                                                           || apiResourceNames.Contains(ext.ApiResourceName))
                                                 .ToListAsync();
 
         await IncludeChildData(apiResourcesQuery);
@@ -376,9 +382,12 @@ public class IdentityServerApiResourceRepository : IApiResourceRepository
 
         // The scope is found by the incoming name, so this method cannot rename a scope. Setting
         // Name below writes back the same value.
-        var existingScope = await context.ApiScopes.FirstOrDefaultAsync(x
-                                                                            => x.Name
-                                                                                == entity.Name);
+        var existingScope = await context.ApiScopes
+                                         .Include(x => x.UserClaims)
+                                         .Include(x => x.Properties)
+                                         .FirstOrDefaultAsync(x
+                                                                  => x.Name
+                                                                      == entity.Name);
         if (existingScope == null)
         {
             throw new InvalidOperationException(nameof(existingScope));
