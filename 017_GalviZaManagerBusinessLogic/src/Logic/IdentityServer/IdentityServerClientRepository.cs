@@ -263,6 +263,9 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServer
 			// Update needs both rows to exist already, and it never creates either one.
 			if (existingClient == null || existingExtendedClient == null) throw new InvalidOperationException(nameof(entity));
 
+			// Load the existing child rows so that replacing the collections removes them.
+			await AddChildRelationships(context.Clients.Where(x => x.ClientId == entity.ClientId));
+
 			existingClient.ClientName = entity.ClientName;
 			existingClient.AlwaysIncludeUserClaimsInIdToken = entity.AlwaysIncludeUserClaimsInIdToken;
 			existingClient.AbsoluteRefreshTokenLifetime = entity.AbsoluteRefreshTokenLifetime;
