@@ -192,7 +192,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServer
                 throw new InvalidOperationException(nameof(existingExtendedEntity));
             }
 
-            var existingEntity = await context.IdentityResources.FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName);
+            var existingEntity = await context.IdentityResources.Include(x => x.UserClaims).Include(x => x.Properties)
+                .FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName);
 
             if (existingEntity == null)
             {
