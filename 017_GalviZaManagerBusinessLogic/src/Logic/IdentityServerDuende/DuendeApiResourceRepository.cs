@@ -96,7 +96,12 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         }
 
         var existingResource =
-            await context.ApiResources.FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
+            await context.ApiResources
+                .Include(x => x.Scopes)
+                .Include(x => x.Secrets)
+                .Include(x => x.UserClaims)
+                .Include(x => x.Properties)
+                .FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
 
         if (existingResource == null)
         {
@@ -187,8 +192,10 @@ public class DuendeApiResourceRepository : IApiResourceRepository
 
         var apiResources = await apiResourcesQuery.ToListAsync();
 
+        var matchedNames = apiResources.Select(r => r.Name).ToList();
+
         var extendedApiResources = await context.ExtendedApiResources
-            .Where(ext => ext.NormalizedName.ToLower().Contains(toMatch) || ext.ApiResourceName.ToLower().Contains(toMatch))
+            .Where(ext => matchedNames.Contains(ext.ApiResourceName))
             .ToListAsync();
 
         // This runs after the list is loaded so fix-up fills child data on the same tracked
@@ -358,7 +365,10 @@ public class DuendeApiResourceRepository : IApiResourceRepository
 
         // Scopes are matched by Name, so a scope's name cannot be changed through this method. The
         // Name assignment below only rewrites the same value.
-        var existingScope = await context.ApiScopes.FirstOrDefaultAsync(x => x.Name == entity.Name);
+        var existingScope = await context.ApiScopes
+            .Include(x => x.UserClaims)
+            .Include(x => x.Properties)
+            .FirstOrDefaultAsync(x => x.Name == entity.Name);
 
         if (existingScope == null)
         {
