@@ -171,7 +171,10 @@ public class DuendeIdentityResourceRepository : IIdentityResourceRepository
 	    if (entity is null) throw new ArgumentNullException(nameof(entity));
 			
 	    var existingExtendedEntity = await this.context.ExtendedIdentityResources.FirstOrDefaultAsync(x => x.Id == entity.Id) ?? throw new InvalidOperationException($"existingExtendedEntity");
-	    var existingEntity = await this.context.IdentityResources.FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName) ?? throw new InvalidOperationException($"existingEntity");
+	    var existingEntity = await this.context.IdentityResources
+		    .Include(x => x.UserClaims)
+		    .Include(x => x.Properties)
+		    .FirstOrDefaultAsync(x => x.Name == existingExtendedEntity.IdentityResourceName) ?? throw new InvalidOperationException($"existingEntity");
 			
 	    existingEntity.Name = entity.Name;
 	    existingEntity.DisplayName = entity.DisplayName;
