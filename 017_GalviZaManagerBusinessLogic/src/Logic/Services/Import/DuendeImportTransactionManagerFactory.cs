@@ -9,17 +9,16 @@ using Microsoft.Extensions.Logging;
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 
 /// <summary>
-/// Builds one context and one set of repositories at construction; every unit of work from Create
-/// shares them.
+/// Builds a fresh context and set of repositories for every unit of work from Create, so units of
+/// work never share them.
 /// </summary>
 public class DuendeImportTransactionManagerFactory : IImportTransactionUnitOfWorkFactory
 {
-    private readonly DuendeAllConfigurationDbContext duendeAllConfigurationDbContext;
-    private readonly IClientRepository clientRepository;
-    private readonly IApiResourceRepository apiResourceRepository;                                  
-    private readonly IIdentityResourceRepository identityResourceRepository;
-    private readonly IRelyingPartyRepository relyingPartyRepository;
-    private readonly IServiceProviderRepository serviceProviderRepository;
+    private readonly DbContextOptions<DuendeExtendedConfigurationDbContext> allConfigurationOptions;
+    private readonly ConfigurationStoreOptions storeOptions;
+    private readonly ILookupNormalizer normalizer;
+    private readonly ILogger<DuendeImportTransactionManagerFactory> logger;
+    private readonly TimeProvider timeProvider;
 
     public DuendeImportTransactionManagerFactory(
         DbContextOptions<DuendeExtendedConfigurationDbContext> allConfigurationOptions,
@@ -33,31 +32,30 @@ public class DuendeImportTransactionManagerFactory : IImportTransactionUnitOfWor
         ArgumentNullException.ThrowIfNull(normalizer);
         ArgumentNullException.ThrowIfNull(logger);
         ArgumentNullException.ThrowIfNull(timeProvider);
-        
-        // All repositories below receive this same context, which is what lets one transaction
-        // span clients, resources, relying parties and service providers.
-        duendeAllConfigurationDbContext = new DuendeAllConfigurationDbContext(allConfigurationOptions, storeOptions);
 
-        clientRepository = new DuendeClientRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-        apiResourceRepository = new DuendeApiResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-        identityResourceRepository = new DuendeIdentityResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-        relyingPartyRepository = new DuendeRelyingPartyRepository(duendeAllConfigurationDbContext);
-        serviceProviderRepository = new DuendeServiceProviderRepository(duendeAllConfigurationDbContext);
+        this.allConfigurationOptions = allConfigurationOptions;
+        this.storeOptions = storeOptions;
+        this.normalizer = normalizer;
+        this.logger = logger;
+        this.timeProvider = timeProvider;
     }
 
     /// <summary>
-    /// Each call opens a new transaction on the shared context, and disposing the returned unit of
-    /// work disposes that context, so a second Create after the first is disposed works against a
-    /// disposed context.
+    /// Each call builds a new context with its own repositories and opens a new transaction on it;
+    /// disposing the returned unit of work disposes that context only.
     /// </summary>
     public IImportTransactionUnitOfWork Create()
     {
+        // All repositories below receive this same context, which is what lets one transaction
+        // span clients, resources, relying parties and service providers.
+        var context = new DuendeAllConfigurationDbContext(allConfigurationOptions, storeOptions);
+
         return new DuendeImportTransactionUnitOfWork(
-            duendeAllConfigurationDbContext,
-            clientRepository,
-            apiResourceRepository,
-            identityResourceRepository,
-            relyingPartyRepository,
-            serviceProviderRepository);
+            context,
+            new DuendeClientRepository(context, logger, normalizer, timeProvider),
+            new DuendeApiResourceRepository(context, logger, normalizer, timeProvider),
+            new DuendeIdentityResourceRepository(context, logger, normalizer, timeProvider),
+            new DuendeRelyingPartyRepository(context),
+            new DuendeServiceProviderRepository(context));
     }
 }
