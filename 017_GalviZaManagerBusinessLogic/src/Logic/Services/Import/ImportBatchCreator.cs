@@ -367,10 +367,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 
 			foreach (var claimTypeToUpdate in claimTypesToUpdate)
 			{
-				// This lookup compares names exactly, while the selection above used normalized
-				// names. A claim type that matches only after normalization gives null here, and
-				// the next line then throws.
-				var claimTypeFromImport = importClaimTypesMapped.FirstOrDefault(importCt => importCt.Name == claimTypeToUpdate.Name);
+				// This lookup compares normalized names, the same way as the selection above.
+				var claimTypeFromImport = importClaimTypesMapped.FirstOrDefault(importCt => normalizer.NormalizeName(importCt.Name) == normalizer.NormalizeName(claimTypeToUpdate.Name));
 
 				//map original
 				var oldClaimTypeMapped = claimTypeToUpdate.ToService();
