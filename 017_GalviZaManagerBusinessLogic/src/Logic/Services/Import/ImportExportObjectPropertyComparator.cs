@@ -63,10 +63,9 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
                 importResourceConflicts.Add(mappedConflicts);
             }
 
-            // Only the stored side is checked for null. If the stored client has a relying party
-            // and the import does not, next.RelyingParty is null and the mapping dereferences it.
-            // If only the import has one, the difference stays in the client group as a whole.
-            if (previous.RelyingParty != null)
+            // The breakdown runs only when both sides have a relying party. If only one side has
+            // one, the difference stays in the client group as a whole.
+            if (previous.RelyingParty != null && next.RelyingParty != null)
             {
                 conflicts = conflicts.Where(conflict => conflict.PropertyName != ImportResourceConflictConstants.RelyingParty).ToList();
                 var rpConflicts = this.MapWsFedClaimMappingsAndFields(
@@ -76,9 +75,9 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
                 importResourceConflicts.AddRange(rpConflicts);
             }
 
-            // Same rule as the relying party: the SAML breakdown runs only when the stored client
-            // has a service provider.
-            if (previous.ServiceProvider != null)
+            // Same rule as the relying party: the SAML breakdown runs only when both clients
+            // have a service provider.
+            if (previous.ServiceProvider != null && next.ServiceProvider != null)
             {
                 conflicts = conflicts.Where(conflict => conflict.PropertyName != ImportResourceConflictConstants.ServiceProvider).ToList();
                 var spConflicts = this.MapSamlClaimMappingsAndFields(
