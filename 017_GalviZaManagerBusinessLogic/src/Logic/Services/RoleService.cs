@@ -178,6 +178,7 @@ public class RoleService : IRoleService
             throw new ClaimTypeNotFoundException($"Claim not found with Type {oldClaim.Type} and Value {oldClaim.Value} in Role {role.Id}");
         }
             
+        await claimTypeService.ValidateClaims(new List<Claim> { newClaim });
         // The old claim is removed and the new one added in the same update, so the role never
         // persists with both or neither.
         dbRole.Claims.Remove(dbRole.Claims.SingleOrDefault(dbClaim => dbClaim.ClaimType == oldClaim.Type && dbClaim.ClaimValue == oldClaim.Value));
