@@ -515,8 +515,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
         /// Builds the claim list the user should end up with. Each incoming claim is paired with at
         /// most one existing claim that has the same type and value, and that match is then removed
         /// from the pool. Two identical incoming claims can therefore keep two identical stored
-        /// rows, not collapse onto one. An incoming claim with no match is copied with its own Id.
-        /// Callers treat Id 0 as "new", so a non-zero Id with no match is neither added nor kept.
+        /// rows, not collapse onto one. An incoming claim with no match is copied with Id 0.
+        /// Callers treat Id 0 as "new", so such a claim is added.
         /// </summary>
         private static IList<GalviZaClaim> MergeExistingAndUpdatedClaims(IEnumerable<GalviZaClaim> existing, IEnumerable<ISSOClaim> updated)
         {
@@ -531,7 +531,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
                 {
                     mergedClaims.Add(new GalviZaClaim()
                     {
-                        Id = updatedClaim.Id,
+                        Id = 0,
                         ClaimType = updatedClaim.ClaimType,
                         ClaimValue = updatedClaim.ClaimValue,
                     });
