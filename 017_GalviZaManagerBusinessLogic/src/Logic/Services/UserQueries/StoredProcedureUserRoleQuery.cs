@@ -43,7 +43,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.UserQueries
                 // Incoming pages are one-based, but the stored procedure takes zero-based pages.
                 // Page 3 becomes 2, and page 0 stays 0 rather than becoming -1.
                 var pgn = new Pagination(pagination.Page == 0 ? 0 : pagination.Page - 1, pagination.PageSize);
-                return await FindActiveUsersByRole(uow.UserManager, roleId, query, pgn);
+                return await userStateToQueryMap[state](uow.UserManager, roleId, query, pgn);
             }
         }
 
