@@ -43,9 +43,8 @@ public class WebhookConfigurationService : IWebhookConfigurationService
         updatedConfiguration.ClientId = currentWebhookConfiguration.ClientId;
         updatedConfiguration.ClientSecret = currentWebhookConfiguration.ClientSecret;
         
-        // we need to create a client if first webhook is enabled
-        bool needsClientCreated = !currentWebhookConfiguration.Webhooks.Any(x => x.Value.Enabled) &&
-                                  updatedConfiguration.Webhooks.Any(x => x.Value.Enabled) &&
+        // we need to create a client if a webhook is enabled and no client exists yet
+        bool needsClientCreated = updatedConfiguration.Webhooks.Any(x => x.Value.Enabled) &&
                                   string.IsNullOrEmpty(currentWebhookConfiguration.ClientId);
 
         // we need to remove a client if last webhook is disabled
@@ -94,10 +93,10 @@ public class WebhookConfigurationService : IWebhookConfigurationService
             updatedConfiguration.ClientId = null;
             updatedConfiguration.ClientSecret = null;
         }
-        else if(!needsClientCreated)
+        else if(!needsClientCreated && !string.IsNullOrEmpty(updatedConfiguration.ClientId))
         {
-            // Runs when at least one webhook stays enabled or all stay disabled; in the latter
-            // case there is usually no client and this returns the not-found failure.
+            // Runs when a client exists and at least one webhook stays enabled or all stay
+            // disabled.
             result = await UpdateWebhookClientScopes(updatedConfiguration);
             if (!result.Succeeded)
             {
