@@ -50,11 +50,9 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Validators
 				}
 			}
 
-			var distinctClaimTypes = claimTypes.Distinct().Count();
-
-			// Compares matches with the distinct requested names. Any name without a stored claim
+			// Compares matches with the requested names. Any name without a stored claim
 			// type leaves the count short.
-			if (matchingClaimTypes.Count != distinctClaimTypes)
+			if (matchingClaimTypes.Count != claimTypes.Count)
 			{
 				// Lists the requested names that no matched claim type carries verbatim.
 				return IdentityResult.Failed(claimTypes.Where(x => matchingClaimTypes.All(y => y.Name != x))
