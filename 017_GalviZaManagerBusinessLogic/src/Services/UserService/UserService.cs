@@ -628,16 +628,16 @@ public class UserService : IUserService
             switch (csvHeaders[i])
             {
                 case "username":
-                    response.Username = lineValues[i];
+                    response.Username = i < lineValues.Length ? lineValues[i] : string.Empty;
                     break;
                 case "email":
-                    response.Email = lineValues[i];
+                    response.Email = i < lineValues.Length ? lineValues[i] : string.Empty;
                     break;
                 case "given_name":
-                    response.FirstName = lineValues[i];
+                    response.FirstName = i < lineValues.Length ? lineValues[i] : string.Empty;
                     break;
                 case "family_name":
-                    response.LastName = lineValues[i];
+                    response.LastName = i < lineValues.Length ? lineValues[i] : string.Empty;
                     break;
                 case "role":
                     var value = getLineValues(i);
