@@ -592,6 +592,13 @@ public class DynamicAuthenticationController : Controller
     [Produces("application/json")]
     public async Task<IActionResult> GetDiscDoc([FromQuery] string authority)
     {
+        var authz = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
+        if (!authz.IsAuthorized)
+        {
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            return Unauthorized(authz.FailureAdvice);
+        }
+
         if (string.IsNullOrWhiteSpace(authority))
         {
             this.audit.RecordFailure(AuditActions.ActionGetDiscoveryDocumentForAuthority, AuditableResourceType.DynamicAuthentication, authority, string.Empty);
@@ -619,6 +626,13 @@ public class DynamicAuthenticationController : Controller
     [ProducesResponseType(406)]
     public async Task<IActionResult> ValidateMetadataAddr([FromQuery] string metadataUrl)
     {
+        var authz = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
+        if (!authz.IsAuthorized)
+        {
+            this.audit.RecordUnauthorizedFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+            return Unauthorized(authz.FailureAdvice);
+        }
+
         if (string.IsNullOrWhiteSpace(metadataUrl))
         {
             this.audit.RecordFailure(AuditActions.ActionValidateMetadataAddr, AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
