@@ -90,9 +90,9 @@ namespace GalviZa.Manager.Authorization
         /// </summary>
         private IAuthorizationResult AuthResultFromPolicyEvaluation(PolicyEvaluationOutcome pepOutcome)
         {
-            // Only an explicit Deny fails. Permit and any other outcome count as success, so an
-            // action with no matching policy is allowed.
-            if (pepOutcome.Outcome != PolicyOutcome.Deny)
+            // Only an explicit Permit succeeds. Deny and any other outcome count as failure, so an
+            // action with no matching policy is refused.
+            if (pepOutcome.Outcome == PolicyOutcome.Permit)
                 return AuthorizationResult.Success;
 
             return AuthorizationResult.Failed("User does not have the correct permissions");
