@@ -317,6 +317,15 @@ namespace GalviZa.Manager.Controllers
 
             if (queryArguments.BySubject)
             {
+                if (queryArguments.Subject != null && queryArguments.Subject != resource)
+                {
+                    audit.RecordUnauthorizedFailure("ActionGetAuditEvents",
+                        AuditableResourceType.AuditEvent,
+                        resource,
+                        string.Empty);
+                    return Unauthorized();
+                }
+
                 query.Subject = resource;
                 // Any resource that is not a user, a client for example, is searched as a subject
                 // of type "Machine".
