@@ -352,6 +352,17 @@ namespace GalviZa.Manager.Controllers
                     return Unauthorized(authorizedToView.FailureAdvice);
                 }
 
+                if (claimType == null)
+                {
+                    audit.RecordFailure(
+                        "ActionDeleteClaimType",
+                        AuditableResourceType.ClaimType,
+                        id,
+                        string.Empty);
+
+                    return NotFound();
+                }
+
                 // Need to bail early if not authorized. Authorise against the value we are about to trample.
                 var authorizedToDelete = await authorizationHandler.CanDelete(claimType);
                 if (!authorizedToDelete.IsAuthorized)
