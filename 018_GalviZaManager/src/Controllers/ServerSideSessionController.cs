@@ -78,9 +78,18 @@ namespace GalviZa.Manager.Controllers
                     new ServerSideSessionFilters(from, to, query, sort, filterExpired));
 
                 // The sessions are fetched before authorization, and permission is checked against
-                // the first result, or an empty session when there are none. The check therefore
-                // covers only that one session, not the whole page.
+                // the first result, or an empty session when there are none, and then against
+                // every other session in the page.
                 var authorization = await authorizationHandler.CanView(sessions?.Results.FirstOrDefault() ?? new ServerSideSession());
+                foreach (var result in sessions?.Results ?? Enumerable.Empty<ServerSideSession>())
+                {
+                    if (!authorization.IsAuthorized)
+                    {
+                        break;
+                    }
+
+                    authorization = await authorizationHandler.CanView(result);
+                }
 
                 if (!authorization.IsAuthorized)
                 {
