@@ -42,11 +42,11 @@ namespace GalviZa.Manager.Controllers
             var authResult = await authorizationHandler.CanView(result.FirstOrDefault() ?? new());
             if (!authResult.IsAuthorized)
             {
-                // A refused listing is recorded under the access-policy action and resource type,
+                // A refused listing is recorded under the signing-key listing action and resource type,
                 // with empty identifiers.
                 audit.RecordUnauthorizedFailure(
-                    "ActionUpdateAccessPolicy",
-                    AuditableResourceType.AccessPolicy,
+                    "ActionGetSigningKeys",
+                    AuditableResourceType.SigningKey,
                     string.Empty,
                     string.Empty);
                 return Unauthorized(authResult.FailureAdvice);
@@ -96,8 +96,8 @@ namespace GalviZa.Manager.Controllers
                 // The audited id is the found key's id, so it is empty when the lookup found
                 // nothing.
                 audit.RecordUnauthorizedFailure(
-                    "ActionUpdateAccessPolicy",
-                    AuditableResourceType.AccessPolicy,
+                    "ActionDeleteSigningKey",
+                    AuditableResourceType.SigningKey,
                     key?.Id ?? string.Empty,
                     string.Empty);
                 return Unauthorized(authResult.FailureAdvice);
