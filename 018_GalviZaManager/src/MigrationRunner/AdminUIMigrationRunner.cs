@@ -45,8 +45,8 @@ public class AdminUIMigrationRunner : IAdminUIMigrationRunner
                 return;
             }
 
-            // An existing but invalid schema is never migrated; errors are logged and the method
-            // returns without throwing, so the caller sees no failure.
+            // An existing but invalid schema is never migrated; errors are logged and an exception
+            // is thrown so the caller sees the failure.
             if (schemaValidationResult is { Exists: true, IsValid: false })
             {
                 if (schemaValidationResult.ErrorMessages != null)
@@ -56,7 +56,7 @@ public class AdminUIMigrationRunner : IAdminUIMigrationRunner
                         logger.LogError(errorMessage);
                     }
                 }
-                return;
+                throw new InvalidOperationException($"Database contains an invalid {migration.MigrationType} schema");
             }
         }
 
