@@ -1,6 +1,7 @@
 using System;
 using GalviZa.Manager.UI.Services;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using IdentityModel.Client;
 using GalviZa.Manager.BusinessLogic.Configuration;
@@ -13,7 +14,7 @@ namespace GalviZa.Manager.Services
     /// </summary>
     public class EndSessionEndpointStore : IEndSessionEndpointStore
     {
-        private readonly Lazy<Task<string>> endSessionUrl;
+        private Lazy<Task<string>> endSessionUrl;
         private readonly IHttpClientFactory clientFactory;
         private readonly IAdminUIConfiguration configuration;
 
@@ -28,14 +29,29 @@ namespace GalviZa.Manager.Services
 
         public async Task<string> GetEndSessionUrl()
         {
-            // A faulted load stays cached, so every later call rethrows the same failure.
-            return await this.endSessionUrl.Value;
+            // A faulted load is discarded, so a later call starts discovery again; this call gets
+            // null, which the caller answers with a local sign-out.
+            var current = this.endSessionUrl;
+            try
+            {
+                return await current.Value;
+            }
+            catch
+            {
+                Interlocked.CompareExchange(ref this.endSessionUrl, new Lazy<Task<string>>(this.LoadEndSessionUrl), current);
+                return null;
+            }
         }
 
         private async Task<string> LoadEndSessionUrl()
         {
             var client = clientFactory.CreateClient();
             var disco = await client.GetDiscoveryDocumentAsync(this.configuration.AuthorityUrl);
+            if (disco.IsError)
+            {
+                throw new InvalidOperationException(disco.Error);
+            }
+
             return disco.EndSessionEndpoint;
         }
     }
