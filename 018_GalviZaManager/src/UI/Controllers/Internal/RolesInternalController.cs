@@ -199,6 +199,7 @@ public class RolesInternalController : IdentityStoreController, IRolesInternalCo
             return Unauthorized(authorizedClaimResult.FailureAdvice);
         }
 
+        role.Id = foundRole.Id;
         var serviceRole = DtoMappers.ToRole(role);
 
         // The same check is repeated for the incoming name. This stops a rename from moving the
@@ -335,6 +336,12 @@ public class RolesInternalController : IdentityStoreController, IRolesInternalCo
 
         var foundRole = await service.GetById(id);
 
+        if (foundRole == null)
+        {
+            audit.RecordFailure("ActionAddRoleToUsers", AuditableResourceType.Role, id, string.Empty);
+            return NotFound(new FormattedString("Role not found by {IdentifierName} {Identifier}", id));
+        }
+
         // A null or empty user list is rejected before any authorization or service call.
         if (users == null || !users.Any())
         {
@@ -380,6 +387,12 @@ public class RolesInternalController : IdentityStoreController, IRolesInternalCo
         }
 
         var foundRole = await service.GetById(id);
+
+        if (foundRole == null)
+        {
+            audit.RecordFailure("ActionRemoveRoleFromUser", AuditableResourceType.Role, id, string.Empty);
+            return NotFound(new FormattedString("Role not found by {IdentifierName} {Identifier}", id));
+        }
 
         // A null or empty list is rejected before authorization or any change.
         if (users == null || !users.Any())
@@ -492,6 +505,12 @@ public class RolesInternalController : IdentityStoreController, IRolesInternalCo
         }
 
         var foundRole = await service.GetById(id);
+
+        if (foundRole == null)
+        {
+            audit.RecordFailure("ActionAddOrRemoveUsersFromRole", AuditableResourceType.Role, id, string.Empty);
+            return NotFound(new FormattedString("Role not found by {IdentifierName} {Identifier}", id));
+        }
 
         // One claim check covers the whole batch, for both the additions and the removals.
         var authorizedClaimResult =
