@@ -57,9 +57,8 @@ namespace GalviZa.Manager.UI.DatabaseTools.SchemaCheck
             }
             var currentTableNames = currentDbSchema.Select(x => x.Name).ToList();
             var checkingSchemaTableNames = dbContextToTestAgainst.Select(x => x.Name).ToList();
-            // This overlap test is case-sensitive, while the per-table checks below ignore case,
-            // so a database with only differently cased names reads as absent.
-            if (!currentTableNames.Any(x => checkingSchemaTableNames.Contains(x)))
+            // This overlap test ignores case, matching the per-table checks below.
+            if (!currentTableNames.Any(x => checkingSchemaTableNames.Contains(x, StringComparer.CurrentCultureIgnoreCase)))
             {
                 return SchemaValidationResult.DoesNotExist(dbDetails.SchemaType);
             }
