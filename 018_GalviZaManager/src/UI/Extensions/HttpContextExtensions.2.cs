@@ -15,7 +15,8 @@ public static class HttpContextExtensions
         var configuration = context.RequestServices.GetRequiredService<IAdminUIConfiguration>();
         // The MCP route is matched by a case-sensitive suffix on the path and takes priority over
         // any Authorization header.
-        if (((string)context.Request.Path).EndsWith(configuration.McpOptions.RoutePath))
+        if (configuration.McpOptions.RoutePath != null &&
+            ((string)context.Request.Path).EndsWith(configuration.McpOptions.RoutePath))
         {
             return "McpAuth";
         }
