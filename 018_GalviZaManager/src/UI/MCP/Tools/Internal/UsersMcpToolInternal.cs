@@ -58,7 +58,7 @@ public class UsersMcpToolInternal : IdentityStoreController, IUsersMcpToolIntern
             return new BadRequestObjectResult("Email is required to create a new user.");
         }
 
-        // The roles parameter is not copied into the DTO, so roles passed here never reach Create.
+        // Create takes no roles, so the roles passed here are added to the created user after it.
         var createDto = new CreateUserDto
         {
             Username = username,
@@ -69,7 +69,14 @@ public class UsersMcpToolInternal : IdentityStoreController, IUsersMcpToolIntern
             Claims = claims?.Select(c => DtoMappers.ToClaimDto(c)).ToList(),
         };
 
-        return await usersInternalController.Create(createDto);
+        var result = await usersInternalController.Create(createDto);
+        if (roles == null || roles.Count == 0 || result is not CreatedAtActionResult { Value: UserDto createdUser })
+        {
+            return result;
+        }
+
+        var rolesResult = await usersInternalController.AddRoles(createdUser.Subject, roles);
+        return rolesResult is OkResult ? result : rolesResult;
     }
 
     [McpServerTool, Description("Update a user.")]
