@@ -22,11 +22,17 @@ public class ContentSecurityPolicyStringGenerator : IContentSecurityPolicyString
 
     /// <summary>
     /// Tokens come out in a fixed order: 'self', 'unsafe-eval', 'unsafe-inline', then custom
-    /// sources verbatim and unvalidated. Returns null when nothing is set, so the directive is
-    /// dropped.
+    /// sources verbatim and unvalidated; 'none' is emitted alone. Returns null when the directive
+    /// is null, disabled or nothing is set, so the directive is dropped.
     /// </summary>
     private List<string> GetHeaderSources(IContentSecurityPolicyHeaderDirective header)
     {
+        if (header == null || !header.Enabled)
+            return null;
+
+        if (header.NoneSource)
+            return new List<string> { "'none'" };
+
         var sources = new List<string>();
 
         if (header.SelfSource)
