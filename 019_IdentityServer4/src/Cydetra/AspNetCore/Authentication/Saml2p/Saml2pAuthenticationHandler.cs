@@ -512,6 +512,11 @@ namespace Cydetra.AspNetCore.Authentication.Saml2p
             #region Message Correlation
 
             var messageId = await correlationStore.Get(this.Request);
+            if (messageId == null)
+            {
+                Logger.LogError("Logout Response received without a Correlation Cookie");
+                return false;
+            }
 
             var protector = this.dataProtectionProvider.CreateProtector("saml2p");
             var data = protector.Unprotect(Base64UrlTextEncoder.Decode(messageId));
