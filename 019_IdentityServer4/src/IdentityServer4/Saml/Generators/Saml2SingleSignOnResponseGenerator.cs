@@ -207,7 +207,7 @@ namespace IdentityServer4.Saml.Generators
         /// <summary>
         /// Chooses the NameID. A null or "unspecified" format falls back to
         /// DefaultNameIdentifierFormat. Unknown formats and a missing email fall back to the
-        /// subject id in the default format.
+        /// subject id in the default format, or in "unspecified" when that default is emailAddress.
         /// </summary>
         private Saml2Subject ParseNameId(string requestFormat, IList<Claim> claims, string subject)
         {
@@ -234,9 +234,12 @@ namespace IdentityServer4.Saml.Generators
                             ?? claims.FirstOrDefault(x => x.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/emailaddress")?.Value;
                     if (string.IsNullOrWhiteSpace(emailAddress))
                     {
-                        // The default format is used here, not emailAddress, so the SP is never
-                        // told a subject id is an email.
-                        return new Saml2Subject(new Saml2NameIdentifier(subject, new Uri(samlOptions.DefaultNameIdentifierFormat)));
+                        // The default format is used here, or "unspecified" when the default is
+                        // emailAddress, so the SP is never told a subject id is an email.
+                        var fallbackFormat = samlOptions.DefaultNameIdentifierFormat == requestedNameIdFormat
+                            ? "urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified"
+                            : samlOptions.DefaultNameIdentifierFormat;
+                        return new Saml2Subject(new Saml2NameIdentifier(subject, new Uri(fallbackFormat)));
                     }
                     return new Saml2Subject(new Saml2NameIdentifier(emailAddress, new Uri(requestedNameIdFormat)));
                 }
