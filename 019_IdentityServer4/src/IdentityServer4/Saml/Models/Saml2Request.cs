@@ -57,6 +57,8 @@ namespace IdentityServer4.Saml.Models
             IssueInstant = xml.Attribute("IssueInstant")?.Value;
             NotOnOrAfter = xml.Attribute("NotOnOrAfter")?.Value;
             Reason = xml.Attribute("Reason")?.Value;
+            var forceAuthn = xml.Attribute("ForceAuthn")?.Value?.Trim();
+            ForceAuthentication = forceAuthn == "true" || forceAuthn == "1";
             SessionIndex = xml.Elements().FirstOrDefault(x => x.Name.LocalName == "SessionIndex")?.Value;
 
             var destination = xml.Attribute("Destination")?.Value;
