@@ -87,7 +87,7 @@ namespace IdentityServer4.Saml.Parsers
         {
             X509Certificate2 x509Certificate = null;
             var encodedCertificate = idpSsoDescriptors.Descendants("KeyDescriptor")
-                .FirstOrDefault(x => x.Attribute("use") != null)?.Descendants("X509Certificate").FirstOrDefault()?.Value;
+                .FirstOrDefault(x => (x.Attribute("use")?.Value ?? "signing") == "signing")?.Descendants("X509Certificate").FirstOrDefault()?.Value;
 
             if (!string.IsNullOrEmpty(encodedCertificate))
             {
