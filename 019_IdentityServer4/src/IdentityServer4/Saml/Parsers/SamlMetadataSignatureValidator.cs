@@ -19,7 +19,7 @@ namespace IdentityServer4.Saml.Parsers
         {
             var xmlDocument = new XmlDocument();
             var stringReader = new StringReader(metadataXml);
-            var xmlReaderSettings = new XmlReaderSettings { IgnoreWhitespace = true };
+            var xmlReaderSettings = new XmlReaderSettings { IgnoreWhitespace = false };
 
             using (var xmlReader = XmlReader.Create(stringReader, xmlReaderSettings))
             {
