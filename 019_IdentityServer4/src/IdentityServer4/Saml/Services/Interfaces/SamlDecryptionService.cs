@@ -157,7 +157,7 @@ namespace IdentityServer4.Saml.Services.Interfaces
             }
             else if (encryptedData.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2009/xmlenc11#aes256-gcm")
             {
-                ivSize = 128;
+                ivSize = 96;
                 tagLength = 128;
             }
             else
@@ -183,12 +183,13 @@ namespace IdentityServer4.Saml.Services.Interfaces
             byte[] sessionKey;
             try
             {
-                // OAEP padding is used only when the key algorithm is rsa-oaep-mgf1p; any other
-                // value falls back to PKCS#1 v1.5.
+                // OAEP padding is used only when the key algorithm is rsa-oaep-mgf1p or rsa-oaep; any
+                // other value falls back to PKCS#1 v1.5.
                 sessionKey = EncryptedXml.DecryptKey(
                     encryptedKey.CipherData.CipherValue,
                     (RSA)encryptionCertificate.PrivateKey,
-                    encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p");
+                    encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p"
+                    || encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2009/xmlenc11#rsa-oaep");
             }
             catch (CryptographicException e)
             {
