@@ -32,7 +32,7 @@ namespace IdentityServer4.Saml.Services
         {
             var encryptedKey = new EncryptedKey()
             {
-                EncryptionMethod = new EncryptionMethod("http://www.w3.org/2001/04/xmlenc#rsa-1_5")
+                EncryptionMethod = new EncryptionMethod("http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p")
             };
 
             var encryptedXml = new EncryptedXml();
@@ -41,10 +41,10 @@ namespace IdentityServer4.Saml.Services
             using (var rm = new RijndaelManaged())
             {
                 rm.KeySize = 256;
-                // The random AES key is wrapped with the recipient's RSA public key using PKCS#1
-                // v1.5, as the rsa-1_5 method named above states. The false argument selects v1.5
-                // instead of OAEP.
-                encryptedKey.CipherData = new CipherData(EncryptedXml.EncryptKey(rm.Key, (RSA)certificate.PublicKey.Key, false));
+                // The random AES key is wrapped with the recipient's RSA public key using OAEP,
+                // as the rsa-oaep-mgf1p method named above states. The true argument selects OAEP
+                // instead of PKCS#1 v1.5.
+                encryptedKey.CipherData = new CipherData(EncryptedXml.EncryptKey(rm.Key, (RSA)certificate.PublicKey.Key, true));
                 // Passing false encrypts the whole element rather than only its content, which
                 // matches the Element type set below.
                 encryptedBytes = encryptedXml.EncryptData(assertionElement, rm, false);
