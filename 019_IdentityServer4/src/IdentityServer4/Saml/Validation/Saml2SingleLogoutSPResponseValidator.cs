@@ -87,7 +87,7 @@ namespace IdentityServer4.Saml.Validation
                         new Saml2LogoutResponseValidator(samlSpOptions, httpContextAccessor,
                             new CoreParameterValidator(
                                 new SamlRequestValidator(parameters, bindingType, rawUrl, new IdentityServerOptions(),
-                                    issuerUri)))))).Validate();
+                                    baseUrl, issuerUri, subject)))))).Validate();
             // Errors are logged together with the parsed message and returned to the caller.
             if (result.IsError)
             {
