@@ -109,14 +109,22 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
 
         private void CheckForWebhookScopeAndResource()
         {
-            // Presence is judged by an API resource that lists the webhook scope. A stored scope
-            // row with no such resource still leads to the scope being added again.
+            // Presence is judged by an API resource that lists the webhook scope. The scope row is
+            // added only if no scope with its name exists yet.
             if (!allConfigurationDbContext.ApiResources.Any(x =>
                     x.Scopes.Any(y => y.Scope == entityStore.UiWebHookScope.Name)))
             {
-                allConfigurationDbContext.ApiScopes.Add(entityStore.UiWebHookScope.ToDuendeEntity());
+                AddApiScopeIfMissing(entityStore.UiWebHookScope.ToDuendeEntity());
                 allConfigurationDbContext.ApiResources.Add(entityStore.UiWebhookResource.ToDuendeEntity());
                 allConfigurationDbContext.ExtendedApiResources.Add(entityStore.UiWebhookResource.ToExtendedApiResource(normalizer));
+            }
+        }
+
+        private void AddApiScopeIfMissing(ApiScope apiScope)
+        {
+            if (!allConfigurationDbContext.ApiScopes.Any(x => x.Name == apiScope.Name))
+            {
+                allConfigurationDbContext.ApiScopes.Add(apiScope);
             }
         }
 
@@ -126,8 +134,8 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
             if (!allConfigurationDbContext.ApiResources.Any(apiResource =>
                     apiResource.Scopes.Any(resourceScope => resourceScope.Scope == entityStore.AdminApiScope.Name)))
             {
-                allConfigurationDbContext.ApiScopes.Add(entityStore.AdminApiScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
+                AddApiScopeIfMissing(entityStore.AdminApiScope.ToDuendeEntity());
+                AddApiScopeIfMissing(entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
                 allConfigurationDbContext.ApiResources.Add(entityStore.AdminApiResource.ToDuendeEntity());
                 allConfigurationDbContext.ExtendedApiResources.Add(entityStore.AdminApiResource.ToExtendedApiResource(normalizer));
             }
@@ -162,18 +170,18 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
                 allConfigurationDbContext.ExtendedIdentityResources.Add(entityStore.AdminUiResource.ToExtendedIdentityResource(normalizer));
             }
             
-            //Check for the mcp server scopes and resource
+            //Check for the mcp server scopes and resource: each scope is added when missing
+            AddApiScopeIfMissing(entityStore.AccessMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.UsersReadMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.UsersWriteMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.UsersDeleteMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.IdpReadMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.IdpWriteMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.IdpDeleteMcpScope.ToDuendeEntity());
+            AddApiScopeIfMissing(entityStore.AuditsMcpScope.ToDuendeEntity());
             if (!allConfigurationDbContext.ApiResources.Any(apiResource =>
                     apiResource.Scopes.Any(resourceScope => resourceScope.Scope == entityStore.AccessMcpScope.Name)))
             {
-                allConfigurationDbContext.ApiScopes.Add(entityStore.AccessMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.UsersReadMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.UsersWriteMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.UsersDeleteMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.IdpReadMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.IdpWriteMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.IdpDeleteMcpScope.ToDuendeEntity());
-                allConfigurationDbContext.ApiScopes.Add(entityStore.AuditsMcpScope.ToDuendeEntity());
                 allConfigurationDbContext.ApiResources.Add(entityStore.AdminMcpResource.ToDuendeEntity());
                 allConfigurationDbContext.ExtendedApiResources.Add(entityStore.AdminMcpResource.ToExtendedApiResource(normalizer));
             }
