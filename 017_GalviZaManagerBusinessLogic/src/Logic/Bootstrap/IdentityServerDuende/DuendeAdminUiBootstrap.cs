@@ -222,14 +222,21 @@ public class DuendeAdminUiBootstrap : IAdminUiBootstrap
 
     private void CheckForWebhookScopeAndResource()
     {
-        // Only the presence of the webhook scope on some API resource is checked. If the scope
-        // exists but no resource carries it, adding the scope again may collide with the existing
-        // one.
+        // Only the presence of the webhook scope on some API resource is checked. The scope row is
+        // added only if no scope with its name exists yet.
         if (!this.allConfigurationDbContext.ApiResources.Any(x => x.Scopes.Any(y => y.Scope == this.entityStore.UiWebHookScope.Name)))
         {
-            this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.UiWebHookScope.ToDuendeEntity());
+            this.AddApiScopeIfMissing(this.entityStore.UiWebHookScope.ToDuendeEntity());
             this.allConfigurationDbContext.ApiResources.Add(this.entityStore.UiWebhookResource.ToDuendeEntity());
             this.allConfigurationDbContext.ExtendedApiResources.Add(this.entityStore.UiWebhookResource.ToExtendedApiResource(normalizer));
+        }
+    }
+
+    private void AddApiScopeIfMissing(ApiScope apiScope)
+    {
+        if (!this.allConfigurationDbContext.ApiScopes.Any(x => x.Name == apiScope.Name))
+        {
+            this.allConfigurationDbContext.ApiScopes.Add(apiScope);
         }
     }
 
@@ -240,8 +247,8 @@ public class DuendeAdminUiBootstrap : IAdminUiBootstrap
         // existing scope are topped up.
         if (!this.allConfigurationDbContext.ApiResources.Any(apiResource => apiResource.Scopes.Any(resourceScope => resourceScope.Scope == this.entityStore.AdminApiScope.Name)))
         {
-            this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.AdminApiScope.ToDuendeEntity());
-            this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
+            this.AddApiScopeIfMissing(this.entityStore.AdminApiScope.ToDuendeEntity());
+            this.AddApiScopeIfMissing(this.entityStore.AdminApiReadOnlyScope.ToDuendeEntity());
             this.allConfigurationDbContext.ApiResources.Add(this.entityStore.AdminApiResource.ToDuendeEntity());
             this.allConfigurationDbContext.ExtendedApiResources.Add(this.entityStore.AdminApiResource.ToExtendedApiResource(this.normalizer));
         }
