@@ -211,9 +211,17 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServer
         {
             if (!this.allConfigurationDbContext.ApiResources.Any(x => x.Scopes.Any(y => y.Scope == this.entityStore.UiWebHookScope.Name)))
             {
-                this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.UiWebHookScope.ToIdentityServerEntity());
+                this.AddApiScopeIfMissing(this.entityStore.UiWebHookScope.ToIdentityServerEntity());
                 allConfigurationDbContext.ApiResources.Add(this.entityStore.UiWebhookResource.ToIdentityServerEntity());
                 this.allConfigurationDbContext.ExtendedApiResources.Add(entityStore.UiWebhookResource.ToExtendedApiResource(this.normalizer));
+            }
+        }
+
+        private void AddApiScopeIfMissing(ApiScope apiScope)
+        {
+            if (!this.allConfigurationDbContext.ApiScopes.Any(x => x.Name == apiScope.Name))
+            {
+                this.allConfigurationDbContext.ApiScopes.Add(apiScope);
             }
         }
 
@@ -221,8 +229,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServer
         {
             if (!this.allConfigurationDbContext.ApiResources.Any(apiResource => apiResource.Scopes.Any(resourceScope => resourceScope.Scope == this.entityStore.AdminApiScope.Name)))
             {
-                this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.AdminApiScope.ToIdentityServerEntity());
-                this.allConfigurationDbContext.ApiScopes.Add(this.entityStore.AdminApiReadOnlyScope.ToIdentityServerEntity());
+                this.AddApiScopeIfMissing(this.entityStore.AdminApiScope.ToIdentityServerEntity());
+                this.AddApiScopeIfMissing(this.entityStore.AdminApiReadOnlyScope.ToIdentityServerEntity());
                 this.allConfigurationDbContext.ApiResources.Add(this.entityStore.AdminApiResource.ToIdentityServerEntity());
                 this.allConfigurationDbContext.ExtendedApiResources.Add(this.entityStore.AdminApiResource.ToExtendedApiResource(this.normalizer));
             }
