@@ -248,9 +248,15 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             if (allConfigurationDbContext.ApiResources.Any(apiResource => apiResource.Scopes.Any(resourceScope => resourceScope.Scope == adminApiScope.Name)) == false)
             {
                 // The read-only scope is created only together with the full scope and resource.
-                // It is not added on its own to a store that already has admin_api.
-                allConfigurationDbContext.ApiScopes.Add(adminApiScope.ToDomain());
-                allConfigurationDbContext.ApiScopes.Add(adminApiReadOnlyScope.ToDomain());
+                // Each scope row is added only if no scope with its name exists yet.
+                if (allConfigurationDbContext.ApiScopes.Any(x => x.Name == adminApiScope.Name) == false)
+                {
+                    allConfigurationDbContext.ApiScopes.Add(adminApiScope.ToDomain());
+                }
+                if (allConfigurationDbContext.ApiScopes.Any(x => x.Name == adminApiReadOnlyScope.Name) == false)
+                {
+                    allConfigurationDbContext.ApiScopes.Add(adminApiReadOnlyScope.ToDomain());
+                }
                 allConfigurationDbContext.ApiResources.Add(adminApiResource.ToDomain());
                 allConfigurationDbContext.ExtendedApiResources.Add(adminApiResource.ToExtendedApiResource(normalizer));
             }
@@ -266,7 +272,10 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             // Webhook API resources
             if (allConfigurationDbContext.ApiResources.Any(x => x.Scopes.Any(y => y.Scope == uiWebHookScope.Name)) == false)
             {
-                allConfigurationDbContext.ApiScopes.Add(uiWebHookScope.ToDomain());
+                if (allConfigurationDbContext.ApiScopes.Any(x => x.Name == uiWebHookScope.Name) == false)
+                {
+                    allConfigurationDbContext.ApiScopes.Add(uiWebHookScope.ToDomain());
+                }
                 allConfigurationDbContext.ApiResources.Add(uiWebhookResource.ToDomain());
                 allConfigurationDbContext.ExtendedApiResources.Add(uiWebhookResource.ToExtendedApiResource(normalizer));
             }
