@@ -265,6 +265,8 @@ public class DuendeClientRepository : IClientRepository
             throw new InvalidOperationException(nameof(entity));
         }
 
+        await AddChildRelationships(context.Clients.Where(x => x.ClientId == entity.ClientId));
+
         existingClient.ClientName = entity.ClientName;
         existingClient.AlwaysIncludeUserClaimsInIdToken = entity.AlwaysIncludeUserClaimsInIdToken;
         existingClient.AbsoluteRefreshTokenLifetime = entity.AbsoluteRefreshTokenLifetime;
