@@ -87,7 +87,8 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         }
 
         var existingResource =
-            await this.context.ApiResources.FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
+            await this.context.ApiResources.Include(x => x.Scopes).Include(x => x.Secrets).Include(x => x.UserClaims)
+                .Include(x => x.Properties).FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
 
         if (existingResource == null)
         {
@@ -165,10 +166,11 @@ public class DuendeApiResourceRepository : IApiResourceRepository
 
         var apiResources = await apiResourcesQuery.ToListAsync();
 
-        // The extended records are filtered with the same lowered term, so the in-memory lookup
-        // below only searches records that can belong to the matched resources.
+        // The extended records are limited to the names of the matched resources, so the in-memory
+        // lookup below only searches records that belong to them.
+        var matchedNames = apiResources.Select(r => r.Name).ToList();
         var extendedApiResources = await this.context.ExtendedApiResources
-            .Where(ext => ext.NormalizedName.ToLower().Contains(toMatch) || ext.ApiResourceName.ToLower().Contains(toMatch))
+            .Where(ext => matchedNames.Contains(ext.ApiResourceName))
             .ToListAsync();
         await this.IncludeChildData(apiResourcesQuery);
 
