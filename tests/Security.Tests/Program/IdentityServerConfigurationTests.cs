@@ -72,6 +72,17 @@ public class IdentityServerConfigurationTests(AuthorityAndProgram fixture) : ICl
     }
 
     [Fact]
+    public async Task A_reserved_identity_resource_is_not_updated()
+    {
+        await using var scope = fixture.Host.Scope();
+        var controller = scope.ServiceProvider.GetRequiredService<IIdentityResourcesInternalController>();
+        var id = (await scope.ServiceProvider.GetRequiredService<IIdentityResourceService>().GetByIdentityResourceName("profile")).Id;
+
+        // The form's body carries no NonEditable flag: the stored one decides.
+        Assert.IsType<BadRequestObjectResult>(await controller.Update(id, new IdentityResourceDto { Id = id, Name = "profile", DisplayName = "Profile", AllowedClaims = ["name"] }));
+    }
+
+    [Fact]
     public async Task A_protected_resource_is_read_back_with_the_date_it_was_created()
     {
         await using var scope = fixture.Host.Scope();

@@ -152,6 +152,20 @@ public class ProgramSwitchesTests : IDisposable
     }
 
     [Fact]
+    public void Bootstrap_runs_again_after_the_webhook_resource_is_deleted()
+    {
+        Assert.Equal(0, Run("-migrate", "All").ExitCode);
+        Assert.Equal(0, Run("-bootstrap").ExitCode);
+        // Deleted as the console deletes a protected resource: its scope stays.
+        Query("configuration", "PRAGMA foreign_keys = ON; DELETE FROM ApiResources WHERE Name = 'admin_ui_webhooks'; DELETE FROM ExtendedApiResources WHERE ApiResourceName = 'admin_ui_webhooks'");
+
+        Assert.Equal(0, Run("-bootstrap").ExitCode);
+
+        Assert.Equal(1L, Query("configuration", "SELECT COUNT(*) FROM ApiResources WHERE Name = 'admin_ui_webhooks'"));
+        Assert.Equal(1L, Query("configuration", "SELECT COUNT(*) FROM ApiScopes WHERE Name = 'admin_ui_webhooks'"));
+    }
+
+    [Fact]
     public void Test_reports_each_connection()
     {
         Assert.Equal(0, Run("-migrate", "Identity").ExitCode);
