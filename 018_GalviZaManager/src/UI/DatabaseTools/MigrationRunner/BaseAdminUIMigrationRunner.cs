@@ -51,7 +51,7 @@ namespace GalviZa.Manager.UI.DatabaseTools.MigrationRunner
                     return;
                 }
                 // An existing but mismatched schema is logged and left alone; migrating over it
-                // could fail or alter unexpected tables.
+                // could fail or alter unexpected tables. An exception tells the caller it failed.
                 if (schemaInformation.Exists && !schemaInformation.IsValid)
                 {
                     if (schemaInformation.ErrorMessages != null)
@@ -61,7 +61,7 @@ namespace GalviZa.Manager.UI.DatabaseTools.MigrationRunner
                             logger.LogError(errorMessage);
                         }
                     }
-                    return;
+                    throw new InvalidOperationException($"Database contains an invalid {migration.MigrationType} schema");
                 }
             }
 
