@@ -63,8 +63,8 @@ namespace GalviZa.Manager.Api.MigrationRunner
                     return;
                 }
 
-                // An existing but invalid schema is never migrated: errors are logged and the
-                // method returns without throwing, so callers see no failure.
+                // An existing but invalid schema is never migrated: errors are logged and an
+                // exception is thrown, so callers see the failure.
                 if (result.Exists && !result.IsValid)
                 {
                     // ErrorMessages may be null even when the schema is invalid, so the loop is
@@ -77,7 +77,7 @@ namespace GalviZa.Manager.Api.MigrationRunner
                         }
                     }
 
-                    return;
+                    throw new InvalidOperationException($"Database contains an invalid {migration.MigrationType} schema");
                 }
             }
 
