@@ -142,6 +142,17 @@ public class ProgramSwitchesTests : IDisposable
     }
 
     [Fact]
+    public async Task MigrationRunner_reports_an_invalid_existing_schema_as_a_failure()
+    {
+        Query("identity", "CREATE TABLE AspNetUsers (Id TEXT PRIMARY KEY, UserName TEXT)");
+
+        var result = await new AdminUIMigrationRunner(ProgramDll, folder).RunIdentityMigration("Sqlite", $"Data Source={Path.Combine(folder, "identity.db")}");
+
+        Assert.False(result.Successful);
+        Assert.Contains("invalid Identity schema", result.ErrorMessage);
+    }
+
+    [Fact]
     public void Bootstrap_seeds_the_console_client()
     {
         Assert.Equal(0, Run("-migrate", "All").ExitCode);
