@@ -506,6 +506,11 @@ namespace BootstrapperUI.View
                 str.AppendLine(" - " + file);
             }
 
+            if (this.DisplayMode == Display.Embedded || this.DisplayMode == Display.None)
+            {
+                return;
+            }
+
             if (System.Windows.MessageBox.Show(str.ToString(), "Files In Use", System.Windows.MessageBoxButton.OKCancel, System.Windows.MessageBoxImage.Exclamation) != System.Windows.MessageBoxResult.OK)
             {
                 e.Result = Result.Cancel;
