@@ -42,10 +42,9 @@ namespace GalviZa.Manager.Controllers
             var canView = await authorizationHandler.CanView(serializedKeys.FirstOrDefault() ?? new SerializedKey());
             if (!canView.IsAuthorized)
             {
-                // Denials here are audited under the access policy action and resource type, not
-                // under signing keys.
-                audit.RecordUnauthorizedFailure("ActionUpdateAccessPolicy",
-	                AuditableResourceType.AccessPolicy, string.Empty, string.Empty);
+                // Denials here are audited under the signing-key listing action and resource type.
+                audit.RecordUnauthorizedFailure("ActionGetSigningKeys",
+	                AuditableResourceType.SigningKey, string.Empty, string.Empty);
                 return Unauthorized(canView.FailureAdvice);
             }
 
@@ -84,8 +83,8 @@ namespace GalviZa.Manager.Controllers
             var canDelete = await authorizationHandler.CanDelete(key ?? new SerializedKey());
             if (!canDelete.IsAuthorized)
             {
-                audit.RecordUnauthorizedFailure("ActionUpdateAccessPolicy",
-                        AuditableResourceType.AccessPolicy, key?.Id ?? string.Empty, string.Empty);
+                audit.RecordUnauthorizedFailure("ActionDeleteSigningKey",
+                        AuditableResourceType.SigningKey, key?.Id ?? string.Empty, string.Empty);
                 return Unauthorized(canDelete.FailureAdvice);
             }
 
