@@ -458,6 +458,13 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 		[HttpGet("discovery-document")]
 		public async Task<IActionResult> GetDiscDoc([FromQuery] string authority)
 		{
+			var authResult = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
+			if (!authResult.IsAuthorized)
+			{
+				audit.RecordUnauthorizedFailure("ActionGetDiscoveryDocumentForAuthority", AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+				return this.Unauthorized(authResult.FailureAdvice);
+			}
+
 			if (string.IsNullOrWhiteSpace(authority))
 			{
 				audit.RecordFailure("ActionGetDiscoveryDocumentForAuthority", AuditableResourceType.DynamicAuthentication, authority, string.Empty);
@@ -479,6 +486,13 @@ namespace GalviZa.Manager.UI.Controllers.Internal
 		[HttpGet("validate-metadata-addr")]
 		public async Task<IActionResult> ValidateMetadataAddr([FromQuery] string metadataUrl)
 		{
+			var authResult = await this.authorizationHandler.CanView(new DynamicAuthenticationDto());
+			if (!authResult.IsAuthorized)
+			{
+				audit.RecordUnauthorizedFailure("ActionValidateMetadataAddr", AuditableResourceType.DynamicAuthentication, string.Empty, string.Empty);
+				return this.Unauthorized(authResult.FailureAdvice);
+			}
+
 			if (string.IsNullOrWhiteSpace(metadataUrl))
 			{
 				audit.RecordFailure("ActionValidateMetadataAddr", AuditableResourceType.DynamicAuthentication, metadataUrl, string.Empty);
