@@ -79,12 +79,12 @@ public class EnforcerAuthorizationHandler : IAuthorizationHandler
 
    private IAuthorizationResult AuthResultFromPolicyEvaluation(PolicyEvaluationOutcome pepOutcome)
    {
-      // Only an explicit Deny fails; every other outcome is treated as success.
-      if (pepOutcome.Outcome == Cydetra.Enforcer.PolicyModels.PolicyOutcome.Deny)
+      // Only an explicit Permit succeeds; every other outcome is treated as failure.
+      if (pepOutcome.Outcome == Cydetra.Enforcer.PolicyModels.PolicyOutcome.Permit)
       {
-         return AuthorizationResult.Failed("User does not have the correct permissions");
+         return AuthorizationResult.Success;
       }
 
-      return AuthorizationResult.Success;
+      return AuthorizationResult.Failed("User does not have the correct permissions");
    }
 }
