@@ -265,6 +265,12 @@ public class AuditInternalController : ControllerBase, IAuditInternalController
 
         if (queryArguments.BySubject)
         {
+            if (queryArguments.Subject != null && queryArguments.Subject != resource)
+            {
+                audit.RecordUnauthorizedFailure("ActionGetAuditEvents", AuditableResourceType.AuditEvent, resource, string.Empty);
+                return Unauthorized();
+            }
+
             query.Subject = resource;
             // Any resource type other than User is searched as the subject type "Machine". For a
             // client route, for example, the client id is matched as a machine subject.
