@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using IdentityModel.Client;
 using Microsoft.Extensions.Options;
@@ -12,7 +13,7 @@ namespace GalviZa.Manager.UI.Services;
 /// </summary>
 public class EndSessionEndpointStore : IEndSessionEndpointStore
 {
-    private readonly Lazy<Task<string>> endSessionUrl;
+    private Lazy<Task<string>> endSessionUrl;
     private readonly IHttpClientFactory clientFactory;
 
     private readonly ConfigurationOptions options;
@@ -22,15 +23,25 @@ public class EndSessionEndpointStore : IEndSessionEndpointStore
         this.clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         this.options       = options?.Value ?? throw new ArgumentNullException(nameof(options));
 
-        // Lazy runs LoadEndSessionUrl on first access only; a failed or null result is cached too,
-        // since nothing resets it.
+        // Lazy runs LoadEndSessionUrl on first access only; a failed load is discarded by
+        // GetEndSessionUrl, so the next call fetches the discovery document again.
         endSessionUrl = new (LoadEndSessionUrl);
     }
 
     public async Task<string> GetEndSessionUrl()
     {
-        var url = await endSessionUrl.Value;
-        return url;
+        var current = endSessionUrl;
+        try
+        {
+            var url = await current.Value;
+            return url;
+        }
+        catch
+        {
+            // Null lets the caller fall back to a local sign-out for this call.
+            Interlocked.CompareExchange(ref endSessionUrl, new (LoadEndSessionUrl), current);
+            return null;
+        }
     }
 
     private async Task<string> LoadEndSessionUrl()
@@ -38,8 +49,12 @@ public class EndSessionEndpointStore : IEndSessionEndpointStore
         var client = clientFactory.CreateClient();
 
         var discovery = await client.GetDiscoveryDocumentAsync(options.AuthorityUrl);
+        if (discovery.IsError)
+        {
+            throw new InvalidOperationException(discovery.Error);
+        }
 
-        // Null when discovery fails or the authority advertises no end session endpoint.
+        // Null when the authority advertises no end session endpoint.
         return discovery.EndSessionEndpoint;
     }
 }
