@@ -7,6 +7,7 @@ using Cydetra.Enforcer.PEP;
 using Cydetra.Enforcer.PEP.OutcomeActionHandlers;
 using Cydetra.Enforcer.PIP;
 using Cydetra.Enforcer.PolicyModels;
+using GalviZa.Manager.Authorization;
 using GalviZa.Manager.Authorization.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -41,6 +42,32 @@ public class EnforcerTests
         var outcome = await pep.Evaluate(subjectAttributes);
 
         Assert.Equal(expected, outcome.Outcome);
+    }
+
+    [Fact]
+    public async Task The_consoles_handler_grants_only_what_a_rule_permits()
+    {
+        var policyFile = Path.GetTempFileName();
+        File.WriteAllText(policyFile, """
+            { "rules": [ { "id": "administrators may do everything", "effect": "Permit",
+              "match": [ { "category": "urn:oasis:names:tc:xacml:1.0:subject-category:access-subject", "name": "role", "values": [ "AdminUI Administrator" ] } ] } ] }
+            """);
+        var services = new ServiceCollection();
+        services.AddPolicyEnforcementPoint().AddPolicyFile(policyFile).AddClaimsAttributeValueProvider(null);
+        using var provider = services.BuildServiceProvider();
+        var accessor = provider.GetRequiredService<IHttpContextAccessor>();
+
+        async Task<bool> CanDelete(string role)
+        {
+            accessor.HttpContext = new DefaultHttpContext { User = UserWithRole(role) };
+            using var scope = provider.CreateScope();
+            var handler = new EnforcerAuthorizationHandler(scope.ServiceProvider.GetRequiredService<IPolicyEnforcementPoint>());
+            return (await handler.CanDelete(new GalviZa.Manager.BusinessLogic.Entities.Services.DuendeClient())).IsAuthorized;
+        }
+
+        Assert.True(await CanDelete("AdminUI Administrator"));
+        // No rule applies to a reader
+        Assert.False(await CanDelete("AdminUI Reader"));
     }
 
     [Fact]
