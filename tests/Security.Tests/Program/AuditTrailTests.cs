@@ -99,4 +99,20 @@ public class AuditTrailTests(AuditTrailTests.Host host) : IClassFixture<AuditTra
         var (refused, _, message) = await Write(await controller.QueryAuditedEventsAsCsv(new AuditQueryArguments()), scope.ServiceProvider);
         Assert.Equal((400, "From missing"), (refused, message));
     }
+
+    [Fact]
+    public async Task A_users_trail_is_read_by_its_route_id_and_not_under_the_check_for_another_subject()
+    {
+        await using var scope = host.Program.Scope();
+        var subject = await CreateUser(scope.ServiceProvider, "carol");
+        var controller = ActivatorUtilities.CreateInstance<AuditInternalController>(scope.ServiceProvider, BehindStarterMode(scope.ServiceProvider));
+        var arguments = new AuditQueryArguments { From = DateTime.UtcNow.AddMinutes(-5).ToString("o"), To = DateTime.UtcNow.AddMinutes(1).ToString("o"), AuditAction = "ActionCreateUser" };
+
+        var rows = Assert.IsType<AuditQueryResults>(Assert.IsType<OkObjectResult>(await controller.QueryAuditedEventsForUser("test-admin", arguments)).Value).Results;
+        Assert.Contains(rows, x => x.Resource.Identifier == subject);
+
+        // The check ran for carol's trail; the query would read the administrator's
+        arguments.Subject = subject;
+        Assert.IsType<UnauthorizedResult>(await controller.QueryAuditedEventsForUser("test-admin", arguments));
+    }
 }
