@@ -130,6 +130,7 @@ public class CydetraDynamicProvidersTests : IAsyncLifetime
         Assert.IsType<OkObjectResult>(await controller.Validate());
         Assert.IsType<UnauthorizedObjectResult>(await controller.Get());
         Assert.IsType<UnauthorizedObjectResult>(await controller.GetByScheme("corp"));
+        Assert.IsType<UnauthorizedObjectResult>(await controller.GetDiscDoc("https://idp.localhost"));
     }
 }
 
