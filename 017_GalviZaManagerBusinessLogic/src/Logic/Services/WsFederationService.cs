@@ -81,8 +81,14 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services
             Client clonedClient, CloneClientOptions options)
         {
             // Copies every relying-party setting from the source, then only the realm is changed
-            // to the new client id so the copy links to the clone.
+            // to the new client id so the copy links to the clone. A source without a relying
+            // party has nothing to copy.
             var wsFedRp = RelyingPartyMappers.ToModel(await uow.RelyingPartyRepository.GetByClientId(existingClientId));
+            if (wsFedRp == null)
+            {
+                return IdentityResult.Success;
+            }
+
             wsFedRp.Realm = clonedClient.ClientId;
             
             var identityResult = await uow.RelyingPartyRepository.Add(wsFedRp.ToEntity());
