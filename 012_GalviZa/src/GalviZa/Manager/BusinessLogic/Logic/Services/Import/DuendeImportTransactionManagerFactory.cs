@@ -9,17 +9,16 @@ using GalviZa.Manager.BusinessLogic.Repository;
 namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import;
 
 /// <summary>
-/// One context and one set of repositories are built per factory, so every unit of work it creates
-/// shares the same context.
+/// Every unit of work from Create gets a context and a set of repositories of its own, so units of
+/// work never share them.
 /// </summary>
 public class DuendeImportTransactionManagerFactory: IImportTransactionUnitOfWorkFactory
 {
-	private readonly DuendeAllConfigurationDbContext duendeAllConfigurationDbContext;
-	private readonly IClientRepository clientRepository;
-	private readonly IApiResourceRepository apiResourceRepository;
-	private readonly IIdentityResourceRepository identityResourceRepository;
-	private readonly IRelyingPartyRepository relyingPartyRepository;
-	private readonly IServiceProviderRepository serviceProviderRepository;
+	private readonly DbContextOptions<DuendeExtendedConfigurationDbContext> allConfigurationOptions;
+	private readonly ConfigurationStoreOptions storeOptions;
+	private readonly ILookupNormalizer normalizer;
+	private readonly ILogger<DuendeImportTransactionManagerFactory> logger;
+	private readonly TimeProvider timeProvider;
 	
 	public DuendeImportTransactionManagerFactory(DbContextOptions<DuendeExtendedConfigurationDbContext> allConfigurationOptions, ConfigurationStoreOptions storeOptions, ILookupNormalizer normalizer, ILogger<DuendeImportTransactionManagerFactory> logger, TimeProvider timeProvider)
 	{
@@ -29,22 +28,22 @@ public class DuendeImportTransactionManagerFactory: IImportTransactionUnitOfWork
             ArgumentNullException.ThrowIfNull(logger);
             ArgumentNullException.ThrowIfNull(timeProvider);
             
-		    // All five repositories get this same context, which lets one transaction cover
-		    // client, resource, relying-party and service-provider changes.
-		    duendeAllConfigurationDbContext = new DuendeAllConfigurationDbContext(allConfigurationOptions, storeOptions);
-      		clientRepository = new DuendeClientRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-      		apiResourceRepository = new DuendeApiResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-      		identityResourceRepository = new DuendeIdentityResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider);
-      		relyingPartyRepository = new DuendeRelyingPartyRepository(duendeAllConfigurationDbContext);
-      		serviceProviderRepository = new DuendeServiceProviderRepository(duendeAllConfigurationDbContext);
+		    this.allConfigurationOptions = allConfigurationOptions;
+		    this.storeOptions = storeOptions;
+		    this.normalizer = normalizer;
+		    this.logger = logger;
+		    this.timeProvider = timeProvider;
 	}
 	
 	/// <summary>
-	/// Each call opens a new transaction on the shared context; disposing a unit of work also
-	/// disposes that context, so a second Create afterwards fails.
+	/// Each call builds a new context and opens a new transaction on it; disposing a unit of work
+	/// disposes that context only.
 	/// </summary>
 	public IImportTransactionUnitOfWork Create()
       {
-      	return new DuendeImportTransactionUnitOfWork(duendeAllConfigurationDbContext, clientRepository, apiResourceRepository, identityResourceRepository, relyingPartyRepository, serviceProviderRepository);
+		    // All five repositories get this same context, which lets one transaction cover
+		    // client, resource, relying-party and service-provider changes.
+		    var duendeAllConfigurationDbContext = new DuendeAllConfigurationDbContext(allConfigurationOptions, storeOptions);
+      	return new DuendeImportTransactionUnitOfWork(duendeAllConfigurationDbContext, new DuendeClientRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider), new DuendeApiResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider), new DuendeIdentityResourceRepository(duendeAllConfigurationDbContext, logger, normalizer, timeProvider), new DuendeRelyingPartyRepository(duendeAllConfigurationDbContext), new DuendeServiceProviderRepository(duendeAllConfigurationDbContext));
       }
 }
