@@ -11,8 +11,8 @@ using Microsoft.AspNetCore.Identity;
 namespace GalviZa.Manager.BusinessLogic.Services.WebhookService;
 /// <summary>
 /// Saves webhook settings and keeps the shared machine client in step. The client is created when
-/// webhooks go from none enabled to some, and deleted when they go from some to none. Otherwise its
-/// scopes are refreshed when it exists.
+/// some webhook is enabled and none exists yet, and deleted when webhooks go from some enabled to
+/// none. Otherwise its scopes are refreshed when it exists.
 /// </summary>
 public class WebhookConfigurationService : IWebhookConfigurationService
 {
@@ -47,11 +47,10 @@ public class WebhookConfigurationService : IWebhookConfigurationService
         updatedConfiguration.ClientId = currentWebhookConfiguration!.ClientId;
         updatedConfiguration.ClientSecret = currentWebhookConfiguration.ClientSecret;
 
-        // Creation needs all three conditions. At least one webhook is enabled now, none were
-        // enabled before, and no client id is stored.
+        // Creation needs both conditions. At least one webhook is enabled now and no client id is
+        // stored, so a save after a failed creation tries again.
         var needsClientCreated =
             updatedConfiguration.Webhooks.Any(x => x.Value.Enabled)
-            && currentWebhookConfiguration.Webhooks.All(x => !x.Value.Enabled)
             && string.IsNullOrEmpty(currentWebhookConfiguration.ClientId);
         // Deletion needs a stored client id to delete.
         var needsClientDeleted =
