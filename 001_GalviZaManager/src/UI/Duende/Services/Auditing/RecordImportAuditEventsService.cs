@@ -104,9 +104,9 @@ namespace GalviZa.Manager.UI.Duende.Services.Auditing
                 }
                 else if (clientAudit.ImportedResource.Client.ClientType == BusinessLogic.Entities.Services.GenericClientType.WsFed)
                 {
-                    // The WS-Fed relying parties are mapped before comparison, with the imported
-                    // one first.
-                    var wsFedDifferences = this.auditDescriptionService.BuildUpdateDifferencesDescription(this.relyingPartyMapper.Map(clientAudit.ImportedResource.RelyingParty), this.relyingPartyMapper.Map(clientAudit.ExistingResource.RelyingParty));
+                    // The WS-Fed relying parties are mapped before comparison, with the existing
+                    // one first and the imported one second.
+                    var wsFedDifferences = this.auditDescriptionService.BuildUpdateDifferencesDescription(this.relyingPartyMapper.Map(clientAudit.ExistingResource.RelyingParty), this.relyingPartyMapper.Map(clientAudit.ImportedResource.RelyingParty));
                     if (wsFedDifferences != string.Empty)
                     {
                         auditDescription = (auditDescription != string.Empty) ? auditDescription + ", " + wsFedDifferences : wsFedDifferences;
