@@ -118,7 +118,7 @@ namespace GalviZa.Manager.Auditing
                 var oldNewDiff = auditDescriptionService.BuildUpdateDifferencesDescription(clientAudit.ExistingResource.Client.ToDto(), clientAudit.ImportedResource.Client.ToDto());
                 if (clientAudit.ImportedResource.Client.ClientType == BusinessLogicResources.GenericClientType.Saml)
                 {
-                    var diff = auditDescriptionService.BuildUpdateDifferencesDescription<ISamlServiceProvider>(clientAudit.ExistingResource.ServiceProvider, clientAudit.ImportedResource.ServiceProvider);
+                    var diff = auditDescriptionService.BuildUpdateDifferencesDescription(serviceProviderMapper.Map(clientAudit.ExistingResource.ServiceProvider), serviceProviderMapper.Map(clientAudit.ImportedResource.ServiceProvider));
                     if (diff != string.Empty)
                     {
                         // Joined with ", " only when both parts are non-empty, so there is never a
