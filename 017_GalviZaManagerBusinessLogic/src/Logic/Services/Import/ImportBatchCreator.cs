@@ -39,9 +39,8 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 
 				foreach (var importClient in import.Clients)
 				{
-					// If no configuration entry matches the client id, null is passed on with the
-					// null-forgiving operator. ImportClient then throws when it reads
-					// UseExistingSecrets.
+					// If no configuration entry matches the client id, null is passed on and
+					// ImportClient keeps the imported secrets and certificates.
 					ServiceResourceConfiguration? importClientConfiguration = serviceImportConfiguration.Clients.FirstOrDefault(client => client.ResourceId == importClient.ClientId);
 					await this.ImportClient(uow, importClient, importClientConfiguration!, auditReport);
 				}
@@ -118,7 +117,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 			// Existing secrets are kept only when the client already exists and UseExistingSecrets
 			// is true. In that case the client is updated rather than deleted and re-added, and
 			// the action is reported as Updated.
-			if (foundClient != null && importClientConfiguration.UseExistingSecrets == true)
+			if (foundClient != null && importClientConfiguration?.UseExistingSecrets == true)
 			{
 				clientImportAction = ImportAction.Updated;
 				CloneClientSecrets(client, foundClient);
@@ -135,7 +134,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 					await uow.ClientRepository.Delete(foundClient.ClientId);
 				}
 
-				if (importClientConfiguration.Secrets != null && importClientConfiguration.Secrets.Any())
+				if (importClientConfiguration?.Secrets != null && importClientConfiguration.Secrets.Any())
 				{
 					client.ClientSecrets = importClientConfiguration.Secrets.Select(secret => Logic.Mappers.DomainMappers.ToImportServiceSecret(secret)).ToList();
 				}
@@ -177,7 +176,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 					// Reuse happens only if a previous service provider existed. Otherwise this
 					// falls through to the configured certificates, and with none configured the
 					// mapped values remain.
-					if (importClientConfiguration.UseExistingCertificates == true && existingSamlCertificates != null)
+					if (importClientConfiguration?.UseExistingCertificates == true && existingSamlCertificates != null)
 					{
 						serviceProvider.EncryptionCertificate = existingSamlCertificates.ExistingEncryptionCertificate;
 
@@ -185,7 +184,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 						// points at the new service provider instead of the deleted one.
 						serviceProvider.SigningCertificates = this.CloneSigningCertificates(existingSamlCertificates.ExistingSigningCertificates, serviceProvider);
 					}
-					else if (importClientConfiguration.Certificates != null)
+					else if (importClientConfiguration?.Certificates != null)
 					{
 						if (importClientConfiguration.Certificates.EncryptionCertificate != null)
 						{
@@ -287,7 +286,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 			var importAction = ImportAction.Created;
 			var protectedResource = mapper.MapExportProtectedResource(importProtectedResource);
 
-			if (protectedResourceConfiguration.Secrets != null && protectedResourceConfiguration.Secrets.Any())
+			if (protectedResourceConfiguration?.Secrets != null && protectedResourceConfiguration.Secrets.Any())
 			{
 				protectedResource.ApiSecrets = protectedResourceConfiguration.Secrets.Select(secret => Logic.Mappers.DomainMappers.ToClientServiceSecret(secret)).ToList();
 			}
@@ -309,7 +308,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Services.Import
 
 				// Existing secrets win only when there are any. If the existing resource has no
 				// secrets, the configured or mapped secrets are kept.
-				if (protectedResourceConfiguration.UseExistingSecrets == true && foundProtectedResource.ApiSecrets.Any())
+				if (protectedResourceConfiguration?.UseExistingSecrets == true && foundProtectedResource.ApiSecrets.Any())
 				{
 					CloneApiResourceSecrets(protectedResource, foundProtectedResource);
 				}
