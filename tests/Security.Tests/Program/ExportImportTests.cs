@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using GalviZa.Manager.BusinessLogic.Entities.Import;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Interfaces.Services;
 using GalviZa.Manager.Formatters;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.UI.Duende.Controllers.Internal;
@@ -29,11 +30,11 @@ public class ExportImportTests(ExportImportTests.Host host) : IClassFixture<Expo
     }
 
     /// <summary>Creates a server-side client through the program's clients controller, then exports it: the export file's text.</summary>
-    private static async Task<string> CreateAndExport(IServiceProvider services, string clientId)
+    private static async Task<string> CreateAndExport(IServiceProvider services, string clientId, List<string>? scopes = null)
     {
         Assert.IsType<CreatedAtActionResult>(await services.GetRequiredService<IClientsInternalController>().Create(new CreateClientDto
         {
-            ClientType = GenericClientType.ServerSide, ClientId = clientId, ClientName = "App " + clientId,
+            ClientType = GenericClientType.ServerSide, ClientId = clientId, ClientName = "App " + clientId, AllowedScopes = scopes ?? [],
             RedirectUris = ["https://localhost/" + clientId], ClientSecrets = [new CreateSecretDto { Type = "SharedSecret", Value = "s3cret" }]
         }));
         var controller = ActivatorUtilities.CreateInstance<ExportInternalController>(services, AuditTrailTests.BehindStarterMode(services));
@@ -60,7 +61,12 @@ public class ExportImportTests(ExportImportTests.Host host) : IClassFixture<Expo
     public async Task An_exported_file_under_new_ids_is_validated_then_imported_and_its_client_reads_back()
     {
         await using var scope = host.Program.Scope();
-        var file = JsonNode.Parse(await CreateAndExport(scope.ServiceProvider, "source"))!;
+        // The client's scope brings a protected resource into the file.
+        var resources = scope.ServiceProvider.GetRequiredService<IProtectedResourcesInternalController>();
+        Assert.IsType<CreatedAtActionResult>(await resources.Create(new CreateProtectedResourceDto { Name = "orders", DisplayName = "Orders" }));
+        var resourceId = (await scope.ServiceProvider.GetRequiredService<IApiResourceService>().GetByApiResourceName("orders")).Id;
+        Assert.IsType<OkResult>(await resources.AddScope(resourceId, new ScopeDto { Name = "orders.read", DisplayName = "Read orders", UserClaims = [], Properties = [] }));
+        var file = JsonNode.Parse(await CreateAndExport(scope.ServiceProvider, "source", ["orders.read"]))!;
         // The source goes, so the import stays within the starter mode's client quota (the
         // bootstrap's clients and the other test's client count too).
         Assert.IsType<NoContentResult>(await scope.ServiceProvider.GetRequiredService<IClientsInternalController>().Delete("source"));
@@ -73,13 +79,15 @@ public class ExportImportTests(ExportImportTests.Host host) : IClassFixture<Expo
         var results = (ValidateImportResultsDto)Assert.IsType<OkObjectResult>(await controller.ValidateImport(validate)).Value!;
         Assert.Contains(results.ImportResources, resource => resource.Identifier == "imported" && resource.ResourceState == ImportResourceState.New);
 
-        // Complete: the same file with the chosen clients in its importConfiguration.
-        file["importConfiguration"] = JsonNode.Parse("""{"clients":[{"resourceId":"imported","secrets":[{"type":"SharedSecret","value":"n3w"}]}]}""");
+        // Complete: the same file with the chosen clients in its importConfiguration; the protected
+        // resource is not listed there, so it keeps its own settings.
+        file["importConfiguration"] = JsonNode.Parse("""{"clients":[{"resourceId":"imported","secrets":[{"type":"SharedSecret","value":"n3w"}]}],"protectedResources":[]}""");
         var complete = (CompleteImportDto)(await new CompleteImportJsonFileInputFormatter().ReadJsonFile(file.ToJsonString(), NullLogger.Instance)).Model!;
         Assert.IsType<OkResult>(await controller.CompleteImport(complete));
 
         var imported = (ClientDto)Assert.IsType<OkObjectResult>(await scope.ServiceProvider.GetRequiredService<IClientsInternalController>().GetById("imported")).Value!;
         Assert.Equal("App imported", imported.ClientName);
         Assert.Contains("https://localhost/source", imported.RedirectUris);
+        Assert.Contains("orders.read", imported.AllowedScopes);
     }
 }
