@@ -75,7 +75,10 @@ public class ClientProtocolsTests(ClientProtocolsTests.Host fixture) : IClassFix
         var body = (await GetSaml(services, controller, id)).GetRawText().Replace("https://sp1.localhost/acs", "https://sp1.localhost/acs2");
         var update = JsonSerializer.Deserialize<UpdateSamlServiceProviderDTO>(body, services.GetRequiredService<IOptions<JsonOptions>>().Value.JsonSerializerOptions);
         Assert.IsType<UnauthorizedObjectResult>(await controller.UpdateServiceProviderConfiguration(id, update));
-        await services.GetRequiredService<IConfigureSamlServiceProvider>().UpdateServiceProviderForClient(new ServiceProviderMapper().MapToServiceModel(id, update));
+        var updated = await services.GetRequiredService<IConfigureSamlServiceProvider>().UpdateServiceProviderForClient(new ServiceProviderMapper().MapToServiceModel(id, update));
+        // The reported original holds the stored settings, the same as the settings that were sent.
+        Assert.Equal((update!.RequireSamlMessageDestination, update.AllowIdpInitiatedSso, update.NameIdentifierFormat, update.ArtifactDeliveryBindingType),
+            (updated.Previous.RequireSamlMessageDestination, updated.Previous.AllowIdpInitiatedSso, updated.Previous.NameIdentifierFormat, updated.Previous.ArtifactDeliveryBindingType));
 
         acs = (await GetSaml(services, controller, id)).GetProperty("assertionConsumerServices").EnumerateArray().Single();
         Assert.Equal("https://sp1.localhost/acs2", acs.GetProperty("location").GetString());
