@@ -110,14 +110,15 @@ public class SamlArtifactResponse : SamlResponse
         }
 
         // Status is looked up directly under the ArtifactResponse element.
-        var status = artifactResponse.Element(SamlConstants.NameSpaces.Protocol + "Status")?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
+        var statusElement = artifactResponse.Element(SamlConstants.NameSpaces.Protocol + "Status");
+        var status = statusElement?.Element(SamlConstants.NameSpaces.Protocol + "StatusCode");
         var statusValue = status?.Attribute("Value")?.Value;
         if (!string.IsNullOrWhiteSpace(statusValue))
         {
             Status = new SamlResponseStatus(statusValue)
             {
-                Message = status.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
-                Detail = status.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
+                Message = statusElement.Element(SamlConstants.NameSpaces.Protocol + "StatusMessage")?.Value,
+                Detail = statusElement.Element(SamlConstants.NameSpaces.Protocol + "StatusDetail")?.Value
             };
         }
     }
