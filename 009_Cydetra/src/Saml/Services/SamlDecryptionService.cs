@@ -77,7 +77,7 @@ public class SamlDecryptionService : ISamlDecryptionService
     {
         var encryptedKey = encryptedData.KeyInfo.OfType<KeyInfoEncryptedKey>().FirstOrDefault()?.EncryptedKey
                            ?? throw new SamlDecryptionException("Could not find the encrypted session key");
-        var sessionKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm == EncryptedXml.XmlEncRSAOAEPUrl);
+        var sessionKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm is EncryptedXml.XmlEncRSAOAEPUrl or "http://www.w3.org/2009/xmlenc11#rsa-oaep");
 
         const int nonceSize = 12, tagSize = 16;
         var value = encryptedData.CipherData.CipherValue;
@@ -105,6 +105,6 @@ public class SamlDecryptionService : ISamlDecryptionService
         }
 
         public override byte[] DecryptEncryptedKey(EncryptedKey encryptedKey) =>
-            DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm == XmlEncRSAOAEPUrl);
+            DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm is XmlEncRSAOAEPUrl or "http://www.w3.org/2009/xmlenc11#rsa-oaep");
     }
 }
