@@ -16,11 +16,12 @@ namespace IdentityServer4.Saml
 
         /// <summary>
         /// Always decrypts with the key given at construction, with no key lookup. OAEP is used
-        /// only for XmlEncRSAOAEPUrl; any other algorithm gets PKCS#1 v1.5.
+        /// only for XmlEncRSAOAEPUrl and xmlenc11#rsa-oaep; any other algorithm gets PKCS#1 v1.5.
         /// </summary>
         public override byte[] DecryptEncryptedKey(EncryptedKey encryptedKey)
         {
-            return DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod.KeyAlgorithm == XmlEncRSAOAEPUrl);
+            return DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod.KeyAlgorithm == XmlEncRSAOAEPUrl
+                || encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2009/xmlenc11#rsa-oaep");
         }
     }
 }
