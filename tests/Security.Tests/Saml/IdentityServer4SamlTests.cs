@@ -3,6 +3,7 @@ extern alias is4;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml.Linq;
 using Cydetra.AspNetCore.Authentication.Saml2p.Factories;
@@ -20,6 +21,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
+using EncryptionMethod = System.Security.Cryptography.Xml.EncryptionMethod;
 using SamlService = IdentityServer4.Saml.Models.Service;
 using SamlServiceProvider = IdentityServer4.Saml.Models.ServiceProvider;
 
@@ -89,6 +91,38 @@ public class IdentityServer4SamlTests
         await app.StartAsync();
 
         await Assert.ThrowsAsync<IdentityServer4.Saml.License.InvalidLicenseException>(() => app.GetTestClient().GetAsync("/saml/metadata"));
+    }
+
+    [Fact]
+    public async Task An_AES_GCM_encrypted_assertion_is_decrypted()
+    {
+        var certificate = CreateCertificate("CN=idp.localhost");
+        var assertion = Encoding.UTF8.GetBytes("<saml:Assertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_a\" Version=\"2.0\" />");
+        var key = RandomNumberGenerator.GetBytes(32);
+        var nonce = RandomNumberGenerator.GetBytes(12);
+        var cipherText = new byte[assertion.Length];
+        var tag = new byte[16];
+        using (var aes = new AesGcm(key, 16))
+        {
+            aes.Encrypt(nonce, assertion, cipherText, tag);
+        }
+        var encryptedData = new EncryptedData
+        {
+            Type = EncryptedXml.XmlEncElementUrl,
+            EncryptionMethod = new EncryptionMethod("http://www.w3.org/2009/xmlenc11#aes256-gcm"),
+            CipherData = new CipherData(nonce.Concat(cipherText).Concat(tag).ToArray())
+        };
+        encryptedData.KeyInfo.AddClause(new KeyInfoEncryptedKey(new EncryptedKey
+        {
+            EncryptionMethod = new EncryptionMethod("http://www.w3.org/2009/xmlenc11#rsa-oaep"),
+            CipherData = new CipherData(EncryptedXml.EncryptKey(key, certificate.GetRSAPublicKey(), true))
+        }));
+        var document = new System.Xml.XmlDocument();
+        document.LoadXml($"<saml:EncryptedAssertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\">{encryptedData.GetXml().OuterXml}</saml:EncryptedAssertion>");
+
+        var decrypted = await new IdentityServer4.Saml.Services.Interfaces.SamlDecryptionService().DecryptAssertion(document.DocumentElement, certificate);
+
+        Assert.Equal("_a", decrypted.GetAttribute("ID"));
     }
 
     private static async Task<string> CreateSignedAuthnRequest(X509Certificate2 certificate)

@@ -1,5 +1,7 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using Cydetra.AspNetCore.Authentication.Saml2p;
 using Cydetra.Saml.Parsers;
 using Cydetra.Saml.Services;
@@ -40,6 +42,26 @@ public class SamlMetadataParserTests
     public async Task Unsigned_metadata_is_refused_when_a_valid_signature_is_required()
     {
         await Assert.ThrowsAsync<CryptographicException>(() => CreateParser().Parse(Metadata, requireValidMetadataSignature: true));
+    }
+
+    [Fact]
+    public void The_IdentityServer4_plugin_reads_signed_indented_metadata_whose_key_has_no_use()
+    {
+        var document = new XmlDocument { PreserveWhitespace = true };
+        document.LoadXml(Metadata.Replace(" use=\"signing\"", "").Replace("</md:IDPSSODescriptor>",
+            "  <md:SingleLogoutService Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect\" Location=\"https://idp.localhost/saml/slo\" />\n  </md:IDPSSODescriptor>"));
+        var signedXml = new SignedXml(document) { SigningKey = Certificate.GetRSAPrivateKey() };
+        var reference = new Reference("");
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+        reference.AddTransform(new XmlDsigExcC14NTransform());
+        signedXml.AddReference(reference);
+        signedXml.KeyInfo.AddClause(new KeyInfoX509Data(Certificate));
+        signedXml.ComputeSignature();
+        document.DocumentElement.PrependChild(document.ImportNode(signedXml.GetXml(), true));
+
+        var options = new IdentityServer4.Saml.Parsers.SamlMetadataParser(new IdentityServer4.Saml.Parsers.SamlMetadataSignatureValidator()).Parse(document.OuterXml);
+
+        Assert.Equal(Certificate.Thumbprint, Assert.Single(options.SigningCertificates).Thumbprint);
     }
 
     private static X509Certificate2 CreateCertificate()
