@@ -43,10 +43,9 @@ public class ServerSideSessionDto
     {
         unchecked
         {
-            var hashCode = (SessionId != null ? SessionId.GetHashCode() : 0);
-            hashCode = (hashCode * 397) ^ (Scheme != null ? Scheme.GetHashCode() : 0);
-            // Hashes the User reference, not its Identifier and Name, unlike Equals.
-            hashCode = (hashCode * 397) ^ (User != null ? User.GetHashCode() : 0);
+            var hashCode = (Scheme != null ? Scheme.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (User?.Identifier != null ? User.Identifier.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (User?.Name != null ? User.Name.GetHashCode() : 0);
             hashCode = (hashCode * 397) ^ Created.GetHashCode();
             hashCode = (hashCode * 397) ^ Expires.GetHashCode();
             hashCode = (hashCode * 397) ^ Renewed.GetHashCode();
