@@ -16,7 +16,7 @@ internal static class DbExtensions {
         // Output and ReturnValue parameters get no Value, so any value passed with them is
         // ignored.
         if (direction == ParameterDirection.Input || direction == ParameterDirection.InputOutput) {
-            param.Value = value;
+            param.Value = value ?? DBNull.Value;
         }
         cmd.Parameters.Add(param);
         // Returning cmd lets AddParameter calls chain.
