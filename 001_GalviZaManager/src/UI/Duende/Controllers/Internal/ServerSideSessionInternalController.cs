@@ -60,6 +60,15 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             var firstItem = pagedSessions?.Results.FirstOrDefault() ?? new ServerSideSession();
             
             var authorizationResult = await authorizationHandler.CanView(firstItem);
+            foreach (var session in pagedSessions?.Results ?? Enumerable.Empty<ServerSideSession>())
+            {
+                if (!authorizationResult.IsAuthorized)
+                {
+                    break;
+                }
+
+                authorizationResult = await authorizationHandler.CanView(session);
+            }
 
             if (!authorizationResult.IsAuthorized)
             {
