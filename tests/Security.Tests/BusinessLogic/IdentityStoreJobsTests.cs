@@ -1,5 +1,6 @@
 using Cydetra.CustomIdentity.Interfaces;
 using GalviZa.Manager.BusinessLogic.Configuration;
+using GalviZa.Manager.BusinessLogic.Dtos.Identity;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 using GalviZa.Manager.Models;
@@ -77,6 +78,28 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
     }
 
     [Fact]
+    public async Task A_role_is_updated_under_its_route_id_and_given_to_a_user_the_mcp_tool_creates()
+    {
+        await using var scope = host.Program.Scope();
+        var roles = scope.ServiceProvider.GetRequiredService<IRolesInternalController>();
+        var id = (string)Assert.IsType<CreatedAtActionResult>(await roles.Create(new CreateRoleDto { Name = "Support", Description = "s" })).RouteValues!["id"]!;
+        try
+        {
+            // The role's fields in the body, its id in the route.
+            Assert.IsType<NoContentResult>(await roles.Update(id, new RoleDto { Name = "Support", Description = "first line" }));
+            Assert.Equal("first line", Value<RoleWithClaimsDto>(await roles.GetById(id)).Description);
+            var created = await scope.ServiceProvider.GetRequiredService<IUsersMcpToolInternal>().CreateUser("frank", "Passw0rd!", "frank@example.com", roles: ["Support"]);
+            var frank = await scope.ServiceProvider.GetRequiredService<IUsersInternalController>().GetByIdentifier(Value<UserDto>(created).Subject);
+            Assert.Equal(["Support"], Value<UserDto>(frank).Roles.Select(x => x.Name));
+        }
+        finally
+        {
+            // The other tests list every role.
+            await roles.Delete(id);
+        }
+    }
+
+    [Fact]
     public async Task Claim_types_keep_the_value_type_they_are_created_with()
     {
         await using var scope = host.Program.Scope();
@@ -104,6 +127,21 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
 
         var claims = Value<UserDto>(await users.GetByIdentifier(subject)).Claims.Select(x => (x.Type, x.Value));
         Assert.Equal([("email_verified", "true"), ("employee_number", "42")], claims.Where(x => x.Type is "email_verified" or "employee_number").OrderBy(x => x.Type));
+    }
+
+    [Fact]
+    public async Task A_claim_changed_on_a_user_read_from_the_store_is_saved()
+    {
+        await using var scope = host.Program.Scope();
+        var subject = await CreateUser(scope.ServiceProvider, "gina");
+        Assert.IsType<OkResult>(await scope.ServiceProvider.GetRequiredService<IUsersInternalController>().AddClaim(subject, new ClaimDto("nickname", "Gigi")));
+        var store = scope.ServiceProvider.GetRequiredService<ISSOStoreFactory>().CreateUserStore();
+
+        var user = await store.FindUserById(subject);
+        user!.Claims.Single(x => x.ClaimType == "nickname").ClaimValue = "Gee";
+        await store.UpdateUser(user);
+
+        Assert.Equal("Gee", (await store.FindUserById(subject))!.Claims.Single(x => x.ClaimType == "nickname").ClaimValue);
     }
 
     [Fact]
