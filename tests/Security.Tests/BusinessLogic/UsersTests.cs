@@ -98,4 +98,19 @@ public class UsersTests
         Assert.Equal("username,email", failures[0]);
         Assert.StartsWith("bob,bob2@example.com,", Assert.Single(failures[1..]));
     }
+
+    [Fact]
+    public async Task A_csv_row_shorter_than_the_header_is_imported_with_the_missing_columns_empty()
+    {
+        using var connection = new SqliteConnection("DataSource=:memory:");
+        connection.Open();
+        var users = Users(connection);
+        var csv = System.Text.Encoding.UTF8.GetBytes("username,email,given_name\r\ncarol,carol@example.com\r\ndan,dan@example.com,Dan\r\n");
+        var file = new Microsoft.AspNetCore.Http.FormFile(new MemoryStream(csv), 0, csv.Length, "file", "users.csv");
+
+        var result = await users.ImportFromFile(file);
+
+        Assert.Null(result.FailedImportsFile);
+        Assert.Equal(["carol", "dan"], result.CreatedUsers.Select(x => x.Username));
+    }
 }
