@@ -1,4 +1,4 @@
-// MigrationRunner (002): runs the program's migrations as the installer does, each in its own
+// MigrationRunner: runs the program's migrations as the installer does, each in its own
 // process of the built program (`-migrate TYPE -dbProvider P -connectionString C`), here on one
 // SQLite file, and prints each result.
 using MigrationRunner;
