@@ -1,5 +1,5 @@
-// Stand-in for Stylet's screens (Stylet, the MVVM framework of the installer's UI, 014, is not served on
-// NuGet): IScreen, Screen and the IHandle marker, with only the members 014 calls. A screen knows its
+// Stand-in for Stylet's screens (Stylet, the MVVM framework of the installer's UI, BootstrapperUI, is not served on
+// NuGet): IScreen, Screen and the IHandle marker, with only the members BootstrapperUI calls. A screen knows its
 // conductor (Parent) and its view (View, attached by Stylet.Xaml.View when the view is made); OnViewLoaded
 // runs once, when the view has loaded. RequestClose closes the window that shows the screen (the root
 // screen's view is its window).
@@ -17,7 +17,7 @@ namespace Stylet
     }
 
     /// <summary>
-    /// Marker of a class that handles events (Stylet's event aggregator; 014 publishes none).
+    /// Marker of a class that handles events (Stylet's event aggregator; BootstrapperUI publishes none).
     /// </summary>
     public interface IHandle
     {
