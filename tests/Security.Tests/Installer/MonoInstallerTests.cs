@@ -32,7 +32,7 @@ public class MonoInstallerTests : IDisposable
         Seed(Keys234[1] + @"\SourceList\Media");
         Seed(@"SOFTWARE\Classes\Installer\Products\OtherProduct");
 
-        Assert.Equal(0, Run("020_24Upgrade", "24Upgrade.exe", "2.3.4"));
+        Assert.Equal(0, Run("24Upgrade", "24Upgrade.exe", "2.3.4"));
 
         Assert.All(Keys234, key => Assert.False(Directory.Exists(KeyPath(key)), key));
         Assert.True(Directory.Exists(KeyPath(@"SOFTWARE\Classes\Installer\Products\OtherProduct")));
@@ -46,7 +46,7 @@ public class MonoInstallerTests : IDisposable
     {
         foreach (var key in Keys234) Seed(key);
 
-        Assert.Equal(0, Run("020_24Upgrade", "24Upgrade.exe", "9.9.9"));
+        Assert.Equal(0, Run("24Upgrade", "24Upgrade.exe", "9.9.9"));
 
         Assert.All(Keys234, key => Assert.True(Directory.Exists(KeyPath(key)), key));
         Assert.Equal("Version 9.9.9 not supported", Log().Trim());
