@@ -61,7 +61,7 @@ public class MonoInstallerTests : IDisposable
         var iis = Path.Combine(dir, "iis.txt");
         File.WriteAllLines(iis, new[] { "site\tAdminUI API\tStopped", "site\tOther\tStopped", "pool\tIdentityApiAppPool\tStopped" });
 
-        Assert.Equal(0, Run("021_SiteRestart", "SiteRestart.exe"));
+        Assert.Equal(0, Run("SiteRestart", "SiteRestart.exe"));
 
         Assert.Equal(new[] { "site\tAdminUI API\tStarted", "site\tOther\tStopped", "pool\tIdentityApiAppPool\tStarted" }, File.ReadAllLines(iis));
     }
