@@ -1,4 +1,4 @@
-// Cydetra.Saml.DuendeIdentityServer (022): an identity server host (the Duende stand-in's services,
+// Cydetra.Saml.DuendeIdentityServer: an identity server host (the Duende stand-in's services,
 // answered here by one signed-in user and one key) with the plug-in registered as its own code
 // does it, one service provider, and one SAML dynamic provider in the host's identity provider
 // store. It prints the handler options that the plug-in makes from the stored provider, serves on

@@ -25,7 +25,7 @@ using Xunit;
 namespace Security.Tests.Saml;
 
 /// <summary>
-/// The Duende SAML plug-in (022): a SAML request kept in the host's grant store while the user
+/// The Duende SAML plug-in (Cydetra.Saml.DuendeIdentityServer): a SAML request kept in the host's grant store while the user
 /// signs in is found again from the login page's return URL; the single logout endpoint that
 /// AddSamlEndpointRouter registers carries on a logout that the host stored.
 /// </summary>
