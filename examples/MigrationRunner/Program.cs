@@ -3,7 +3,7 @@
 // SQLite file, and prints each result.
 using MigrationRunner;
 
-var program = Path.GetFullPath(args.Length > 0 ? args[0] : "018_GalviZaManager/bin/Debug/net10.0/GalviZa.Manager.UI.dll");
+var program = Path.GetFullPath(args.Length > 0 ? args[0] : "GalviZa.Manager.UI/bin/Debug/net10.0/GalviZa.Manager.UI.dll");
 var database = Path.Combine(Directory.CreateTempSubdirectory("migrationrunner-").FullName, "adminui.db");
 var connectionString = $"Data Source={database}";
 var runner = new AdminUIMigrationRunner(program, Path.GetDirectoryName(program)!);

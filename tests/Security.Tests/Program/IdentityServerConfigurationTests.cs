@@ -31,7 +31,7 @@ public sealed class AuthorityAndProgram : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var dll = ProgramSwitchesTests.ProgramDll.Replace("018_GalviZaManager", "stubs/Authority").Replace("GalviZa.Manager.UI.dll", "Authority.dll");
+        var dll = ProgramSwitchesTests.ProgramDll.Replace("GalviZa.Manager.UI.dll", "Authority.dll").Replace("GalviZa.Manager.UI", "stubs/Authority");
         var start = new ProcessStartInfo("dotnet", new[] { dll, "--urls", AuthorityUrl }) { WorkingDirectory = Path.GetDirectoryName(dll)! };
         (start.Environment["Authority__Clients__2__ClientId"], start.Environment["Authority__Clients__2__RedirectUris__0"]) = (Assistant, Callback);
         (start.Environment["Authority__Clients__2__Scopes__0"], start.Environment["Authority__Clients__2__Scopes__1"]) = ("openid", "admin_api");

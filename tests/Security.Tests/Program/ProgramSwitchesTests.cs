@@ -13,7 +13,7 @@ public class ProgramSwitchesTests : IDisposable
 {
     private readonly string folder = NewFolder();
 
-    internal static string ProgramDll => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../018_GalviZaManager/bin",
+    internal static string ProgramDll => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../GalviZa.Manager.UI/bin",
         new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name, "net10.0/GalviZa.Manager.UI.dll"));
 
     internal static string NewFolder()

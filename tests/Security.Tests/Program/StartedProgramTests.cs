@@ -49,7 +49,7 @@ public class StartedProgramTests : IDisposable
     private async Task<(string Authority, string Ui)> StartAsync(HttpClient client)
     {
         var (authority, ui) = (FreeUrl(), FreeUrl());
-        var authorityDll = ProgramSwitchesTests.ProgramDll.Replace("018_GalviZaManager", "stubs/Authority").Replace("GalviZa.Manager.UI.dll", "Authority.dll");
+        var authorityDll = ProgramSwitchesTests.ProgramDll.Replace("GalviZa.Manager.UI.dll", "Authority.dll").Replace("GalviZa.Manager.UI", "stubs/Authority");
         var standIn = new ProcessStartInfo("dotnet", new[] { authorityDll, "--urls", authority }) { WorkingDirectory = Path.GetDirectoryName(authorityDll)! };
         standIn.Environment["Authority__Clients__0__RedirectUris__0"] = $"{ui}/signin-oidc";
         Launch(standIn);
