@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Security.Tests.Saml;
 
-/// <summary>The SAML library's (009) message models and assertion reader on messages as other parties send them.</summary>
+/// <summary>The SAML library's (Cydetra.Saml) message models and assertion reader on messages as other parties send them.</summary>
 public class SamlMessagesTests
 {
     private static readonly XNamespace Samlp = "urn:oasis:names:tc:SAML:2.0:protocol";
