@@ -1,4 +1,4 @@
-// IdentityServer4.Saml (019) with its EF store (IdentityServer4.Saml.EntityFramework): an identity server host (the IdentityServer4
+// IdentityServer4.Saml with its EF store (IdentityServer4.Saml.EntityFramework): an identity server host (the IdentityServer4
 // stand-in's services, answered here by one signed-in user and one key) with the SAML plug-in, its
 // service provider store on a SQLite file holding one service provider, and its middleware. It
 // serves on 127.0.0.1:5211, calls the plug-in's metadata and SSO endpoints once each, prints both

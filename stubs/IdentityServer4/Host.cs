@@ -1,4 +1,4 @@
-// Stand-in for the IdentityServer4 4.x host surfaces that only its SAML plug-in (019) calls: endpoints, the interaction response, client configuration validation, signing credentials, content security policy options, constants and principal/request extensions.
+// Stand-in for the IdentityServer4 4.x host surfaces that only its SAML plug-in (IdentityServer4.Saml) calls: endpoints, the interaction response, client configuration validation, signing credentials, content security policy options, constants and principal/request extensions.
 using System.Threading.Tasks;
 using IdentityServer4.Models;
 using Microsoft.AspNetCore.Http;

@@ -1,4 +1,4 @@
-// Stand-in for IdentityServer4 4.x's string, response and collection helpers that the SAML plug-in (019) calls.
+// Stand-in for IdentityServer4 4.x's string, response and collection helpers that the SAML plug-in (IdentityServer4.Saml) calls.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

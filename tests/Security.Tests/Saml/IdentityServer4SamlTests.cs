@@ -28,7 +28,7 @@ using SamlServiceProvider = IdentityServer4.Saml.Models.ServiceProvider;
 namespace Security.Tests.Saml;
 
 /// <summary>
-/// The IdentityServer4 SAML plug-in (019) as AddSamlPlugin registers it, with stand-ins for the host's
+/// The IdentityServer4 SAML plug-in (IdentityServer4.Saml) as AddSamlPlugin registers it, with stand-ins for the host's
 /// user session, stores, profile and keys.
 /// </summary>
 public class IdentityServer4SamlTests
