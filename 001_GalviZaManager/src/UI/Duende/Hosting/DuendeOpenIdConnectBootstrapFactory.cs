@@ -33,8 +33,8 @@ public class DuendeOpenIdConnectBootstrapFactory : IOpenIdConnectBootstrapFactor
 
     /// <summary>
     /// Each read of this property builds a new bootstrap object, but all of them share the one
-    /// injected DbContext and store factory. It is 017's bootstrap, the fullest copy: it also seeds
-    /// the standard claim types.
+    /// injected DbContext and store factory. It is GalviZa.Manager.BusinessLogic's bootstrap, the
+    /// fullest copy: it also seeds the standard claim types.
     /// </summary>
     public IOpenIdConnectBootstrap Create => new DuendeOpenIdConnectBootstrap(storeFactory, allConfigurationDbContext, normalizer, adminUIConfiguration);
 }
