@@ -1,4 +1,4 @@
-// Cydetra.DynamicAuthenticationProviders (010 + 008): the identity server's side of the providers
+// Cydetra.DynamicAuthenticationProviders: the identity server's side of the providers
 // that the console stores. The EF store on a SQLite file keeps one OIDC and one SAML scheme; they
 // are read back and added to the host's authentication scheme provider.
 using System.Security.Cryptography;
