@@ -296,7 +296,6 @@ namespace BootstrapperUI.View
                 //extract files
                 Dictionary<string, Func<byte[]>> files = new Dictionary<string, Func<byte[]>>();
                 files.Add("24Upgrade.exe", Resources.Get24Exe);
-                var temp = Path.GetTempPath();
 
                 foreach (var f in files)
                 {
@@ -310,16 +309,16 @@ namespace BootstrapperUI.View
 
                     using (var s = new System.IO.FileStream(path, System.IO.FileMode.CreateNew, FileAccess.Write))
                     {
-                        var test = f.Value();
+                        var fileBytes = f.Value();
                         bootstrapperApplication.Engine.Log(LogLevel.Verbose, "Extracting file: " + f.Key);
-                        s.Write(test, 0, test.Length);
+                        s.Write(fileBytes, 0, fileBytes.Length);
                     }
                 }
 
                 var oldInstaller = Path.Combine(System.IO.Path.GetTempPath(), "24Upgrade.exe");
 
 
-                var p1 = new System.Diagnostics.Process
+                var removerProcess = new System.Diagnostics.Process
                 {
                     StartInfo =
                   {
@@ -329,11 +328,11 @@ namespace BootstrapperUI.View
                   }
                 };
 
-                p1.Start();
+                removerProcess.Start();
                 // Blocks the calling thread until the remover exits.
-                p1.WaitForExit();
+                removerProcess.WaitForExit();
 
-                return p1.ExitCode;
+                return removerProcess.ExitCode;
 
             }
             catch (Exception ex)
