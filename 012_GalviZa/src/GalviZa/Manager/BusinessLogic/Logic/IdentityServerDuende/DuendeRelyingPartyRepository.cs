@@ -33,7 +33,7 @@ public class DuendeRelyingPartyRepository : RelyingPartyRepositoryBase
 
     public override async Task<IEnumerable<RelyingParty>?> GetClientsById(IEnumerable<string> clientIds)
     {
-        var temp = await context.RelyingParties
+        return await context.RelyingParties
             .Include(x => x.ClaimMapping)
             .Join(context.ExtendedClients,
                 rp => rp.Realm,
@@ -42,8 +42,6 @@ public class DuendeRelyingPartyRepository : RelyingPartyRepositoryBase
             .Where(j => clientIds.Contains(j.c.ClientId))
             .Select(j => j.rp)
             .ToListAsync();
-
-        return temp;
     }
 
     /// <summary>
@@ -53,7 +51,7 @@ public class DuendeRelyingPartyRepository : RelyingPartyRepositoryBase
     {
         // The relying parties are loaded in full before joining, so both joins run in memory
         // against every row of ExtendedClients and Clients rather than as one SQL query.
-        var temp = (await context.RelyingParties
+        var result = (await context.RelyingParties
             .Include(x => x.ClaimMapping)
             .ToListAsync())
             .Join(context.ExtendedClients,
@@ -68,14 +66,14 @@ public class DuendeRelyingPartyRepository : RelyingPartyRepositoryBase
             .Select(j => new GetRelyingPartyResult(j.rp, j.c.ClientName, j.ec.Id))
             .FirstOrDefault();
 
-        if (temp is not null)
+        if (result is not null)
         {
             // The result is attached to the context so that later edits to it can be tracked and
             // saved.
-            AttachEntity(temp.RelyingParty);
+            AttachEntity(result.RelyingParty);
         }
 
-        return temp;
+        return result;
     }
 
 }
