@@ -81,7 +81,7 @@ namespace GalviZa.Manager.Controllers
                 // the first result, or an empty session when there are none, and then against
                 // every other session in the page.
                 var authorization = await authorizationHandler.CanView(sessions?.Results.FirstOrDefault() ?? new ServerSideSession());
-                foreach (var result in sessions?.Results ?? Enumerable.Empty<ServerSideSession>())
+                foreach (var result in (sessions?.Results ?? Enumerable.Empty<ServerSideSession>()).Skip(1))
                 {
                     if (!authorization.IsAuthorized)
                     {

@@ -60,7 +60,7 @@ namespace GalviZa.Manager.UI.Duende.Controllers.Internal
             var firstItem = pagedSessions?.Results.FirstOrDefault() ?? new ServerSideSession();
             
             var authorizationResult = await authorizationHandler.CanView(firstItem);
-            foreach (var session in pagedSessions?.Results ?? Enumerable.Empty<ServerSideSession>())
+            foreach (var session in (pagedSessions?.Results ?? Enumerable.Empty<ServerSideSession>()).Skip(1))
             {
                 if (!authorizationResult.IsAuthorized)
                 {
