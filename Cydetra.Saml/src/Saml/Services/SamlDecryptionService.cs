@@ -77,7 +77,7 @@ public class SamlDecryptionService : ISamlDecryptionService
     {
         var encryptedKey = encryptedData.KeyInfo.OfType<KeyInfoEncryptedKey>().FirstOrDefault()?.EncryptedKey
                            ?? throw new SamlDecryptionException("Could not find the encrypted session key");
-        var sessionKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm is EncryptedXml.XmlEncRSAOAEPUrl or "http://www.w3.org/2009/xmlenc11#rsa-oaep");
+        var sessionKey = EncryptedXml.DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, UsesOaep(encryptedKey));
 
         const int nonceSize = 12, tagSize = 16;
         var value = encryptedData.CipherData.CipherValue;
@@ -95,6 +95,12 @@ public class SamlDecryptionService : ISamlDecryptionService
         return Encoding.UTF8.GetString(plainText).CreateFromString().DocumentElement;
     }
 
+    /// <summary>
+    /// OAEP for rsa-oaep-mgf1p and xmlenc11#rsa-oaep; any other key algorithm gets PKCS#1 v1.5.
+    /// </summary>
+    private static bool UsesOaep(EncryptedKey encryptedKey) =>
+        encryptedKey.EncryptionMethod?.KeyAlgorithm is EncryptedXml.XmlEncRSAOAEPUrl or "http://www.w3.org/2009/xmlenc11#rsa-oaep";
+
     private sealed class RsaEncryptedXml : EncryptedXml
     {
         private readonly RSA privateKey;
@@ -105,6 +111,6 @@ public class SamlDecryptionService : ISamlDecryptionService
         }
 
         public override byte[] DecryptEncryptedKey(EncryptedKey encryptedKey) =>
-            DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, encryptedKey.EncryptionMethod?.KeyAlgorithm is XmlEncRSAOAEPUrl or "http://www.w3.org/2009/xmlenc11#rsa-oaep");
+            DecryptKey(encryptedKey.CipherData.CipherValue, privateKey, UsesOaep(encryptedKey));
     }
 }

@@ -188,8 +188,7 @@ namespace IdentityServer4.Saml.Services.Interfaces
                 sessionKey = EncryptedXml.DecryptKey(
                     encryptedKey.CipherData.CipherValue,
                     (RSA)encryptionCertificate.PrivateKey,
-                    encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2001/04/xmlenc#rsa-oaep-mgf1p"
-                    || encryptedKey.EncryptionMethod.KeyAlgorithm == "http://www.w3.org/2009/xmlenc11#rsa-oaep");
+                    RsaEncryptedXml.UsesOaep(encryptedKey));
             }
             catch (CryptographicException e)
             {
