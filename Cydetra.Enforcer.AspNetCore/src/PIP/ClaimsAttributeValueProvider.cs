@@ -59,13 +59,17 @@ namespace Cydetra.Enforcer.AspNetCore.PIP
    // built in.
    user = contextAccessor.HttpContext?.User;
 
-   sensitiveClaims.AddRange(options.Value.SensitiveClaims ?? Enumerable.Empty<string>());
-   nonSensitiveClaims.AddRange(options.Value.NonSensitiveClaims ?? Enumerable.Empty<string>());
+   // An option list left unset counts as empty.
+   var optionSensitiveClaims = options.Value.SensitiveClaims ?? Enumerable.Empty<string>();
+   var optionNonSensitiveClaims = options.Value.NonSensitiveClaims ?? Enumerable.Empty<string>();
+
+   sensitiveClaims.AddRange(optionSensitiveClaims);
+   nonSensitiveClaims.AddRange(optionNonSensitiveClaims);
 
    // These calls run after AddRange so an option can move a built-in claim from one list to the
    // other, or drop it as PII.
-   RemoveNonSensitiveNowMarkedAsSensitive(options.Value.SensitiveClaims ?? Enumerable.Empty<string>());
-   RemoveSensitiveNowMarkedAsNonSensitive(options.Value.NonSensitiveClaims ?? Enumerable.Empty<string>());
+   RemoveNonSensitiveNowMarkedAsSensitive(optionSensitiveClaims);
+   RemoveSensitiveNowMarkedAsNonSensitive(optionNonSensitiveClaims);
    RemoveClaimsNowMarkedAsPII(options.Value.PIIClaims ?? Enumerable.Empty<string>());
   }
 
