@@ -605,13 +605,12 @@ public class UserService : IUserService
         var lineValues = csvRecord.Split(",");
         var response = new UserToImportResult();
 
+        // A column past the end of the row reads as an empty cell.
+        string getLineValue(int index) => index < lineValues.Length ? lineValues[index] : string.Empty;
+
         string[] getLineValues(int index)
         {
-            string line = string.Empty;
-            if (index < lineValues.Length)
-            {
-                line = lineValues[index];
-            }
+            string line = getLineValue(index);
             if (!string.IsNullOrWhiteSpace(line))
             {
                 // Multi-valued cells are stripped of surrounding double quotes and then split on
@@ -628,16 +627,16 @@ public class UserService : IUserService
             switch (csvHeaders[i])
             {
                 case "username":
-                    response.Username = i < lineValues.Length ? lineValues[i] : string.Empty;
+                    response.Username = getLineValue(i);
                     break;
                 case "email":
-                    response.Email = i < lineValues.Length ? lineValues[i] : string.Empty;
+                    response.Email = getLineValue(i);
                     break;
                 case "given_name":
-                    response.FirstName = i < lineValues.Length ? lineValues[i] : string.Empty;
+                    response.FirstName = getLineValue(i);
                     break;
                 case "family_name":
-                    response.LastName = i < lineValues.Length ? lineValues[i] : string.Empty;
+                    response.LastName = getLineValue(i);
                     break;
                 case "role":
                     var value = getLineValues(i);
