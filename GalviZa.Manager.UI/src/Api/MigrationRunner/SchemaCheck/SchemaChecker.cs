@@ -87,11 +87,12 @@ namespace GalviZa.Manager.Api.MigrationRunner.SchemaCheck
 
                 // The live list may hold the name twice, e.g. one table name in two schemas, since
                 // only MySQL rows are filtered by database. A column counts if any of them has it.
-                var currentTable = currentSchema.First(x => string.Equals(x.Name, table.Name, StringComparison.CurrentCultureIgnoreCase));
+                var currentTables = currentSchema.Where(x => string.Equals(x.Name, table.Name, StringComparison.CurrentCultureIgnoreCase)).ToList();
+                var currentTable = currentTables.First();
 
                 foreach (var column in table.Columns)
                 {
-                    if (!currentSchema.Where(t => string.Equals(t.Name, table.Name, StringComparison.CurrentCultureIgnoreCase)).Any(t => t.Columns.Any(x => string.Equals(x.Name, column.Name, StringComparison.CurrentCultureIgnoreCase))))
+                    if (!currentTables.Any(t => t.Columns.Any(x => string.Equals(x.Name, column.Name, StringComparison.CurrentCultureIgnoreCase))))
                     {
                         validationErrors.Add("Database table " + currentTable.Name + " does not contain column " + column.Name);
                     }
