@@ -13,7 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Security.Tests.Program;
 
 /// <summary>
-/// The program built in this process as its start (001's Program) builds it: Configure, AddAdminUI,
+/// The program built in this process as its start (src/Program.cs) builds it: Configure, AddAdminUI,
 /// the switches' -migrate All, then UseAdminUI (which runs the bootstrap), on SQLite files in a folder
 /// of its own, served by a test server. Tests reach its services and internal controllers through
 /// <see cref="Scope"/>, and its routes through <see cref="Server"/>.
