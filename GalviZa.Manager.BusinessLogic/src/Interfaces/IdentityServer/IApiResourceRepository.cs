@@ -1,39 +1,32 @@
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.AspNetCore.Identity;
 
 namespace GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 
 /// <summary>
-/// Storage contract for API resources and their scopes; write operations report failures through
-/// IdentityResult rather than exceptions.
+/// Covers API resources and their scopes. Writes report their outcome as an IdentityResult.
 /// </summary>
 public interface IApiResourceRepository
 {
     Task<IdentityResult> Add(ApiResource entity);
-
     Task<IdentityResult> Delete(string id);
-
     Task<IEnumerable<ApiResource>> GetAll();
-
     /// <summary>
-    /// Returns the overall match count alongside one page, so callers can page without a separate
-    /// count query.
+    /// toMatch defaults to null. The int in the returned pair comes alongside the resources for the
+    /// requested page.
     /// </summary>
-    Task<(int Total, IEnumerable<ApiResource> ApiResources)> FindResources(Pagination pagination, string toMatch = null);
-    /// <summary>
-    /// Returns null when no resource has the name.
-    /// </summary>
-    Task<ApiResource?> GetByApiResourceName(string name);
-
-    Task<ApiResource?> GetById(string id);
-
+    Task<(int, IEnumerable<ApiResource>)> FindResources(Pagination pagination, string toMatch = null);
+    Task<ApiResource> GetByApiResourceName(string name);
+    Task<ApiResource> GetById(string id);
     Task<IdentityResult> Update(ApiResource entity);
+    
     Task<IdentityResult> AddScope(Scope entity);
     /// <summary>
-    /// Scopes are deleted by name, not by id.
+    /// Scopes are deleted by name, whereas resources are deleted by id.
     /// </summary>
     Task<IdentityResult> DeleteScope(string name);
-    Task<IEnumerable<Scope>> GetAllScopes();
-    Task<Scope?> GetByScopeName(string name);
+    Task<IEnumerable<Scope>> GetScopes(string query = null);
+    Task<Scope> GetByScopeName(string name);
     Task<IdentityResult> UpdateScope(Scope entity);
 }

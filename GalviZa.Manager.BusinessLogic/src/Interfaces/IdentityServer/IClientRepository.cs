@@ -1,48 +1,37 @@
-using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.Services.Clients;
 using Microsoft.AspNetCore.Identity;
 
 namespace GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 
-/// <summary>
-/// Storage contract for clients; Add and AddWithoutHashingSecrets differ in whether secrets are
-/// hashed before storage.
-/// </summary>
 public interface IClientRepository
 {
-    Task<IdentityResult> Add(Client entity);
+    Task<IdentityResult> Add(Entities.Services.Client entity);
     /// <summary>
-    /// For secrets that are already hashed; passing plain secrets here would store them unhashed.
+    /// Kept separate from Add so the caller decides whether client secrets are hashed when they are
+    /// written.
     /// </summary>
-    Task<IdentityResult> AddWithoutHashingSecrets(Client entity);
-
+    Task<IdentityResult> AddWithoutHashingSecrets(Entities.Services.Client entity);
     Task<int> Count();
-
     Task<IdentityResult> Delete(string id);
-
     /// <summary>
-    /// The term is expected to be normalised already by the caller.
+    /// The term passed here is expected to be already normalised, as is the name passed to
+    /// GetByNormalizedClientName.
     /// </summary>
-    Task<IEnumerable<Client>> GetAll(string normalisedTerm);
-
-    Task<IEnumerable<Client>> GetAll();
-
+    Task<IEnumerable<Entities.Services.Client>> GetAll(string normalisedTerm);
+    Task<IEnumerable<Entities.Services.Client>> GetAll();
+    
+    Task<(int, IEnumerable<Entities.Services.Client>)> FindClients(ClientsSearch search);
+    
+    
+    Task<Entities.Services.Client> GetByClientId(string clientId);
+    Task<IEnumerable<Entities.Services.Client>> GetClientsByIds(IEnumerable<string> clientIds);
     /// <summary>
-    /// Total is the full match count, independent of the page returned.
+    /// Accepts either the record id or the client id.
     /// </summary>
-    Task<(int Total, IEnumerable<Client> Clients)> FindClients(ClientsSearch search);
-
-    Task<Client?> GetByClientId(string clientId);
-
-    Task<IEnumerable<Client>> GetClientsByIds(IEnumerable<string> clientIds);
-    /// <summary>
-    /// Accepts either the storage id or the client identifier.
-    /// </summary>
-    Task<Client?> GetByIdOrClientId(string id);
-
-    Task<Client?> GetById(string id);
-
-    Task<Client?> GetByNormalizedClientName(string normalizedClientName);
-
-    Task<IdentityResult> Update(Client entity);
+    Task<Entities.Services.Client> GetByIdOrClientId(string id);
+    Task<Entities.Services.Client> GetById(string id);
+    
+    Task<Entities.Services.Client> GetByNormalizedClientName(string normalizedClientName);
+    
+    Task<IdentityResult> Update(Entities.Services.Client entity);
 }

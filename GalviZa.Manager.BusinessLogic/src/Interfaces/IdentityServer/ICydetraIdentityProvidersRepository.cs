@@ -1,28 +1,24 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.CydetraIdentityProvider;
-using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
+using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 namespace GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 
 /// <summary>
-/// Storage contract for dynamically configured external identity providers, keyed by scheme.
+/// Entity-level store for dynamic identity providers, keyed by scheme. Add, Update and Delete
+/// return no result.
 /// </summary>
 public interface ICydetraIdentityProvidersRepository
 {
-    /// <summary>
-    /// Lets callers check the store is usable before running other operations.
-    /// </summary>
     Task<bool> IsValid();
-
-    Task<CydetraIdentityProviderEntity?> GetByScheme(string scheme);
-
-    /// <summary>
-    /// Returns the full match count together with the requested page.
-    /// </summary>
-    Task<(int Total, IEnumerable<CydetraIdentityProviderEntity> Collection)> Get(Pagination pagination, string scheme, string? filters = null);
-
+    
+    Task<CydetraIdentityProviderEntity> GetByScheme(string scheme);
+    
+    
+    Task<(int, IEnumerable<CydetraIdentityProviderEntity>)> Get(Pagination pagination, string scheme, string filters=null);
     Task Add(CydetraIdentityProviderEntity entity);
-
     Task Update(CydetraIdentityProviderEntity entity);
-
     Task Delete(string scheme);
 }

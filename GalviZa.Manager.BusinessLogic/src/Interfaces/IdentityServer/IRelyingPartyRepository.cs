@@ -1,33 +1,33 @@
-using GalviZa.Manager.BusinessLogic.Entities.Services;
 using Microsoft.AspNetCore.Identity;
 using Cydetra.WsFederation.EntityFramework.Entities;
+using GalviZa.Manager.BusinessLogic.Entities.Services;
+using System.Threading.Tasks;
+using System.Collections.Generic;
 
 namespace GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 
 /// <summary>
-/// Storage contract for WS-Federation relying parties.
+/// Repository for WS-Federation relying parties, which are looked up by client id.
 /// </summary>
 public interface IRelyingPartyRepository
 {
+
     Task<IdentityResult> Add(RelyingParty entity);
-
     Task<int> Count();
-
     /// <summary>
-    /// Deletion takes the entity itself rather than an id, so callers load it first.
+    /// Delete takes the whole entity instead of an id.
     /// </summary>
     Task<IdentityResult> Delete(RelyingParty entity);
-
     Task<IEnumerable<RelyingParty>> GetAll();
-
+     
     Task<IdentityResult> Update(RelyingParty entity);
-
-    Task<RelyingParty?> GetByClientId(string clientId);
-
+    Task<RelyingParty> GetByClientId(string clientId);
+    
     Task<IEnumerable<RelyingParty>> GetClientsById(IEnumerable<string> clientIds);
 
+
     /// <summary>
-    /// Returns a result wrapper, so a missing relying party is reported there instead of as null.
+    /// Returns the relying party together with its extended client as a single result.
     /// </summary>
     Task<GetRelyingPartyResult> GetByClientIdWithExtendedClient(string clientId);
 }

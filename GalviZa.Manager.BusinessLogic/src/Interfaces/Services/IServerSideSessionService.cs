@@ -1,21 +1,14 @@
-using System.Threading.Tasks;
-using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
-namespace GalviZa.Manager.BusinessLogic.Interfaces.Services
+namespace GalviZa.Manager.BusinessLogic.Interfaces.Services;
+
+/// <summary>
+/// Lists, reads and deletes sessions stored server side, each addressed by its session id.
+/// </summary>
+public interface IServerSideSessionService
 {
-    public interface IServerSideSessionService
-    {
-        /// <summary>
-        /// Returns one page of sessions, set by pagination and narrowed by filters.
-        /// </summary>
-        Task<PagedResult<ServerSideSession>> GetServerSideSessions(Pagination pagination, ServerSideSessionFilters filters);
-        
-        Task<ServerSideSession> GetServerSideSession(string sessionId);
-
-        /// <summary>
-        /// Returns a Task with no result, so no success flag comes back.
-        /// </summary>
-        Task DeleteServerSideSession(string sessionId);
-    }
+    Task<PagedResult<ServerSideSession>> GetServerSideSessions(Pagination pagination, ServerSideSessionFilters filters);
+    Task<ServerSideSession> GetServerSideSession(string sessionId);
+    Task DeleteServerSideSession(string sessionId);
 }

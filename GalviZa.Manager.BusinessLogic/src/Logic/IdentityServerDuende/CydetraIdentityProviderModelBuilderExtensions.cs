@@ -9,11 +9,8 @@ public static class CydetraIdentityProviderModelBuilderExtensions
     {
         modelBuilder.Entity<CydetraIdentityProviderEntity>(scheme =>
         {
-            // Name is the primary key, so two providers cannot share a name.
+            // The scheme name is the primary key, so two entries cannot share a name.
             scheme.HasKey(x => x.Name);
-
-            // Both columns are required, so an entry must always carry a handler type and its
-            // serialized options.
             scheme.Property(x => x.HandlerType).IsRequired();
             scheme.Property(x => x.Options).IsRequired();
         });

@@ -1,21 +1,18 @@
+using System.Linq.Expressions;
 using Duende.IdentityServer.EntityFramework.Entities;
-using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ApiResource = GalviZa.Manager.BusinessLogic.Entities.Services.ApiResource;
+using ApiResourceScope = Duende.IdentityServer.EntityFramework.Entities.ApiResourceScope;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 
-/// <summary>
-/// Each API is stored as a Duende ApiResource plus a companion ExtendedApiResource that holds the
-/// Id and normalized name. The two are linked by name: ExtendedApiResource.ApiResourceName equals
-/// ApiResource.Name.
-/// </summary>
 public class DuendeApiResourceRepository : IApiResourceRepository
 {
     private readonly DuendeAllConfigurationDbContext context;
@@ -23,9 +20,8 @@ public class DuendeApiResourceRepository : IApiResourceRepository
     private readonly ILookupNormalizer normalizer;
     private readonly TimeProvider timeProvider;
 
-
-    public DuendeApiResourceRepository(DuendeAllConfigurationDbContext context, ILogger logger,
-        ILookupNormalizer normalizer, TimeProvider timeProvider)
+    public DuendeApiResourceRepository(DuendeAllConfigurationDbContext context, ILogger logger, ILookupNormalizer normalizer,
+        TimeProvider timeProvider)
     {
         this.context = context ?? throw new ArgumentNullException(nameof(context));
         this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
@@ -33,24 +29,24 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         this.timeProvider = timeProvider ?? throw new ArgumentNullException(nameof(timeProvider));
     }
 
-
+    /// <summary>
+    /// Only stages two inserts on the context, the API resource and its extended record with the
+    /// normalized name. Nothing is written until the context is saved, so both go in the same save.
+    /// </summary>
     public async Task<IdentityResult> Add(ApiResource entity)
     {
         ArgumentNullException.ThrowIfNull(entity);
 
-        // Both records are only staged on the context here. Nothing is written until the context's
-        // changes are saved elsewhere, so the two inserts land together in that save.
-        var duendeApiResource = entity.ToDuendeEntity();
-        var extendedApiResource = entity.ToExtendedApiResource(normalizer);
-
-        await context.ApiResources.AddAsync(duendeApiResource);
-        await context.ExtendedApiResources.AddAsync(extendedApiResource);
-
-
+        await this.context.ApiResources.AddAsync(entity.ToDuendeEntity());
+        await this.context.ExtendedApiResources.AddAsync(entity.ToExtendedApiResource(this.normalizer));
         return IdentityResult.Success;
     }
 
-
+    /// <summary>
+    /// An id with no extended record is a no-op that still reports success. The API resource is
+    /// found through the extended record's name, so an API resource with no extended record is
+    /// never removed here.
+    /// </summary>
     public async Task<IdentityResult> Delete(string id)
     {
         if (string.IsNullOrEmpty(id))
@@ -58,37 +54,32 @@ public class DuendeApiResourceRepository : IApiResourceRepository
             throw new ArgumentNullException(nameof(id));
         }
 
-        // Deletion is keyed by the companion's Id. If no companion exists, nothing is removed and
-        // Success is still returned.
-        var existingApiResource = await context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == id);
+        var extenedResource = await this.context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == id);
 
-        if (existingApiResource != null)
+        if (extenedResource != null)
         {
-            context.ExtendedApiResources.Remove(existingApiResource);
-
-            var duendeApiResource =
-                await context.ApiResources.FirstOrDefaultAsync(x => x.Name == existingApiResource.ApiResourceName);
-
-            if (duendeApiResource != null)
+            this.context.ExtendedApiResources.Remove(extenedResource);
+            var resource = await this.context.ApiResources
+                .FirstOrDefaultAsync(x => x.Name == extenedResource.ApiResourceName);
+            if (resource != null)
             {
-                // The ApiResource is removed only when one exists with the companion's name. A
-                // missing one still leaves the companion staged for removal.
-                context.ApiResources.Remove(duendeApiResource);
+                this.context.ApiResources.Remove(resource);
             }
         }
-
 
         return IdentityResult.Success;
     }
 
-
+    /// <summary>
+    /// The extended record is found by Id and the API resource by the name it still holds. Both
+    /// lookups must happen before the renames below, or the link between them would be lost. A
+    /// missing record on either side throws.
+    /// </summary>
     public async Task<IdentityResult> Update(ApiResource entity)
     {
         ArgumentNullException.ThrowIfNull(entity);
 
-        // The companion is found by Id first because it holds the current name. Its
-        // ApiResourceName has to be read before the rename below overwrites it.
-        var existingExtendedResource = await context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == entity.Id);
+        var existingExtendedResource = await this.context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == entity.Id);
 
         if (existingExtendedResource == null)
         {
@@ -96,12 +87,8 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         }
 
         var existingResource =
-            await context.ApiResources
-                .Include(x => x.Scopes)
-                .Include(x => x.Secrets)
-                .Include(x => x.UserClaims)
-                .Include(x => x.Properties)
-                .FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
+            await this.context.ApiResources.Include(x => x.Scopes).Include(x => x.Secrets).Include(x => x.UserClaims)
+                .Include(x => x.Properties).FirstOrDefaultAsync(x => x.Name == existingExtendedResource.ApiResourceName);
 
         if (existingResource == null)
         {
@@ -111,124 +98,106 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         existingResource.Name = entity.Name;
         existingResource.DisplayName = entity.DisplayName;
         existingResource.Description = entity.Description;
-        // This cast throws InvalidCastException unless the caller passes a DuendeApiResource.
+        // The entity must be a DuendeApiResource, or this cast throws InvalidCastException.
         existingResource.RequireResourceIndicator = ((DuendeApiResource)entity).RequireResourceIndicator;
         existingResource.Enabled = entity.Enabled;
-
         existingResource.AllowedAccessTokenSigningAlgorithms = entity.AllowedAccessTokenSigningAlgorithms != null
             ? string.Join(",", entity.AllowedAccessTokenSigningAlgorithms)
             : null;
-
-        // A null source collection sets the navigation to null rather than to an empty list.
-        // Non-null collections are replaced wholesale with new child entities.
+        // These collections are replaced rather than merged, and a null input collection leaves
+        // the navigation null.
         existingResource.Scopes = entity.Scopes?.Select(x => new ApiResourceScope { Scope = x }).ToList();
         existingResource.Properties = entity.Properties?
             .Select(x => new ApiResourceProperty { Key = x.Key, Value = x.Value }).ToList();
-
         existingResource.UserClaims = entity.UserClaims?.Select(x => new ApiResourceClaim { Type = x }).ToList();
         existingResource.Secrets = entity.ApiSecrets?.Select(x => x.ToDuendeApiSecret()).ToList();
-
-        existingResource.Updated = timeProvider.GetUtcNow().UtcDateTime;
-
-        // The companion's name and normalized name are kept in step with the renamed resource so
-        // that name-based lookups still pair the two records.
+        existingResource.Updated = this.timeProvider.GetUtcNow().UtcDateTime;
+        // The extended record's name and normalized name follow the new name. Later lookups match
+        // on ApiResourceName == Name, so the two must stay equal.
         existingExtendedResource.ApiResourceName = entity.Name;
-        existingExtendedResource.NormalizedName = normalizer.NormalizeName(entity.Name);
-
-        context.ApiResources.Update(existingResource);
-        context.ExtendedApiResources.Update(existingExtendedResource);
+        existingExtendedResource.NormalizedName = this.normalizer.NormalizeName(entity.Name);
+        this.context.ApiResources.Update(existingResource);
+        this.context.ExtendedApiResources.Update(existingExtendedResource);
 
         return IdentityResult.Success;
     }
 
-
     public async Task<IEnumerable<ApiResource>> GetAll()
     {
-        var apiResourcesQuery = context.ApiResources;
-        var apiResources = await apiResourcesQuery.ToListAsync();
-        var extendedApiResources = await context.ExtendedApiResources.ToListAsync();
+        var query = this.context.ApiResources;
 
-        // This fills child collections on the tracked apiResources list through fix-up. It must
-        // come before ToDuendeService so the mapped services carry scopes, secrets, claims and
-        // properties.
-        await IncludeChildData(apiResourcesQuery);
+        var apiResources = await query.ToListAsync();
+        var extendedApiResources = await this.context.ExtendedApiResources.ToListAsync();
 
-        var result = new List<ApiResource>();
+        // Must run before the mapping loop below, so the tracked resources already hold their
+        // child collections when they are converted.
+        await this.IncludeChildData(query);
+        var results = new List<ApiResource>();
 
         foreach (var apiResource in apiResources)
         {
-            // Resources with no companion are logged and left out rather than failing the whole
-            // listing.
-            var extended = extendedApiResources.FirstOrDefault(x => x.ApiResourceName == apiResource.Name);
+            var extendedResource = extendedApiResources.FirstOrDefault(x => x.ApiResourceName == apiResource.Name);
 
-            if (extended == null)
+            if (extendedResource == null)
             {
-                logger.LogWarning(
+                this.logger.LogWarning(
                     "No extended api resource found matching name {ApiResourceName}, will not be returned in the collection",
                     apiResource.Name);
                 continue;
             }
 
-            result.Add(apiResource.ToDuendeService(extended));
+            results.Add(apiResource.ToDuendeService(extendedResource));
         }
 
-        return result;
+        return results;
     }
 
-
-    public async Task<(int Total, IEnumerable<ApiResource> Resources)> FindResources(
-        Pagination pagination, string? toMatch = null)
+    /// <summary>
+    /// A null or empty toMatch becomes "". Contains("") is true for every row, so all resources are
+    /// returned. Matching ignores case; for example, "Api" becomes "api" and matches a resource
+    /// named "MyAPI".
+    /// </summary>
+    public async Task<(int, IEnumerable<ApiResource>)> FindResources(Pagination pagination, string? toMatch = null)
     {
-        // A null search text becomes empty, and Contains("") matches every row, so no filter means
-        // all resources.
         toMatch ??= "";
-        // Both sides are lowered so the match ignores case. For example, "Orders" matches a name
-        // of "ORDERS-api".
         toMatch = toMatch.ToLower();
-
-        var apiResourcesQuery = context.ApiResources
-            .Where(r => r.Name.ToLower().Contains(toMatch) || r.DisplayName.ToLower().Contains(toMatch))
-            .OrderBy(r => r.Name);
+        var apiResourcesQuery = this.context.ApiResources
+            .Where(r => r.Name.ToLower().Contains(toMatch) || r.DisplayName.ToLower().Contains(toMatch)).OrderBy(r => r.Name);
 
         var apiResources = await apiResourcesQuery.ToListAsync();
 
+        // The extended records are limited to the names of the matched resources, so the in-memory
+        // lookup below only searches records that belong to them.
         var matchedNames = apiResources.Select(r => r.Name).ToList();
-
-        var extendedApiResources = await context.ExtendedApiResources
+        var extendedApiResources = await this.context.ExtendedApiResources
             .Where(ext => matchedNames.Contains(ext.ApiResourceName))
             .ToListAsync();
+        await this.IncludeChildData(apiResourcesQuery);
 
-        // This runs after the list is loaded so fix-up fills child data on the same tracked
-        // entities that are paged below.
-        await IncludeChildData(apiResourcesQuery);
+        // The total is taken before pagination and before any skipping, so it is the count of all
+        // matching API resources.
+        var count = apiResources.Count();
+        var paginatedApiResources = pagination.ApplyPagination(apiResources);
+        var results = new List<ApiResource>();
 
-        // The total is taken from the full filtered list before paging, so callers get the overall
-        // match count. For example, 25 matches on a page of 10 gives total 25 with at most 10
-        // items.
-        var total = apiResources.Count();
-
-        var paginatedApiResource = pagination.ApplyPagination(apiResources);
-
-        var result = new List<ApiResource>();
-
-        foreach (var apiResource in paginatedApiResource)
+        foreach (var apiResource in paginatedApiResources)
         {
-            var extended = extendedApiResources.FirstOrDefault(x => x.ApiResourceName == apiResource.Name);
+            // Resources without a matching extended record are logged and left out of the page.
+            var extendedResource = extendedApiResources.FirstOrDefault(x => x.ApiResourceName == apiResource.Name);
 
-            if (extended == null)
+            if (extendedResource == null)
             {
-                logger.LogWarning(
+                this.logger.LogWarning(
                     "No extended api resource found matching name {ApiResourceName}, will not be returned in the collection",
                     apiResource.Name);
                 continue;
             }
 
-            result.Add(apiResource.ToDuendeService(extended));
+            results.Add(apiResource.ToDuendeService(extendedResource));
         }
 
-        return (total, result);
+        return (count, results);
     }
-
 
     public async Task<ApiResource?> GetByApiResourceName(string key)
     {
@@ -237,28 +206,25 @@ public class DuendeApiResourceRepository : IApiResourceRepository
             throw new ArgumentNullException(nameof(key));
         }
 
-        // The companion is checked first, so a resource without one yields null even if the
-        // ApiResource itself exists.
-        var extendedApiResource = await context.ExtendedApiResources.FirstOrDefaultAsync(x => x.ApiResourceName == key);
+        // The extended record is checked first. An API resource without one is treated as not
+        // found and returns null.
+        var extendedApiResource = await this.context.ExtendedApiResources.FirstOrDefaultAsync(x => x.ApiResourceName == key);
 
         if (extendedApiResource == null)
         {
-            logger.LogWarning(
-                "No extended api resource found matching api resource name {Key}. Returning null", key);
+            this.logger.LogWarning("No extended api resource found matching api resource name {Key}. Returning null",
+                key);
             return null;
         }
 
-        var query = context.ApiResources;
+        var query = this.context.ApiResources;
 
         var apiResource = await query.FirstOrDefaultAsync(x => x.Name == key);
 
-        // Fix-up fills the child collections of the already loaded apiResource before it is
-        // mapped.
-        await IncludeChildData(query);
-
+        // Loads child data into the tracked resource before it is mapped.
+        await this.IncludeChildData(query);
         return apiResource.ToDuendeService(extendedApiResource);
     }
-
 
     public async Task<ApiResource?> GetById(string id)
     {
@@ -267,26 +233,22 @@ public class DuendeApiResourceRepository : IApiResourceRepository
             throw new ArgumentNullException(nameof(id));
         }
 
-        var extendedResource = await context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == id);
+        // The id belongs to the extended record. The API resource is then found by the name stored
+        // on that record.
+        var extendedResource = await this.context.ExtendedApiResources.FirstOrDefaultAsync(x => x.Id == id);
 
         if (extendedResource == null)
         {
-            logger.LogWarning(
-                "No extended api resource found matching id {Id}. Returning null", id);
+            this.logger.LogWarning("No extended api resource found matching id {Id}. Returning null", id);
             return null;
         }
 
-        var query = context.ApiResources;
-
+        var query = this.context.ApiResources;
         var apiResource = await query.FirstOrDefaultAsync(x => x.Name == extendedResource.ApiResourceName);
 
-        // As in GetByApiResourceName, fix-up populates the tracked resource's children before
-        // mapping.
-        await IncludeChildData(query);
-
+        await this.IncludeChildData(query);
         return apiResource.ToDuendeService(extendedResource);
     }
-
 
     public async Task<IdentityResult> AddScope(Scope entity)
     {
@@ -295,14 +257,14 @@ public class DuendeApiResourceRepository : IApiResourceRepository
             throw new ArgumentNullException(nameof(entity));
         }
 
-        var duendeApiScope = entity.ToDuendeEntity();
-
-        await context.ApiScopes.AddAsync(duendeApiScope);
+        await this.context.ApiScopes.AddAsync(entity.ToDuendeEntity());
 
         return IdentityResult.Success;
     }
 
-
+    /// <summary>
+    /// A missing scope name is a no-op that still reports success.
+    /// </summary>
     public async Task<IdentityResult> DeleteScope(string name)
     {
         if (string.IsNullOrEmpty(name))
@@ -310,64 +272,67 @@ public class DuendeApiResourceRepository : IApiResourceRepository
             throw new ArgumentNullException(nameof(name));
         }
 
-        var existingApiScope = await context.ApiScopes.FirstOrDefaultAsync(x => x.Name == name);
-
-        if (existingApiScope != null)
+        var apiScope = await this.context.ApiScopes.FirstOrDefaultAsync(x => x.Name == name);
+        if (apiScope != null)
         {
-            context.ApiScopes.Remove(existingApiScope);
+            this.context.ApiScopes.Remove(apiScope);
         }
 
         return IdentityResult.Success;
     }
-
-
-    public async Task<IEnumerable<Scope>> GetAllScopes()
+    
+    public async Task<IEnumerable<Scope>> GetScopes(string? query = null)
     {
-        var query = await context.ApiScopes
-            .Include(x => x.UserClaims)
+        var scopesQuery = this.context.ApiScopes.Include(x => x.UserClaims)
             .Include(x => x.Properties)
-            .ToListAsync();
+            .OrderBy(r => r.Name).AsQueryable();
+        
+        
+        // A null, empty or whitespace query applies no filter and returns every scope ordered by
+        // name.
+        if (!string.IsNullOrWhiteSpace(query))
+        {
+            var loweredQuery = query.ToLower();
+            scopesQuery = scopesQuery.Where(r => r.Name.ToLower().Contains(loweredQuery) ||
+                                                r.DisplayName.ToLower().Contains(loweredQuery));
+        }
 
-        return query.Select(x => x.ToDuendeService());
+        var scopes = await scopesQuery.ToListAsync();
+        return scopes.Select(x => x.ToDuendeService());
     }
 
-
+    /// <summary>
+    /// A whitespace name is rejected here, unlike the null-or-empty check in the other lookups.
+    /// </summary>
     public async Task<Scope?> GetByScopeName(string name)
     {
-        // Unlike the other lookups, this one also rejects whitespace-only names and throws
-        // ArgumentException.
         if (string.IsNullOrWhiteSpace(name))
         {
             throw new ArgumentException("Value cannot be null or whitespace.", nameof(name));
         }
 
-        var result = await context.ApiScopes
-            .Include(x => x.UserClaims)
-            .Include(x => x.Properties)
-            .FirstOrDefaultAsync(x => x.Name == name);
-
-        if (result == null)
+        var query = this.context.ApiScopes.Include(x => x.UserClaims).Include(x => x.Properties);
+        var extendedResource = await query.FirstOrDefaultAsync(x => x.Name == name);
+        if (extendedResource == null)
         {
-            logger.LogInformation("No api scope found matching api scope name {Name}", name);
+            this.logger.LogInformation("No api scope found matching api scope name {Name}", name);
             return null;
         }
 
-        return result.ToDuendeService();
+        return extendedResource.ToDuendeService();
     }
 
-
+    /// <summary>
+    /// The scope is found by its name, so the name cannot be changed through this method. A missing
+    /// scope throws.
+    /// </summary>
     public async Task<IdentityResult> UpdateScope(Scope entity)
     {
-        if (entity == null)
-        {
-            throw new ArgumentNullException(nameof(entity));
-        }
+        ArgumentNullException.ThrowIfNull(entity);
 
-        // Scopes are matched by Name, so a scope's name cannot be changed through this method. The
-        // Name assignment below only rewrites the same value.
-        var existingScope = await context.ApiScopes
-            .Include(x => x.UserClaims)
-            .Include(x => x.Properties)
+        // The stored claims and properties are loaded with the scope, so replacing them below
+        // deletes them.
+        var existingScope = await this.context.ApiScopes.Include(x => x.UserClaims).Include(x => x.Properties)
             .FirstOrDefaultAsync(x => x.Name == entity.Name);
 
         if (existingScope == null)
@@ -381,24 +346,20 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         existingScope.Required = entity.Required;
         existingScope.Emphasize = entity.Emphasize;
         existingScope.ShowInDiscoveryDocument = entity.ShowInDiscoveryDocument;
-
-        // No Update call is needed here, because the scope was loaded through the tracking context
-        // and its changes are detected when the context saves.
+        // Properties and user claims are replaced wholesale, and null input leaves them null.
         existingScope.Properties = entity.Properties?
-            .Select(x => new ApiScopeProperty { Key = x.Key, Value = x.Value })
-            .ToList();
-
-        existingScope.UserClaims = entity.UserClaims
-            ?.Select(x => new ApiScopeClaim { Type = x }).ToList();
+            .Select(x => new ApiScopeProperty { Key = x.Key, Value = x.Value }).ToList();
+        existingScope.UserClaims = entity.UserClaims?.Select(x => new ApiScopeClaim { Type = x }).ToList();
 
         return IdentityResult.Success;
     }
 
+    #region Private
 
     /// <summary>
-    /// Loading each child collection with a separate query relies on EF Core relationship fix-up.
-    /// Entities already tracked from the caller's earlier query get their Scopes, Secrets,
-    /// UserClaims and Properties filled in, so this must run on the same context, with tracking on,
+    /// Loads each child collection with a separate query into the context's change tracker. API
+    /// resource entities already tracked by this context get their Scopes, Secrets, UserClaims and
+    /// Properties filled in by fix-up. That is why callers run this after their main query and
     /// before mapping.
     /// </summary>
     private async Task IncludeChildData(IQueryable<global::Duende.IdentityServer.EntityFramework.Entities.ApiResource> query)
@@ -408,4 +369,6 @@ public class DuendeApiResourceRepository : IApiResourceRepository
         await query.Include(x => x.UserClaims).LoadAsync();
         await query.Include(x => x.Properties).LoadAsync();
     }
+
+    #endregion
 }

@@ -1,420 +1,487 @@
-using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
-using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
-using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
-using GalviZa.Manager.BusinessLogic.Logic.Services.Clients;
-using GalviZa.Manager.BusinessLogic.Logic.Shared;
-using Microsoft.AspNetCore.Identity;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.Logging;
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Linq.Expressions;
-using System.Security.Claims;
-using System.Threading.Tasks;
-using DuendeEntity = Duende.IdentityServer.EntityFramework.Entities.Client;
-using DomainMapper = GalviZa.Manager.BusinessLogic.Logic.Mappers.DomainMappers;
-using DuendeMapper = GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers.DuendeDomainMappers;
-using DuendeServiceMapper = GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers.DuendeServiceMappers;
-using static System.ArgumentNullException;
-// ReSharper disable ForCanBeConvertedToForeach
-
-namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
-
-public class DuendeClientRepository : IClientRepository
+namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
 {
-    private readonly DuendeAllConfigurationDbContext context;
-    private readonly ILogger logger;
-    private readonly ILookupNormalizer normalizer;
-    private readonly TimeProvider timeProvider;
+    using System.Linq.Expressions;
+    using global::Duende.IdentityServer.EntityFramework.Entities;
+    using Entities;
+    using Interfaces.IdentityServer;
+    using Logic.Mappers;
+    using Logic.Mappers.IdentityServerDuendeMappers;
+    using Microsoft.AspNetCore.Identity;
+    using Microsoft.Extensions.Logging;
 
-    public DuendeClientRepository(DuendeAllConfigurationDbContext context, ILogger logger, ILookupNormalizer normalizer, TimeProvider timeProvider)
+    using Services;
+    using Shared;
+
+    using Microsoft.EntityFrameworkCore;
+    using Services.Clients;
+
+    using Client = GalviZa.Manager.BusinessLogic.Entities.Services.Client;
+
+    public class DuendeClientRepository : IClientRepository
     {
-        this.context = context ?? throw new ArgumentNullException(nameof(context));
-        this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
-        this.normalizer = normalizer ?? throw new ArgumentNullException(nameof(normalizer));
-        this.timeProvider = timeProvider ?? throw new ArgumentNullException(nameof(timeProvider));
-    }
+        private readonly DuendeAllConfigurationDbContext context;
+        private readonly ILogger logger;
+        private readonly ILookupNormalizer normalizer;
+        private readonly TimeProvider timeProvider;
 
-    public async Task<IdentityResult> Add(Client entity)
-    {
-        ThrowIfNull(entity);
-
-        if (entity.ClientSecrets.Any())
+        public DuendeClientRepository(DuendeAllConfigurationDbContext context,
+            ILogger logger,
+            ILookupNormalizer normalizer,
+            TimeProvider timeProvider)
         {
-            foreach (var secret in entity.ClientSecrets)
+            this.context = context ?? throw new ArgumentNullException(nameof(context));
+            this.logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            this.normalizer = normalizer ?? throw new ArgumentNullException(nameof(normalizer));
+            this.timeProvider = timeProvider ?? throw new ArgumentNullException(nameof(timeProvider));
+        }
+
+        public async Task<IdentityResult> Add(Client entity)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+
+            if (entity.ClientSecrets.Any())
             {
-                // Spaces are stripped from the type before hashing, e.g. "Shared Secret" becomes
-                // "SharedSecret".
-                var type = secret.Type.Replace(" ", "");
-                // Secret values are overwritten in place on the caller's entity, so after Add that
-                // entity holds the hashed values, not the plain ones.
-                secret.Value = DomainMapper.HashSecret(secret.Value, type);
+                foreach (var clientSecret in entity.ClientSecrets)
+                {
+                    // Spaces are stripped from the type before hashing, so "Shared Secret" and
+                    // "SharedSecret" hash with the same type.
+                    var normalizedSecretType = clientSecret.Type.Replace(" ", "");
+
+
+                    // Although Duende says the Value should be a hashed value. It is actually the original, unhashed string.
+                    // https://docs.duendesoftware.com/general/quickstart/v7/clients/oidc/machine-to-machine
+                    // From that URL above:
+                    // "Property Value should be the unhashed secret string"
+                    //
+                    // PBKDF2 is not supported here as Duende does not support it.
+                    // However, we still need to hash the secret.
+                    // An example would be if the secret is randomly generated by the caller of the API.
+                    // The major advantage of hashing is that if the DB is ever stolen, the attacker cannot steal all client credentials
+                    clientSecret.Value = DomainMappers.HashSecret(clientSecret.Value, normalizedSecretType);
+                }
+            }
+
+            await AddClientToContexts(entity);
+
+            return IdentityResult.Success;
+        }
+
+        /// <summary>
+        /// For secrets that are already hashed. Passing plain secrets here stores them unhashed.
+        /// </summary>
+        public async Task<IdentityResult> AddWithoutHashingSecrets(Client entity)
+        {
+            ArgumentNullException.ThrowIfNull(entity);
+
+            await AddClientToContexts(entity);
+
+            return IdentityResult.Success;
+        }
+
+        public Task<int> Count()
+        {
+            return context.Clients.CountAsync();
+        }
+
+        /// <summary>
+        /// Missing rows in either table are skipped, so deleting an unknown id still returns
+        /// Success. Removal is only staged until the caller saves changes.
+        /// </summary>
+        public async Task<IdentityResult> Delete(string id)
+        {
+            ArgumentNullException.ThrowIfNull(id);
+
+            var internalClient = await context.Clients.FirstOrDefaultAsync(x => x.ClientId == id);
+            if (internalClient != null)
+            {
+                context.Clients.Remove(internalClient);
+            }
+
+            var extendedClient = await context.ExtendedClients.FirstOrDefaultAsync(x => x.ClientId == id);
+            if (extendedClient!= null)
+            {
+                context.ExtendedClients.Remove(extendedClient);
+            }
+
+            return IdentityResult.Success;
+        }
+
+        /// <summary>
+        /// Loads every extended client and every client into memory and filters there. Clients
+        /// without an extended row are skipped with a warning instead of being returned half built.
+        /// </summary>
+        public async Task<IEnumerable<Client>> GetAll(string normalisedTerm)
+        {
+            var clientsQuery = context.Clients.AsQueryable();
+            var extendedClients = await context.ExtendedClients.ToListAsync();
+
+            await AddChildRelationships(clientsQuery);
+
+            var clientEntities = await clientsQuery.ToListAsync();
+            var clients = new List<Client>();
+            foreach (var client in clientEntities)
+            {
+                var extendedClient = extendedClients.FirstOrDefault(x => x.ClientId == client.ClientId);
+
+                if (extendedClient == null)
+                {
+                    logger.LogWarning("No extended client found matching clientId {ClientId}. Client will not be returned in the collection", client.ClientId);
+                }
+                else
+                if
+                (
+                    string.IsNullOrWhiteSpace(normalisedTerm)
+                    ||
+                    extendedClient.NormalizedClientId.StartsWith(normalisedTerm)
+                    ||
+                    extendedClient.NormalizedClientName.StartsWith(normalisedTerm)
+                )
+                {
+                    clients.Add(client.ToDuendeService(extendedClient));
+                }
+            }
+
+            return clients;
+        }
+
+        public async Task<IEnumerable<Client>> GetAll()
+        {
+            var joinTables = JoinClientsAndExtendedClients(context).ToList();
+
+            return await ToFullClients(joinTables).ToListAsync();
+        }
+        
+        public async Task<(int, IEnumerable<Client>)> FindClients(ClientsSearch search)
+        {
+            // The join is materialised once so the total is counted before paging and the same
+            // ordered rows are then paged. With 23 matches and a page size of 10, total is 23 and
+            // the third page holds 3 clients.
+            var joinTables = JoinClientsAndExtendedClients(context, search.ToMatch).ToList();
+
+            var total = joinTables.Count;
+
+            var rows = await ToFullClients(search.Pagination.ApplyPagination(joinTables)).ToListAsync();
+
+            return (total, rows);
+        }
+
+        private async IAsyncEnumerable<Client> ToFullClients(IEnumerable<LightClientJoin> lightClients)
+        {
+            var clients = context.Clients;
+            // Loads the child collections of every client, not just the page, so that the tracked
+            // entities returned by the per-row lookups below already have their collections filled
+            // through relationship fix-up.
+            await AddChildRelationships(clients);
+
+            foreach (var lightClientJoin in lightClients)
+            {
+                // ToFullClients issues two queries per row, so a page of n clients costs 2n round
+                // trips after the child loads; FirstAsync throws if either table lost the row
+                // between the join and this lookup.
+                var client = await clients.FirstAsync(x => x.ClientId == lightClientJoin.LightClient.Id);
+                var extendedClient = await context.ExtendedClients.FirstAsync(xc => xc.ClientId == lightClientJoin.LightClient.Id);
+
+                yield return client.ToDuendeService(extendedClient);
             }
         }
 
-        await AddClientToContexts(entity);
-
-        return IdentityResult.Success;
-    }
-
-    /// <summary>
-    /// Adds the secrets exactly as given, for values that are already hashed; hashing them again
-    /// would store a hash of a hash.
-    /// </summary>
-    public async Task<IdentityResult> AddWithoutHashingSecrets(Client entity)
-    {
-        ThrowIfNull(entity);
-
-        await AddClientToContexts(entity);
-
-        return IdentityResult.Success;
-    }
-
-    public Task<int> Count()
-    {
-        return context.Clients.CountAsync();
-    }
-
-    /// <summary>
-    /// Removes whichever of the two records exist for the ClientId and reports success even when
-    /// neither is found; nothing is saved until the caller saves the context.
-    /// </summary>
-    public async Task<IdentityResult> Delete(string id)
-    {
-        ThrowIfNull(id);
-
-        var client = await context.Clients.FirstOrDefaultAsync(x => x.ClientId == id);
-        if (client != null)
+        public async Task<Client?> GetByClientId(string key)
         {
-            context.Clients.Remove(client);
+            ArgumentNullException.ThrowIfNull(key);
+
+            return await GetClient(extendedClient => extendedClient.ClientId == key);
         }
 
-        var extendedClient = await context.ExtendedClients.FirstOrDefaultAsync(x => x.ClientId == id);
-        if (extendedClient != null)
+        public async Task<IEnumerable<Client>> GetClientsByIds(IEnumerable<string> clientIds)
         {
-            context.ExtendedClients.Remove(extendedClient);
+            var clients = context.Clients;
+            await AddChildRelationships(clients);
+
+            // Only clients present in both tables and listed in clientIds come back. Unknown ids
+            // are ignored and an empty list yields an empty result.
+            var matchingEntities =
+                await
+                    (
+                        from cl in clients
+                        join xc in context.ExtendedClients
+                            on cl.ClientId equals xc.ClientId
+                        where clientIds.Contains(xc.ClientId)
+                        select new { client = cl, extendedClient = xc }
+                    )
+                    .Select(h => h.client.ToDuendeService(h.extendedClient))
+                    .ToListAsync();
+
+            return matchingEntities;
+        }
+        public async Task<Client?> GetByIdOrClientId(string id)
+        {
+            ArgumentNullException.ThrowIfNull(id);
+
+            // Matches either the extended row's own Id or the ClientId, and returns the first hit
+            // when one client's Id equals another client's ClientId.
+            return await GetClient(extendedClient => extendedClient.Id == id || extendedClient.ClientId == id);
         }
 
-        return IdentityResult.Success;
-    }
-
-    public async Task<IEnumerable<Client>> GetAll(string? normalisedTerm)
-    {
-        var clientsQuery = context.Clients;
-        // All extended clients are read into memory once, so the per-client lookup below does not
-        // hit the database again for each row.
-        var extendedClients = await context.ExtendedClients.ToListAsync();
-
-        // Loads every child collection for all clients into the context up front, so the entities
-        // materialised next already have their grant types, URIs, scopes, secrets, claims and
-        // properties attached through change tracking.
-        await AddChildRelationships(clientsQuery);
-
-        var clients = await clientsQuery.ToListAsync();
-
-        var result = new List<Client>();
-
-        foreach (var client in clients)
+        public async Task<Client?> GetById(string id)
         {
-            // Matching is on ClientId; a client with no extended record is logged and left out of
-            // the result instead of failing the whole call.
-            var extendedClient = extendedClients.FirstOrDefault(x => x.ClientId == client.ClientId);
+            ArgumentNullException.ThrowIfNull(id);
+
+            return await GetClient(extendedClient => extendedClient.Id == id);
+        }
+
+        public async Task<Client?> GetByNormalizedClientName(string normalizedClientName)
+        {
+            ArgumentNullException.ThrowIfNull(normalizedClientName);
+
+            return await GetClient(extendedClient => extendedClient.NormalizedClientName == normalizedClientName);
+        }
+
+        /// <summary>
+        /// The lookup goes through ExtendedClients first, so a client without an extended row is
+        /// never found by any Get method, even if the Clients table has it.
+        /// </summary>
+        private async Task<Client?> GetClient(Expression<Func<GalviZa.Manager.BusinessLogic.Entities.IdentityServer.ExtendedClient, bool>> predicate)
+        {
+            var extendedClient = await context.ExtendedClients.FirstOrDefaultAsync(predicate);
 
             if (extendedClient is null)
             {
-                logger.LogWarning("No extended client found matching clientId {ClientId}. Client will not be returned in the collection", client.ClientId);
-                continue;
+                logger.LogInformation("No extended client found");
+                return null;
             }
 
-            // An empty or whitespace term returns every client that has an extended record;
-            // otherwise matching is a prefix match on the normalised id or name, so the caller has
-            // to pass an already normalised term.
-            if (string.IsNullOrWhiteSpace(normalisedTerm)
-                || extendedClient.NormalizedClientId.StartsWith(normalisedTerm)
-                || extendedClient.NormalizedClientName.StartsWith(normalisedTerm))
+            var clientQuery = context.Clients.Where(x => x.ClientId == extendedClient.ClientId);
+            var matchingClient = await clientQuery.FirstOrDefaultAsync();
+
+            if (matchingClient is null)
             {
-                result.Add(DuendeServiceMapper.ToDuendeService(client, extendedClient));
+                logger.LogWarning("No client found");
+                return null;
             }
+
+            // Runs after the client is already tracked, so loading the children fills its
+            // collections through fix-up before mapping. Mapping first would see empty
+            // collections.
+            await AddChildRelationships(clientQuery);
+
+            return matchingClient.ToDuendeService(extendedClient);
         }
 
-        return result;
-    }
-
-    public async Task<IEnumerable<Client>> GetAll()
-    {
-        var result = JoinClientsAndExtendedClients(context).ToList();
-
-        return await ToFullClients(result).ToListAsync();
-    }
-
-    public async Task<(int Count, IEnumerable<Client> Clients)> FindClients(ClientsSearch search)
-    {
-        // The join is materialised here so the total count can be taken before paging and still
-        // reflect every match.
-        var result = JoinClientsAndExtendedClients(context, search.ToMatch).ToList();
-
-        var count = result.Count;
-        // Paging is applied in memory to the ordered list; count is the number of matches before
-        // paging, not the size of the page.
-        var clientsResult = search.Pagination.ApplyPagination(result);
-
-        var clients = await ToFullClients(clientsResult).ToListAsync();
-
-        return (count, clients);
-    }
-
-    private async IAsyncEnumerable<Client> ToFullClients(IEnumerable<LightClientJoin> lightClients)
-    {
-        // Child collections for every client are loaded once here, before the loop, so each
-        // FirstAsync below returns a tracked entity whose collections are already filled in.
-        await AddChildRelationships(context.Clients);
-
-        foreach (var lightClientJoin in lightClients)
+        /// <summary>
+        /// Overwrites every scalar field and replaces every child collection with the incoming
+        /// values. Fields left unset on the entity are cleared, not kept.
+        /// </summary>
+        public async Task<IdentityResult> Update(Client entity)
         {
-            // FirstAsync throws if the row is missing; the inner join that produced lightClients
-            // means both rows existed when the join ran.
-            var client = await context.Clients.FirstAsync(x => x.ClientId == lightClientJoin.LightClient.Id);
-            var extendedClient = await context.ExtendedClients.FirstAsync(x => x.ClientId == lightClientJoin.LightClient.Id);
+            ArgumentNullException.ThrowIfNull(entity);
 
-            yield return DuendeServiceMapper.ToDuendeService(client, extendedClient);
+            var clientQuery = context.Clients.Where(x => x.ClientId == entity.ClientId);
+            var existingClient = await clientQuery.FirstOrDefaultAsync();
+            var existingExtendedClient = await context.ExtendedClients.FirstOrDefaultAsync(x => x.ClientId == entity.ClientId);
+
+            if (existingClient == null || existingExtendedClient == null)
+            {
+                // This should never happen because the calling controller has checked it exists.
+                throw new InvalidOperationException(nameof(entity));
+            }
+
+            // The stored children are loaded into the tracked client, so the collections replaced
+            // below delete them rather than leave them beside the new rows.
+            await AddChildRelationships(clientQuery);
+
+            existingClient.ClientName = entity.ClientName;
+            existingClient.AlwaysIncludeUserClaimsInIdToken = entity.AlwaysIncludeUserClaimsInIdToken;
+            existingClient.AbsoluteRefreshTokenLifetime = entity.AbsoluteRefreshTokenLifetime;
+            existingClient.AccessTokenLifetime = entity.AccessTokenLifetime;
+            existingClient.AccessTokenType = (int) entity.AccessTokenType;
+            existingClient.AllowAccessTokensViaBrowser = entity.AllowAccessTokensViaBrowser;
+            existingClient.RequireDPoP = entity.RequireDPoP;
+            existingClient.DPoPValidationMode = entity.DPoPValidationMode;
+            existingClient.DPoPClockSkew = entity.DPoPClockSkew;
+            existingClient.InitiateLoginUri = entity.InitiateLoginUri;
+            existingClient.AllowOfflineAccess = entity.AllowOfflineAccess;
+            existingClient.AllowPlainTextPkce = entity.AllowPlainTextPkce;
+            existingClient.AllowRememberConsent = entity.AllowRememberConsent;
+            existingClient.AlwaysSendClientClaims = entity.AlwaysSendClientClaims;
+            existingClient.AuthorizationCodeLifetime = entity.AuthorizationCodeLifetime;
+            existingClient.ClientClaimsPrefix = entity.ClientClaimsPrefix;
+            existingClient.ClientUri = entity.ClientUri;
+            existingClient.EnableLocalLogin = entity.EnableLocalLogin;
+            existingClient.Enabled = entity.Enabled;
+            existingClient.FrontChannelLogoutSessionRequired = entity.FrontChannelLogoutSessionRequired;
+            existingClient.FrontChannelLogoutUri = entity.FrontChannelLogoutUri;
+            existingClient.IdentityTokenLifetime = entity.IdentityTokenLifetime;
+            existingClient.IncludeJwtId = entity.IncludeJwtId;
+            existingClient.LogoUri = entity.LogoUri;
+            existingClient.ProtocolType = entity.ProtocolType;
+            existingClient.RefreshTokenExpiration = (int)entity.RefreshTokenExpiration;
+            existingClient.RefreshTokenUsage = (int)entity.RefreshTokenUsage;
+            existingClient.RequireClientSecret = entity.RequireClientSecret;
+            existingClient.RequireConsent = entity.RequireConsent;
+            existingClient.RequirePkce = entity.RequirePkce;
+            existingClient.SlidingRefreshTokenLifetime = entity.SlidingRefreshTokenLifetime;
+            existingClient.UpdateAccessTokenClaimsOnRefresh = entity.UpdateAccessTokenClaimsOnRefresh;
+            existingClient.BackChannelLogoutUri = entity.BackChannelLogoutUri;
+            existingClient.BackChannelLogoutSessionRequired = entity.BackChannelLogoutSessionRequired;
+            existingClient.Description = entity.Description;
+            existingClient.PairWiseSubjectSalt = entity.PairWiseSubjectSalt;
+            existingClient.ConsentLifetime = entity.ConsentLifetime;
+            existingClient.UserSsoLifetime = entity.UserSsoLifetime;
+            existingClient.DeviceCodeLifetime = entity.DeviceCodeLifetime;
+            existingClient.UserCodeType = entity.UserCodeType;
+            // The cast throws InvalidCastException unless the entity is a DuendeClient, so only
+            // that subtype can be updated.
+            existingClient.CibaLifetime = ((Entities.Services.DuendeClient)(object)entity).CibaLifetime;
+            existingClient.PollingInterval = ((Entities.Services.DuendeClient)(object)entity).PollingInterval;
+
+            // Each collection is replaced with new child entities rather than merged. The old
+            // children are detached from this client and the incoming list becomes the full new
+            // set.
+            existingClient.AllowedGrantTypes = entity.AllowedGrantTypes.Select(x => new ClientGrantType { GrantType = x }).ToList();
+            existingClient.RedirectUris = entity.RedirectUris.Select(x => new ClientRedirectUri { RedirectUri = x }).ToList();
+            existingClient.PostLogoutRedirectUris = entity.PostLogoutRedirectUris.Select(x => new ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList();
+            existingClient.AllowedScopes = entity.AllowedScopes.Select(x => new ClientScope { Scope = x }).ToList();
+            existingClient.AllowedCorsOrigins = entity.AllowedCorsOrigins.Select(x => new ClientCorsOrigin { Origin = x }).ToList();
+            existingClient.IdentityProviderRestrictions = entity.IdentityProviderRestrictions.Select(x => new ClientIdPRestriction { Provider = x }).ToList();
+            existingClient.Claims = entity.Claims.Select(x => new ClientClaim { Type = x.Type, Value = x.Value}).ToList();
+            existingClient.Properties = entity.Properties.Select(x => new ClientProperty()
+            {
+                Key = x.Key,
+                Value = x.Value
+            }).ToList();
+            // Stored as one comma separated string. An empty list becomes an empty string.
+            existingClient.AllowedIdentityTokenSigningAlgorithms = string.Join(',', entity.AllowedIdentityTokenSigningAlgorithms);
+
+            // Secrets are converted as given and are not hashed here, so the caller must supply
+            // the stored (hashed) form.
+            existingClient.ClientSecrets = entity.ClientSecrets.Select(x => x.ToDuendeClientSecret()).ToList();
+
+            existingClient.RequirePushedAuthorization = entity.RequirePushedAuthorization;
+            existingClient.PushedAuthorizationLifetime = entity.PushedAuthorizationLifetime;
+
+            // Updated is always set from the time provider, while LastAccessed is copied from the
+            // caller.
+            existingClient.Updated = timeProvider.GetUtcNow().UtcDateTime;
+            existingClient.LastAccessed = entity.LastAccessed;
+
+            // The normalised name has to be recomputed whenever the name changes, or prefix search
+            // and GetByNormalizedClientName would still find the old name. NormalizedClientId is
+            // left alone because the client id does not change.
+            existingExtendedClient.NormalizedClientName = normalizer.NormalizeName(entity.ClientName);
+            existingExtendedClient.Description = entity.Description;
+            context.Clients.Update(existingClient);
+            context.ExtendedClients.Update(existingExtendedClient);
+
+            return IdentityResult.Success;
         }
-    }
 
-    public async Task<Client?> GetByClientId(string key)
-    {
-        ThrowIfNull(key);
-
-        return await GetClient(extendedClient => extendedClient.ClientId == key);
-    }
-
-    public async Task<IEnumerable<Client?>> GetClientsByIds(IEnumerable<string> clientIds)
-    {
-        await AddChildRelationships(context.Clients);
-
-        // Inner join, so ids with no client or no extended record are simply absent; the result
-        // can hold fewer items than clientIds, and its order is not tied to the input order.
-        var q = await context.Clients.Join(context.ExtendedClients, cl => cl.ClientId, xc => xc.ClientId, (cl, xc) => new
-                { cl, xc })
-            .Where(h => clientIds.Contains(h.xc.ClientId))
-            .Select(h => DuendeServiceMapper.ToDuendeService(h.cl, h.xc)).ToListAsync();
-
-        return q;
-    }
-
-    public async Task<Client?> GetByIdOrClientId(string id)
-    {
-        ThrowIfNull(id);
-
-        return await GetClient(extendedClient => extendedClient.Id == id || extendedClient.ClientId == id);
-    }
-
-    public async Task<Client?> GetById(string id)
-    {
-        ThrowIfNull(id);
-
-        return await GetClient(extendedClient => extendedClient.Id == id);
-    }
-
-    public async Task<Client?> GetByNormalizedClientName(string normalizedClientName)
-    {
-        ThrowIfNull(normalizedClientName);
-
-        return await GetClient(extendedClient => extendedClient.NormalizedClientName == normalizedClientName);
-    }
-
-    private async Task<Client?> GetClient(Expression<Func<ExtendedClient, bool>> predicate)
-    {
-        var extendedClient = await context.ExtendedClients.FirstOrDefaultAsync(predicate);
-        if (extendedClient is null)
+        /// <summary>
+        /// Both rows are only added to the context. Nothing is saved here, so the caller must save
+        /// changes for the client and its extended row to be stored together.
+        /// </summary>
+        private async Task AddClientToContexts(Client entity)
         {
-            logger.LogInformation("No extended client found");
-            return null;
+            var duendeEntity = entity.ToDuendeEntity();
+            await context.Clients.AddAsync(duendeEntity);
+
+            var extendedClient = entity.ToExtendedClient(normalizer);
+            await context.ExtendedClients.AddAsync(extendedClient);
         }
 
-        // The query is kept as a variable so AddChildRelationships can load child collections for
-        // this one client only.
-        var clientQuery = context.Clients.Where(x => x.ClientId == extendedClient.ClientId);
-
-        var matchingClient = await clientQuery.FirstOrDefaultAsync();
-        if (matchingClient is null)
+        /// <summary>
+        /// Each query loads one child collection into the change tracker for the clients the query
+        /// matches. Navigation fix-up then attaches these rows to client entities the context
+        /// already tracks or tracks later, which is why callers may run this before or after
+        /// reading the clients.
+        /// </summary>
+        private static async Task AddChildRelationships(IQueryable<global::Duende.IdentityServer.EntityFramework.Entities.Client> clientsQuery)
         {
-            logger.LogWarning("No client found");
-            return null;
+            await clientsQuery
+                .Include(x => x.AllowedGrantTypes)
+                .SelectMany(c => c.AllowedGrantTypes)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.RedirectUris)
+                .SelectMany(c => c.RedirectUris)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.PostLogoutRedirectUris)
+                .SelectMany(c => c.PostLogoutRedirectUris)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.AllowedScopes)
+                .SelectMany(c => c.AllowedScopes)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.AllowedCorsOrigins)
+                .SelectMany(c => c.AllowedCorsOrigins)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.IdentityProviderRestrictions)
+                .SelectMany(c => c.IdentityProviderRestrictions)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.ClientSecrets)
+                .SelectMany(c => c.ClientSecrets)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.Claims)
+                .SelectMany(c => c.Claims)
+                .LoadAsync();
+
+            await clientsQuery
+                .Include(x => x.Properties)
+                .SelectMany(c => c.Properties)
+                .LoadAsync();
         }
 
-        // Runs after the client has been materialised; the loaded child rows attach to the tracked
-        // instance, and the mapper below sees its collections filled in.
-        await AddChildRelationships(clientQuery);
-
-        return DuendeServiceMapper.ToDuendeService(matchingClient, extendedClient);
-    }
-
-    public async Task<IdentityResult> Update(Client entity)
-    {
-        ThrowIfNull(entity);
-
-        var existingClient = await context.Clients.FirstOrDefaultAsync(x => x.ClientId == entity.ClientId);
-        var existingExtendedClient = await context.ExtendedClients.FirstOrDefaultAsync(x => x.ClientId == entity.ClientId);
-
-        // Both the client and its extended record must exist; an update never creates either one.
-        if (existingClient is null || existingExtendedClient is null)
+        private static IEnumerable<LightClientJoin> JoinClientsAndExtendedClients(DuendeAllConfigurationDbContext context, string? normalisedTerm = null)
         {
-            throw new InvalidOperationException(nameof(entity));
+            var lightInternalClient = context.Clients
+                .Select(x => new LightClient
+                {
+                    Id = x.ClientId,
+                    Name = x.ClientName
+                });
+
+            var lightExtendedClients = context.ExtendedClients
+                .Select(x => new LightExtendedClient
+                {
+                    Id = x.ClientId,
+                    NormId = x.NormalizedClientId,
+                    NormName = x.NormalizedClientName
+                });
+
+            // A null, empty or whitespace term means no filtering. Otherwise a client matches when
+            // either its normalised id or its normalised name starts with the term, so the term
+            // must already be normalised the same way.
+            if (!string.IsNullOrWhiteSpace(normalisedTerm))
+            {
+                lightExtendedClients = lightExtendedClients
+                    .Where(x => x.NormId.StartsWith(normalisedTerm) ||
+                                x.NormName.StartsWith(normalisedTerm));
+            }
+
+            // Inner join: a client with no row in ExtendedClients, or a row with no client, never
+            // appears in listings or in the total. Ordering by client name keeps the pages stable
+            // across calls.
+            return lightInternalClient.Join(lightExtendedClients,
+                    c => c.Id,
+                    ec => ec.Id,
+                    (c, ec) => new { c, ec })
+                .OrderBy(x => x.c.Name)
+                .Select(x => new LightClientJoin
+                {
+                    LightClient = x.c,
+                    LightExtendedClient = x.ec
+                });
         }
-
-        await AddChildRelationships(context.Clients.Where(x => x.ClientId == entity.ClientId));
-
-        existingClient.ClientName = entity.ClientName;
-        existingClient.AlwaysIncludeUserClaimsInIdToken = entity.AlwaysIncludeUserClaimsInIdToken;
-        existingClient.AbsoluteRefreshTokenLifetime = entity.AbsoluteRefreshTokenLifetime;
-        existingClient.AccessTokenLifetime = entity.AccessTokenLifetime;
-        existingClient.AccessTokenType = (int)entity.AccessTokenType;
-        existingClient.AllowAccessTokensViaBrowser = entity.AllowAccessTokensViaBrowser;
-        existingClient.RequireDPoP = entity.RequireDPoP;
-        existingClient.DPoPValidationMode = entity.DPoPValidationMode;
-        existingClient.DPoPClockSkew = entity.DPoPClockSkew;
-        existingClient.InitiateLoginUri = entity.InitiateLoginUri;
-        existingClient.AllowOfflineAccess = entity.AllowOfflineAccess;
-        existingClient.AllowPlainTextPkce = entity.AllowPlainTextPkce;
-        existingClient.AllowRememberConsent = entity.AllowRememberConsent;
-        existingClient.AlwaysSendClientClaims = entity.AlwaysSendClientClaims;
-        existingClient.AuthorizationCodeLifetime = entity.AuthorizationCodeLifetime;
-        existingClient.ClientClaimsPrefix = entity.ClientClaimsPrefix;
-        existingClient.ClientUri = entity.ClientUri;
-        existingClient.EnableLocalLogin = entity.EnableLocalLogin;
-        existingClient.Enabled = entity.Enabled;
-        existingClient.FrontChannelLogoutSessionRequired = entity.FrontChannelLogoutSessionRequired;
-        existingClient.FrontChannelLogoutUri = entity.FrontChannelLogoutUri;
-        existingClient.IdentityTokenLifetime = entity.IdentityTokenLifetime;
-        existingClient.IncludeJwtId = entity.IncludeJwtId;
-        existingClient.LogoUri = entity.LogoUri;
-        existingClient.ProtocolType = entity.ProtocolType;
-        existingClient.RefreshTokenExpiration = (int)entity.RefreshTokenExpiration;
-        existingClient.RefreshTokenUsage = (int)entity.RefreshTokenUsage;
-        existingClient.RequireClientSecret = entity.RequireClientSecret;
-        existingClient.RequireConsent = entity.RequireConsent;
-        existingClient.RequirePkce = entity.RequirePkce;
-        existingClient.SlidingRefreshTokenLifetime = entity.SlidingRefreshTokenLifetime;
-        existingClient.UpdateAccessTokenClaimsOnRefresh = entity.UpdateAccessTokenClaimsOnRefresh;
-        existingClient.BackChannelLogoutUri = entity.BackChannelLogoutUri;
-        existingClient.BackChannelLogoutSessionRequired = entity.BackChannelLogoutSessionRequired;
-        existingClient.Description = entity.Description;
-        existingClient.PairWiseSubjectSalt = entity.PairWiseSubjectSalt;
-        existingClient.ConsentLifetime = entity.ConsentLifetime;
-        existingClient.UserSsoLifetime = entity.UserSsoLifetime;
-        existingClient.DeviceCodeLifetime = entity.DeviceCodeLifetime;
-        existingClient.UserCodeType = entity.UserCodeType;
-        // This cast throws InvalidCastException unless the entity is a DuendeClient.
-        existingClient.CibaLifetime = ((DuendeClient)entity).CibaLifetime;
-        existingClient.PollingInterval = ((DuendeClient)entity).PollingInterval;
-
-        // Each child collection is replaced with freshly built entities instead of being merged
-        // with the existing rows.
-        existingClient.AllowedGrantTypes = entity.AllowedGrantTypes.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList();
-        existingClient.RedirectUris = entity.RedirectUris.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList();
-        existingClient.PostLogoutRedirectUris = entity.PostLogoutRedirectUris.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList();
-        existingClient.AllowedScopes = entity.AllowedScopes.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList();
-        existingClient.AllowedCorsOrigins = entity.AllowedCorsOrigins.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList();
-        existingClient.IdentityProviderRestrictions = entity.IdentityProviderRestrictions.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList();
-        existingClient.Claims = entity.Claims.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList();
-        existingClient.Properties = entity.Properties.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList();
-        // Stored as a single comma-separated string, e.g. ["RS256","ES256"] becomes "RS256,ES256".
-        existingClient.AllowedIdentityTokenSigningAlgorithms = string.Join(',', entity.AllowedIdentityTokenSigningAlgorithms);
-        // Secrets are stored exactly as passed in, with no hashing step like the one in Add.
-        existingClient.ClientSecrets = entity.ClientSecrets.Select(x => x.ToDuendeClientSecret()).ToList();
-
-        existingClient.RequirePushedAuthorization = entity.RequirePushedAuthorization;
-        existingClient.PushedAuthorizationLifetime = entity.PushedAuthorizationLifetime;
-
-        // Updated always comes from the injected TimeProvider in UTC, so tests can pin the time.
-        existingClient.Updated = timeProvider.GetUtcNow().UtcDateTime;
-        existingClient.LastAccessed = entity.LastAccessed;
-
-        // The normalised name is recomputed from the new ClientName so that lookups by normalised
-        // name keep matching after a rename.
-        existingExtendedClient.NormalizedClientName = normalizer.NormalizeName(entity.ClientName);
-        existingExtendedClient.Description = entity.Description;
-
-        // Only marks both entities as modified; nothing is saved here, so the caller has to save
-        // the context.
-        context.Clients.Update(existingClient);
-        context.ExtendedClients.Update(existingExtendedClient);
-
-        return IdentityResult.Success;
-    }
-
-    /// <summary>
-    /// A client is always added as a pair: the IdentityServer client row plus an extended row that
-    /// holds the normalised values used for lookups.
-    /// </summary>
-    private async Task AddClientToContexts(Client entity)
-    {
-        var resultClient = DuendeMapper.ToDuendeEntity(entity);
-        await context.Clients.AddAsync(resultClient);
-
-        var resultExtendedClient = DomainMapper.ToExtendedClient(entity, normalizer);
-        await context.ExtendedClients.AddAsync(resultExtendedClient);
-    }
-
-    /// <summary>
-    /// Each Include/SelectMany pair loads one child table for the clients the query matches, and
-    /// relationship fix-up attaches those rows to tracked clients. It returns nothing, so it only
-    /// helps entities that are tracked by this context.
-    /// </summary>
-    private static async Task AddChildRelationships(IQueryable<DuendeEntity> clientsQuery)
-    {
-        await clientsQuery.Include(x => x.AllowedGrantTypes)
-            .SelectMany(c => c.AllowedGrantTypes).LoadAsync();
-
-        await clientsQuery.Include(x => x.RedirectUris)
-            .SelectMany(c => c.RedirectUris).LoadAsync();
-
-        await clientsQuery.Include(x => x.PostLogoutRedirectUris)
-            .SelectMany(c => c.PostLogoutRedirectUris).LoadAsync();
-
-        await clientsQuery.Include(x => x.AllowedScopes)
-            .SelectMany(c => c.AllowedScopes).LoadAsync();
-
-        await clientsQuery.Include(x => x.AllowedCorsOrigins)
-            .SelectMany(c => c.AllowedCorsOrigins).LoadAsync();
-
-        await clientsQuery.Include(x => x.IdentityProviderRestrictions)
-            .SelectMany(c => c.IdentityProviderRestrictions).LoadAsync();
-
-        await clientsQuery.Include(x => x.ClientSecrets)
-            .SelectMany(c => c.ClientSecrets).LoadAsync();
-
-        await clientsQuery.Include(x => x.Claims)
-            .SelectMany(c => c.Claims).LoadAsync();
-
-        await clientsQuery.Include(x => x.Properties)
-            .SelectMany(c => c.Properties).LoadAsync();
-    }
-
-    /// <summary>
-    /// Projects both tables to light shapes so the search and sort run without loading full client
-    /// graphs. The result is an inner join ordered by client name, and the term filter is a prefix
-    /// match on the normalised id or name.
-    /// </summary>
-    private static IEnumerable<LightClientJoin> JoinClientsAndExtendedClients(DuendeAllConfigurationDbContext context, string? normalisedTerm = null)
-    {
-        var clients = context.Clients.Select(x => new LightClient { Id = x.ClientId, Name = x.ClientName });
-
-        var extendedClients = context.ExtendedClients.Select(x => new LightExtendedClient { Id = x.ClientId, NormId = x.NormalizedClientId, NormName = x.NormalizedClientName });
-
-        if (!string.IsNullOrWhiteSpace(normalisedTerm))
-        {
-            extendedClients = extendedClients.Where(x => x.NormId.StartsWith(normalisedTerm) || x.NormName.StartsWith(normalisedTerm));
-        }
-
-        return clients.Join(extendedClients,
-                c => c.Id,
-                ec => ec.Id,
-                (c, ec) => new { c, ec })
-            .OrderBy(x => x.c.Name)
-            .Select(x => new LightClientJoin { LightClient = x.c, LightExtendedClient = x.ec });
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using Duende.IdentityServer.EntityFramework.DbContexts;
 using Duende.IdentityServer.EntityFramework.Extensions;
 using Duende.IdentityServer.EntityFramework.Options;
@@ -6,26 +5,21 @@ using Microsoft.EntityFrameworkCore;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 
-public class DuendePersistedGrantDbContext : PersistedGrantDbContext
+public class DuendePersistedGrantDbContext: PersistedGrantDbContext
 {
-	/// <summary>
-	/// Needed by OnModelCreating; the base constructor here takes only the DbContext options.
-	/// </summary>
-	private readonly OperationalStoreOptions storeOptions;
+    private readonly OperationalStoreOptions storeOptions;
+    
+    public DuendePersistedGrantDbContext(DbContextOptions<PersistedGrantDbContext> options, OperationalStoreOptions storeOptions) : base(options)
+    {
+        this.storeOptions = storeOptions ?? throw new ArgumentNullException(nameof(storeOptions));
+    }
 
-    public DuendePersistedGrantDbContext(
-		DbContextOptions<PersistedGrantDbContext> options,
-		OperationalStoreOptions storeOptions) : base(options)
-	{
-		this.storeOptions = storeOptions ?? throw new ArgumentNullException(nameof(storeOptions));
-	}
-
-	/// <summary>
-	/// Base OnModelCreating is not called, so the model is only the persisted grant mapping built
-	/// from these options.
-	/// </summary>
-	protected override void OnModelCreating(ModelBuilder modelBuilder)
-	{
-		modelBuilder.ConfigurePersistedGrantContext(storeOptions);
-	}
+    /// <summary>
+    /// The base model builder is not called, so the persisted grant model comes only from this call
+    /// with these options.
+    /// </summary>
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        modelBuilder.ConfigurePersistedGrantContext(storeOptions);
+    }
 }

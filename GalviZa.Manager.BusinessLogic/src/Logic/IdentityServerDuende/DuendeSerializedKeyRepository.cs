@@ -1,5 +1,4 @@
 using Duende.IdentityServer.EntityFramework.DbContexts;
-using Duende.IdentityServer.EntityFramework.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
@@ -7,44 +6,37 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
 {
     /// <summary>
-    /// Represents a new instance of a persistence store for the specific key type.
+    /// Exposes the stored signing keys as SerializedKey models; each stored row is converted with
+    /// ToDuendeService before it is returned.
     /// </summary>
     public class DuendeSerializedKeyRepository : ISerializedKeyRepository
     {
         private PersistedGrantDbContext context;
 
-        /// <summary>
-        /// Constructs a new instance of <see cref="DuendeSerializedKeyRepository"/>.
-        /// </summary>
-        /// <param name="context">The <see cref="PersistedGrantDbContext"/>.</param>
         public DuendeSerializedKeyRepository(PersistedGrantDbContext context)
         {
             this.context = context ?? throw new ArgumentNullException(nameof(context));
         }
 
-        /// <summary>
-        /// Only marks the key as removed; nothing is persisted until the context's changes are
-        /// saved.
-        /// </summary>
         public async Task<IdentityResult> Delete(string id)
         {
-            // Null and empty ids are both rejected with ArgumentNullException.
+            // Empty identifiers are rejected with the same ArgumentNullException as null ones.
             if (string.IsNullOrEmpty(id))
             {
                 throw new ArgumentNullException(nameof(id));
             }
 
-            var key = await context.Keys.FirstOrDefaultAsync(x => x.Id == id);
-            // A missing key is not an error: Success is returned either way.
-            if (key != null)
+            var result = await this.context.Keys.FirstOrDefaultAsync(x => x.Id == id);
+            // Deleting an unknown id is not an error, so the method reports success whether or not
+            // a key matched.
+            if (result != null)
             {
-                context.Keys.Remove(key);
+                this.context.Keys.Remove(result);
             }
 
             return IdentityResult.Success;
@@ -52,16 +44,15 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
 
         public async Task<IEnumerable<SerializedKey>> GetAll()
         {
-            // Loads every stored key and maps each one, so the result has the same count as the
-            // table.
-            var all = await context.Keys.ToListAsync();
-            var keyList = new List<SerializedKey>();
-            foreach (Key ur in all)
+            // Loads every key into memory before conversion; an empty table yields an empty list,
+            // never null.
+            var result = await this.context.Keys.ToListAsync();
+            var response = new List<SerializedKey>();
+            foreach (var item in result)
             {
-                keyList.Add(DuendeServiceMappers.ToDuendeService(ur));
+                response.Add(item.ToDuendeService());
             }
-
-            return keyList;
+            return response;
         }
 
         public async Task<SerializedKey> GetById(string id)
@@ -71,14 +62,13 @@ namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
                 throw new ArgumentNullException(nameof(id));
             }
 
-            // Returns null rather than throwing when no key has this id.
-            var key = await context.Keys.FirstOrDefaultAsync(x => x.Id == id);
-            if (key == null)
+            var result = await this.context.Keys.FirstOrDefaultAsync(x => x.Id == id);
+            // A missing key returns null rather than throwing, so callers must check the result.
+            if (result == null)
             {
                 return null;
             }
-
-            return key.ToDuendeService();
+            return result.ToDuendeService();
         }
     }
 }

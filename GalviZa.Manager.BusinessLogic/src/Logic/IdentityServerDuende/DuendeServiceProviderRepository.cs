@@ -1,71 +1,90 @@
-using AutoMapper;
+using GalviZa.Manager;
 using GalviZa.Manager.BusinessLogic.Entities.IdentityServer;
-using GalviZa.Manager.BusinessLogic.Entities.PagedListing;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Logic.Interfaces.IdentityServer;
-using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
-using GalviZa.Manager.BusinessLogic.Logic.Shared;
+using GalviZa.Manager.BusinessLogic.Repository;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.EntityFrameworkCore;
-using Cydetra.Saml.IdentityProvider.Storage.EntityFramework;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
 
-namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
+namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
+
+public class DuendeServiceProviderRepository : ServiceProviderRepositoryBase
 {
-    /// <summary>
-    /// Service providers are tied to clients by matching the provider's EntityId to the extended
-    /// client's ClientId. Providers with no matching extended client are never returned.
-    /// </summary>
-    public class DuendeServiceProviderRepository : ServiceProviderRepositoryBase
+    private readonly DuendeAllConfigurationDbContext context;
+
+    public DuendeServiceProviderRepository(DuendeAllConfigurationDbContext context) : base(context.ServiceProviders)
     {
-        private readonly DuendeAllConfigurationDbContext context;
+        this.context = context;
+    }
 
-        public DuendeServiceProviderRepository(DuendeAllConfigurationDbContext context) : base(context.ServiceProviders)
-        {
-            this.context = context;
-        }
+    public override async Task<ServiceProvider?> GetByClientId(string clientId)
+    {
+        // Service providers are matched to extended clients by equating the provider's EntityId
+        // with the client identifier, so a provider whose EntityId differs from every ClientId is
+        // never found.
+        return await GetAllDeep()
+            .Join(
+                context.ExtendedClients,
+                sp => sp.EntityId,
+                ec => ec.ClientId,
+                (a, b) => new { ServiceProvider = a, ExtendedClient = b }
+            )
+            .Where(j => j.ExtendedClient.ClientId == clientId)
+            .Select(j => j.ServiceProvider)
+            .FirstOrDefaultAsync();
+    }
 
-        public override async Task<ServiceProvider?> GetByClientId(string clientId)
-        {
-            // There is no ordering, so if several extended clients share this ClientId, which
-            // joined provider comes back is not fixed.
-            return await GetAllDeep()
-                .Join(context.ExtendedClients, sp => sp.EntityId, ec => ec.ClientId, (a, b) => new { a, b })
-                .Where(j => j.b.ClientId == clientId)
-                .Select(j => j.a)
-                .FirstOrDefaultAsync();
-        }
-
-        public override async Task<IEnumerable<ServiceProvider>> GetClientsById(IEnumerable<string> ids)
-        {
-            // The id list becomes an IN filter. An empty list gives an empty result, and repeated
-            // ids do not repeat rows.
-            return await GetAllDeep()
-                .Join(context.ExtendedClients, sp => sp.EntityId, ec => ec.ClientId, (a, b) => new { a, b })
-                .Where(j => ids.Contains(j.b.ClientId))
-                .Select(j => j.a)
-                .ToListAsync();
-        }
-
-        public override async Task<ServiceProviderWithName?> GetByClientIdWithExtendedClient(string clientId)
-        {
-            var e = await GetAllDeep()
-                // Join for service provider - extended client
-                .Join(context.ExtendedClients, sp => sp.EntityId, ec => ec.ClientId, (a, b) => new { a, b })
-                // Join for extended client - duende client
-                .Join(context.Clients, sp => sp.b.ClientId, c => c.ClientId, (ec, c) => new { ec, c })
-
-                .Where(j => j.ec.b.Id == clientId)
-                .Select(j => new ServiceProviderWithName(
-                    j.ec.a,
+    /// <summary>
+    /// Ids with no matching extended client are dropped rather than returned as null entries; an
+    /// empty list of ids yields an empty list.
+    /// </summary>
+    public override async Task<IEnumerable<ServiceProvider?>?> GetClientsById(IEnumerable<string> ids)
+    {
+        return await GetAllDeep()
+            .Join(
+                context.ExtendedClients,
+                sp => sp.EntityId,
+                ec => ec.ClientId,
+                (a, b) => new { ServiceProvider = a, ExtendedClient = b }
+            )
+            .Where(j => ids.Contains(j.ExtendedClient.ClientId))
+            .Select(j => j.ServiceProvider)
+            .ToListAsync();
+    }
+    
+    /// <summary>
+    /// The argument is the extended client's own database key, not its ClientId.
+    /// </summary>
+    public override async Task<ServiceProviderWithName?> GetByClientIdWithName(string extendedClientDbId)
+    {
+        // A provider is returned only when both an extended client and a client share its
+        // EntityId.
+        var result = await GetAllDeep()
+            .Join(
+                context.ExtendedClients,
+                sp => sp.EntityId,
+                ec => ec.ClientId,
+                (a, b) => new { ServiceProvider = a, ExtendedClient = b }
+            )
+            .Join(context.Clients,
+                sp => sp.ExtendedClient.ClientId,
+                c => c.ClientId,
+                (ec, c) => new {ec, c}
+            )
+            .Where(j => j.ec.ExtendedClient.Id == extendedClientDbId)
+            .Select(j => new ServiceProviderWithName(
+                    j.ec.ServiceProvider,
                     j.c.ClientName,
-                    j.ec.b.Id))
-                .FirstOrDefaultAsync();
-            // A null result means no match, so there is nothing to attach.
-            if (e != null)
-            {
-                AttachEntity(e.ServiceProvider);
-            }
-            return e;
+                    j.ec.ExtendedClient.Id))
+            .FirstOrDefaultAsync();
+        
+        if (result != null)
+        {
+            // The provider came back inside a projection, so it is attached here before callers
+            // may change and save it.
+            AttachEntity(result.ServiceProvider);
         }
+        
+        return result;
     }
 }

@@ -1,22 +1,16 @@
-using Duende.IdentityServer.EntityFramework.Options;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Logic.Shared;
+using Duende.IdentityServer.EntityFramework.Options;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
 
 /// <summary>
-/// Supplies the Duende store option types so the shared base can apply the configured schema name
-/// to both stores.
+/// Supplies the store options for the server's operational and configuration stores; the base class
+/// decides which schema name is applied, and this type only writes it to the option that carries
+/// it.
 /// </summary>
-public class DuendeStoreOptionsFactory : StoreOptionsFactory<OperationalStoreOptions, ConfigurationStoreOptions>
+public class DuendeStoreOptionsFactory(IAdminUIConfiguration adminUIConfiguration) : StoreOptionsFactory<OperationalStoreOptions, ConfigurationStoreOptions>(adminUIConfiguration)
 {
-    public DuendeStoreOptionsFactory(IAdminUIConfiguration adminUIConfiguration) : base(adminUIConfiguration)
-    {
-    }
-
-    /// <summary>
-    /// Every configuration store table without its own schema goes under this schema.
-    /// </summary>
     protected override void SetConfigurationStoreOptionsSchemaName(ConfigurationStoreOptions options, string schemaName)
     {
         options.DefaultSchema = schemaName;

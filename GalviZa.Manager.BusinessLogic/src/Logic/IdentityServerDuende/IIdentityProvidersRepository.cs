@@ -1,27 +1,21 @@
-using System.Collections.Generic;
-using System.Threading.Tasks;
 using Duende.IdentityServer.EntityFramework.Entities;
-using GalviZa.Manager.BusinessLogic.Entities.Services;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 
-namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende
+namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
+
+/// <summary>
+/// Stores identity providers keyed by their scheme, which Get, GetByScheme and Delete all use.
+/// </summary>
+public interface IIdentityProvidersRepository
 {
-    public interface IIdentityProvidersRepository
-    {
-        /// <summary>
-        /// Providers are keyed by scheme: lookups and Delete take it.
-        /// </summary>
-        Task<IdentityProvider> GetByScheme(string scheme);
+    Task<IdentityProvider> GetByScheme(string scheme);
+    /// <summary>
+    /// Returns the total count alongside one page of results.
+    /// </summary>
+    Task<(int Total, IEnumerable<IdentityProvider> Results)> Get(Pagination pagination, string scheme,
+        string? filters = null);
 
-        /// <summary>
-        /// Returns the total count with one page of items; filters is optional.
-        /// </summary>
-        Task<(int total, IEnumerable<IdentityProvider> items)> Get(Pagination pagination, string scheme,
-            string filters = null);
-
-        Task Add(IdentityProvider entity);
-
-        Task Update(IdentityProvider entity);
-
-        Task Delete(string scheme);
-    }
+    Task Add(IdentityProvider entity);
+    Task Update(IdentityProvider entity);
+    Task Delete(string scheme);
 }

@@ -1,7 +1,7 @@
 using AdminUI.Features.DynamicAuthentication;
 using Duende.IdentityServer.EntityFramework.Entities;
-using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Constants;
+using GalviZa.Manager.BusinessLogic.Shared.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
@@ -19,87 +19,96 @@ public class IdentityProvidersRepository : IIdentityProvidersRepository
 
     public async Task<IdentityProvider> GetByScheme(string scheme)
     {
-        ArgumentNullException.ThrowIfNull(scheme, nameof(scheme));
+        ArgumentNullException.ThrowIfNull(scheme);
 
-        return await this.context
-            .IdentityProviders
-            .FirstOrDefaultAsync(identityProvider => identityProvider.Scheme == scheme);
+        var idp = await context.IdentityProviders.FirstOrDefaultAsync(identityProvider => identityProvider.Scheme == scheme);
+
+        return idp;
     }
 
-    public async Task<(int totalCount, IEnumerable<IdentityProvider> paginatedEntities)> Get(Pagination pagination, string scheme, string filters = null)
+    public async Task<(int Total, IEnumerable<IdentityProvider> Results)> Get(Pagination pagination, string scheme, string filters = null)
     {
-        ArgumentNullException.ThrowIfNull(pagination, nameof(pagination));
+        ArgumentNullException.ThrowIfNull(pagination);
 
-        // Type and status filters run in the database; the name/display prefix match then loads
-        // every match so the total count is taken before paging. A null scheme matches everything.
-        var matching = await this.ApplyFilters(this.context.IdentityProviders, filters)
-            .Where(idp => idp.Scheme.StartsWith(scheme ?? string.Empty) ||
-                          idp.DisplayName.StartsWith(scheme ?? string.Empty))
-            .ToListAsync();
+        // A null search term becomes empty, and every string starts with the empty string, so no
+        // name filter is applied.
+        var toMatch = scheme ?? "";
 
-        var totalCount = matching.Count;
-        var page = pagination.ApplyPagination(matching);
-        return (totalCount, page);
+        var query = ApplyFilters(context.IdentityProviders, filters)
+            .Where(idp =>
+            idp.Scheme.StartsWith(toMatch)
+            || idp.DisplayName.StartsWith(toMatch));
+
+        // The whole filtered set is loaded so that the total count and the page come from the same
+        // list; paging then runs in memory.
+        var result = await query.ToListAsync();
+        var totalResults = result.Count;
+
+        var page = pagination.ApplyPagination(result);
+
+        return (totalResults, page);
     }
 
     public async Task Add(IdentityProvider entity)
     {
-        ArgumentNullException.ThrowIfNull(entity, nameof(entity));
+        ArgumentNullException.ThrowIfNull(entity);
 
-        await this.context.IdentityProviders.AddAsync(entity);
+        await context.IdentityProviders.AddAsync(entity);
     }
 
     public async Task Update(IdentityProvider entity)
     {
-        ArgumentNullException.ThrowIfNull(entity, nameof(entity));
+        ArgumentNullException.ThrowIfNull(entity);
 
-        // Looks up by scheme, not Id, so a changed scheme cannot be found and ends in the
-        // not-found error.
-        var existing = await this.context.IdentityProviders.FirstOrDefaultAsync(identityProvider => identityProvider.Scheme == entity.Scheme);
-        if (existing is null)
+        // The match is on scheme, not on id, so the scheme acts as the key and copying it back
+        // onto the entity leaves it unchanged.
+        var existingIdentityProvider = await context.IdentityProviders.FirstOrDefaultAsync(identityProvider => identityProvider.Scheme == entity.Scheme);
+
+        if (existingIdentityProvider == null)
         {
             throw new DynamicAuthenticationNotFoundException($"Dynamic Authentication with Id: {entity.Id}, not found");
         }
 
-        if (existing.NonEditable)
+        // Entries marked non-editable are rejected before any field is copied, so a blocked update
+        // changes nothing.
+        if (existingIdentityProvider.NonEditable)
         {
-            throw new DynamicAuthenticationNonEditableException(
-                $"Dynamic Authentication with Scheme name: {existing.Scheme}, is set to Non-Editable");
+            throw new DynamicAuthenticationNonEditableException($"Dynamic Authentication with Scheme name: {existingIdentityProvider.Scheme}, is set to Non-Editable");
         }
 
-        existing.Scheme = entity.Scheme;
-        existing.DisplayName = entity.DisplayName;
-        existing.Enabled = entity.Enabled;
-        existing.Type = entity.Type;
-        existing.Properties = entity.Properties;
-        // Stored as UTC taken from the injected clock, so tests can fix the time.
-        existing.Updated = this.timeProvider.GetUtcNow().UtcDateTime;
+        existingIdentityProvider.Scheme = entity.Scheme;
+        existingIdentityProvider.DisplayName = entity.DisplayName;
+        existingIdentityProvider.Enabled = entity.Enabled;
+        existingIdentityProvider.Type = entity.Type;
+        existingIdentityProvider.Properties = entity.Properties;
+        // The update time comes from the injected clock in UTC, so tests can fix it.
+        existingIdentityProvider.Updated = timeProvider.GetUtcNow().UtcDateTime;
 
-        // Changes are only tracked here; nothing is written until the caller saves the context.
-        this.context.IdentityProviders.Update(existing);
+        // Nothing is saved here; the caller must save the context for the change to persist.
+        context.IdentityProviders.Update(existingIdentityProvider);
     }
 
     public async Task Delete(string scheme)
     {
-        ArgumentNullException.ThrowIfNull(scheme, nameof(scheme));
+        ArgumentNullException.ThrowIfNull(scheme);
 
-        var entity = await this.context.IdentityProviders.FirstOrDefaultAsync(x => x.Scheme == scheme);
-        // Locked entries throw; a scheme that does not exist is silently ignored.
-        if (entity is not null && entity.NonEditable)
+        var identityProvider = await context.IdentityProviders.FirstOrDefaultAsync(x => x.Scheme == scheme);
+        // A missing scheme is not an error: the delete does nothing. A non-editable one throws
+        // instead.
+        if (identityProvider is { NonEditable: true })
         {
-            throw new DynamicAuthenticationNonEditableException(
-                $"Dynamic Authentication with Scheme name: {entity.Scheme}, is set to Non-Editable");
+            throw new DynamicAuthenticationNonEditableException($"Dynamic Authentication with Scheme name: {identityProvider.Scheme}, is set to Non-Editable");
         }
 
-        if (entity is not null)
+        if (identityProvider != null)
         {
-            this.context.IdentityProviders.Remove(entity);
+            context.IdentityProviders.Remove(identityProvider);
         }
     }
-    
+
     private IQueryable<IdentityProvider> ApplyFilters(IQueryable<IdentityProvider> query, string filters)
     {
-        // Only OIDC and SAML providers are ever listed, whatever the filters say.
+        // Only OIDC and SAML entries are ever listed, even when no filter text is given.
         query = query.Where(idp => idp.Type == DynamicAuthConstants.OIDC || idp.Type == DynamicAuthConstants.SAML);
 
         if (string.IsNullOrWhiteSpace(filters))
@@ -111,18 +120,20 @@ public class IdentityProvidersRepository : IIdentityProvidersRepository
 
         if (normalisedFilter.Contains(DynamicAuthConstants.OIDC) || normalisedFilter.Contains(DynamicAuthConstants.SAML))
         {
-            // Keeps a provider when its type text appears anywhere in the lowered filter string,
-            // so "oidc,saml" keeps both types.
+            // The filter text itself is searched for each row's type, so a text that names both
+            // types keeps both.
             query = query.Where(x => normalisedFilter.Contains(x.Type));
         }
 
-        // Both Enabled and Disabled filters can't be applied at same time, so using XOR gate to verify that only one is TRUE
-        bool showDisabled = normalisedFilter.Contains(DynamicAuthConstants.Enabled) ^ normalisedFilter.Contains(DynamicAuthConstants.Disabled);
-        if (showDisabled && normalisedFilter.Contains(DynamicAuthConstants.Enabled))
+        // The on/off filter applies only when exactly one of the two words appears; with both or
+        // neither, every state is kept.
+        var containsOnlyOneEnableOrDisable = normalisedFilter.Contains(DynamicAuthConstants.Enabled) ^ normalisedFilter.Contains(DynamicAuthConstants.Disabled);
+
+        if (containsOnlyOneEnableOrDisable && normalisedFilter.Contains(DynamicAuthConstants.Enabled))
         {
             query = query.Where(x => x.Enabled);
         }
-        else if (showDisabled && normalisedFilter.Contains(DynamicAuthConstants.Disabled))
+        else if (containsOnlyOneEnableOrDisable && normalisedFilter.Contains(DynamicAuthConstants.Disabled))
         {
             query = query.Where(x => !x.Enabled);
         }

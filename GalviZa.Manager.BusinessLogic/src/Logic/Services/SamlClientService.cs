@@ -1,130 +1,159 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Duende.IdentityServer.Extensions;
+using GalviZa.Manager.BusinessLogic.Constants;
 using GalviZa.Manager.BusinessLogic.Entities;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
-using GalviZa.Manager.BusinessLogic.Interfaces;
 using GalviZa.Manager.BusinessLogic.Interfaces.IdentityServer;
 using GalviZa.Manager.BusinessLogic.Interfaces.Mappers;
 using GalviZa.Manager.BusinessLogic.Interfaces.Validators;
 using GalviZa.Manager.BusinessLogic.Logic.Licensing;
+using GalviZa.Manager.BusinessLogic.Models.Clients;
 using Microsoft.AspNetCore.Identity;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities;
 using Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Mappers;
-using Client = GalviZa.Manager.BusinessLogic.Entities.Services.Client;
+using System;
+using ServiceProviderEntity = Cydetra.Saml.IdentityProvider.Storage.EntityFramework.Entities.ServiceProvider;
 
-namespace GalviZa.Manager.BusinessLogic.Logic.Services;
-
-/// <summary>
-/// SAML service provider steps that ClientServiceTemplate runs during client create, delete and
-/// clone. These steps never commit; they only add to or delete through the caller's unit of work.
-/// </summary>
-public class SamlClientService : ClientServiceTemplate
+namespace GalviZa.Manager.BusinessLogic.Logic.Services
 {
-    private readonly IUnitOfWorkFactory uowFactory;
-
-    public SamlClientService(IUnitOfWorkFactory uowFactory,
-        IValidator<Client> clientValidator,
-        IMapper<NewGenericWizardClient, Client> genericClientMapper,
-        ILookupNormalizer normalizer,
-        ILicenseValidationService licensingService)
-        : base(uowFactory, clientValidator, genericClientMapper, normalizer, licensingService)
+    /// <summary>
+    /// SAML-specific steps for client create, delete and clone, run inside the unit of work
+    /// supplied by the base template.
+    /// </summary>
+    public class SamlClientService : ClientServiceTemplate
     {
-        this.uowFactory = uowFactory;
-    }
+        private readonly IUnitOfWorkFactory uowFactory;
+        private readonly IDatabaseValidator databaseValidator;
 
-    protected override async Task<IdentityResult> SpecializedCreate(IUnitOfWork uow, NewGenericWizardClient client)
-    {
-        // Throws InvalidCastException if any other NewGenericWizardClient type is passed.
-        var newSamlClient = (NewSamlWizardClient)client;
-        var newSP = new ServiceProvider
+        public SamlClientService(
+            IUnitOfWorkFactory uowFactory,
+            IValidator<Client> clientValidator,
+            IMapper<NewGenericWizardClient, Client> genericClientMapper,
+            ILookupNormalizer normalizer,
+            ILicenseValidationService licensingService,
+            IDatabaseValidator databaseValidator) : base(uowFactory, clientValidator, genericClientMapper, normalizer, licensingService)
         {
-            EntityId = newSamlClient.ClientId,
-            AssertionConsumerServices = [],
-            SingleLogoutServices = [],
-            ArtifactResolutionServices = [],
-            ArtifactDeliveryBindingType = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect"
-        };
+            this.uowFactory = uowFactory ?? throw new ArgumentNullException(nameof(uowFactory));
+            this.databaseValidator = databaseValidator ?? throw new ArgumentNullException(nameof(databaseValidator));
+        }
 
-        // The ACS endpoint is always added and marked as default. SLO and ARS endpoints are added
-        // only when one is supplied.
-        newSP.AssertionConsumerServices.Add(new AssertionConsumerService
-        {
-            ServiceProvider = newSP,
-            IsDefault = true,
-            Binding = newSamlClient.ACSBindingType,
-            Location = newSamlClient.ACSEndpoint,
-            Index = newSamlClient.ACSEndpointIndex
-        });
 
-        // A whitespace-only endpoint is not empty, so it still gets added.
-        if (!newSamlClient.SLOEndpoint.IsNullOrEmpty())
+
+        protected override async Task<IdentityResult> SpecializedCreate(IUnitOfWork uow, NewGenericWizardClient client)
         {
-            newSP.SingleLogoutServices.Add(new SingleLogoutService
+            // Every SAML operation first checks the database supports the SAML tables and fails
+            // with a compatibility error otherwise.
+            if (!databaseValidator.IsSamlCapable())
             {
-                ServiceProvider = newSP,
-                Binding = newSamlClient.SLOBindingType,
-                Location = newSamlClient.SLOEndpoint,
-                Index = newSamlClient.SLOEndpointIndex
-            });
-        }
-
-        if (!newSamlClient.ARSEndpoint.IsNullOrEmpty())
-        {
-            newSP.ArtifactResolutionServices.Add(new ArtifactResolutionService
+                return IdentityResult.Failed(ErrorCodeConstants.DatabaseErrors.SamlCompatibility);
+            }
+            // The cast assumes the template only routes SAML wizard clients here; any other type
+            // throws InvalidCastException.
+            var newSamlClient = (NewSamlWizardClient)client;
+            // The entity id is the client id, which ties the service provider to its client for
+            // later lookup by client id.
+            var serviceProvider = new ServiceProviderEntity
             {
-                ServiceProvider = newSP,
-                Binding = newSamlClient.ARSBindingType,
-                Location = newSamlClient.ARSEndpoint,
-                Index = newSamlClient.ARSEndpointIndex
-            });
-        }
+                EntityId = newSamlClient.ClientId,
+                AssertionConsumerServices = new List<AssertionConsumerService>(),
+                SingleLogoutServices = new List<SingleLogoutService>(),
+                ArtifactResolutionServices = new List<ArtifactResolutionService>(),
+                ArtifactDeliveryBindingType = "urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect"
+            };
 
-        var result = await uow.ServiceProviderRepository.Add(newSP);
-
-        // The repository's own errors are replaced by this single message.
-        if (!result.Succeeded) return IdentityResult.Failed(new IdentityError { Description = $"Failed to create ACS Endpoint on Client with client name {client.ClientName}" });
-
-        return result;
-    }
-
-    protected override async Task<IdentityResult?> SpecializedDelete(IUnitOfWork uow, string? clientId)
-    {
-        var endpoint = await uow.ServiceProviderRepository.GetByClientId(clientId);
-        // A client with no service provider record is not an error, and the delete still reports
-        // success.
-        if (endpoint != null)
-        {
-            var commit = await uow.ServiceProviderRepository.Delete(endpoint);
-            if (!commit.Succeeded) return IdentityResult.Failed(new IdentityError { Description = "Failed to Delete endpoint on client" });
-        }
-
-        return IdentityResult.Success;
-    }
-
-    protected override async Task<IdentityResult?> SpecializedClone(IUnitOfWork uow, string existingClientId, Client clonedClient, CloneClientOptions options)
-    {
-        // The record is edited as a model and then added as a new entity under the cloned client's
-        // id.
-        var sp = ServiceProviderMappers.ToModel(await uow.ServiceProviderRepository.GetByClientId(existingClientId));
-        sp.EntityId = clonedClient.ClientId;
-
-        // Without CloneCerts, the copy has no encryption or signing certificates. All other
-        // settings are kept.
-        if (!options.CloneCerts)
-        {
-            sp.EncryptionCertificate = null;
-            sp.SigningCertificates = null;
-        }
-
-        var result = await uow.ServiceProviderRepository.Add(sp.ToEntity());
-
-        // The repository's errors are dropped in favour of a message that names the source client.
-        if (!result.Succeeded)
-            return IdentityResult.Failed(new IdentityError
+            // The consumer service endpoint is always added and marked default, as the wizard
+            // requires one.
+            serviceProvider.AssertionConsumerServices.Add(new AssertionConsumerService
             {
-                Description = $"Failed to create cloned Service Provider when cloning client {existingClientId}"
+                ServiceProvider = serviceProvider,
+                IsDefault = true,
+                Binding = newSamlClient.ACSBindingType,
+                Location = newSamlClient.ACSEndpoint,
+                Index = newSamlClient.ACSEndpointIndex,
             });
 
-        return result;
+            // Logout and artifact resolution endpoints are optional and added only when an
+            // endpoint address was given.
+            if (!newSamlClient.SLOEndpoint.IsNullOrEmpty())
+            {
+                serviceProvider.SingleLogoutServices.Add(new SingleLogoutService
+                {
+                    ServiceProvider = serviceProvider,
+                    Binding = newSamlClient.SLOBindingType,
+                    Location = newSamlClient.SLOEndpoint,
+                    Index = newSamlClient.SLOEndpointIndex,
+                });
+            }
+
+            if (!newSamlClient.ARSEndpoint.IsNullOrEmpty())
+            {
+                serviceProvider.ArtifactResolutionServices.Add(new ArtifactResolutionService
+                {
+                    ServiceProvider = serviceProvider,
+                    Binding = newSamlClient.ARSBindingType,
+                    Location = newSamlClient.ARSEndpoint,
+                    Index = newSamlClient.ARSEndpointIndex,
+                });
+            }
+
+
+            // Only the add is performed here; committing is left to the caller that owns the unit
+            // of work.
+            var result = await uow.ServiceProviderRepository.Add(serviceProvider);
+            if (!result.Succeeded)
+            {
+                return IdentityResult.Failed(new IdentityError() { Description = "Failed to create ACS Endpoint on Client with client name " + client.ClientName });
+            }
+
+            return result;
+        }
+
+        protected override async Task<IdentityResult> SpecializedDelete(IUnitOfWork uow, string clientId)
+        {
+            if (!databaseValidator.IsSamlCapable())
+            {
+                return IdentityResult.Failed(ErrorCodeConstants.DatabaseErrors.SamlCompatibility);
+            }
+            var entity = await uow.ServiceProviderRepository.GetByClientId(clientId);
+            // A client with no service provider is treated as already removed and yields Success.
+            if (entity != null)
+            {
+                var result = await uow.ServiceProviderRepository.Delete(entity);
+                if (!result.Succeeded)
+                {
+                    return IdentityResult.Failed(new IdentityError() { Description = "Failed to Delete endpoint on client" });
+                }
+            }
+            return IdentityResult.Success;
+        }
+
+        protected override async Task<IdentityResult> SpecializedClone(IUnitOfWork uow, string existingClientId, Client clonedClient, CloneClientOptions options)
+        {
+            if (!databaseValidator.IsSamlCapable())
+            {
+                return IdentityResult.Failed(ErrorCodeConstants.DatabaseErrors.SamlCompatibility);
+            }
+
+            // The stored entity is mapped to a model and back so the copy becomes a new entity
+            // rather than the tracked original. A missing service provider would fail at this
+            // step.
+            var serviceProvider = (await uow.ServiceProviderRepository.GetByClientId(existingClientId)).ToModel();
+            // The clone takes the new client's id as its entity id, keeping the one-to-one link.
+            serviceProvider.EntityId = clonedClient.ClientId;
+            if (!options.CloneCerts)
+            {
+                // Without the certificate option the clone gets neither encryption nor signing
+                // certificates.
+                serviceProvider.EncryptionCertificate = null;
+                serviceProvider.SigningCertificates = null;
+            }
+            var result = await uow.ServiceProviderRepository.Add(serviceProvider.ToEntity());
+            if (!result.Succeeded)
+            {
+                return IdentityResult.Failed(new IdentityError() { Description = "Failed to create cloned Service Provider when cloning client " + existingClientId });
+            }
+            return result;
+        }
     }
 }

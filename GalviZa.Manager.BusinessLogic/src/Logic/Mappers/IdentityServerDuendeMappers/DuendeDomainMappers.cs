@@ -1,148 +1,146 @@
-using GalviZa.Manager.BusinessLogic.Entities.Services;
-using Duende.IdentityServer.EntityFramework.Entities;
-using System;
 using System.Linq;
+using Duende.IdentityServer.EntityFramework.Entities;
+
 
 namespace GalviZa.Manager.BusinessLogic.Logic.Mappers.IdentityServerDuendeMappers;
 
 public static class DuendeDomainMappers
 {
     /// <summary>
-    /// Builds a new database entity with no Id, so saving it inserts a row rather than updating an
-    /// existing one.
+    /// Maps fields one to one and has no null guard, unlike the API resource and client mappers. A
+    /// null resource throws.
     /// </summary>
-    public static global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource? ToDuendeEntity(this Entities.Services.IdentityResource resource)
+    public static IdentityResource ToDuendeEntity(this Entities.Services.IdentityResource resource)
     {
-        // Only Emphasize and ShowInDiscoveryDocument get defaults when unset (false and true); the
-        // other flags copy straight across. A null resource still throws on the first member read,
-        // because the null-conditional reads come later in the initializer.
-        var dupeResource = new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResource
+        var duende = new IdentityResource
         {
             Enabled = resource.Enabled,
             Name = resource.Name,
             DisplayName = resource.DisplayName,
             Description = resource.Description,
             Required = resource.Required,
-            Emphasize = resource?.Emphasize ?? false,
-            ShowInDiscoveryDocument = resource?.ShowInDiscoveryDocument ?? true,
-            UserClaims = resource?.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceClaim { Type = x }).ToList(),
-            Properties = resource?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.IdentityResourceProperty { Key = x.Key, Value = x.Value }).ToList(),
-            Created = DateTime.UtcNow,
+            Emphasize = resource.Emphasize,
+            ShowInDiscoveryDocument = resource.ShowInDiscoveryDocument,
+            UserClaims = resource.UserClaims?.Select(x => new IdentityResourceClaim { Type = x }).ToList(),
+            Properties = resource.Properties?.Select(x => new IdentityResourceProperty { Key = x.Key, Value = x.Value }).ToList(),
+            Created = System.DateTime.UtcNow,
             NonEditable = resource.NonEditable
         };
-
-        return dupeResource;
+            
+        return duende;
     }
-
-    public static global::Duende.IdentityServer.EntityFramework.Entities.ApiResource? ToDuendeEntity(this Entities.Services.ApiResource resource)
+    
+    public static ApiResource? ToDuendeEntity(this Entities.Services.ApiResource resource)
     {
-        if (resource == null) return null;
-        // The cast yields null unless the runtime type is DuendeApiResource, and every member read
-        // below then throws; callers must pass that subtype.
-        var newResource = resource as DuendeApiResource;
-
-        var dupeResource = new global::Duende.IdentityServer.EntityFramework.Entities.ApiResource
+        if (resource == null)
         {
-            Name = newResource.Name,
-            DisplayName = newResource.DisplayName,
-            Description = newResource.Description,
-            RequireResourceIndicator = newResource.RequireResourceIndicator,
-            Enabled = newResource.Enabled,
-            Scopes = newResource.Scopes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceScope { Scope = x }).ToList(),
-            Secrets = newResource.ApiSecrets?.Select(x => x.ToDuendeApiSecret()).ToList(),
-            UserClaims = newResource.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceClaim { Type = x }).ToList(),
-            NonEditable = newResource.NonEditable,
-
-            AllowedAccessTokenSigningAlgorithms = newResource.AllowedAccessTokenSigningAlgorithms != null
-                ? string.Join(",", newResource.AllowedAccessTokenSigningAlgorithms)
-                : null,
-            Properties = newResource?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiResourceProperty { Key = x.Key, Value = x.Value }).ToList()
+            return null;
+        }
+        
+        // The "as" cast yields null for an ApiResource that is not a DuendeApiResource, and the
+        // initializer below then throws a NullReferenceException. Only the null input itself is
+        // returned as null.
+        var duendeResource = resource as Entities.Services.DuendeApiResource;
+        
+        var duende = new ApiResource
+        {
+            Name = duendeResource.Name,
+            DisplayName = duendeResource.DisplayName,
+            Description = duendeResource.Description,
+            RequireResourceIndicator = duendeResource.RequireResourceIndicator,
+            Enabled = duendeResource.Enabled,
+            Scopes = duendeResource.Scopes?.Select(x => new ApiResourceScope { Scope = x }).ToList(),
+            Secrets = duendeResource.ApiSecrets?.Select(x => x.ToDuendeApiSecret()).ToList(),
+            UserClaims = duendeResource.UserClaims?.Select(x => new ApiResourceClaim{ Type = x }).ToList(),
+            NonEditable = duendeResource.NonEditable,
+            AllowedAccessTokenSigningAlgorithms = duendeResource.AllowedAccessTokenSigningAlgorithms != null ? string.Join(",", duendeResource.AllowedAccessTokenSigningAlgorithms) : null,
+            Properties = duendeResource.Properties?.Select(x => new ApiResourceProperty { Key = x.Key, Value = x.Value }).ToList()
         };
-
-        return dupeResource;
+            
+        return duende;
     }
-
-    public static global::Duende.IdentityServer.EntityFramework.Entities.Client? ToDuendeEntity(this Entities.Services.Client client)
+    
+    public static Client? ToDuendeEntity(this Entities.Services.Client client)
     {
-        if (client == null) return null;
-        // Only a DuendeClient maps; any other Client subtype makes the cast null and the
-        // initializer throws on the first member read.
-        var newClient = client as DuendeClient;
-
-        var dupeClient = new global::Duende.IdentityServer.EntityFramework.Entities.Client
+        if (client == null)
         {
-            ClientId = newClient.ClientId,
-            ClientName = newClient.ClientName,
-            Enabled = newClient.Enabled,
-            AllowedGrantTypes = newClient.AllowedGrantTypes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientGrantType { GrantType = x }).ToList(),
-            AbsoluteRefreshTokenLifetime = newClient.AbsoluteRefreshTokenLifetime,
-            AccessTokenLifetime = newClient.AccessTokenLifetime,
-            AccessTokenType = (int)newClient.AccessTokenType,
-            AllowAccessTokensViaBrowser = newClient.AllowAccessTokensViaBrowser,
-            AllowOfflineAccess = newClient.AllowOfflineAccess,
-            AllowPlainTextPkce = newClient.AllowPlainTextPkce,
-            EnableLocalLogin = newClient.EnableLocalLogin,
-            IdentityTokenLifetime = newClient.IdentityTokenLifetime,
-            AllowedScopes = newClient.AllowedScopes?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientScope { Scope = x }).ToList(),
-            ClientSecrets = newClient.ClientSecrets?.Select(x => x.ToDuendeClientSecret()).ToList(),
-            AlwaysSendClientClaims = newClient.AlwaysSendClientClaims,
-            AllowRememberConsent = newClient.AllowRememberConsent,
-            AllowedCorsOrigins = newClient.AllowedCorsOrigins?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientCorsOrigin { Origin = x }).ToList(),
-            AlwaysIncludeUserClaimsInIdToken = newClient.AlwaysIncludeUserClaimsInIdToken,
-            AuthorizationCodeLifetime = newClient.AuthorizationCodeLifetime,
-            Claims = newClient.Claims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientClaim { Type = x.Type, Value = x.Value }).ToList(),
-            ClientClaimsPrefix = newClient.ClientClaimsPrefix,
-            ClientUri = newClient.ClientUri,
-            FrontChannelLogoutSessionRequired = newClient.FrontChannelLogoutSessionRequired,
-            FrontChannelLogoutUri = newClient.FrontChannelLogoutUri,
-            IdentityProviderRestrictions = newClient.IdentityProviderRestrictions?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientIdPRestriction { Provider = x }).ToList(),
-            IncludeJwtId = newClient.IncludeJwtId,
-            LogoUri = newClient.LogoUri,
-            PostLogoutRedirectUris = newClient.PostLogoutRedirectUris?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList(),
-            ProtocolType = newClient.ProtocolType,
-            RedirectUris = newClient.RedirectUris?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientRedirectUri { RedirectUri = x }).ToList(),
-            RefreshTokenExpiration = (int)newClient.RefreshTokenExpiration,
-            RefreshTokenUsage = (int)newClient.RefreshTokenUsage,
-            RequireClientSecret = newClient.RequireClientSecret,
-            RequireConsent = newClient.RequireConsent,
-            RequirePkce = newClient.RequirePkce,
-            SlidingRefreshTokenLifetime = newClient.SlidingRefreshTokenLifetime,
-            UpdateAccessTokenClaimsOnRefresh = newClient.UpdateAccessTokenClaimsOnRefresh,
-            BackChannelLogoutUri = newClient.BackChannelLogoutUri,
-            Description = newClient.Description,
-            ConsentLifetime = newClient.ConsentLifetime,
-            PairWiseSubjectSalt = newClient.PairWiseSubjectSalt,
-            BackChannelLogoutSessionRequired = newClient.BackChannelLogoutSessionRequired,
-            Properties = newClient.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ClientProperty { Key = x.Key, Value = x.Value }).ToList(),
-            UserSsoLifetime = newClient.UserSsoLifetime,
-            Updated = newClient.Updated,
-            LastAccessed = newClient.LastAccessed,
-            DeviceCodeLifetime = newClient.DeviceCodeLifetime,
-            UserCodeType = newClient.UserCodeType,
-            NonEditable = newClient.NonEditable,
-
-            AllowedIdentityTokenSigningAlgorithms = newClient.AllowedIdentityTokenSigningAlgorithms != null
-                ? string.Join(",", newClient.AllowedIdentityTokenSigningAlgorithms)
-                : null,
-
-            CibaLifetime = newClient.CibaLifetime,
-            PollingInterval = newClient.PollingInterval,
-            InitiateLoginUri = newClient.InitiateLoginUri,
-            RequireDPoP = newClient.RequireDPoP,
-            DPoPValidationMode = newClient.DPoPValidationMode,
-            DPoPClockSkew = newClient.DPoPClockSkew
+            return null;
+        }
+        
+        // As with API resources, a Client that is not a DuendeClient casts to null and the first
+        // property read throws. Only a null client maps to null.
+        var duendeClient = client as Entities.Services.DuendeClient;
+        
+        var duende = new Client
+        {
+            ClientId = duendeClient.ClientId,
+            ClientName = duendeClient.ClientName,
+            Enabled = duendeClient.Enabled,
+            AllowedGrantTypes = duendeClient.AllowedGrantTypes?.Select(x => new ClientGrantType{ GrantType = x }).ToList(),
+            AbsoluteRefreshTokenLifetime = duendeClient.AbsoluteRefreshTokenLifetime,
+            AccessTokenLifetime = duendeClient.AccessTokenLifetime,
+            AccessTokenType = (int)duendeClient.AccessTokenType,
+            AllowAccessTokensViaBrowser = duendeClient.AllowAccessTokensViaBrowser,
+            AllowOfflineAccess = duendeClient.AllowOfflineAccess,
+            AllowPlainTextPkce = duendeClient.AllowPlainTextPkce,
+            EnableLocalLogin = duendeClient.EnableLocalLogin,
+            IdentityTokenLifetime = duendeClient.IdentityTokenLifetime,
+            AllowedScopes = duendeClient.AllowedScopes?.Select(x => new ClientScope { Scope = x }).ToList(),
+            ClientSecrets = duendeClient.ClientSecrets?.Select(x => x.ToDuendeClientSecret()).ToList(),
+            AlwaysSendClientClaims = duendeClient.AlwaysSendClientClaims,
+            AllowRememberConsent = duendeClient.AllowRememberConsent,
+            AllowedCorsOrigins = duendeClient.AllowedCorsOrigins?.Select(x => new ClientCorsOrigin{ Origin = x }).ToList(),
+            AlwaysIncludeUserClaimsInIdToken = duendeClient.AlwaysIncludeUserClaimsInIdToken,
+            AuthorizationCodeLifetime = duendeClient.AuthorizationCodeLifetime,
+            Claims = duendeClient.Claims?.Select(x => new ClientClaim{ Type = x.Type, Value = x.Value }).ToList(),
+            ClientClaimsPrefix = duendeClient.ClientClaimsPrefix,
+            ClientUri = duendeClient.ClientUri,
+            FrontChannelLogoutSessionRequired = duendeClient.FrontChannelLogoutSessionRequired,
+            FrontChannelLogoutUri = duendeClient.FrontChannelLogoutUri,
+            IdentityProviderRestrictions = duendeClient.IdentityProviderRestrictions?.Select(x => new ClientIdPRestriction { Provider = x }).ToList(),
+            IncludeJwtId = duendeClient.IncludeJwtId,
+            LogoUri = duendeClient.LogoUri,
+            PostLogoutRedirectUris = duendeClient.PostLogoutRedirectUris?.Select(x => new ClientPostLogoutRedirectUri { PostLogoutRedirectUri = x }).ToList(),
+            ProtocolType = duendeClient.ProtocolType,
+            RedirectUris = duendeClient.RedirectUris?.Select(x => new ClientRedirectUri { RedirectUri = x }).ToList(),
+            RefreshTokenExpiration = (int)duendeClient.RefreshTokenExpiration,
+            RefreshTokenUsage = (int)duendeClient.RefreshTokenUsage,
+            RequireClientSecret = duendeClient.RequireClientSecret,
+            RequireConsent = duendeClient.RequireConsent,
+            RequirePkce = duendeClient.RequirePkce,
+            SlidingRefreshTokenLifetime = duendeClient.SlidingRefreshTokenLifetime,
+            UpdateAccessTokenClaimsOnRefresh = duendeClient.UpdateAccessTokenClaimsOnRefresh,
+            BackChannelLogoutUri = duendeClient.BackChannelLogoutUri,
+            Description = duendeClient.Description,
+            ConsentLifetime = duendeClient.ConsentLifetime,
+            PairWiseSubjectSalt = duendeClient.PairWiseSubjectSalt,
+            BackChannelLogoutSessionRequired = duendeClient.BackChannelLogoutSessionRequired,
+            Properties = duendeClient.Properties?.Select(x => new ClientProperty { Key = x.Key, Value = x.Value }).ToList(),
+            UserSsoLifetime = duendeClient.UserSsoLifetime,
+            Updated = duendeClient.Updated,
+            LastAccessed = duendeClient.LastAccessed,
+            DeviceCodeLifetime = duendeClient.DeviceCodeLifetime,
+            UserCodeType = duendeClient.UserCodeType,
+            NonEditable = duendeClient.NonEditable,
+            AllowedIdentityTokenSigningAlgorithms = duendeClient.AllowedIdentityTokenSigningAlgorithms != null ? string.Join(",", duendeClient.AllowedIdentityTokenSigningAlgorithms) : null,
+            CibaLifetime = duendeClient.CibaLifetime,
+            PollingInterval = duendeClient.PollingInterval,
+            InitiateLoginUri = duendeClient.InitiateLoginUri,
+            RequireDPoP = duendeClient.RequireDPoP,
+            DPoPValidationMode = duendeClient.DPoPValidationMode,
+            DPoPClockSkew = duendeClient.DPoPClockSkew
         };
-
-        return dupeClient;
+            
+        return duende;
     }
-
+    
     /// <summary>
-    /// Copies the grant field by field with no defaults; Data stays in whatever serialized form the
-    /// source holds.
+    /// A straight field copy. The creation, expiration and consumed times are passed through
+    /// unchanged, with no defaulting.
     /// </summary>
-    public static global::Duende.IdentityServer.EntityFramework.Entities.PersistedGrant ToDuendeEntity(this Entities.Services.PersistedGrant grant)
+    public static PersistedGrant ToDuendeEntity(this Entities.Services.PersistedGrant grant)
     {
-        return new global::Duende.IdentityServer.EntityFramework.Entities.PersistedGrant
+        var duende = new PersistedGrant
         {
             Key = grant.Key,
             Type = grant.Type,
@@ -153,17 +151,15 @@ public static class DuendeDomainMappers
             CreationTime = grant.CreationTime,
             Expiration = grant.Expiration,
             ConsumedTime = grant.ConsumedTime,
-            Data = grant.Data,
+            Data = grant.Data
         };
+            
+        return duende;
     }
-
-    /// <summary>
-    /// Unlike identity resources, Created is not set here, so it keeps the entity's own default. A
-    /// null scope throws on the first member read.
-    /// </summary>
-    public static global::Duende.IdentityServer.EntityFramework.Entities.ApiScope? ToDuendeEntity(this Entities.Services.Scope scope)
+    
+    public static ApiScope ToDuendeEntity(this Entities.Services.Scope scope)
     {
-        var dupeScope = new global::Duende.IdentityServer.EntityFramework.Entities.ApiScope
+        var duende = new ApiScope
         {
             Description = scope.Description,
             DisplayName = scope.DisplayName,
@@ -171,20 +167,20 @@ public static class DuendeDomainMappers
             Name = scope.Name,
             Required = scope.Required,
             ShowInDiscoveryDocument = scope.ShowInDiscoveryDocument,
-            UserClaims = scope.UserClaims?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeClaim { Type = x }).ToList(),
-            Properties = scope?.Properties?.Select(x => new global::Duende.IdentityServer.EntityFramework.Entities.ApiScopeProperty { Key = x.Key, Value= x.Value }).ToList(),
+            UserClaims = scope.UserClaims?.Select(x => new ApiScopeClaim{ Type = x }).ToList(),
+            Properties = scope.Properties?.Select(x => new ApiScopeProperty { Key = x.Key, Value = x.Value }).ToList()
         };
-
-        return dupeScope;
+            
+        return duende;
     }
-
+    
     /// <summary>
-    /// Copies key material unchanged; DataProtected reports whether Data is already protected, and
-    /// this mapper neither protects nor unprotects it.
+    /// A straight field copy. The key data and its DataProtected flag are copied as they are, so
+    /// already protected data stays protected.
     /// </summary>
-    public static global::Duende.IdentityServer.EntityFramework.Entities.Key ToDuendeEntity(this Entities.Services.SerializedKey key)
+    public static Key ToDuendeEntity(this Entities.Services.SerializedKey key)
     {
-        return new global::Duende.IdentityServer.EntityFramework.Entities.Key
+        var duendeKey = new Key
         {
             Id = key.Id,
             Version = key.Version,
@@ -192,56 +188,65 @@ public static class DuendeDomainMappers
             Created = key.Created,
             IsX509Certificate = key.IsX509Certificate,
             DataProtected = key.DataProtected,
-            Data = key.Data,
+            Data = key.Data
         };
+
+        return duendeKey;
     }
 
     /// <summary>
-    /// Maps the other way, from a stored client secret back to the tool's secret, keeping Created
-    /// as stored.
+    /// Maps in the opposite direction, from the entity back to the service Secret. Type spacing is
+    /// not restored, so "Shared Secret" comes back as "SharedSecret".
     /// </summary>
-    public static GalviZa.Manager.BusinessLogic.Entities.Services.Secret? ToDuendeClientServiceSecret(this ClientSecret clientSecret)
+    public static Entities.Services.Secret ToDuendeClientServiceSecret(this ClientSecret clientSecret)
     {
-        return new GalviZa.Manager.BusinessLogic.Entities.Services.Secret
+        return new Entities.Services.Secret
         {
             Id = clientSecret.Id,
             Type = clientSecret.Type,
             Value = clientSecret.Value,
             Description = clientSecret.Description,
             Expiration = clientSecret.Expiration,
-            Created = clientSecret.Created,
+            Created = clientSecret.Created
         };
     }
-
+    
     public static ApiResourceSecret ToDuendeApiSecret(this Entities.Services.Secret secret)
     {
-        // Secret types are stored with every space removed, so "Shared Secret" becomes
-        // "SharedSecret"; a null Type throws here, unlike the client secret mapper.
-        var secretType = secret.Type.Replace(" ", "");
-        return new ApiResourceSecret
+        // Spaces are stripped from the type, so "Shared Secret" is stored as "SharedSecret".
+        // Unlike the client mapper this dereferences Type directly, so a secret with a null Type
+        // throws here.
+        var type = secret.Type.Replace(" ", "");
+
+        var duendeSecret = new ApiResourceSecret
         {
             Id = secret.Id,
-            Type = secretType,
+            Type = type,
             Value = secret.Value,
             Description = secret.Description,
             Expiration = secret.Expiration,
-            Created = secret.Created ?? DateTime.UtcNow
+            Created = secret.Created ?? System.DateTime.UtcNow
         };
-    }
 
+        return duendeSecret;
+    }
+    
     public static ClientSecret ToDuendeClientSecret(this Entities.Services.Secret secret)
     {
-        // Spaces are stripped as for API secrets, but a null Type passes through as null instead
-        // of throwing.
-        var secretType = secret.Type?.Replace(" ", "");
-        return new ClientSecret
+        // The type loses its spaces as in the API secret mapper, but a null Type stays null
+        // instead of throwing.
+        var type = secret.Type?.Replace(" ", "");
+
+        var duendeSecret = new ClientSecret
         {
             Id = secret.Id,
-            Type = secretType,
+            Type = type,
             Value = secret.Value,
             Description = secret.Description,
             Expiration = secret.Expiration,
-            Created = secret.Created ?? DateTime.UtcNow
+            Created = secret.Created ?? System.DateTime.UtcNow
         };
+
+        return duendeSecret;
     }
 }

@@ -1,14 +1,11 @@
-using System.Collections.Generic;
-using System.Threading.Tasks;
 using GalviZa.Manager.BusinessLogic.Entities.Export;
 
-namespace GalviZa.Manager.BusinessLogic.Logic.Services.Export
+namespace GalviZa.Manager.BusinessLogic.Logic.Services.Export;
+
+/// <summary>
+/// Exports every protected resource in import and export form.
+/// </summary>
+public interface IProtectedResourceExportService
 {
-    public interface IProtectedResourceExportService
-    {
-        /// <summary>
-        /// Takes no arguments, so callers cannot narrow which resources are exported.
-        /// </summary>
-        Task<IEnumerable<ImportExportProtectedResource>> GetProtectedResources();
-    }
+    Task<IEnumerable<ImportExportProtectedResource>> GetProtectedResources();
 }
