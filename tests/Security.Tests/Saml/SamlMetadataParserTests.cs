@@ -15,7 +15,7 @@ public class SamlMetadataParserTests
     private static readonly X509Certificate2 Certificate = CreateCertificate();
 
     private static readonly string Metadata = $"""
-        <md:EntityDescriptor xmlns:md="urn:oasis:names:tc:SAML:2.0:metadata" xmlns:ds="http://www.w3.org/2000/09/xmldsig#" entityID="https://idp.localhost/saml">
+        <md:EntityDescriptor xmlns:md="urn:oasis:names:tc:SAML:2.0:metadata" xmlns:ds="http://www.w3.org/2000/09/xmldsig#" entityID="https://idp.localhost/saml" ID="_metadata">
           <md:IDPSSODescriptor protocolSupportEnumeration="urn:oasis:names:tc:SAML:2.0:protocol">
             <md:KeyDescriptor use="signing"><ds:KeyInfo><ds:X509Data><ds:X509Certificate>{Convert.ToBase64String(Certificate.RawData)}</ds:X509Certificate></ds:X509Data></ds:KeyInfo></md:KeyDescriptor>
             <md:SingleSignOnService Binding="urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect" Location="https://idp.localhost/saml/sso/redirect" />
@@ -45,23 +45,51 @@ public class SamlMetadataParserTests
     }
 
     [Fact]
-    public void The_IdentityServer4_plugin_reads_signed_indented_metadata_whose_key_has_no_use()
+    public async Task Metadata_signed_with_a_certificate_that_no_root_trusts_is_refused()
+    {
+        var signed = Sign(Metadata, CreateCertificate()).OuterXml;
+
+        await Assert.ThrowsAsync<CryptographicException>(() => CreateParser().Parse(signed, requireValidMetadataSignature: true));
+        Assert.Throws<CryptographicException>(() => new IdentityServer4.Saml.Parsers.SamlMetadataParser(new IdentityServer4.Saml.Parsers.SamlMetadataSignatureValidator()).Parse(signed));
+    }
+
+    [Fact]
+    public async Task Both_parsers_read_signed_indented_metadata_of_a_trusted_certificate_whose_key_has_no_use()
+    {
+        var document = Sign(Metadata.Replace(" use=\"signing\"", "").Replace("</md:IDPSSODescriptor>",
+            "  <md:SingleLogoutService Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect\" Location=\"https://idp.localhost/saml/slo\" />\n  </md:IDPSSODescriptor>"), Certificate);
+
+        // The signing certificate is trusted as a root of this user's while the metadata is read.
+        using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+        roots.Open(OpenFlags.ReadWrite);
+        var trusted = X509CertificateLoader.LoadCertificate(Certificate.RawData);
+        roots.Add(trusted);
+        try
+        {
+            var options = new IdentityServer4.Saml.Parsers.SamlMetadataParser(new IdentityServer4.Saml.Parsers.SamlMetadataSignatureValidator()).Parse(document.OuterXml);
+
+            Assert.Equal(Certificate.Thumbprint, Assert.Single(options.SigningCertificates).Thumbprint);
+            Assert.Equal("https://idp.localhost/saml", (await CreateParser().Parse(document.OuterXml, requireValidMetadataSignature: true)).EntityId);
+        }
+        finally
+        {
+            roots.Remove(trusted);
+        }
+    }
+
+    private static XmlDocument Sign(string metadata, X509Certificate2 certificate)
     {
         var document = new XmlDocument { PreserveWhitespace = true };
-        document.LoadXml(Metadata.Replace(" use=\"signing\"", "").Replace("</md:IDPSSODescriptor>",
-            "  <md:SingleLogoutService Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:HTTP-Redirect\" Location=\"https://idp.localhost/saml/slo\" />\n  </md:IDPSSODescriptor>"));
-        var signedXml = new SignedXml(document) { SigningKey = Certificate.GetRSAPrivateKey() };
-        var reference = new Reference("");
+        document.LoadXml(metadata);
+        var signedXml = new SignedXml(document) { SigningKey = certificate.GetRSAPrivateKey() };
+        var reference = new Reference("#_metadata");
         reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
         reference.AddTransform(new XmlDsigExcC14NTransform());
         signedXml.AddReference(reference);
-        signedXml.KeyInfo.AddClause(new KeyInfoX509Data(Certificate));
+        signedXml.KeyInfo.AddClause(new KeyInfoX509Data(certificate));
         signedXml.ComputeSignature();
-        document.DocumentElement.PrependChild(document.ImportNode(signedXml.GetXml(), true));
-
-        var options = new IdentityServer4.Saml.Parsers.SamlMetadataParser(new IdentityServer4.Saml.Parsers.SamlMetadataSignatureValidator()).Parse(document.OuterXml);
-
-        Assert.Equal(Certificate.Thumbprint, Assert.Single(options.SigningCertificates).Thumbprint);
+        document.DocumentElement!.PrependChild(document.ImportNode(signedXml.GetXml(), true));
+        return document;
     }
 
     private static X509Certificate2 CreateCertificate()

@@ -68,8 +68,10 @@ public class SamlMetadataSignatureValidator : ISamlMetadataSignatureValidator
 
         var x509Certificate = X509CertificateLoader.LoadCertificate(Convert.FromBase64String(certificateElement.Value));
 
+        // The certificate comes from the document itself, so the signature proves the metadata's
+        // origin only when that certificate also chains to a trusted root.
         var valid = await signatureValidationService.ValidateXmlSignature(metadataDocumentElement, new List<X509Certificate2> { x509Certificate });
-        if (!valid.IsValid)
+        if (!valid.IsValid || !x509Certificate.Verify())
         {
             var error = $"The signature of the metadata document could not be verified: entityID '{entityId}', signature reference '{signatureRef}'.";
             if (requireValidMetadataSignature)

@@ -40,7 +40,9 @@ namespace IdentityServer4.Saml.Parsers
             {
                 signedXml.LoadXml(signatureNode);
 
-                if (!signedXml.CheckSignature(certificate.GetRSAPublicKey()))
+                // The certificate is read from the document, so it must also chain to a trusted
+                // root for the signature to prove where the metadata comes from.
+                if (!signedXml.CheckSignature(certificate.GetRSAPublicKey()) || !certificate.Verify())
                 {
                     throw LogHelper.LogException<CryptographicException>(InvalidSignatureMessage);
                 }
