@@ -130,6 +130,21 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
     }
 
     [Fact]
+    public async Task An_update_is_applied_to_the_user_its_route_names_whatever_subject_the_body_holds()
+    {
+        await using var scope = host.Program.Scope();
+        var users = scope.ServiceProvider.GetRequiredService<IUsersInternalController>();
+        var (helen, ivan) = (await CreateUser(scope.ServiceProvider, "helen"), await CreateUser(scope.ServiceProvider, "ivan"));
+        var body = Value<UserDto>(await users.GetByIdentifier(helen));
+        (body.Subject, body.Email) = (ivan, "changed@example.com");
+
+        Assert.IsType<OkObjectResult>(await users.Update(helen, body));
+
+        Assert.Equal("ivan@example.com", Value<UserDto>(await users.GetByIdentifier(ivan)).Email);
+        Assert.Equal("changed@example.com", Value<UserDto>(await users.GetByIdentifier(helen)).Email);
+    }
+
+    [Fact]
     public async Task A_claim_changed_on_a_user_read_from_the_store_is_saved()
     {
         await using var scope = host.Program.Scope();

@@ -482,6 +482,8 @@ public class UsersInternalController : IdentityStoreController, IUsersInternalCo
             }
 
             logger.LogInformation(1004, "Updating User by Subject {SUBJECT}", subject);
+            // The checks above ran on the route's user, so the update is applied to that user.
+            user.Subject = subject;
             User updatedUser = await userService.Update(DtoMappers.ToUser(user));
             logger.LogInformation(1004, "Successfully Updated User by Subject {SUBJECT}", subject);
             // The audit description is built from the state before the update and the requested
