@@ -39,9 +39,11 @@ public class ProgramSwitchesTests : IDisposable
         return start;
     }
 
-    private (int ExitCode, string Output) Run(params string[] args)
+    private (int ExitCode, string Output) Run(params string[] args) => Run(Start(folder, args));
+
+    private static (int ExitCode, string Output) Run(ProcessStartInfo start)
     {
-        using var process = Process.Start(Start(folder, args))!;
+        using var process = Process.Start(start)!;
         var output = process.StandardOutput.ReadToEndAsync();
         var error = process.StandardError.ReadToEndAsync();
         process.WaitForExit();
@@ -153,13 +155,17 @@ public class ProgramSwitchesTests : IDisposable
     }
 
     [Fact]
-    public void Bootstrap_seeds_the_console_client()
+    public void Bootstrap_seeds_the_console_client_and_replaces_its_secret_when_the_setting_changes()
     {
         Assert.Equal(0, Run("-migrate", "All").ExitCode);
 
         Assert.Equal(0, Run("-bootstrap").ExitCode);
 
         Assert.Equal(1L, Query("configuration", "SELECT COUNT(*) FROM Clients WHERE ClientId = 'admin_ui'"));
+        var rotated = Start(folder, "-bootstrap");
+        rotated.Environment["AdminUIClientSecret"] = "rotated";
+        Assert.Equal(0, Run(rotated).ExitCode);
+        Assert.Equal(1L, Query("configuration", "SELECT COUNT(*) FROM ClientSecrets s JOIN Clients c ON c.Id = s.ClientId WHERE c.ClientId = 'admin_ui'"));
     }
 
     [Fact]

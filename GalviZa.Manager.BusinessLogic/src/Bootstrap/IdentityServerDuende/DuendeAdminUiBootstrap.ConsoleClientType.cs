@@ -309,11 +309,12 @@ public class DuendeAdminUiBootstrap : BaseConfigurationBootstrap, IAdminUiBootst
 
     private void BootstrapExistingAdminUiExtendedClient(Client existingClient, ExtendedClient? extendedClient)
     {
-        // A new hash is added only when no stored secret matches, so older secrets stay valid. A
-        // changed configured secret therefore leaves one more secret on the client after each
-        // change, and unchanged settings never add a duplicate.
+        // A new hash replaces the stored shared secrets only when none of them matches, so a
+        // changed configured secret stops the old one, and unchanged settings never add a
+        // duplicate.
         if (IsUnknownClientSecret(existingClient, adminUiConfiguration.AdminUIClientSecret))
         {
+            existingClient.ClientSecrets.RemoveAll(x => x.Type == "SharedSecret");
             existingClient.ClientSecrets.Add(
                 new ClientSecret
                 {

@@ -312,9 +312,11 @@ namespace GalviZa.Manager.BusinessLogic.Bootstrap.IdentityServerDuende
         private void BootstrapExistingAdminUiExtendedClient(Client existingClient, ExtendedClient extendedClient)
         {
             //If we are missing the shared secret we set it again, so we don't lock ourselves out.
+            //The shared secrets stored before are removed, so a replaced secret stops working.
             if (IsUnknownClientSecret(existingClient, adminUiConfiguration.AdminUIClientSecret))
             {
                 var secret = "SharedSecret";
+                existingClient.ClientSecrets.RemoveAll(x => x.Type == secret);
                 existingClient.ClientSecrets.Add(new ClientSecret()
                     { Value = DomainMappers.HashSecret(adminUiConfiguration.AdminUIClientSecret, secret), Type = secret });
             }

@@ -423,13 +423,14 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap
             }
             else
             {
-                // The configured secret is added next to the existing ones rather than replacing
-                // them, so older secrets remain valid.
+                // The configured secret replaces the existing shared secrets, so older secrets
+                // stop working.
                 if (IsUnknownClientSecret(existingClient, adminUIConfiguration.AdminUIClientSecret))
                 {
                     // This must match the string produced by nameof(SharedSecret) in
                     // IsUnknownClientSecret, or every run would add the secret again.
                     const string type = "SharedSecret";
+                    existingClient.ClientSecrets.RemoveAll(x => x.Type == type);
                     existingClient.ClientSecrets.Add(new global::Duende.IdentityServer.EntityFramework.Entities.ClientSecret
                     {
                         Value = Mappers.DomainMappers.HashSecret(this.adminUIConfiguration.AdminUIClientSecret, type),

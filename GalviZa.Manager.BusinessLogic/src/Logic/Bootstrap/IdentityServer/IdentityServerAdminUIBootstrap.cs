@@ -349,6 +349,7 @@ namespace GalviZa.Manager.BusinessLogic.Logic.Bootstrap.IdentityServer
                 if (IsUnknownClientSecret(existingClient, this.adminUIConfiguration.AdminUIClientSecret))
                 {
                     const string sharedSecret = "SharedSecret";
+                    existingClient.ClientSecrets.RemoveAll(x => x.Type == sharedSecret);
                     existingClient.ClientSecrets.Add(new ClientSecret { Value = DomainMappers.HashSecret(this.adminUIConfiguration.AdminUIClientSecret, sharedSecret), Type = sharedSecret });
                 }
 

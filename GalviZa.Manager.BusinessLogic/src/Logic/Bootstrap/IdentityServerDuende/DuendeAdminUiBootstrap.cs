@@ -384,10 +384,11 @@ public class DuendeAdminUiBootstrap : IAdminUiBootstrap
     private void BootstrapExistingAdminUiExtendedClient(Client existingClient, ExtendedClient extendedClient)
     {
         // A secret is added only when no stored secret matches the SharedSecret hash of the
-        // configured value. Older secrets are left in place, so several can be valid at once.
+        // configured value. It replaces the older shared secrets, so only one is valid at once.
         if (IsUnknownClientSecret(existingClient, adminUiConfiguration.AdminUIClientSecret))
         {
             const string hashType = "SharedSecret";
+            existingClient.ClientSecrets.RemoveAll(x => x.Type == hashType);
             existingClient.ClientSecrets.Add(new ClientSecret
             {
                 Value = DomainMappers.HashSecret(this.adminUiConfiguration.AdminUIClientSecret, hashType),
