@@ -1,3 +1,4 @@
+using Cydetra.CustomIdentity.Exceptions;
 using Cydetra.CustomIdentity.Interfaces;
 using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Dtos.Identity;
@@ -108,6 +109,23 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
 
         var all = Value<List<ClaimTypeDto>>(await claimTypes.Get()).ToDictionary(x => x.Name, x => x.ValueType);
         Assert.Equal(("Int", "Boolean", "DateTime", "String"), (all["shoe_size"], all["email_verified"], all["birthdate"], all["email"]));
+    }
+
+    [Fact]
+    public async Task Reserved_claim_types_keep_their_fields_and_no_type_is_renamed_in_an_update_or_a_bulk_update()
+    {
+        await using var scope = host.Program.Scope();
+        var store = scope.ServiceProvider.GetRequiredService<ISSOStoreFactory>().CreateClaimTypeStore();
+        var tier = await store.CreateClaimType(new GalviZa.Identity.SSOClaimType { Id = Guid.NewGuid().ToString(), Name = "tier", ValueType = SSOClaimValueType.Enum, IsReserved = true, AllowedValues = ["gold", "silver"] });
+        tier.AllowedValues = ["gold"];
+        await Assert.ThrowsAsync<UpdatingReservedClaimTypeException>(() => store.UpdateClaimType(tier));
+
+        // A bulk update renames no type, a reserved one least of all.
+        var reserved = (await store.GetAllClaimTypes()).First(x => x.IsReserved && x.Name != "tier");
+        var name = reserved.Name;
+        reserved.Name = "renamed_reserved";
+        await Assert.ThrowsAsync<CannotUpdateClaimTypeNameException>(() => store.BulkUpdateClaimTypes([reserved]));
+        Assert.Contains(await store.GetAllClaimTypes(), x => x.Id == reserved.Id && x.Name == name);
     }
 
     [Fact]

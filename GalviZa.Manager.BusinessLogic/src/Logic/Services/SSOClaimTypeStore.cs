@@ -140,6 +140,7 @@ public class SSOClaimTypeStore : ISSOClaimTypeStore
         using var uow = identityUnitOfWorkFactory.Create();
 
         var reservedClaimTypes = await uow.ClaimTypeRepository.GetReservedClaimTypes();
+        var storedNames = (await GetAllClaimTypes()).ToDictionary(claimType => claimType.Id, claimType => claimType.Name);
         var typesToUpdate = claimTypesToUpdate.ToList();
         // Reserved types are matched by name, not id, and are left out without an error. A bulk
         // update that includes a built-in type still updates all the others.
@@ -149,6 +150,13 @@ public class SSOClaimTypeStore : ISSOClaimTypeStore
 
         foreach (var claimType in typesToUpdateExcludingReservedClaimTypes)
         {
+            // As in UpdateClaimType, no type can be renamed, so a reserved type's id under
+            // another name is refused too.
+            if (storedNames.TryGetValue(claimType.Id, out var storedName) && storedName != claimType.Name)
+            {
+                throw new CannotUpdateClaimTypeNameException("Cannot update claim type name");
+            }
+
             // Each entry is mapped in full from the input, so every field it carries overwrites
             // the stored one.
             var idxClaimType = claimType.ToGalviZaClaimType(normalizer);
@@ -186,8 +194,8 @@ public class SSOClaimTypeStore : ISSOClaimTypeStore
 
     /// <summary>
     /// Allowed values are compared only for enum types; for any other value type they are treated
-    /// as unchanged. Only values added to the new list count. For example, new {a, b} against
-    /// stored {a, b, c} gives false.
+    /// as unchanged. Values added to the new list and values left out of it both count. For
+    /// example, new {a, b} against stored {a, b, c} gives true.
     /// </summary>
     private bool DoAllowedValuesDiffer(ISSOClaimType newClaimType, ISSOClaimType existingClaimType)
     {
@@ -195,7 +203,7 @@ public class SSOClaimTypeStore : ISSOClaimTypeStore
         {
             return false;
         }
-        var differ = newClaimType.AllowedValues.Except(existingClaimType.AllowedValues);
+        var differ = newClaimType.AllowedValues.Except(existingClaimType.AllowedValues).Union(existingClaimType.AllowedValues.Except(newClaimType.AllowedValues));
         return differ.Any();
     }
 
