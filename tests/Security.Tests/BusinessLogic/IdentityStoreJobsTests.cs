@@ -4,6 +4,7 @@ using GalviZa.Manager.BusinessLogic.Configuration;
 using GalviZa.Manager.BusinessLogic.Dtos.Identity;
 using GalviZa.Manager.BusinessLogic.Entities.Services;
 using GalviZa.Manager.BusinessLogic.Logic.IdentityServerDuende;
+using GalviZa.Manager.BusinessLogic.Logic.Services.MergeUser;
 using GalviZa.Manager.Models;
 using GalviZa.Manager.UI.Controllers.Internal;
 using GalviZa.Manager.UI.Extensions;
@@ -97,6 +98,35 @@ public class IdentityStoreJobsTests(IdentityStoreJobsTests.Host host) : IClassFi
         {
             // The other tests list every role.
             await roles.Delete(id);
+        }
+    }
+
+    [Fact]
+    public async Task A_merge_that_replaces_the_roles_keeps_those_both_users_had()
+    {
+        await using var scope = host.Program.Scope();
+        var roles = scope.ServiceProvider.GetRequiredService<IRolesInternalController>();
+        var users = scope.ServiceProvider.GetRequiredService<IUsersInternalController>();
+        var ids = new List<string>();
+        try
+        {
+            foreach (var name in new[] { "Red", "Blue" })
+            {
+                ids.Add((string)Assert.IsType<CreatedAtActionResult>(await roles.Create(new CreateRoleDto { Name = name, Description = name })).RouteValues!["id"]!);
+            }
+            var (source, destination) = (await CreateUser(scope.ServiceProvider, "jane"), await CreateUser(scope.ServiceProvider, "ken"));
+            await users.AddRoles(source, ["Red", "Blue"]);
+            await users.AddRoles(destination, ["Red"]);
+
+            var replaceRoles = new MergeUserDto { DestinationUserId = destination, ClaimMergeActions = [new ClaimMergeAction { ClaimType = "role", Action = MergeAction.Replace }] };
+            Assert.IsType<OkResult>(await users.Merge(source, replaceRoles));
+
+            Assert.Equal(["Blue", "Red"], Value<UserDto>(await users.GetByIdentifier(destination)).Roles.Select(x => x.Name).Order());
+        }
+        finally
+        {
+            // The other tests list every role.
+            foreach (var id in ids) await roles.Delete(id);
         }
     }
 

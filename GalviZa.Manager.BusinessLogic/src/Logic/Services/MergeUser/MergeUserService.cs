@@ -52,9 +52,9 @@ public class MergeUserService : IMergeUserService
                     // called, with a null list.
                     if (destRoleList?.Count != 0)
                     {
-                        // The roles are deleted here, but destUser.Roles is not refreshed, so the
-                        // check below still sees the old roles.
-                        await userService.DeleteRoles(destUser, destRoleList);    
+                        // The roles are deleted here and destUser.Roles is refreshed, so the
+                        // check below adds back the source's roles that were just deleted.
+                        destUser.Roles = (await userService.DeleteRoles(destUser, destRoleList)).Roles;
                     }
                 }
                     
