@@ -284,10 +284,12 @@ namespace Cydetra.Enforcer.AspNetCore.PIP
     {
      if (parameters[i].IsDefined(typeof(AuthorizationResourceAttribute)))
      {
-      // Single throws unless exactly one argument has this parameter's name, which includes a
-      // parameter the binder left out of ActionArguments.
-      var parameterValue = context.ActionArguments.Single(kv =>kv.Key == parameters[i].Name).Value.ToString();
-      AddPolicyAttributeValue(parameterValue, PolicyAttributeSensitivity.NonSensitive, Oasis.Attributes.Resource);
+      // A parameter the binder left out of ActionArguments, or bound to null, adds no value.
+      var parameterValue = context.ActionArguments.SingleOrDefault(kv =>kv.Key == parameters[i].Name).Value?.ToString();
+      if (parameterValue != null)
+      {
+       AddPolicyAttributeValue(parameterValue, PolicyAttributeSensitivity.NonSensitive, Oasis.Attributes.Resource);
+      }
      }
                         
      var attribute = parameters[i].GetCustomAttribute<PolicyAttributeValueAttribute>();

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Security.Claims;
 using Cydetra.Enforcer.AspNetCore;
+using Cydetra.Enforcer.AspNetCore.PIP;
 using Cydetra.Enforcer.Definitions;
 using Cydetra.Enforcer.PDP;
 using Cydetra.Enforcer.PEP;
@@ -112,6 +113,10 @@ public class EnforcerTests
 
         Assert.Equal(status, response.StatusCode);
         Assert.Equal(body, await response.Content.ReadAsStringAsync());
+        // The list's resource argument is left out of the request: it adds no resource value.
+        var list = new HttpRequestMessage(HttpMethod.Get, "/clients");
+        list.Headers.Add("X-Role", role);
+        Assert.Equal(status, (await app.GetTestClient().SendAsync(list)).StatusCode);
     }
 
     [EnforcerAdvice("access-denied")]
@@ -127,4 +132,8 @@ public class GuardedClientsController : Controller
     [HttpDelete("/clients/{id}")]
     [EnforcerAuthorization(ResourceType = "client", Action = "delete")]
     public IActionResult Delete(string id) => Content("deleted " + id);
+
+    [HttpGet("/clients")]
+    [EnforcerAuthorization(ResourceType = "client", Action = "view")]
+    public IActionResult List([AuthorizationResource] string filter) => Content("listed");
 }
