@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using GalviZa.Manager.Models.SAML;
@@ -20,9 +21,9 @@ public class LoggingSamlServiceProviderService : IConfigureSamlServiceProvider
         this.logger = logger;
     }
 
-    public Task<ISamlServiceProvider> FindServiceProviderByClientId(string clientId)
+    public Task<ISamlServiceProvider> FindServiceProviderByClientDbId(string extendedClientDbId)
     {
-        return ExecuteAndLogIfException(() => configureSamlServiceProvider.FindServiceProviderByClientId(clientId));
+        return ExecuteAndLogIfException(() => configureSamlServiceProvider.FindServiceProviderByClientDbId(extendedClientDbId));
     }
 
     public Task<SamlServiceProviderUpdateResult> UpdateServiceProviderForClient(ServiceProviderUpdateRequest serviceProviderUpdateRequest)
@@ -39,6 +40,11 @@ public class LoggingSamlServiceProviderService : IConfigureSamlServiceProvider
     public Task<AddCertificateResult> AddSigningCertificate(string clientId, X509Certificate2 certificate)
     {
         return ExecuteAndLogIfException(() => configureSamlServiceProvider.AddSigningCertificate(clientId, certificate));          
+    }
+
+    public Task<AddCertificateResult> AddSigningCertificates(string clientId, List<X509Certificate2> certificates)
+    {
+        return ExecuteAndLogIfException(() => configureSamlServiceProvider.AddSigningCertificates(clientId, certificates));
     }
 
     public Task<RemoveCertificateResult> RemoveSigningCertificate(string clientId, string thumbprint)
